@@ -1,0 +1,5 @@
+// Stand-in for the Unity engine, written from this plug-in's calls.
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+}
