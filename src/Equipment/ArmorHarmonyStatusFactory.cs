@@ -6,6 +6,12 @@ using UnityEngine;
 
 namespace Brivovel.Equipment
 {
+    /// <summary>Which set bonus the worn armor gives; None gives no effect.</summary>
+    internal enum ArmorHarmonyKind
+    {
+        None, Light, Medium, Heavy, Hybrid
+    }
+
     internal static class ArmorHarmonyStatusFactory
     {
         private static readonly Dictionary<ArmorHarmonyKind, SE_Stats> Effects = new Dictionary<ArmorHarmonyKind, SE_Stats>();

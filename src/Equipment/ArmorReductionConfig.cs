@@ -5,6 +5,12 @@ using UnityEngine;
 
 namespace Brivovel.Equipment
 {
+    /// <summary>Physical armor reduction curves, named in the config description.</summary>
+    internal enum ArmorReductionProfile
+    {
+        Conservative, Balanced, Bulwark
+    }
+
     internal static class ArmorReductionConfig
     {
         internal static ConfigEntry<ArmorReductionProfile> Profile;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
 using Brivovel.Core.Diagnostics;
-using Brivovel.Core.Launch;
+using static Brivovel.Core.Launch;
 using UnityEngine;
 
 namespace Brivovel.Equipment

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
-using Brivovel.Equipment.Runtime;
+using Brivovel.Crafting;
 
 namespace Brivovel.Equipment
 {

@@ -3,6 +3,12 @@ using System.Collections.Generic;
 
 namespace Brivovel.Equipment
 {
+    // Armor class of a belt; Special is BeltStrength, which has no class.
+    internal enum BeltArmorClass
+    {
+        Light, Medium, Heavy, Special
+    }
+
     // Stat contributions a belt can grant (additive across profiles).
     internal sealed class BeltEffectProfile
     {

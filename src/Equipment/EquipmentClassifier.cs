@@ -7,6 +7,21 @@ using UnityEngine;
 namespace Brivovel.Equipment
 {
     /// <summary>
+    /// What an equipment prefab is treated as. Names are parsed case-insensitively from the
+    /// Unknown Equipment Overrides config entry.
+    /// </summary>
+    internal enum EquipmentKind
+    {
+        Unresolved, Ignore, Weapon, Shield, Armor, Ring
+    }
+
+    /// <summary>Where a classification came from.</summary>
+    internal enum ClassificationSource
+    {
+        Unresolved, Authoritative, ConfigOverride, Inference
+    }
+
+    /// <summary>
     /// Pairs the kind with where it came from, so callers can tell registered items from config
     /// overrides and guesses.
     /// </summary>

@@ -13,7 +13,6 @@ namespace Brivovel.Equipment
         /// Falls back to the raw token while Localization.instance does not yet exist.
         /// </summary>
         private static string L(string token) => Localization.instance != null ? Localization.instance.Localize(token) : token;
-        [HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Show))]
         public static class InventoryGui_Show_Patch
         {
             /// <summary>
@@ -25,7 +24,6 @@ namespace Brivovel.Equipment
             }
         }
 
-        [HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Hide))]
         public static class InventoryGui_Hide_Patch
         {
             /// <summary>
@@ -39,7 +37,6 @@ namespace Brivovel.Equipment
             }
         }
 
-        [HarmonyPatch(typeof(SE_Stats), nameof(SE_Stats.GetDamageModifiersTooltipString), new Type[] { typeof(List<HitData.DamageModPair>) })]
         public static class SE_Stats_GetDamageModifiersTooltipString_Patch
         {
             // With the Equipment feature off, returning true lets the vanilla formatter run
@@ -83,13 +80,8 @@ namespace Brivovel.Equipment
             }
         }
 
-        [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetTooltip), new[] {
-            typeof(ItemDrop.ItemData), typeof(int), typeof(bool), typeof(float), typeof(int)
-        })]
-        [HarmonyPriority(Priority.Last)]
         public static class TooltipLinesPatch
         {
-            // Priority.Last makes this run after other postfixes, so it edits their output too.
             // Unmanaged items are left alone unless they are Hands items with a ring definition.
             internal static void Postfix(
                 ItemDrop.ItemData item,
@@ -353,7 +345,6 @@ namespace Brivovel.Equipment
             }
         }
 
-        [HarmonyPatch(typeof(Player), nameof(Player.AppendEquipmentModifierTooltips))]
         public static class PlayerTooltipPrecisionPatch
         {
             /// <summary>

@@ -38,7 +38,6 @@ namespace Brivovel.Equipment
             HitData.DamageType.Spirit
         };
 
-        [HarmonyPatch(typeof(Character), nameof(Character.GetDamageModifiers), new Type[] { typeof(WeakSpot) })]
         public static class WeightedResistancePatch
         {
             public static void GetDamageModifiers_Postfix(Character __instance, WeakSpot weakspot, ref HitData.DamageModifiers __result)
@@ -161,7 +160,6 @@ namespace Brivovel.Equipment
             }
         }
 
-        [HarmonyPatch(typeof(Player), nameof(Player.OnDestroy))]
         public static class Player_OnDestroy_ResistanceCache_Patch
         {
             internal static void Prefix(Player __instance)
@@ -175,7 +173,6 @@ namespace Brivovel.Equipment
         // ============================================================
         // PATCH — Body armor
         // ============================================================
-        [HarmonyPatch(typeof(Player), "GetBodyArmor")]
         public static class BodyArmorPatch
         {
             public static bool Prefix(Player __instance, ref float __result)
@@ -244,7 +241,6 @@ namespace Brivovel.Equipment
         // ============================================================
         // PATCH — Damage reduction formula, profiles A / B / C
         // ============================================================
-        [HarmonyPatch(typeof(DamageTypes), "ApplyArmor")]
         public static class DamageTypesPatch
         {
             public static bool ApplyArmor_Prefix(ref float __result, float dmg, float ac)
@@ -326,7 +322,6 @@ namespace Brivovel.Equipment
         // ============================================================
         // PATCH — Armor durability by damage type and armor class
         // ============================================================
-        [HarmonyPatch(typeof(Player), "DamageArmorDurability")]
         public static class Player_DamageArmorDurability_Patch
         {
             private static readonly Dictionary<GameObject, DurabilityProfile> DurabilityProfileByPrefab = new Dictionary<GameObject, DurabilityProfile>();

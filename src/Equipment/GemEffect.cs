@@ -9,6 +9,19 @@ using Brivovel.Core.Configuration;
 
 namespace Brivovel.Equipment
 {
+    /// <summary>The gems that rings carry; GemLibrary.PrefabMap names the item for each.</summary>
+    public enum GemType
+    {
+        Ruby, Emerald, Sapphire, Amethyst, Opal, Onyx, Diamond, Crystal, Borax,
+        GemRed, GemBlue, GemGreen, Grimvarn, Solryth, Veydris, Draumyx
+    }
+
+    /// <summary>Kind of a gem's timed surge; GemLibrary holds surges only for Buff.</summary>
+    public enum SurgeType
+    {
+        Buff
+    }
+
     /// <summary>
     /// Bonus set of one gem, used both as an always-on passive and as a timed surge. Percent-style
     /// fields are fractions, so 0.03 means 3%. ArmorBonus and the UpFront fields are flat amounts.

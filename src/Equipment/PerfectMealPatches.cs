@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Reflection;
 using HarmonyLib;
 using Brivovel.Core.Compatibility;
+using Brivovel.Crafting;
 using Brivovel.Status;
 
 namespace Brivovel.Equipment

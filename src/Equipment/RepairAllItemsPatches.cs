@@ -1,5 +1,6 @@
 using HarmonyLib;
 using Brivovel.Core.Compatibility;
+using Brivovel.Crafting;
 
 namespace Brivovel.Equipment
 {

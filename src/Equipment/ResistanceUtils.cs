@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brivovel.GUI;
 using UnityEngine;
 using System.Runtime.CompilerServices;
 

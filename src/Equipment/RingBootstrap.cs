@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Brivovel.Core.Diagnostics;
 using Brivovel.Core.Configuration;
-using Brivovel.Core.Launch;
+using static Brivovel.Core.Launch;
 using Brivovel.Status;
 
 namespace Brivovel.Equipment

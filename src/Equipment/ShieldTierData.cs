@@ -4,6 +4,12 @@ using UnityEngine;
 
 namespace Brivovel.Equipment
 {
+    /// <summary>Shield shapes; names are parsed from the Custom Shield Tiers config entry.</summary>
+    public enum ShieldArchetype
+    {
+        Buckler, Round, Tower
+    }
+
     /// <summary>Runtime shield progression data keyed by the normalized prefab ID.</summary>
     public struct ShieldTierData
     {

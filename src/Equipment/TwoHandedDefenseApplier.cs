@@ -4,6 +4,12 @@ using UnityEngine;
 
 namespace Brivovel.Equipment
 {
+    /// <summary>Two-handed weapon families that get defense values.</summary>
+    public enum TwoHandedArchetype
+    {
+        Battleaxe, Sledge, THSword
+    }
+
     /// <summary>
     /// Sets two-handed defense stats as base + perTier × tier, clamped to tiers 0–7. The values are
     /// absolute, so calling it twice gives the same result.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Brivovel.Core.Diagnostics;
-using static WeaponUtils;
+using static Brivovel.Equipment.WeaponUtils;
 
 namespace Brivovel.Equipment;
 

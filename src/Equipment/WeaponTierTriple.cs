@@ -1,5 +1,5 @@
 using UnityEngine;
-using static WeaponUtils;
+using static Brivovel.Equipment.WeaponUtils;
 
 namespace Brivovel.Equipment;
 

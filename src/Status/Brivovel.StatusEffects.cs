@@ -3,7 +3,6 @@ using System;
 using Brivovel.Core;
 using Brivovel.Core.Compatibility;
 using Brivovel.Core.Diagnostics;
-using Brivovel.Core.Integration;
 using BepInEx;
 using HarmonyLib;
 using UnityEngine;
