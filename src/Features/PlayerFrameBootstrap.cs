@@ -4,7 +4,6 @@ using Brivovel.Core.Diagnostics;
 using Brivovel.Crafting;
 using Brivovel.Features.Movement;
 using Brivovel.Features.QualityOfLife;
-using Brivovel.Platform;
 
 namespace Brivovel.Features
 {

@@ -1,4 +1,3 @@
-using Brivovel.Features.Eitr;
 using UnityEngine;
 
 namespace Brivovel.Features.Movement

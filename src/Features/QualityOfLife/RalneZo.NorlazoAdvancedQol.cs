@@ -36,6 +36,15 @@ namespace Brivovel.Features.QualityOfLife
         /// </summary>
         internal static void BeginScene(){_enabledForScene=NorlazoAdvancedQol.Headshots!=null&&NorlazoAdvancedQol.Headshots.Value&&!RiverheimCompatibilityService.IsPluginLoaded("Revel.Headshots");}
         internal static void Reset(){_faulted=false;_enabledForScene=false;}
+        /// <summary>
+        /// Gives every creature prefab of the scene its spot, so spawned instances carry it.
+        /// </summary>
+        internal static void PrepareScene(ZNetScene scene){if(scene==null||scene.m_prefabs==null)return;foreach(GameObject prefab in scene.m_prefabs){Character c=prefab!=null?prefab.GetComponent<Character>():null;if(c!=null)Prepare(c);}}
+        /// <summary>
+        /// An ignored collision pair is not copied with the prefab, so each instance sets its own
+        /// between its spot and its body collider.
+        /// </summary>
+        internal static void BindInstanceCollision(Character c){if(c==null||c.m_collider==null||c.m_weakSpots==null)return;foreach(var s in c.m_weakSpots)if(s!=null&&s.m_collider!=null&&s.m_collider.name=="NORLAZO_HeadWeakSpot")Physics.IgnoreCollision(s.m_collider,c.m_collider,true);}
         internal static void Prepare(Character c)
         {
             // Players are never given a spot. Only prefab names listed in Bones are handled.
