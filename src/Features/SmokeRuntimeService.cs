@@ -41,6 +41,15 @@ internal static class SmokeRuntimeService
         if (smoke.GetComponent<SmokeCollisionFilter>() == null) smoke.gameObject.AddComponent<SmokeCollisionFilter>();
     }
 
+    /// <summary>
+    /// Gives the spawner's smoke prefab the filter, so every puff it spawns already carries it.
+    /// </summary>
+    internal static void PrepareSpawner(SmokeSpawner spawner)
+    {
+        if (!Enabled() || spawner == null || spawner.m_smokePrefab == null) return;
+        if (spawner.m_smokePrefab.GetComponent<SmokeCollisionFilter>() == null) spawner.m_smokePrefab.AddComponent<SmokeCollisionFilter>();
+    }
+
     internal static bool IsIgnored(Collider collider)
     {
         if (!Enabled() || collider == null) return false;
