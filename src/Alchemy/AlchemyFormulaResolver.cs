@@ -46,14 +46,14 @@ namespace Brivovel.Alchemy
                 result.FailureReason = "Invalid Catalyst.";
                 return result;
             }
-            // A Special base accepts only a Tonic catalyst, and a Normal base never does.
+            // A Special base accepts only a Tonic catalyst, and a Tiered base never does.
             if (baseDefinition.Kind == AlchemyBaseKind.Special &&
                 catalystDefinition.Group != AlchemyFormulaGroup.Tonic)
             {
                 result.FailureReason = "Tonic Mead requires an exact Tonic Catalyst.";
                 return result;
             }
-            if (baseDefinition.Kind == AlchemyBaseKind.Normal &&
+            if (baseDefinition.Kind == AlchemyBaseKind.Tiered &&
                 catalystDefinition.Group == AlchemyFormulaGroup.Tonic)
             {
                 result.FailureReason = "Tonic Catalysts require Tonic Mead.";

@@ -2220,14 +2220,14 @@ namespace Brivovel.Alchemy
             }
             else
             {
-                // Without a required base, the first Core base of the formula's tier among these
+                // Without a required base, the first Tiered base of the formula's tier among these
                 // ids is used.
                 string[] candidates = { "MeadBase_Minor_bal", "MeadBase_Medium_bal", "MeadBase_Major_bal", };
                 for (int i = 0; i < candidates.Length; i++)
                 {
                     AlchemyBaseDefinition candidate;
                     if (AlchemyBaseCatalog.TryGet(candidates[i], out candidate) && candidate != null &&
-                        candidate.Kind == AlchemyBaseKind.Core && candidate.Tier == formula.Tier)
+                        candidate.Kind == AlchemyBaseKind.Tiered && candidate.Tier == formula.Tier)
                     {
                         baseId = candidates[i]; break;
                     }
@@ -2240,14 +2240,14 @@ namespace Brivovel.Alchemy
                 AlchemyCatalystDefinition candidate;
                 if (!AlchemyCatalystCatalog.TryGet(id, out candidate) || candidate == null ||
                     candidate.Group != formula.Group) continue;
-                // An Exact catalyst for this formula wins at once. A CorrectFamily catalyst is
+                // An Exact catalyst for this formula wins at once. A Group catalyst is
                 // taken only when the formula names no exact catalyst, and later ones in
                 // enumeration order replace earlier ones.
                 if (candidate.Mode == CatalystMode.Exact &&
                     string.Equals(candidate.ExactFormulaId, formula.Id, StringComparison.Ordinal))
                 { catalystId = id; break; }
                 // A family catalyst counts only when the formula names no exact catalyst.
-                if (candidate.Mode == CatalystMode.CorrectFamily &&
+                if (candidate.Mode == CatalystMode.Group &&
                     string.IsNullOrEmpty(formula.ExactCatalystFormulaId)) catalystId = id;
             }
             // Both slots are cleared before the new items are looked up.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivovel.Core.Diagnostics;
-using Brivovel.Core.Launch;
+using static Brivovel.Core.Launch;
 using UnityEngine;
 
 namespace Brivovel.Crafting
@@ -210,7 +210,7 @@ namespace Brivovel.Crafting
                     // Through Unity's equality, this also passes over recipes already destroyed
                     // elsewhere.
                     if (recipe != null)
-                        DatabaseAddMethods.RemoveOrRestoreFinalRecipe(database, recipe);
+                        databaseAddMethods.RemoveOrRestoreFinalRecipe(database, recipe);
                 }
             }
 

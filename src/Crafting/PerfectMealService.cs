@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Brivovel.Core.Launch;
+using static Brivovel.Core.Launch;
 using UnityEngine;
 using Brivovel.Core.Configuration;
 using Brivovel.Core.Diagnostics;
