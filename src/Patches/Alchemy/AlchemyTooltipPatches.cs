@@ -82,7 +82,7 @@ namespace Brivovel.Patches.Alchemy
             text.Append("\n<color=#72CEAC>Research: Known</color>");
             // Essence and affinity lines are left out when the type is None or the value is zero.
             if (reagent.Essence != EssenceType.None && reagent.EssenceValue != 0) { text.Append("\nEssence: "); AppendColoredEssence(text, reagent); }
-            if (reagent.Affinity != EssenceType.None && reagent.AffinityValue != 0) text.Append("\n<color=#6EC7B0>Affinity: ").Append(reagent.Affinity).Append(' ').Append(SignedStat(reagent.AffinityValue)).Append("</color>");
+            if (reagent.Affinity != AffinityType.None && reagent.AffinityValue != 0) text.Append("\n<color=#6EC7B0>Affinity: ").Append(reagent.Affinity).Append(' ').Append(SignedStat(reagent.AffinityValue)).Append("</color>");
             text.Append("\n<color=#6EC7B0>Stability: ").Append(SignedStat(reagent.Stability)).Append("</color>");
             text.Append("\n<color=#E68C59>Volatility: ").Append(SignedStat(reagent.Volatility)).Append("</color>");
             // A cap of zero or less is shown as no limit.
