@@ -244,7 +244,6 @@ namespace Brivovel.Equipment
         // ============================================================
         // PATCH — Damage reduction formula, profiles A / B / C
         // ============================================================
-        [HarmonyPatch(typeof(DamageTypes), "ApplyArmor")]
         public static class DamageTypesPatch
         {
             public static bool ApplyArmor_Prefix(ref float __result, float dmg, float ac)

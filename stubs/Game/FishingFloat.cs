@@ -3,4 +3,23 @@ using UnityEngine;
 
 public class FishingFloat : MonoBehaviour
 {
+    public float m_moveForce = 10f;
+    public float m_pullLineSpeed = 1f;
+
+    private Character m_owner;
+    private Fish m_fish;
+
+    public Character GetOwner()
+    {
+        return m_owner;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void FixedUpdate()
+    {
+        if (m_fish != null && m_owner != null)
+        {
+            m_fish.transform.position = Vector3.MoveTowards(m_fish.transform.position, m_owner.transform.position, m_pullLineSpeed * Time.fixedDeltaTime);
+        }
+    }
 }

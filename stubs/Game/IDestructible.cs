@@ -1,4 +1,5 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 public interface IDestructible
 {
+    void Damage(HitData hit);
 }

@@ -3,4 +3,10 @@ using UnityEngine;
 
 public class Leviathan : MonoBehaviour
 {
+    public float m_leaveDelay = 5f;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+    }
 }

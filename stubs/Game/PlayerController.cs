@@ -3,4 +3,9 @@ using UnityEngine;
 
 public class PlayerController : MonoBehaviour
 {
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool TakeInput()
+    {
+        return Player.m_localPlayer != null && Player.m_localPlayer.TakeInput();
+    }
 }

@@ -3,4 +3,6 @@ using UnityEngine;
 
 public class WeakSpot : MonoBehaviour
 {
+    public HitData.DamageModifiers m_damageModifiers;
+    public Collider m_collider;
 }
