@@ -34,6 +34,14 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     public HitData.DamageModifiers m_damageModifiers;
     public WeakSpot[] m_weakSpots = new WeakSpot[0];
     public Transform m_eye;
+    public EffectList m_hitEffects = new EffectList();
+    public EffectList m_critHitEffects = new EffectList();
+    public EffectList m_backstabHitEffects = new EffectList();
+    public EffectList m_deathEffects = new EffectList();
+    public EffectList m_waterEffects = new EffectList();
+    public EffectList m_tarEffects = new EffectList();
+    public EffectList m_slideEffects = new EffectList();
+    public EffectList m_jumpEffects = new EffectList();
     public Animator m_animator;
     public ZSyncAnimation m_zanim;
     public ZNetView m_nview;

@@ -15,6 +15,10 @@ public class Humanoid : Character
     public ItemDrop.ItemData m_trinketItem;
     public ItemDrop.ItemData m_hiddenRightItem;
     public ItemDrop.ItemData m_hiddenLeftItem;
+    public EffectList m_pickupEffects = new EffectList();
+    public EffectList m_dropEffects = new EffectList();
+    public EffectList m_consumeItemEffects = new EffectList();
+    public EffectList m_perfectBlockEffect = new EffectList();
     public Inventory m_inventory;
     public VisEquipment m_visEquipment;
     public Attack m_currentAttack;

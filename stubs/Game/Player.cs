@@ -101,10 +101,10 @@ public class Player : Humanoid
     public PieceTable m_buildPieces;
     public Season m_currentSeason;
     public StatusEffect m_guardianSE;
-    public StatusEffect m_guardianPower;
-    public string m_guardianPowerName = "";
+    public string m_guardianPower = "";
 
     private readonly HashSet<string> m_knownRecipes = new HashSet<string>();
+    private readonly HashSet<string> m_knownStations = new HashSet<string>();
     private readonly HashSet<string> m_knownLocationNames = new HashSet<string>();
     private Skills m_skills;
     private CraftingStation m_currentStation;
@@ -120,6 +120,10 @@ public class Player : Humanoid
         base.Awake();
         s_players.Add(this);
         m_skills = GetComponent<Skills>();
+        if (m_skills == null)
+        {
+            m_skills = gameObject.AddComponent<Skills>();
+        }
         m_inventory = new Inventory("Inventory", null, 8, 4);
         SetLocalPlayer();
     }
@@ -922,6 +926,19 @@ public class Player : Humanoid
         }
     }
 
+    public void AddKnownStation(CraftingStation station)
+    {
+        if (station != null)
+        {
+            m_knownStations.Add(station.m_name);
+        }
+    }
+
+    public Piece GetSelectedPiece()
+    {
+        return m_buildPieces != null ? m_buildPieces.GetSelectedPiece() : null;
+    }
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void AddKnownPiece(Piece piece)
     {
@@ -935,9 +952,8 @@ public class Player : Humanoid
 
     public void SetGuardianPower(string name)
     {
-        m_guardianPowerName = name;
+        m_guardianPower = name;
         m_guardianSE = ObjectDB.instance != null && !string.IsNullOrEmpty(name) ? ObjectDB.instance.GetStatusEffect(name.GetStableHashCode()) : null;
-        m_guardianPower = m_guardianSE;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -963,7 +979,7 @@ public class Player : Humanoid
         }
         if (m_guardianSE.m_cooldown <= 0f)
         {
-            System.Console.WriteLine("Missing stat for guardian power: " + m_guardianPowerName);
+            System.Console.WriteLine("Missing stat for guardian power: " + m_guardianPower);
         }
         return ActivateGuardianPower();
     }

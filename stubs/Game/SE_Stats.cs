@@ -38,6 +38,7 @@ public class SE_Stats : StatusEffect
     public float m_speedModifier;
     public Vector3 m_jumpModifier;
     public float m_fallDamageModifier;
+    public float m_runStaminaDrainModifier;
     public float m_runStaminaUseModifier;
     public float m_jumpStaminaUseModifier;
     public float m_attackStaminaUseModifier;
@@ -46,6 +47,7 @@ public class SE_Stats : StatusEffect
     public float m_swimStaminaUseModifier;
     public float m_sneakStaminaUseModifier;
     public float m_timedBlockBonus;
+    public float m_staggerModifier;
 
     public override void Setup(Character character)
     {
@@ -90,6 +92,11 @@ public class SE_Stats : StatusEffect
     public override void ModifyDodgeStaminaUsage(float baseStaminaUse, ref float staminaUse)
     {
         staminaUse += baseStaminaUse * m_dodgeStaminaUseModifier;
+    }
+
+    public override void ModifyStagger(float baseValue, ref float use)
+    {
+        use += baseValue * m_staggerModifier;
     }
 
     public override void ModifyTimedBlockBonus(ref float timedBlockBonus)

@@ -82,6 +82,16 @@ public class Skills : MonoBehaviour
     public void Awake()
     {
         m_player = GetComponent<Player>();
+        if (m_skills.Count == 0)
+        {
+            foreach (SkillType type in Enum.GetValues(typeof(SkillType)))
+            {
+                if (type != SkillType.None && type != SkillType.All)
+                {
+                    m_skills.Add(new SkillDef { m_skill = type, m_description = "$skill_" + type.ToString().ToLowerInvariant() });
+                }
+            }
+        }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
