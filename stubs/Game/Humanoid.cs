@@ -106,7 +106,7 @@ public class Humanoid : Character
             return false;
         }
         ItemDrop drop = go.GetComponent<ItemDrop>();
-        if (drop == null || !m_inventory.CanAddItem(drop.m_itemData, -1))
+        if (drop == null)
         {
             return false;
         }

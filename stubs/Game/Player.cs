@@ -703,7 +703,31 @@ public class Player : Humanoid
 
     public bool IsTeleportable()
     {
-        return m_inventory == null || m_inventory.IsTeleportable();
+        if (m_inventory == null)
+        {
+            return true;
+        }
+        foreach (ItemDrop.ItemData item in m_inventory.GetAllItems())
+        {
+            if (!item.m_shared.m_teleportable)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    private int CountItems(string name)
+    {
+        int count = 0;
+        foreach (ItemDrop.ItemData item in m_inventory.GetAllItems())
+        {
+            if (item.m_shared.m_name == name)
+            {
+                count += item.m_stack;
+            }
+        }
+        return count;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -850,12 +874,12 @@ public class Player : Humanoid
 
     public bool RequiredCraftingStation(Recipe recipe, int qualityLevel, bool checkLevel)
     {
-        CraftingStation required = recipe.GetRequiredStation(qualityLevel);
+        CraftingStation required = recipe.m_craftingStation;
         if (required == null)
         {
             return true;
         }
-        return m_currentStation != null && m_currentStation.m_name == required.m_name;
+        return m_currentStation != null && m_currentStation.m_name == required.m_name && (!checkLevel || qualityLevel <= 1 || m_currentStation.GetLevel(true) >= recipe.m_minStationLevel + qualityLevel - 1);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -872,7 +896,7 @@ public class Player : Humanoid
                 continue;
             }
             int needed = requirement.GetAmount(qualityLevel) * amount;
-            if (m_inventory.CountItems(requirement.m_resItem.m_itemData.m_shared.m_name) < needed)
+            if (CountItems(requirement.m_resItem.m_itemData.m_shared.m_name) < needed)
             {
                 return false;
             }
@@ -892,7 +916,7 @@ public class Player : Humanoid
         }
         foreach (Piece.Requirement requirement in piece.m_resources)
         {
-            if (requirement.m_resItem != null && m_inventory.CountItems(requirement.m_resItem.m_itemData.m_shared.m_name) < requirement.m_amount)
+            if (requirement.m_resItem != null && CountItems(requirement.m_resItem.m_itemData.m_shared.m_name) < requirement.m_amount)
             {
                 return false;
             }

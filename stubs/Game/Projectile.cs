@@ -8,6 +8,9 @@ public class Projectile : MonoBehaviour
     public GameObject m_spawnOnHit;
     public bool m_respawnItemOnHit;
     public ItemDrop.ItemData m_spawnItem;
+    public EffectList m_hitEffects = new EffectList();
+    public EffectList m_hitWaterEffects = new EffectList();
+    public EffectList m_spawnOnHitEffects = new EffectList();
 
     public ZNetView m_nview;
     public Character m_owner;
