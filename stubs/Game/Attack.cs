@@ -157,26 +157,25 @@ public class Attack
         foreach (HitPoint hitPoint in list)
         {
             IDestructible destructible = hitPoint.go.GetComponent<IDestructible>();
-            if (destructible == null)
+            if (destructible != null)
             {
-                continue;
+                float num = m_damageMultiplier;
+                if (m_multiHit && m_lowerDamagePerHit && list.Count > 1)
+                {
+                    num /= (float)list.Count * 0.75f;
+                }
+                HitData hitData = new HitData();
+                hitData.m_damage = m_weapon.GetDamage();
+                hitData.m_damage.Modify(num);
+                hitData.m_point = hitPoint.avgPoint;
+                hitData.m_dir = (hitPoint.avgPoint - origin).normalized;
+                hitData.m_pushForce = m_forceMultiplier;
+                hitData.m_staggerMultiplier = m_staggerMultiplier;
+                hitData.m_skill = m_weapon.m_shared.m_skillType;
+                hitData.m_hitType = m_character.IsPlayer() ? HitData.HitType.PlayerHit : HitData.HitType.Undefined;
+                hitData.SetAttacker(m_character);
+                destructible.Damage(hitData);
             }
-            float num = m_damageMultiplier;
-            if (m_multiHit && m_lowerDamagePerHit && list.Count > 1)
-            {
-                num /= (float)list.Count * 0.75f;
-            }
-            HitData hitData = new HitData();
-            hitData.m_damage = m_weapon.GetDamage();
-            hitData.m_damage.Modify(num);
-            hitData.m_point = hitPoint.avgPoint;
-            hitData.m_dir = (hitPoint.avgPoint - origin).normalized;
-            hitData.m_pushForce = m_forceMultiplier;
-            hitData.m_staggerMultiplier = m_staggerMultiplier;
-            hitData.m_skill = m_weapon.m_shared.m_skillType;
-            hitData.m_hitType = m_character.IsPlayer() ? HitData.HitType.PlayerHit : HitData.HitType.Undefined;
-            hitData.SetAttacker(m_character);
-            destructible.Damage(hitData);
         }
     }
 

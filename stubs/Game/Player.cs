@@ -105,6 +105,7 @@ public class Player : Humanoid
 
     private readonly HashSet<string> m_knownRecipes = new HashSet<string>();
     private readonly HashSet<string> m_knownStations = new HashSet<string>();
+    private readonly HashSet<string> m_guardianPowerStats = new HashSet<string>();
     private readonly HashSet<string> m_knownLocationNames = new HashSet<string>();
     private Skills m_skills;
     private CraftingStation m_currentStation;
@@ -993,18 +994,15 @@ public class Player : Humanoid
 
     public bool StartGuardianPower()
     {
-        if (m_guardianSE == null)
+        if (m_guardianSE == null || m_seman.HaveStatusEffect(m_guardianSE.NameHash()))
         {
             return false;
         }
-        if (m_seman.HaveStatusEffect(m_guardianSE.NameHash()))
-        {
-            return false;
-        }
-        if (m_guardianSE.m_cooldown <= 0f)
+        ActivateGuardianPower();
+        if (!m_guardianPowerStats.Contains(m_guardianPower))
         {
             System.Console.WriteLine("Missing stat for guardian power: " + m_guardianPower);
         }
-        return ActivateGuardianPower();
+        return true;
     }
 }
