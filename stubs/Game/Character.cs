@@ -324,7 +324,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
 
     public Vector3 GetCenterPoint()
     {
-        return m_collider != null ? m_collider.bounds.center : transform.position;
+        return m_collider != null ? transform.position + Vector3.up * (m_collider.height * 0.5f) : transform.position;
     }
 
     public int GetLevel()

@@ -19,7 +19,8 @@ public class FishingFloat : MonoBehaviour
     {
         if (m_fish != null && m_owner != null)
         {
-            m_fish.transform.position = Vector3.MoveTowards(m_fish.transform.position, m_owner.transform.position, m_pullLineSpeed * Time.fixedDeltaTime);
+            Vector3 toOwner = m_owner.transform.position - m_fish.transform.position;
+            m_fish.transform.position += toOwner.normalized * (m_pullLineSpeed * Time.fixedDeltaTime);
         }
     }
 }

@@ -51,7 +51,7 @@ public class Projectile : MonoBehaviour
         {
             return ((Component)destructible).gameObject;
         }
-        return collider.attachedRigidbody != null ? collider.attachedRigidbody.gameObject : collider.gameObject;
+        return collider.gameObject;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
