@@ -3,4 +3,11 @@ using UnityEngine;
 
 public class InventoryGrid : MonoBehaviour
 {
+    public enum Modifier
+    {
+        Select,
+        Split,
+        Move,
+        Drag
+    }
 }

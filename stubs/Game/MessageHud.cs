@@ -3,4 +3,11 @@ using UnityEngine;
 
 public class MessageHud : MonoBehaviour
 {
+    public static MessageHud instance;
+
+    public enum MessageType
+    {
+        TopLeft = 1,
+        Center = 2
+    }
 }

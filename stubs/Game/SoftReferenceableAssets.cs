@@ -1,4 +1,21 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 namespace SoftReferenceableAssets
 {
+    public struct SoftReference<T> where T : UnityEngine.Object
+    {
+        public T Asset;
+
+        public SoftReference(T asset)
+        {
+            Asset = asset;
+        }
+
+        public void Load()
+        {
+        }
+
+        public void Release()
+        {
+        }
+    }
 }

@@ -1,6 +1,108 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class Terminal : MonoBehaviour
 {
+    public static Dictionary<string, ConsoleCommand> commands = new Dictionary<string, ConsoleCommand>();
+
+    public List<string> m_chatBuffer = new List<string>();
+
+    public delegate void ConsoleEvent(ConsoleEventArgs args);
+
+    public class ConsoleEventArgs
+    {
+        public string[] Args;
+        public string FullLine;
+        public Terminal Context;
+
+        public ConsoleEventArgs(string line, Terminal context)
+        {
+            Context = context;
+            FullLine = line;
+            Args = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        public int Length
+        {
+            get { return Args.Length; }
+        }
+    }
+
+    public class ConsoleCommand
+    {
+        public string Command;
+        public string Description;
+        public bool IsCheat;
+        public bool IsNetwork;
+        public bool OnlyServer;
+        public bool IsSecret;
+        public bool AllowInDevBuild;
+        public bool RemoteCommand;
+        public bool OnlyAdmin;
+        private ConsoleEvent action;
+
+        public ConsoleCommand(string command, string description, ConsoleEvent action, bool isCheat = false,
+            bool isNetwork = false, bool onlyServer = false, bool isSecret = false, bool allowInDevBuild = false,
+            Func<List<string>> optionsFetcher = null, bool alwaysRefreshTabOptions = false, bool remoteCommand = false,
+            bool onlyAdmin = false)
+        {
+            Command = command.ToLower();
+            Description = description;
+            this.action = action;
+            IsCheat = isCheat;
+            IsNetwork = isNetwork;
+            OnlyServer = onlyServer;
+            IsSecret = isSecret;
+            AllowInDevBuild = allowInDevBuild;
+            RemoteCommand = remoteCommand;
+            OnlyAdmin = onlyAdmin;
+            commands[Command] = this;
+        }
+
+        public void RunAction(ConsoleEventArgs args)
+        {
+            if (action != null)
+            {
+                action(args);
+            }
+        }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public static void InitTerminal()
+    {
+    }
+
+    public bool TryRunCommand(string text, bool silentFail = false, bool skipAllowedCheck = false)
+    {
+        ConsoleEventArgs args = new ConsoleEventArgs(text, this);
+        if (args.Length == 0)
+        {
+            return false;
+        }
+        ConsoleCommand command;
+        if (commands.TryGetValue(args.Args[0].ToLower(), out command))
+        {
+            command.RunAction(args);
+            return true;
+        }
+        if (!silentFail)
+        {
+            AddString("Unknown command: " + args.Args[0]);
+        }
+        return false;
+    }
+
+    public void AddString(string text)
+    {
+        m_chatBuffer.Add(text);
+        Console.WriteLine(text);
+    }
+
+    public static void Log(object obj)
+    {
+        Console.WriteLine(obj);
+    }
 }

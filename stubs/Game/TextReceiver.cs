@@ -1,4 +1,7 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 public interface TextReceiver
 {
+    string GetText();
+
+    void SetText(string text);
 }

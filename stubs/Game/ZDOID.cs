@@ -1,4 +1,44 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
-public struct ZDOID
+using System;
+
+public struct ZDOID : IEquatable<ZDOID>
 {
+    public long UserID;
+    public uint ID;
+
+    public ZDOID(long userID, uint id)
+    {
+        UserID = userID;
+        ID = id;
+    }
+
+    public bool Equals(ZDOID other)
+    {
+        return UserID == other.UserID && ID == other.ID;
+    }
+
+    public override bool Equals(object obj)
+    {
+        return obj is ZDOID && Equals((ZDOID)obj);
+    }
+
+    public override int GetHashCode()
+    {
+        return UserID.GetHashCode() ^ ID.GetHashCode();
+    }
+
+    public static bool operator ==(ZDOID a, ZDOID b)
+    {
+        return a.Equals(b);
+    }
+
+    public static bool operator !=(ZDOID a, ZDOID b)
+    {
+        return !a.Equals(b);
+    }
+
+    public override string ToString()
+    {
+        return UserID.ToString() + ":" + ID.ToString();
+    }
 }
