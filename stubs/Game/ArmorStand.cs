@@ -5,16 +5,53 @@ using UnityEngine;
 
 public class ArmorStand : MonoBehaviour
 {
-    public static int[] s_itemKeyHashes = new int[0];
-    public static int[] s_variantKeyHashes = new int[0];
+    public static int[] s_itemKeyHashes = CreateKeys("item");
+    public static int[] s_variantKeyHashes = CreateKeys("variant");
 
     [Serializable]
     public class ArmorStandSlot
     {
-        public string m_visualName = "";
         public List<ItemDrop.ItemData.ItemType> m_supportedTypes = new List<ItemDrop.ItemData.ItemType>();
-        public string m_item = "";
     }
 
     public List<ArmorStandSlot> m_slots = new List<ArmorStandSlot>();
+    public ZNetView m_nview;
+
+    private static int[] CreateKeys(string name)
+    {
+        int[] keys = new int[16];
+        for (int i = 0; i < keys.Length; i++)
+        {
+            keys[i] = (i.ToString() + "_" + name).GetStableHashCode();
+        }
+        return keys;
+    }
+
+    public void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+    }
+
+    public bool CanAttach(ArmorStandSlot slot, ItemDrop.ItemData item)
+    {
+        return slot != null && item != null && slot.m_supportedTypes.Contains(item.m_shared.m_itemType);
+    }
+
+    public int GetAttachedItem(int index)
+    {
+        if (m_nview == null || !m_nview.IsValid() || index < 0 || index >= s_itemKeyHashes.Length)
+        {
+            return 0;
+        }
+        return m_nview.GetZDO().GetInt(s_itemKeyHashes[index], 0);
+    }
+
+    public bool HaveAttachment(int index)
+    {
+        return GetAttachedItem(index) != 0;
+    }
+
+    public void UpdateAttach()
+    {
+    }
 }

@@ -1,6 +1,70 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class CraftingStation : MonoBehaviour
 {
+    private static List<CraftingStation> m_allStations = new List<CraftingStation>();
+
+    public string m_name = "";
+    public float m_useDistance = 2f;
+    public float m_rangeBuild = 10f;
+    public bool m_craftRequireRoof = true;
+    public bool m_hasCraftTab;
+    public bool m_upgrader;
+    public EffectList m_repairItemDoneEffects = new EffectList();
+
+    private int m_level = 1;
+
+    public void Awake()
+    {
+        m_allStations.Add(this);
+    }
+
+    public bool CheckUsable(Player player, bool showMessage)
+    {
+        return player != null;
+    }
+
+    public int GetLevel(bool checkExtensions = true)
+    {
+        return m_level;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool UseItem(Humanoid user, ItemDrop.ItemData item)
+    {
+        return false;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public static void UpdateKnownStationsInRange(Player player)
+    {
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public static CraftingStation HaveBuildStationInRange(string name, Vector3 point)
+    {
+        foreach (CraftingStation station in m_allStations)
+        {
+            if (station.m_name == name)
+            {
+                return station;
+            }
+        }
+        return null;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public static CraftingStation FindClosestStationInRange(string name, Vector3 point, float range)
+    {
+        foreach (CraftingStation station in m_allStations)
+        {
+            if (station.m_name == name)
+            {
+                return station;
+            }
+        }
+        return null;
+    }
 }

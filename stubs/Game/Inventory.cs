@@ -41,6 +41,13 @@ public class Inventory
         return items;
     }
 
+    public List<ItemDrop.ItemData> GetAllItemsSortedByName()
+    {
+        List<ItemDrop.ItemData> items = new List<ItemDrop.ItemData>(m_inventory);
+        items.Sort((a, b) => string.CompareOrdinal(a.m_shared.m_name, b.m_shared.m_name));
+        return items;
+    }
+
     public List<ItemDrop.ItemData> GetEquippedItems()
     {
         List<ItemDrop.ItemData> items = new List<ItemDrop.ItemData>();

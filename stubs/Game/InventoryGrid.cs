@@ -10,4 +10,19 @@ public class InventoryGrid : MonoBehaviour
         Move,
         Drag
     }
+
+    public GameObject m_elementPrefab;
+
+    private Inventory m_inventory;
+
+    public Inventory GetInventory()
+    {
+        return m_inventory;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void UpdateInventory(Inventory inventory, Player player, ItemDrop.ItemData dragItem)
+    {
+        m_inventory = inventory;
+    }
 }

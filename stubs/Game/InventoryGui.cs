@@ -1,22 +1,190 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class InventoryGui : MonoBehaviour
 {
     public static InventoryGui instance;
 
-    public class RecipeDataPair
+    public struct RecipeDataPair
     {
         public Recipe Recipe;
         public ItemDrop.ItemData ItemData;
         public GameObject InterfaceElement;
-        public int m_tab;
+
+        public RecipeDataPair(Recipe recipe, ItemDrop.ItemData itemData, GameObject interfaceElement)
+        {
+            Recipe = recipe;
+            ItemData = itemData;
+            InterfaceElement = interfaceElement;
+        }
     }
 
+    public RectTransform m_player;
+    public RectTransform m_container;
+    public GameObject m_infoPanel;
+    public InventoryGrid m_playerGrid;
+    public Button m_takeAllButton;
+    public Button m_stackAllButton;
+    public Button m_tabCraft;
+    public Button m_craftButton;
+    public RectTransform m_recipeListRoot;
+    public TMP_Text m_recipeName;
+    public TMP_Text m_recipeDecription;
+    public TMP_Text m_itemCraftType;
+    public Container m_currentContainer;
     public List<RecipeDataPair> m_availableRecipes = new List<RecipeDataPair>();
-    public RecipeDataPair m_selectedRecipe = new RecipeDataPair();
+    public RecipeDataPair m_selectedRecipe;
+    public Recipe m_craftRecipe;
+    public ItemDrop.ItemData m_craftUpgradeItem;
     public ItemDrop.ItemData m_dragItem;
     public Inventory m_dragInventory;
     public int m_dragAmount = 1;
+
+    private TMP_Text m_weight;
+    private bool m_visible;
+    private bool m_inCraftTab = true;
+
+    public void Awake()
+    {
+        instance = this;
+    }
+
+    public static bool IsVisible()
+    {
+        return instance != null && instance.m_visible;
+    }
+
+    public bool InCraftTab()
+    {
+        return m_inCraftTab;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Show(Container container, int activeGroup = 1)
+    {
+        m_visible = true;
+        m_currentContainer = container;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Hide()
+    {
+        m_visible = false;
+        m_currentContainer = null;
+        m_dragItem = null;
+        m_dragInventory = null;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Update()
+    {
+        if (m_visible)
+        {
+            UpdateItemDrag();
+        }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void UpdateItemDrag()
+    {
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void OnTabCraftPressed()
+    {
+        m_inCraftTab = true;
+        UpdateCraftingPanel();
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void OnTabUpgradePressed()
+    {
+        m_inCraftTab = false;
+        UpdateCraftingPanel();
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void UpdateCraftingPanel(bool focusView = false)
+    {
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void UpdateRecipeList(List<Recipe> recipes)
+    {
+        m_availableRecipes.Clear();
+        foreach (Recipe recipe in recipes)
+        {
+            m_availableRecipes.Add(new RecipeDataPair(recipe, null, null));
+        }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void UpdateRecipe(Player player, float dt)
+    {
+        m_craftRecipe = m_selectedRecipe.Recipe;
+        m_craftUpgradeItem = m_selectedRecipe.ItemData;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool SetupRequirementList(int quality, Player player, bool allowedQuality)
+    {
+        return allowedQuality;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void OnCraftPressed()
+    {
+        if (m_selectedRecipe.Recipe == null)
+        {
+            return;
+        }
+        m_craftRecipe = m_selectedRecipe.Recipe;
+        m_craftUpgradeItem = m_selectedRecipe.ItemData;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void DoCrafting(Player player)
+    {
+        if (m_craftRecipe == null || player == null)
+        {
+            return;
+        }
+        m_craftRecipe = null;
+        m_craftUpgradeItem = null;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool CanRepair(ItemDrop.ItemData item)
+    {
+        return item != null && item.m_shared.m_canBeReparied && item.m_durability < item.GetMaxDurability();
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void RepairOneItem()
+    {
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void OnSelectedItem(InventoryGrid grid, ItemDrop.ItemData item, Vector2i pos, InventoryGrid.Modifier mod)
+    {
+        if (item != null && mod == InventoryGrid.Modifier.Select)
+        {
+            SetupDragItem(item, grid != null ? grid.GetInventory() : null, item.m_stack);
+        }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void OnRightClickItem(InventoryGrid grid, ItemDrop.ItemData item, Vector2i pos)
+    {
+    }
+
+    public void SetupDragItem(ItemDrop.ItemData item, Inventory inventory, int amount)
+    {
+        m_dragItem = item;
+        m_dragInventory = inventory;
+        m_dragAmount = amount;
+    }
 }

@@ -3,4 +3,7 @@ using UnityEngine;
 
 public class ItemStand : MonoBehaviour
 {
+    public StatusEffect m_guardianPower;
+    public EffectList m_activatePowerEffects = new EffectList();
+    public EffectList m_activatePowerEffectsPlayer = new EffectList();
 }

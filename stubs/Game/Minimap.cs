@@ -1,5 +1,6 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 using System.Collections.Generic;
+using Splatform;
 using UnityEngine;
 
 public class Minimap : MonoBehaviour
@@ -37,5 +38,42 @@ public class Minimap : MonoBehaviour
         public long m_ownerID;
     }
 
+    public PinData m_deathPin;
+
+    private Sprite[] m_icons = new Sprite[0];
     public List<PinData> m_pins = new List<PinData>();
+    private bool m_largeOpen;
+
+    public void Awake()
+    {
+        instance = this;
+    }
+
+    public static bool IsOpen()
+    {
+        return instance != null && instance.m_largeOpen;
+    }
+
+    public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked, long ownerID, PlatformUserID author)
+    {
+        PinData pin = new PinData();
+        pin.m_type = type;
+        pin.m_name = name;
+        pin.m_pos = pos;
+        pin.m_save = save;
+        pin.m_checked = isChecked;
+        pin.m_ownerID = ownerID;
+        m_pins.Add(pin);
+        return pin;
+    }
+
+    public void RemovePin(PinData pin)
+    {
+        m_pins.Remove(pin);
+    }
+
+    private Vector3 ScreenToWorldPoint(Vector3 mousePos)
+    {
+        return mousePos;
+    }
 }

@@ -59,4 +59,28 @@ public class ObjectDB : MonoBehaviour
         }
         return null;
     }
+
+    public Recipe GetRecipe(ItemDrop.ItemData item)
+    {
+        foreach (Recipe recipe in m_recipes)
+        {
+            if (recipe != null && recipe.m_item != null && recipe.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name)
+            {
+                return recipe;
+            }
+        }
+        return null;
+    }
+
+    public StatusEffect GetStatusEffect(int nameHash)
+    {
+        foreach (StatusEffect effect in m_StatusEffects)
+        {
+            if (effect != null && effect.name.GetStableHashCode() == nameHash)
+            {
+                return effect;
+            }
+        }
+        return null;
+    }
 }

@@ -62,6 +62,16 @@ public class Piece : MonoBehaviour
         public int m_extraAmountOnlyOneIngredient;
         public int m_amountPerLevel = 1;
         public bool m_recover = true;
+        public bool m_upgraderResource;
+
+        public int GetAmount(int qualityLevel)
+        {
+            if (qualityLevel <= 1)
+            {
+                return m_amount;
+            }
+            return (qualityLevel - 1) * m_amountPerLevel;
+        }
     }
 
     public string m_name = "";
@@ -71,4 +81,57 @@ public class Piece : MonoBehaviour
     public ComfortGroup m_comfortGroup;
     public UsageTagFlags m_usage;
     public Requirement[] m_resources = new Requirement[0];
+    public bool m_enabled = true;
+    public bool m_isUpgrade;
+    public int m_comfort;
+    public GameObject m_comfortObject;
+    public bool m_groundPiece;
+    public bool m_allowAltGroundPlacement;
+    public bool m_groundOnly;
+    public bool m_cultivatedGroundOnly;
+    public bool m_vegetationGroundOnly;
+    public bool m_waterPiece;
+    public bool m_clipGround;
+    public bool m_clipEverything;
+    public bool m_inCeilingOnly;
+    public bool m_allowedInDungeons;
+    public float m_spaceRequirement;
+    public bool m_canRotate = true;
+    public bool m_allowRotatedOverlap;
+    public List<Piece> m_blockingPieces = new List<Piece>();
+    public float m_blockRadius;
+    public ZNetView m_mustConnectTo;
+    public float m_connectRadius;
+    public bool m_mustBeAboveConnected;
+    public bool m_requireDeepSnow;
+    public bool m_allowedInDeepSnow;
+    public Heightmap.Biome m_onlyInBiome;
+    public bool m_haveCenter = true;
+    public CraftingStation m_craftingStation;
+    public bool m_canBeRemoved = true;
+    public bool m_targetNonPlayerBuilt = true;
+    public float m_returnResourceHeightOffset = 1f;
+    public EffectList m_placeEffect = new EffectList();
+    public ZNetView m_nview;
+
+    private long m_creator;
+
+    public void Awake()
+    {
+        s_allPieces.Add(this);
+        m_nview = GetComponent<ZNetView>();
+    }
+
+    public long GetCreator()
+    {
+        return m_creator;
+    }
+
+    public static void GetAllPiecesInRadius(Vector3 p, float radius, List<Piece> pieces)
+    {
+        foreach (Piece piece in s_allPieces)
+        {
+            pieces.Add(piece);
+        }
+    }
 }

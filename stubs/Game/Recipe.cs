@@ -9,5 +9,6 @@ public class Recipe : ScriptableObject
     public CraftingStation m_craftingStation;
     public CraftingStation m_repairStation;
     public int m_minStationLevel = 1;
+    public bool m_requireOnlyOneIngredient;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
 }

@@ -14,13 +14,11 @@ public class Terminal : MonoBehaviour
     public class ConsoleEventArgs
     {
         public string[] Args;
-        public string FullLine;
         public Terminal Context;
 
         public ConsoleEventArgs(string line, Terminal context)
         {
             Context = context;
-            FullLine = line;
             Args = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         }
 
@@ -35,29 +33,18 @@ public class Terminal : MonoBehaviour
         public string Command;
         public string Description;
         public bool IsCheat;
-        public bool IsNetwork;
-        public bool OnlyServer;
-        public bool IsSecret;
-        public bool AllowInDevBuild;
-        public bool RemoteCommand;
-        public bool OnlyAdmin;
+
         private ConsoleEvent action;
 
         public ConsoleCommand(string command, string description, ConsoleEvent action, bool isCheat = false,
             bool isNetwork = false, bool onlyServer = false, bool isSecret = false, bool allowInDevBuild = false,
-            Func<List<string>> optionsFetcher = null, bool alwaysRefreshTabOptions = false, bool remoteCommand = false,
-            bool onlyAdmin = false)
+            bool remoteCommand = false, Func<List<string>> optionsFetcher = null, bool alwaysRefreshTabOptions = false,
+            bool onlyAdmin = false, bool hidden = false)
         {
             Command = command.ToLower();
             Description = description;
-            this.action = action;
             IsCheat = isCheat;
-            IsNetwork = isNetwork;
-            OnlyServer = onlyServer;
-            IsSecret = isSecret;
-            AllowInDevBuild = allowInDevBuild;
-            RemoteCommand = remoteCommand;
-            OnlyAdmin = onlyAdmin;
+            this.action = action;
             commands[Command] = this;
         }
 

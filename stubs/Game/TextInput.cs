@@ -3,4 +3,24 @@ using UnityEngine;
 
 public class TextInput : MonoBehaviour
 {
+    public static TextInput instance;
+
+    private TextReceiver m_queuedSign;
+    private bool m_visibleFrame;
+
+    public void Awake()
+    {
+        instance = this;
+    }
+
+    public static bool IsVisible()
+    {
+        return instance != null && instance.m_visibleFrame;
+    }
+
+    public void RequestText(TextReceiver sign, string topic, int charLimit)
+    {
+        m_queuedSign = sign;
+        m_visibleFrame = true;
+    }
 }
