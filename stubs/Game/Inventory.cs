@@ -288,7 +288,12 @@ public class Inventory
         return true;
     }
 
-    public void Changed(bool syncWithPlayer = true, bool syncMass = true)
+    public void Changed()
+    {
+        Changed(true, true);
+    }
+
+    public void Changed(bool syncWithPlayer, bool syncMass)
     {
     }
 

@@ -72,6 +72,11 @@ public class Minimap : MonoBehaviour
         m_pins.Remove(pin);
     }
 
+    private void ShowPointOnMap(Vector3 point)
+    {
+        m_largeOpen = true;
+    }
+
     private Vector3 ScreenToWorldPoint(Vector3 mousePos)
     {
         return mousePos;

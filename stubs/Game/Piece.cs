@@ -96,6 +96,7 @@ public class Piece : MonoBehaviour
     public bool m_inCeilingOnly;
     public bool m_allowedInDungeons;
     public float m_spaceRequirement;
+    public bool m_repairPiece;
     public bool m_canRotate = true;
     public bool m_allowRotatedOverlap;
     public List<Piece> m_blockingPieces = new List<Piece>();

@@ -6,8 +6,12 @@ using UnityEngine;
 public class Terminal : MonoBehaviour
 {
     public static Dictionary<string, ConsoleCommand> commands = new Dictionary<string, ConsoleCommand>();
+    public static bool m_cheat;
+    public static bool m_devcommands;
 
-    public List<string> m_chatBuffer = new List<string>();
+    private static bool m_terminalInitialized;
+
+    private List<string> m_chatBuffer = new List<string>();
 
     public delegate void ConsoleEvent(ConsoleEventArgs args);
 
@@ -60,6 +64,20 @@ public class Terminal : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static void InitTerminal()
     {
+        if (m_terminalInitialized)
+        {
+            return;
+        }
+        m_terminalInitialized = true;
+        new ConsoleCommand("help", "Shows a list of console commands", delegate(ConsoleEventArgs args)
+        {
+            List<string> names = new List<string>(commands.Keys);
+            names.Sort(StringComparer.Ordinal);
+            foreach (string name in names)
+            {
+                args.Context.AddString(name + " - " + commands[name].Description);
+            }
+        });
     }
 
     public bool TryRunCommand(string text, bool silentFail = false, bool skipAllowedCheck = false)

@@ -27,7 +27,11 @@ public class ZRoutedRpc
         }
         object[] args = new object[parameters.Length + 1];
         args[0] = ZNet.GetUID();
-        Array.Copy(parameters, 0, args, 1, parameters.Length);
+        for (int i = 0; i < parameters.Length; i++)
+        {
+            ZPackage package = parameters[i] as ZPackage;
+            args[i + 1] = package != null ? new ZPackage(package.GetBase64()) : parameters[i];
+        }
         f.DynamicInvoke(args);
     }
 }
