@@ -19,7 +19,15 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
     {
         s_instances.Add(this);
         m_nview = GetComponent<ZNetView>();
-        m_itemData.m_dropPrefab = gameObject;
+        if (m_itemData.m_dropPrefab == null)
+        {
+            m_itemData.m_dropPrefab = gameObject;
+        }
+    }
+
+    public void OnDestroy()
+    {
+        s_instances.Remove(this);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -53,7 +61,8 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         {
             return null;
         }
-        ItemDrop drop = item.m_dropPrefab.GetComponent<ItemDrop>();
+        GameObject instance = Object.Instantiate(item.m_dropPrefab, position, rotation);
+        ItemDrop drop = instance != null ? instance.GetComponent<ItemDrop>() : null;
         if (drop == null)
         {
             return null;
@@ -305,6 +314,12 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         public float GetBaseBlockPower()
         {
             return m_shared.m_blockPower + System.Math.Max(0, m_quality - 1) * m_shared.m_blockPowerPerLevel;
+        }
+
+        public float GetBlockPower(float skillFactor)
+        {
+            float blockPower = GetBaseBlockPower();
+            return blockPower + blockPower * skillFactor * 0.5f;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -132,7 +132,10 @@ public class Piece : MonoBehaviour
     {
         foreach (Piece piece in s_allPieces)
         {
-            pieces.Add(piece);
+            if (piece != null && Vector3.Distance(piece.transform.position, p) < radius)
+            {
+                pieces.Add(piece);
+            }
         }
     }
 }
