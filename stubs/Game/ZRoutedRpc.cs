@@ -1,6 +1,37 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
-using UnityEngine;
+using System;
+using System.Collections.Generic;
 
 public class ZRoutedRpc
 {
+    public static ZRoutedRpc instance = new ZRoutedRpc();
+
+    private Dictionary<int, Delegate> m_functions = new Dictionary<int, Delegate>();
+
+    public long GetServerPeerID()
+    {
+        return ZNet.GetUID();
+    }
+
+    public void Register<T>(string name, Action<long, T> f)
+    {
+        m_functions[name.GetStableHashCode()] = f;
+    }
+
+    public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters)
+    {
+        Delegate f;
+        if (!m_functions.TryGetValue(methodName.GetStableHashCode(), out f))
+        {
+            return;
+        }
+        object[] args = new object[parameters.Length + 1];
+        args[0] = ZNet.GetUID();
+        for (int i = 0; i < parameters.Length; i++)
+        {
+            ZPackage package = parameters[i] as ZPackage;
+            args[i + 1] = package != null ? new ZPackage(package.GetBase64()) : parameters[i];
+        }
+        f.DynamicInvoke(args);
+    }
 }
