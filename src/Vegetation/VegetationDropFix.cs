@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
 using HarmonyLib;
-using Brivovel.Core.Runtime.Overhaul;
 using UnityEngine;
 
 namespace Brivovel.Vegetation
