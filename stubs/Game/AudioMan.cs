@@ -3,4 +3,11 @@ using UnityEngine;
 
 public class AudioMan : MonoBehaviour
 {
+    public static AudioMan instance;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private void Awake()
+    {
+        instance = this;
+    }
 }

@@ -3,4 +3,15 @@ using UnityEngine;
 
 public class CinematicsManager : MonoBehaviour
 {
+    public bool m_introOnStartup = true;
+    public bool m_introPlayed;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+        if (m_introOnStartup)
+        {
+            m_introPlayed = true;
+        }
+    }
 }

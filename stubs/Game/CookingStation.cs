@@ -5,6 +5,13 @@ using UnityEngine;
 
 public class CookingStation : MonoBehaviour
 {
+    public enum Status
+    {
+        NotDone,
+        Done,
+        Burnt
+    }
+
     [Serializable]
     public class ItemConversion
     {
@@ -14,4 +21,27 @@ public class CookingStation : MonoBehaviour
     }
 
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
+    public Transform[] m_slots = new Transform[0];
+    public ItemDrop m_overCookedItem;
+    public bool m_canOvercookItems = true;
+    public ZNetView m_nview;
+
+    /// <summary>Slot contents: item name, cooked time and status per slot.</summary>
+    public string[] m_slotItems = new string[0];
+    public float[] m_slotCookedTime = new float[0];
+    public Status[] m_slotStatus = new Status[0];
+
+    public ItemConversion GetItemConversion(string itemName)
+    {
+        // Matching by prefab name needs the engine object names; none match until then.
+        return null;
+    }
+
+    public void GetSlot(int slot, out string itemName, out float cookedTime, out Status status, out bool done)
+    {
+        itemName = slot >= 0 && slot < m_slotItems.Length ? m_slotItems[slot] : "";
+        cookedTime = slot >= 0 && slot < m_slotCookedTime.Length ? m_slotCookedTime[slot] : 0f;
+        status = slot >= 0 && slot < m_slotStatus.Length ? m_slotStatus[slot] : Status.NotDone;
+        done = status != Status.NotDone;
+    }
 }

@@ -3,4 +3,5 @@ using UnityEngine;
 
 public class DropOnDestroyed : MonoBehaviour
 {
+    public DropTable m_dropWhenDestroyed = new DropTable();
 }

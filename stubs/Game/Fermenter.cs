@@ -5,6 +5,14 @@ using UnityEngine;
 
 public class Fermenter : MonoBehaviour
 {
+    public enum Status
+    {
+        Empty,
+        Fermenting,
+        Exposed,
+        Ready
+    }
+
     [Serializable]
     public class ItemConversion
     {
@@ -13,5 +21,37 @@ public class Fermenter : MonoBehaviour
         public int m_producedItems = 4;
     }
 
+    public float m_fermentationDuration = 2400f;
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
+    public ZNetView m_nview;
+
+    /// <summary>Name of the item fermenting, empty when none.</summary>
+    public string m_content = "";
+    public double m_fermentationTime;
+    public Status m_status = Status.Empty;
+
+    public Status GetStatus()
+    {
+        return m_status;
+    }
+
+    public int GetContent()
+    {
+        return string.IsNullOrEmpty(m_content) ? 0 : StableHash(m_content);
+    }
+
+    public double GetFermentationTime()
+    {
+        return m_fermentationTime;
+    }
+
+    private static int StableHash(string text)
+    {
+        int hash = 5381;
+        foreach (char c in text)
+        {
+            hash = unchecked(hash * 33 + c);
+        }
+        return hash;
+    }
 }

@@ -3,4 +3,30 @@ using UnityEngine;
 
 public class Fireplace : MonoBehaviour
 {
+    public string m_name = "Fire";
+    public float m_startFuel = 3f;
+    public float m_maxFuel = 10f;
+    public float m_secPerFuel = 3f;
+    public ItemDrop m_fuelItem;
+    public ZNetView m_nview;
+
+    /// <summary>Set by CheckUnderTerrain when something blocks the smoke above the fire.</summary>
+    public bool m_blocked;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public string GetHoverText()
+    {
+        return m_name;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void CheckUnderTerrain()
+    {
+        m_blocked = false;
+    }
 }

@@ -29,18 +29,54 @@ public class Heightmap : MonoBehaviour
         Everything = 3
     }
 
+    /// <summary>Every live heightmap; the stand-in world holds at most what the host adds here.</summary>
     public static readonly List<Heightmap> s_heightmaps = new List<Heightmap>();
 
     public Biome m_biome = Biome.Meadows;
-
-    public static Heightmap FindHeightmap(Vector3 point)
-    {
-        return s_heightmaps.Count > 0 ? s_heightmaps[0] : null;
-    }
+    public int m_width = 32;
+    public float m_scale = 1f;
+    public bool m_cleared;
+    public Color m_paintMask;
 
     public static Biome FindBiome(Vector3 point)
     {
-        Heightmap heightmap = FindHeightmap(point);
-        return heightmap != null ? heightmap.m_biome : Biome.None;
+        return s_heightmaps.Count > 0 && s_heightmaps[0] != null ? s_heightmaps[0].m_biome : Biome.None;
+    }
+
+    public static void FindHeightmap(Vector3 point, float radius, List<Heightmap> heightmaps)
+    {
+        foreach (Heightmap heightmap in s_heightmaps)
+        {
+            if (heightmap != null && !heightmaps.Contains(heightmap))
+            {
+                heightmaps.Add(heightmap);
+            }
+        }
+    }
+
+    public Color GetPaintMask(Vector3 point)
+    {
+        return m_paintMask;
+    }
+
+    public bool IsCleared(Vector3 point)
+    {
+        return m_cleared;
+    }
+
+    public void WorldToVertex(Vector3 point, out int x, out int y)
+    {
+        x = m_width / 2;
+        y = m_width / 2;
+    }
+
+    public void WorldToVertexMask(Vector3 point, out int x, out int y)
+    {
+        x = m_width / 2;
+        y = m_width / 2;
+    }
+
+    public void Poke(float delay, bool forceUpdate)
+    {
     }
 }

@@ -3,4 +3,11 @@ using UnityEngine;
 
 public class LocationProxy : MonoBehaviour
 {
+    private GameObject m_instance;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool SpawnLocation(ZNetView view)
+    {
+        return m_instance != null;
+    }
 }

@@ -3,4 +3,8 @@ using UnityEngine;
 
 public class MineRock : MonoBehaviour
 {
+    public int m_minToolTier;
+    public EffectList m_destroyedEffect = new EffectList();
+    public EffectList m_hitEffect = new EffectList();
+    public DropTable m_dropItems = new DropTable();
 }

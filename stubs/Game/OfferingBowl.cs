@@ -3,4 +3,9 @@ using UnityEngine;
 
 public class OfferingBowl : MonoBehaviour
 {
+    public ItemDrop m_bossItem;
+    public int m_bossItems = 1;
+    public GameObject m_bossPrefab;
+    public ZNetView m_nview;
+    public Humanoid m_interactUser;
 }

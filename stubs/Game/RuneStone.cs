@@ -3,4 +3,27 @@ using UnityEngine;
 
 public class RuneStone : MonoBehaviour
 {
+    public string m_name = "Rune stone";
+    public string m_text = "";
+    public string m_topic = "";
+
+    /// <summary>The last text shown by Interact.</summary>
+    public string m_shownText;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public string GetHoverText()
+    {
+        return m_name;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool Interact(Humanoid character, bool hold, bool alt)
+    {
+        if (hold)
+        {
+            return false;
+        }
+        m_shownText = m_text;
+        return true;
+    }
 }

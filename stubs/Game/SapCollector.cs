@@ -3,4 +3,6 @@ using UnityEngine;
 
 public class SapCollector : MonoBehaviour
 {
+    public float m_secPerUnit = 10f;
+    public int m_maxLevel = 4;
 }

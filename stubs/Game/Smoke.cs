@@ -3,4 +3,8 @@ using UnityEngine;
 
 public class Smoke : MonoBehaviour
 {
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+    }
 }

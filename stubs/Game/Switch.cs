@@ -3,4 +3,20 @@ using UnityEngine;
 
 public class Switch : MonoBehaviour
 {
+    public delegate string TooltipCallback();
+
+    public TooltipCallback m_onHover;
+    public string m_hoverText = "";
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool Interact(Humanoid character, bool hold, bool alt)
+    {
+        return !hold;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public string GetHoverText()
+    {
+        return m_onHover != null ? m_onHover() : m_hoverText;
+    }
 }

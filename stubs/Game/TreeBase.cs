@@ -3,4 +3,9 @@ using UnityEngine;
 
 public class TreeBase : MonoBehaviour
 {
+    public float m_health = 1f;
+    public int m_minToolTier;
+    public GameObject m_stubPrefab;
+    public GameObject m_logPrefab;
+    public DropTable m_dropWhenDestroyed = new DropTable();
 }

@@ -3,4 +3,6 @@ using UnityEngine;
 
 public class TreeLog : MonoBehaviour
 {
+    public int m_minToolTier;
+    public DropTable m_dropWhenDestroyed = new DropTable();
 }

@@ -13,9 +13,38 @@ public class Turret : MonoBehaviour
     }
 
     public List<AmmoType> m_allowedAmmo = new List<AmmoType>();
+    public int m_maxAmmo = 40;
+
+    public int m_ammo;
+    public string m_ammoType = "";
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
     {
+    }
+
+    /// <summary>The first allowed ammunition, or null when none is allowed.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public ItemDrop FindAmmoItem()
+    {
+        foreach (AmmoType ammo in m_allowedAmmo)
+        {
+            if (ammo != null && ammo.m_ammo != null)
+            {
+                return ammo.m_ammo;
+            }
+        }
+        return null;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private void RPC_AddAmmo(long sender, string name)
+    {
+        if (m_ammo >= m_maxAmmo)
+        {
+            return;
+        }
+        m_ammo++;
+        m_ammoType = name;
     }
 }

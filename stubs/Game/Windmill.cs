@@ -3,4 +3,11 @@ using UnityEngine;
 
 public class Windmill : MonoBehaviour
 {
+    /// <summary>Wind power, 0..1.</summary>
+    public float m_power = 1f;
+
+    public float GetPowerOutput()
+    {
+        return m_power;
+    }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the game's own classes, written from this plug-in's calls.
+using UnityEngine;
+
+public class RoomConnection : MonoBehaviour
+{
+    public string m_type = "";
+    public bool m_entrance;
+}

@@ -1,0 +1,8 @@
+// Stand-in for the game's own classes, written from this plug-in's calls.
+using UnityEngine;
+
+public class Teleport : MonoBehaviour
+{
+    public string m_hoverText = "$location_enter";
+    public string m_enterText = "";
+}
