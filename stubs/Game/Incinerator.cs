@@ -17,7 +17,6 @@ public class Incinerator : MonoBehaviour
     {
         public List<Requirement> m_requirements = new List<Requirement>();
         public ItemDrop m_result;
-        public int m_resultAmount = 1;
         public int m_priority;
         public bool m_requireOnlyOneIngredient;
     }

@@ -5,7 +5,6 @@ public class RuneStone : MonoBehaviour
 {
     public string m_name = "Rune stone";
     public string m_text = "";
-    public string m_topic = "";
 
     /// <summary>The last text shown by Interact.</summary>
     public string m_shownText;

@@ -3,6 +3,8 @@ using UnityEngine;
 
 public class SmokeSpawner : MonoBehaviour
 {
+    public GameObject m_smokePrefab;
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
     {

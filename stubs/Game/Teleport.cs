@@ -3,6 +3,5 @@ using UnityEngine;
 
 public class Teleport : MonoBehaviour
 {
-    public string m_hoverText = "$location_enter";
     public string m_enterText = "";
 }

@@ -43,6 +43,8 @@ public class WearNTear : MonoBehaviour
 
     public bool m_wet;
     public float m_currentSupport = 100f;
+    /// <summary>Health left; below zero means untouched (full).</summary>
+    public float m_healthLeft = -1f;
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
@@ -53,6 +55,26 @@ public class WearNTear : MonoBehaviour
     public bool IsWet()
     {
         return m_wet;
+    }
+
+    public float GetHealthPercentage()
+    {
+        if (m_healthLeft < 0f || m_health <= 0f)
+        {
+            return 1f;
+        }
+        return m_healthLeft / m_health;
+    }
+
+    /// <summary>Restores full health; false when nothing was missing.</summary>
+    public bool Repair()
+    {
+        if (GetHealthPercentage() >= 1f)
+        {
+            return false;
+        }
+        m_healthLeft = m_health;
+        return true;
     }
 
     private float GetSupport()

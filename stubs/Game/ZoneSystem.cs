@@ -54,6 +54,8 @@ public class ZoneSystem : MonoBehaviour
         public float m_forestTresholdMax = 1f;
         public float m_minDistanceFromCenter;
         public float m_maxDistanceFromCenter;
+        /// <summary>Name of the alternative biome this record belongs to; null for the base biome.</summary>
+        public string AltBiomeParent;
     }
 
     [Serializable]
@@ -76,7 +78,6 @@ public class ZoneSystem : MonoBehaviour
         public bool m_randomRotation = true;
         public bool m_slopeRotation;
         public bool m_snapToWater;
-        public float m_interiorRadius;
         public float m_exteriorRadius;
         public bool m_clearArea;
         public float m_minTerrainDelta;
@@ -97,6 +98,8 @@ public class ZoneSystem : MonoBehaviour
         public float m_minAltitude = -1000f;
         public float m_maxAltitude = 1000f;
         public string m_discoverLabel = "";
+        /// <summary>Name of the alternative biome this record belongs to; null for the base biome.</summary>
+        public string AltBiomeParent;
     }
 
     public static ZoneSystem instance;
