@@ -12,7 +12,15 @@ public class Turret : MonoBehaviour
         public GameObject m_visual;
     }
 
+    [Serializable]
+    public class TrophyTarget
+    {
+        public ItemDrop m_item;
+        public List<Character> m_targets = new List<Character>();
+    }
+
     public List<AmmoType> m_allowedAmmo = new List<AmmoType>();
+    public List<TrophyTarget> m_configTargets = new List<TrophyTarget>();
     public int m_maxAmmo = 40;
 
     public int m_ammo;

@@ -109,6 +109,13 @@ public class ZoneSystem : MonoBehaviour
     public List<AltBiomeList> m_altBiomeLists = new List<AltBiomeList>();
     public readonly HashSet<string> m_globalKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+    /// <summary>Assembles the location list; the stand-in world has only the records the host put in m_locations.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private void SetupLocations()
+    {
+        m_locations.RemoveAll(x => x == null);
+    }
+
     public bool GetGlobalKey(string name)
     {
         return name != null && m_globalKeys.Contains(name);
