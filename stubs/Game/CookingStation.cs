@@ -37,6 +37,24 @@ public class CookingStation : MonoBehaviour
         return null;
     }
 
+    /// <summary>Takes the cooked item out of the slot; the item itself is spawned by the game.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private void SpawnItem(string name, int slot, Vector3 userPoint)
+    {
+        if (slot >= 0 && slot < m_slotItems.Length)
+        {
+            m_slotItems[slot] = "";
+        }
+        if (slot >= 0 && slot < m_slotCookedTime.Length)
+        {
+            m_slotCookedTime[slot] = 0f;
+        }
+        if (slot >= 0 && slot < m_slotStatus.Length)
+        {
+            m_slotStatus[slot] = Status.NotDone;
+        }
+    }
+
     public void GetSlot(int slot, out string itemName, out float cookedTime, out Status status, out bool done)
     {
         itemName = slot >= 0 && slot < m_slotItems.Length ? m_slotItems[slot] : "";
