@@ -3,4 +3,6 @@ using UnityEngine;
 
 public class WispSpawner : MonoBehaviour
 {
+    /// <summary>Seconds since the last wisp was spawned.</summary>
+    public float m_spawnTimer;
 }
