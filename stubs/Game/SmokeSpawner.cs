@@ -3,4 +3,10 @@ using UnityEngine;
 
 public class SmokeSpawner : MonoBehaviour
 {
+    public GameObject m_smokePrefab;
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+    }
 }
