@@ -1,5 +1,13 @@
 // Stand-in for the BepInEx loader's library, written from this plug-in's calls.
 using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+
+[assembly: InternalsVisibleTo("ServerSync")]
 
 namespace BepInEx
 {
@@ -37,7 +45,54 @@ namespace BepInEx
         public DependencyFlags Flags { get; }
     }
 
+    /// <summary>
+    /// What the loader knows of one loaded plug-in. The host program fills these in.
+    /// </summary>
+    public class PluginInfo
+    {
+        public BepInPlugin Metadata { get; set; }
+        public BaseUnityPlugin Instance { get; set; }
+        public string Location { get; set; }
+
+        public override string ToString()
+        {
+            return Metadata == null ? "(unknown plug-in)" : Metadata.Name + " " + Metadata.Version;
+        }
+    }
+
+    /// <summary>
+    /// Folders of the loader. The public setters exist only in this stand-in, so that the host
+    /// program can choose the folders.
+    /// </summary>
+    public static class Paths
+    {
+        public static string ConfigPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
+        public static string PluginPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "BepInEx", "plugins");
+    }
+
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
+        protected BaseUnityPlugin()
+        {
+            BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>();
+            if (metadata == null)
+            {
+                throw new InvalidOperationException("Plug-in type " + GetType().FullName + " has no BepInPlugin attribute.");
+            }
+
+            PluginInfo info;
+            if (!Chainloader.PluginInfos.TryGetValue(metadata.GUID, out info) || info == null)
+            {
+                info = new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location };
+            }
+            info.Instance = this;
+            Info = info;
+            Logger = BepInEx.Logging.Logger.CreateLogSource(metadata.Name);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), true, metadata);
+        }
+
+        public PluginInfo Info { get; }
+        protected ManualLogSource Logger { get; }
+        public ConfigFile Config { get; }
     }
 }
