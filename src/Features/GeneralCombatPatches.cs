@@ -2,7 +2,6 @@ using HarmonyLib;
 using System;
 using System.Reflection.Emit;
 using Brivovel.Core;
-using Brivovel.Core.Config;
 using Brivovel.Core.Diagnostics;
 using Brivovel.Equipment;
 using Brivovel.Features.Combat;

@@ -1,6 +1,5 @@
 using System;
 using HarmonyLib;
-using Brivovel.Core.Config;
 using Brivovel.Core.Diagnostics;
 using Brivovel.Equipment;
 using Brivovel.Features.Forsaken;

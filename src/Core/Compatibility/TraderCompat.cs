@@ -1,5 +1,3 @@
-using Trader = global::Trader;
-
 namespace Brivovel.Core.Compatibility
 {
     internal static class TraderCompat
@@ -7,7 +5,7 @@ namespace Brivovel.Core.Compatibility
         /// <summary>
         /// No-op when the prefab or its shared data is missing, leaving the trade item unchanged.
         /// </summary>
-        public static void PrepareTradeItem(Trader.TradeItem tradeItem, ItemDrop prefab)
+        public static void PrepareTradeItem(global::Trader.TradeItem tradeItem, ItemDrop prefab)
         {
             if (tradeItem == null || prefab == null || prefab.m_itemData == null ||
                 prefab.m_itemData.m_shared == null)

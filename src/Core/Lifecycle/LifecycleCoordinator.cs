@@ -22,7 +22,6 @@ using Brivovel.Features.Traps;
 using Brivovel.Misc;
 using Brivovel.NPC;
 using Brivovel.NPC.DailyOffers;
-using Brivovel.Stations;
 using Brivovel.Status;
 using Brivovel.Vegetation;
 using Brivovel.Weather;

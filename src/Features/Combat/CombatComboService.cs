@@ -6,8 +6,6 @@ using BepInEx.Configuration;
 using Brivovel.Core;
 using Brivovel.Core.Assets;
 using Brivovel.Core.Configuration;
-using Brivovel.Core.Localization;
-using Brivovel.Core.Logging;
 using HarmonyLib;
 using UnityEngine;
 using Object = UnityEngine.Object;

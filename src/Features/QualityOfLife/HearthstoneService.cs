@@ -5,7 +5,6 @@ using Brivovel.Core;
 using Brivovel.Core.Compatibility;
 using Brivovel.Core.Configuration;
 using Brivovel.Core.Diagnostics;
-using Brivovel.Core.Localization;
 using Brivovel.Core.Runtime;
 using HarmonyLib;
 using UnityEngine;
