@@ -151,7 +151,7 @@ namespace Brivovel.Core.Diagnostics
                 string status;
                 // Owner IDs compare case-insensitively. NORLAZO's own GUID is tested first, and only
                 // those rows feed the PASS/FAIL verdict.
-                if (string.Equals(patch.owner, MyPluginInfo.PLUGIN_GUID, StringComparison.OrdinalIgnoreCase)) { status = "NORLAZO_CONFLICT"; norlazoConflicts++; }
+                if (string.Equals(patch.owner, Launch.PluginGUID, StringComparison.OrdinalIgnoreCase)) { status = "NORLAZO_CONFLICT"; norlazoConflicts++; }
                 else if (string.Equals(patch.owner, RiverheimCompatibilityService.Guid, StringComparison.OrdinalIgnoreCase)) { status = "RIVERHEIM_EXPECTED"; riverheimRows++; }
                 else { status = "FOREIGN_REVIEW"; externalRows++; }
                 report.Append(target.Type.Name).Append('.').Append(target.Method).Append('\t');
