@@ -519,6 +519,14 @@ namespace Brivovel.Core.Assets
             MissingDeclaredPrefabs.Add(new MissingDeclaredPrefabEntry(prefabId, category));
         }
 
+        internal static int CountMissingDeclared(AssetReleaseClass releaseClass)
+        {
+            int count = 0;
+            for (int i = 0; i < MissingDeclaredPrefabs.Count; i++)
+                if (MissingDeclaredPrefabs[i].ReleaseClass == releaseClass) count++;
+            return count;
+        }
+
         private static void WriteMissingDeclaredPrefabReport()
         {
             if (MissingDeclaredPrefabs.Count == 0)
