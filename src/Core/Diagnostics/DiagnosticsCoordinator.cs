@@ -80,6 +80,7 @@ namespace Brivovel.Core.Diagnostics
                 QuarryStrikeDiagnosticService.Write();
                 CookingContentDiagnosticService.Write(_readyDb);
                 DesignAuditExportService.Write(_readyDb, _readyScene);
+                RuntimeProgressionReport.Write(_readyDb, _readyScene);
                 AlchemyGenerationDiagnosticService.Write(_readyDb);
 
                 // The location dump and alt-biome listing are skipped silently when no ZoneSystem
