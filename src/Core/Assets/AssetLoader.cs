@@ -144,7 +144,7 @@ namespace Brivovel.Core.Assets
             LoadStatusAssets(loadedStatusNames);
             LoadExplicitIcons();
             // Screens, minimap icons and baked Alchemy icons are only loaded when not headless.
-            if (!global::Launch.IsHeadless())
+            if (!Launch.IsHeadless())
             {
                 LoadAlchemyGeneratedIcons();
                 LoadScreens();
@@ -882,7 +882,7 @@ namespace Brivovel.Core.Assets
             {
                 // The menu logo is not loaded on a headless instance, and is not reported missing
                 // there either.
-                if (global::Launch.IsHeadless() && entries[i].Key == "MainMenuLogo")
+                if (Launch.IsHeadless() && entries[i].Key == "MainMenuLogo")
                     continue;
 
                 string selectedAssetPath;

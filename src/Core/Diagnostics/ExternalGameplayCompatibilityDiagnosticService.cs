@@ -109,7 +109,7 @@ namespace Brivovel.Core.Diagnostics
                 // Only methods declared on the given type are inspected, so each target must name
                 // the type that declares the method.
                 if (method == null || !string.Equals(method.Name, methodName, StringComparison.Ordinal)) continue;
-                Patches info = Harmony.GetPatchInfo(method);
+                HarmonyLib.Patches info = Harmony.GetPatchInfo(method);
                 if (info == null) continue;
                 ReportGroup(report, type.Name + "." + methodName, "Prefix", info.Prefixes);
                 ReportGroup(report, type.Name + "." + methodName, "Postfix", info.Postfixes);

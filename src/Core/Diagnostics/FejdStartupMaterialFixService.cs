@@ -45,7 +45,7 @@ namespace Brivovel.Core.Diagnostics
                     "[FejdStartupCompat] Could not resolve " + label + " in the current Valheim assembly.");
                 return;
             }
-            Patches patchInfo = Harmony.GetPatchInfo(original);
+            HarmonyLib.Patches patchInfo = Harmony.GetPatchInfo(original);
             // No patch info, or an empty owner list, is reported at debug level only.
             if (patchInfo == null || patchInfo.Owners == null || patchInfo.Owners.Count == 0)
             {

@@ -112,7 +112,7 @@ namespace Brivovel.Core.Diagnostics
                     MethodInfo method = methods[m];
                     if (method == null || method.Name != methodName)
                         continue;
-                    Patches info = Harmony.GetPatchInfo(method);
+                    HarmonyLib.Patches info = Harmony.GetPatchInfo(method);
                     if (info == null)
                         continue;
                     string target = type.Name + "." + methodName;

@@ -128,7 +128,7 @@ namespace Brivovel.Core.Diagnostics
                 // NOT_PRESENT row.
                 if (method == null || !string.Equals(method.Name, target.Method, StringComparison.Ordinal)) continue;
                 found = true;
-                Patches patches = Harmony.GetPatchInfo(method);
+                HarmonyLib.Patches patches = Harmony.GetPatchInfo(method);
                 // An unpatched overload still counts as found but writes no row. A clean target
                 // therefore leaves no line in the table, not even a NOT_PRESENT one.
                 if (patches == null) continue;
@@ -173,7 +173,7 @@ namespace Brivovel.Core.Diagnostics
                 // Counts only Riverheim-owned patches. Patches by NORLAZO or others on SetupLocations
                 // are not reported here.
                 if (method == null || method.Name != "SetupLocations") continue;
-                Patches patches = Harmony.GetPatchInfo(method);
+                HarmonyLib.Patches patches = Harmony.GetPatchInfo(method);
                 if (patches == null) continue;
                 riverheimRows += CountOwner(report, "ZoneSystem.SetupLocations", "Prefix", patches.Prefixes, RiverheimCompatibilityService.Guid);
                 riverheimRows += CountOwner(report, "ZoneSystem.SetupLocations", "Postfix", patches.Postfixes, RiverheimCompatibilityService.Guid);
