@@ -144,7 +144,7 @@ namespace Brivovel.Core.Assets
             LoadStatusAssets(loadedStatusNames);
             LoadExplicitIcons();
             // Screens, minimap icons and baked Alchemy icons are only loaded when not headless.
-            if (!global::Launch.IsHeadless())
+            if (!Launch.IsHeadless())
             {
                 LoadAlchemyGeneratedIcons();
                 LoadScreens();
@@ -519,6 +519,14 @@ namespace Brivovel.Core.Assets
             MissingDeclaredPrefabs.Add(new MissingDeclaredPrefabEntry(prefabId, category));
         }
 
+        internal static int CountMissingDeclared(AssetReleaseClass releaseClass)
+        {
+            int count = 0;
+            for (int i = 0; i < MissingDeclaredPrefabs.Count; i++)
+                if (MissingDeclaredPrefabs[i].ReleaseClass == releaseClass) count++;
+            return count;
+        }
+
         private static void WriteMissingDeclaredPrefabReport()
         {
             if (MissingDeclaredPrefabs.Count == 0)
@@ -874,7 +882,7 @@ namespace Brivovel.Core.Assets
             {
                 // The menu logo is not loaded on a headless instance, and is not reported missing
                 // there either.
-                if (global::Launch.IsHeadless() && entries[i].Key == "MainMenuLogo")
+                if (Launch.IsHeadless() && entries[i].Key == "MainMenuLogo")
                     continue;
 
                 string selectedAssetPath;

@@ -128,7 +128,7 @@ namespace Brivovel.Core.Diagnostics
                 // NOT_PRESENT row.
                 if (method == null || !string.Equals(method.Name, target.Method, StringComparison.Ordinal)) continue;
                 found = true;
-                Patches patches = Harmony.GetPatchInfo(method);
+                HarmonyLib.Patches patches = Harmony.GetPatchInfo(method);
                 // An unpatched overload still counts as found but writes no row. A clean target
                 // therefore leaves no line in the table, not even a NOT_PRESENT one.
                 if (patches == null) continue;
@@ -151,7 +151,7 @@ namespace Brivovel.Core.Diagnostics
                 string status;
                 // Owner IDs compare case-insensitively. NORLAZO's own GUID is tested first, and only
                 // those rows feed the PASS/FAIL verdict.
-                if (string.Equals(patch.owner, MyPluginInfo.PLUGIN_GUID, StringComparison.OrdinalIgnoreCase)) { status = "NORLAZO_CONFLICT"; norlazoConflicts++; }
+                if (string.Equals(patch.owner, Launch.PluginGUID, StringComparison.OrdinalIgnoreCase)) { status = "NORLAZO_CONFLICT"; norlazoConflicts++; }
                 else if (string.Equals(patch.owner, RiverheimCompatibilityService.Guid, StringComparison.OrdinalIgnoreCase)) { status = "RIVERHEIM_EXPECTED"; riverheimRows++; }
                 else { status = "FOREIGN_REVIEW"; externalRows++; }
                 report.Append(target.Type.Name).Append('.').Append(target.Method).Append('\t');
@@ -173,7 +173,7 @@ namespace Brivovel.Core.Diagnostics
                 // Counts only Riverheim-owned patches. Patches by NORLAZO or others on SetupLocations
                 // are not reported here.
                 if (method == null || method.Name != "SetupLocations") continue;
-                Patches patches = Harmony.GetPatchInfo(method);
+                HarmonyLib.Patches patches = Harmony.GetPatchInfo(method);
                 if (patches == null) continue;
                 riverheimRows += CountOwner(report, "ZoneSystem.SetupLocations", "Prefix", patches.Prefixes, RiverheimCompatibilityService.Guid);
                 riverheimRows += CountOwner(report, "ZoneSystem.SetupLocations", "Postfix", patches.Postfixes, RiverheimCompatibilityService.Guid);
