@@ -247,7 +247,7 @@ namespace Brivovel.Core
             var originals = new List<MethodBase>(Harmony.GetAllPatchedMethods());
             foreach (MethodBase original in originals)
             {
-                Patches info = Harmony.GetPatchInfo(original);
+                HarmonyLib.Patches info = Harmony.GetPatchInfo(original);
                 if (info == null) continue;
                 RollbackPatchGroup(original, patchType, info.Prefixes);
                 RollbackPatchGroup(original, patchType, info.Postfixes);
@@ -346,7 +346,7 @@ namespace Brivovel.Core
         /// </summary>
         public static GameObject CloneMe(GameObject source, string name)
         {
-            return Brivovel.Core.Runtime.PrefabCloneService.Clone(source, name, makeActivatable: true, suppressWatcherLog: true);
+            return Brivovel.Core.Runtime.PrefabCloneService.Clone(source, name, true, true);
         }
 
         /// <summary>
@@ -537,7 +537,7 @@ namespace Brivovel.Core
             TryShutdownStep("Fletcher prefab runtime", Brivovel.Fletcher.FletcherPrefabService.Reset);
             // Patches are removed before equipment, recipes and asset registries are reset, so no
             // patched game method runs against state torn down later in this sequence.
-            TryShutdownStep("Harmony.UnpatchSelf", delegate { if (_harmony != null) _harmony.UnpatchSelf(); });
+            TryShutdownStep("Harmony.UnpatchSelf", delegate { if (_harmony != null) _harmony.UnpatchAll(_harmony.Id); });
             // Cleared even if unpatching threw, so nothing later can reuse this instance.
             _harmony = null;
 

@@ -8,6 +8,7 @@ using BepInEx.Configuration;
 using UnityEngine;
 using Brivovel.Core.Assets;
 using Brivovel.Core.Configuration;
+using RuntimeFeature = Brivovel.Core.Configuration.RuntimeFeature;
 using Brivovel.Core.Diagnostics;
 using Brivovel.Core.Runtime;
 namespace Brivovel.Equipment

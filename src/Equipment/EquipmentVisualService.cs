@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Brivovel.Core.Configuration;
+using RuntimeFeature = Brivovel.Core.Configuration.RuntimeFeature;
 using Brivovel.Core.Diagnostics;
 using UnityEngine;
 

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using Brivovel.Core.Compatibility;
 using Brivovel.Core;
 using Brivovel.Core.Configuration;
+using RuntimeFeature = Brivovel.Core.Configuration.RuntimeFeature;
 using Brivovel.Status;
 using UnityEngine;
 

@@ -63,7 +63,7 @@ namespace Brivovel.Features
             var entry = ConfigurationManagerIntegration.Bind(plugin.Config, section,
                 status + " Duration Seconds", seconds,
                 "Duration of new " + effectName + " instances; does not restart currently active instances.",
-                new AcceptableValueRange<int>(1, 3600));
+                acceptableValues: new AcceptableValueRange<int>(1, 3600));
             ServerSyncBridge.AddConfigEntry(entry);
             // Add throws on a duplicate name, so Initialize must not run twice without Reset in
             // between.

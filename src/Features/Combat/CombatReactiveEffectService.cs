@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using Brivovel.Core.Configuration;
+using RuntimeFeature = Brivovel.Core.Configuration.RuntimeFeature;
 using Brivovel.Core.Compatibility;
 using BepInEx.Configuration;
 using UnityEngine;
