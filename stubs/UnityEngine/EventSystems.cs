@@ -1,23 +1,165 @@
 // Stand-in for the Unity engine, written from this plug-in's calls.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
 namespace UnityEngine.EventSystems
 {
-    public class PointerEventData
+    public class BaseEventData
     {
+        public BaseEventData(EventSystem eventSystem)
+        {
+            currentInputModule = eventSystem;
+        }
+
+        internal EventSystem currentInputModule { get; private set; }
+
+        public GameObject selectedObject
+        {
+            get { return currentInputModule != null ? currentInputModule.currentSelectedGameObject : null; }
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left,
+            Right,
+            Middle
+        }
+
+        public PointerEventData(EventSystem eventSystem)
+            : base(eventSystem)
+        {
+        }
+
+        public InputButton button { get; set; }
+
+        public Vector2 position { get; set; }
+
+        public Vector2 delta { get; set; }
+
+        public Vector2 scrollDelta { get; set; }
+
+        public GameObject pointerEnter { get; set; }
     }
 
     public struct RaycastResult
     {
+        public GameObject gameObject { get; set; }
+
+        public float distance { get; set; }
     }
 
-    public interface IPointerUpHandler
+    public interface IEventSystemHandler
     {
     }
 
-    public interface IPointerClickHandler
+    public interface IPointerUpHandler : IEventSystemHandler
     {
+        void OnPointerUp(PointerEventData eventData);
     }
 
-    public interface IDropHandler
+    public interface IPointerClickHandler : IEventSystemHandler
     {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public interface IDropHandler : IEventSystemHandler
+    {
+        void OnDrop(PointerEventData eventData);
+    }
+
+    // No pointer here: raycasts over the UI find nothing.
+    public class EventSystem : UnityEngine.Behaviour
+    {
+        private static EventSystem s_current;
+
+        public static EventSystem current
+        {
+            get { return Object.IsNull(s_current) ? null : s_current; }
+            set { s_current = value; }
+        }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        private void OnEnable()
+        {
+            if (current == null)
+            {
+                current = this;
+            }
+        }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            currentSelectedGameObject = selected;
+        }
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+        }
+    }
+
+    public enum EventTriggerType
+    {
+        PointerEnter = 0,
+        PointerExit = 1,
+        Scroll = 7
+    }
+
+    public class EventTrigger : MonoBehaviour
+    {
+        public class TriggerEvent : UnityEvent<BaseEventData>
+        {
+        }
+
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerEnter;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        private List<Entry> m_delegates;
+
+        public List<Entry> triggers
+        {
+            get
+            {
+                if (m_delegates == null)
+                {
+                    m_delegates = new List<Entry>();
+                }
+                return m_delegates;
+            }
+            set { m_delegates = value; }
+        }
+
+        private void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry entry in triggers.ToArray())
+            {
+                if (entry.eventID == id && entry.callback != null)
+                {
+                    entry.callback.Invoke(eventData);
+                }
+            }
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerEnter, eventData);
+        }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerExit, eventData);
+        }
+
+        public virtual void OnScroll(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.Scroll, eventData);
+        }
     }
 }

@@ -1,35 +1,497 @@
 // Stand-in for the Unity engine, written from this plug-in's calls.
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
     public class Graphic : UnityEngine.Behaviour
     {
+        public virtual Color color { get; set; } = Color.white;
+
+        public bool raycastTarget { get; set; } = true;
+
+        public virtual Material material { get; set; }
+
+        public RectTransform rectTransform
+        {
+            get { return transform as RectTransform ?? (RectTransform)gameObject.AddComponent(typeof(RectTransform)); }
+        }
+
+        public void SetMaterialDirty()
+        {
+        }
+
+        public void SetVerticesDirty()
+        {
+        }
+
+        public void SetAllDirty()
+        {
+        }
+
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            Color c = color;
+            c.a = alpha;
+            color = c;
+        }
     }
 
-    public class Image : Graphic
+    public class MaskableGraphic : Graphic
     {
+        public bool maskable { get; set; } = true;
     }
 
-    public class Text : Graphic
+    public class Image : MaskableGraphic
     {
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
+
+        public enum FillMethod
+        {
+            Horizontal,
+            Vertical,
+            Radial90,
+            Radial180,
+            Radial360
+        }
+
+        public Sprite sprite { get; set; }
+
+        public Sprite overrideSprite
+        {
+            get { return m_overrideSprite ?? sprite; }
+            set { m_overrideSprite = value; }
+        }
+
+        private Sprite m_overrideSprite;
+
+        public Type type { get; set; }
+
+        public bool preserveAspect { get; set; }
+
+        public float fillAmount { get; set; } = 1f;
+
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public string text { get; set; } = "";
+
+        public Font font { get; set; }
+
+        public int fontSize { get; set; } = 14;
+
+        public FontStyle fontStyle { get; set; }
+
+        public TextAnchor alignment { get; set; }
+
+        public bool supportRichText { get; set; } = true;
+    }
+
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+
+        public Color highlightedColor { get; set; }
+
+        public Color pressedColor { get; set; }
+
+        public Color selectedColor { get; set; }
+
+        public Color disabledColor { get; set; }
+
+        public float colorMultiplier { get; set; }
+
+        public float fadeDuration { get; set; }
+
+        public static ColorBlock defaultColorBlock
+        {
+            get
+            {
+                return new ColorBlock
+                {
+                    normalColor = new Color32(255, 255, 255, 255),
+                    highlightedColor = new Color32(245, 245, 245, 255),
+                    pressedColor = new Color32(200, 200, 200, 255),
+                    selectedColor = new Color32(245, 245, 245, 255),
+                    disabledColor = new Color32(200, 200, 200, 128),
+                    colorMultiplier = 1f,
+                    fadeDuration = 0.1f
+                };
+            }
+        }
+    }
+
+    public struct SpriteState
+    {
+        public Sprite highlightedSprite { get; set; }
+
+        public Sprite pressedSprite { get; set; }
+
+        public Sprite selectedSprite { get; set; }
+
+        public Sprite disabledSprite { get; set; }
     }
 
     public class Selectable : UnityEngine.Behaviour
     {
+        public enum Transition
+        {
+            None,
+            ColorTint,
+            SpriteSwap,
+            Animation
+        }
+
+        public Graphic targetGraphic { get; set; }
+
+        public bool interactable { get; set; } = true;
+
+        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+
+        public SpriteState spriteState { get; set; }
+
+        public Transition transition { get; set; } = Transition.ColorTint;
+
+        public Image image
+        {
+            get { return targetGraphic as Image; }
+            set { targetGraphic = value; }
+        }
+
+        public virtual void Select()
+        {
+            if (EventSystems.EventSystem.current != null)
+            {
+                EventSystems.EventSystem.current.SetSelectedGameObject(gameObject);
+            }
+        }
     }
 
     public class Button : Selectable
     {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        private bool m_isOn;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        public bool isOn
+        {
+            get { return m_isOn; }
+            set
+            {
+                if (m_isOn != value)
+                {
+                    m_isOn = value;
+                    onValueChanged.Invoke(value);
+                }
+            }
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        public enum Direction
+        {
+            LeftToRight,
+            RightToLeft,
+            BottomToTop,
+            TopToBottom
+        }
+
+        public class ScrollEvent : UnityEvent<float>
+        {
+        }
+
+        private float m_value;
+
+        public RectTransform handleRect { get; set; }
+
+        public Direction direction { get; set; }
+
+        public float size { get; set; } = 0.2f;
+
+        public int numberOfSteps { get; set; }
+
+        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
+
+        public float value
+        {
+            get { return m_value; }
+            set
+            {
+                float clamped = Mathf.Clamp01(value);
+                if (m_value != clamped)
+                {
+                    m_value = clamped;
+                    onValueChanged.Invoke(clamped);
+                }
+            }
+        }
     }
 
     public class InputField : Selectable
     {
+        public enum LineType
+        {
+            SingleLine,
+            MultiLineSubmit,
+            MultiLineNewline
+        }
+
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        private string m_text = "";
+
+        public string text
+        {
+            get { return m_text; }
+            set
+            {
+                string v = value ?? "";
+                if (m_text != v)
+                {
+                    m_text = v;
+                    if (textComponent != null)
+                    {
+                        textComponent.text = v;
+                    }
+                    onValueChanged.Invoke(v);
+                }
+            }
+        }
+
+        public Text textComponent { get; set; }
+
+        public Graphic placeholder { get; set; }
+
+        public LineType lineType { get; set; }
+
+        public int characterLimit { get; set; }
+
+        public bool isFocused { get; private set; }
+
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+        public void ActivateInputField()
+        {
+            isFocused = true;
+        }
+
+        public void DeactivateInputField()
+        {
+            isFocused = false;
+        }
     }
 
     public class ScrollRect : UnityEngine.Behaviour
     {
+        public enum MovementType
+        {
+            Unrestricted,
+            Elastic,
+            Clamped
+        }
+
+        public enum ScrollbarVisibility
+        {
+            Permanent,
+            AutoHide,
+            AutoHideAndExpandViewport
+        }
+
+        public class ScrollRectEvent : UnityEvent<Vector2>
+        {
+        }
+
+        public RectTransform content { get; set; }
+
+        public RectTransform viewport { get; set; }
+
+        public bool horizontal { get; set; } = true;
+
+        public bool vertical { get; set; } = true;
+
+        public MovementType movementType { get; set; } = MovementType.Elastic;
+
+        public float scrollSensitivity { get; set; } = 1f;
+
+        public Scrollbar horizontalScrollbar { get; set; }
+
+        public Scrollbar verticalScrollbar { get; set; }
+
+        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
+
+        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
+
+        public float verticalNormalizedPosition { get; set; } = 1f;
+
+        public float horizontalNormalizedPosition { get; set; }
+
+        public Vector2 normalizedPosition
+        {
+            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+            set
+            {
+                horizontalNormalizedPosition = value.x;
+                verticalNormalizedPosition = value.y;
+            }
+        }
+
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+
+        public virtual void OnScroll(EventSystems.PointerEventData data)
+        {
+            if (vertical)
+            {
+                verticalNormalizedPosition = Mathf.Clamp01(verticalNormalizedPosition + data.scrollDelta.y * 0.05f * scrollSensitivity);
+            }
+            if (horizontal)
+            {
+                horizontalNormalizedPosition = Mathf.Clamp01(horizontalNormalizedPosition - data.scrollDelta.x * 0.05f * scrollSensitivity);
+            }
+            onValueChanged.Invoke(normalizedPosition);
+        }
     }
 
-    public class Outline : UnityEngine.Behaviour
+    public class Shadow : UnityEngine.Behaviour
     {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+
+        public bool useGraphicAlpha { get; set; } = true;
+    }
+
+    public class Outline : Shadow
+    {
+    }
+
+    public class Mask : UnityEngine.Behaviour
+    {
+        public bool showMaskGraphic { get; set; } = true;
+    }
+
+    public class RectMask2D : UnityEngine.Behaviour
+    {
+    }
+
+    public class LayoutElement : UnityEngine.Behaviour
+    {
+        public bool ignoreLayout { get; set; }
+
+        public float minWidth { get; set; } = -1f;
+
+        public float minHeight { get; set; } = -1f;
+
+        public float preferredWidth { get; set; } = -1f;
+
+        public float preferredHeight { get; set; } = -1f;
+
+        public float flexibleWidth { get; set; } = -1f;
+
+        public float flexibleHeight { get; set; } = -1f;
+    }
+
+    public class LayoutGroup : UnityEngine.Behaviour
+    {
+        public RectOffset padding { get; set; } = new RectOffset();
+
+        public TextAnchor childAlignment { get; set; }
+    }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Constraint
+        {
+            Flexible,
+            FixedColumnCount,
+            FixedRowCount
+        }
+
+        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 spacing { get; set; }
+
+        public Constraint constraint { get; set; }
+
+        public int constraintCount { get; set; } = 2;
+    }
+
+    public class CanvasScaler : UnityEngine.Behaviour
+    {
+        public enum ScaleMode
+        {
+            ConstantPixelSize,
+            ScaleWithScreenSize,
+            ConstantPhysicalSize
+        }
+
+        public ScaleMode uiScaleMode { get; set; }
+
+        public float scaleFactor { get; set; } = 1f;
+
+        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
+    }
+
+    public class GraphicRaycaster : UnityEngine.Behaviour
+    {
+    }
+}
+
+namespace UnityEngine
+{
+    public class RectOffset
+    {
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int left { get; set; }
+
+        public int right { get; set; }
+
+        public int top { get; set; }
+
+        public int bottom { get; set; }
     }
 }
