@@ -19,8 +19,7 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public enum TextureWrapMode
@@ -31,11 +30,7 @@ namespace UnityEngine
 
     public enum MeshTopology
     {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
+        Triangles = 0
     }
 
     public class Texture : Object
@@ -93,31 +88,6 @@ namespace UnityEngine
                 throw new ArgumentException("Texture2D.SetPixels32: size of data to be filled was larger than the texture.");
             }
             Array.Copy(colors, m_pixels, colors.Length);
-        }
-
-        public Color[] GetPixels()
-        {
-            Color[] colors = new Color[m_pixels.Length];
-            for (int i = 0; i < colors.Length; i++)
-            {
-                colors[i] = m_pixels[i];
-            }
-            return colors;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            Color32[] converted = new Color32[colors.Length];
-            for (int i = 0; i < colors.Length; i++)
-            {
-                converted[i] = colors[i];
-            }
-            SetPixels32(converted);
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return m_pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         }
 
         public void SetPixel(int x, int y, Color color)
@@ -189,8 +159,6 @@ namespace UnityEngine
 
         public Vector2 pivot { get; private set; }
 
-        public float pixelsPerUnit { get; private set; } = 100f;
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             return new Sprite
@@ -198,7 +166,6 @@ namespace UnityEngine
                 texture = texture,
                 rect = rect,
                 pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
                 name = texture != null ? texture.name : ""
             };
         }
@@ -215,10 +182,6 @@ namespace UnityEngine
         private int[][] m_triangles = new int[0][];
 
         public Vector3[] vertices { get; set; } = new Vector3[0];
-
-        public Vector3[] normals { get; set; } = new Vector3[0];
-
-        public Vector2[] uv { get; set; } = new Vector2[0];
 
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
 
@@ -239,33 +202,11 @@ namespace UnityEngine
             set { Array.Resize(ref m_triangles, value); }
         }
 
-        public int[] triangles
-        {
-            get
-            {
-                List<int> all = new List<int>();
-                foreach (int[] t in m_triangles)
-                {
-                    if (t != null)
-                    {
-                        all.AddRange(t);
-                    }
-                }
-                return all.ToArray();
-            }
-            set
-            {
-                m_triangles = new[] { value };
-            }
-        }
-
         internal override Object CloneObject()
         {
             Mesh copy = (Mesh)base.CloneObject();
             copy.m_triangles = (int[][])m_triangles.Clone();
             copy.vertices = (Vector3[])vertices.Clone();
-            copy.normals = (Vector3[])normals.Clone();
-            copy.uv = (Vector2[])uv.Clone();
             copy.bindposes = (Matrix4x4[])bindposes.Clone();
             copy.boneWeights = (BoneWeight[])boneWeights.Clone();
             return copy;
@@ -280,30 +221,6 @@ namespace UnityEngine
         {
             int[] t = submesh >= 0 && submesh < m_triangles.Length ? m_triangles[submesh] : null;
             return t != null ? (int[])t.Clone() : new int[0];
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            if (submesh >= m_triangles.Length)
-            {
-                subMeshCount = submesh + 1;
-            }
-            m_triangles[submesh] = (int[])triangles.Clone();
-        }
-
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0)
-            {
-                bounds = default(Bounds);
-                return;
-            }
-            Bounds b = new Bounds(vertices[0], Vector3.zero);
-            foreach (Vector3 v in vertices)
-            {
-                b.Encapsulate(v);
-            }
-            bounds = b;
         }
     }
 
@@ -356,7 +273,6 @@ namespace UnityEngine
     {
         private Dictionary<string, float> m_floats = new Dictionary<string, float>();
         private Dictionary<string, Color> m_colors = new Dictionary<string, Color>();
-        private Dictionary<string, Texture> m_textures = new Dictionary<string, Texture>();
         private Dictionary<string, string> m_tags = new Dictionary<string, string>();
         private HashSet<string> m_keywords = new HashSet<string>();
 
@@ -384,31 +300,18 @@ namespace UnityEngine
             set { SetColor("_Color", value); }
         }
 
-        public Texture mainTexture
-        {
-            get { return GetTexture("_MainTex"); }
-            set { SetTexture("_MainTex", value); }
-        }
-
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_keywords).ToArray(); }
-            set { m_keywords = new HashSet<string>(value ?? new string[0]); }
-        }
-
         internal override Object CloneObject()
         {
             Material copy = (Material)base.CloneObject();
             copy.m_floats = new Dictionary<string, float>();
             copy.m_colors = new Dictionary<string, Color>();
-            copy.m_textures = new Dictionary<string, Texture>();
             copy.m_tags = new Dictionary<string, string>();
             copy.m_keywords = new HashSet<string>();
             copy.CopyPropertiesFromMaterial(this);
             return copy;
         }
 
-        public void CopyPropertiesFromMaterial(Material mat)
+        private void CopyPropertiesFromMaterial(Material mat)
         {
             foreach (KeyValuePair<string, float> p in mat.m_floats)
             {
@@ -417,10 +320,6 @@ namespace UnityEngine
             foreach (KeyValuePair<string, Color> p in mat.m_colors)
             {
                 m_colors[p.Key] = p.Value;
-            }
-            foreach (KeyValuePair<string, Texture> p in mat.m_textures)
-            {
-                m_textures[p.Key] = p.Value;
             }
             foreach (KeyValuePair<string, string> p in mat.m_tags)
             {
@@ -431,7 +330,7 @@ namespace UnityEngine
 
         public bool HasProperty(string name)
         {
-            return m_floats.ContainsKey(name) || m_colors.ContainsKey(name) || m_textures.ContainsKey(name);
+            return m_floats.ContainsKey(name) || m_colors.ContainsKey(name);
         }
 
         public bool HasProperty(int nameID)
@@ -459,16 +358,6 @@ namespace UnityEngine
             SetFloat(Shader.IdToName(nameID), value);
         }
 
-        public int GetInt(string name)
-        {
-            return (int)GetFloat(name);
-        }
-
-        public void SetInt(string name, int value)
-        {
-            SetFloat(name, value);
-        }
-
         public Color GetColor(string name)
         {
             return m_colors.TryGetValue(name, out Color value) ? value : Color.clear;
@@ -489,16 +378,6 @@ namespace UnityEngine
             SetColor(Shader.IdToName(nameID), value);
         }
 
-        public Texture GetTexture(string name)
-        {
-            return m_textures.TryGetValue(name, out Texture value) ? value : null;
-        }
-
-        public void SetTexture(string name, Texture value)
-        {
-            m_textures[name] = value;
-        }
-
         public void EnableKeyword(string keyword)
         {
             m_keywords.Add(keyword);
@@ -507,11 +386,6 @@ namespace UnityEngine
         public void DisableKeyword(string keyword)
         {
             m_keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return m_keywords.Contains(keyword);
         }
 
         public void SetKeyword(in Rendering.LocalKeyword keyword, bool value)
@@ -530,22 +404,12 @@ namespace UnityEngine
         {
             m_tags[tag] = val;
         }
-
-        public string GetTag(string tag, bool searchFallbacks)
-        {
-            return m_tags.TryGetValue(tag, out string value) ? value : "";
-        }
     }
 
     public sealed class MaterialPropertyBlock
     {
         private readonly Dictionary<int, Color> m_colors = new Dictionary<int, Color>();
         private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
-
-        public bool isEmpty
-        {
-            get { return m_colors.Count == 0 && m_floats.Count == 0; }
-        }
 
         public void SetColor(int nameID, Color value)
         {
@@ -689,11 +553,6 @@ namespace UnityEngine
                 stream.CopyTo(copy);
             }
             return new AssetBundle { name = "bundle" };
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            return binary == null ? null : new AssetBundle { name = "bundle" };
         }
 
         public T LoadAsset<T>(string name) where T : Object

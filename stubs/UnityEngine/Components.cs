@@ -23,11 +23,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public Rigidbody attachedRigidbody
-        {
-            get { return GetComponentInParent<Rigidbody>(); }
-        }
-
         // The collider's shape in its local space (centre, size), before scale.
         internal virtual Bounds LocalShape()
         {
@@ -54,11 +49,6 @@ namespace UnityEngine
             }
             hitInfo = new RaycastHit { point = ray.GetPoint(distance), normal = normal, distance = distance, collider = this };
             return true;
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
         }
     }
 
@@ -136,10 +126,6 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
 
         public float mass { get; set; } = 1f;
-
-        public bool isKinematic { get; set; }
-
-        public bool useGravity { get; set; } = true;
 
         public Vector3 position
         {
@@ -484,8 +470,7 @@ namespace UnityEngine
         Color,
         Gradient,
         TwoColors,
-        TwoGradients,
-        RandomColor
+        TwoGradients
     }
 
     public enum ParticleSystemShapeType
@@ -610,38 +595,12 @@ namespace UnityEngine
         {
             get { return new MainModule(this); }
         }
-
-        public bool isPlaying { get; private set; }
-
-        public int particleCount { get; private set; }
-
-        public void Play()
-        {
-            isPlaying = true;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-        }
-
-        public void Clear()
-        {
-            particleCount = 0;
-        }
-
-        public void Emit(int count)
-        {
-            particleCount += count;
-        }
     }
 
     public enum CameraClearFlags
     {
         Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        SolidColor = 2
     }
 
     public class Camera : Behaviour
@@ -681,7 +640,7 @@ namespace UnityEngine
 
         public float orthographicSize { get; set; } = 5f;
 
-        public float fieldOfView { get; set; } = 60f;
+        private const float fieldOfView = 60f;
 
         public float aspect
         {
@@ -745,7 +704,6 @@ namespace UnityEngine
     public struct ClothSkinningCoefficient
     {
         public float maxDistance;
-        public float collisionSphereDistance;
     }
 
     public class Cloth : Component
@@ -821,8 +779,7 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceCamera
     }
 
     public class Canvas : Behaviour
@@ -833,28 +790,9 @@ namespace UnityEngine
 
         public int sortingOrder { get; set; }
 
-        public bool overrideSorting { get; set; }
-
         public float scaleFactor { get; set; } = 1f;
 
         public float planeDistance { get; set; } = 100f;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.gameObject.GetComponent<Canvas>();
-                    if (c != null)
-                    {
-                        root = c;
-                    }
-                }
-                return root;
-            }
-        }
     }
 
     public class CanvasGroup : Behaviour
@@ -864,13 +802,10 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
 
         public bool blocksRaycasts { get; set; } = true;
-
-        public bool ignoreParentGroups { get; set; }
     }
 
     public class CanvasRenderer : Component
     {
-        public bool cullTransparentMesh { get; set; }
     }
 
     public static class RectTransformUtility

@@ -54,12 +54,11 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            Object o = other as Object;
-            if (o == null && other != null && !(other is Object))
+            if (other != null && !(other is Object))
             {
                 return false;
             }
-            return this == o;
+            return this == (Object)other;
         }
 
         public override int GetHashCode()
@@ -100,7 +99,10 @@ namespace UnityEngine
             copy.Register();
             copy.m_destroyed = false;
             copy.m_dontDestroyOnLoad = false;
-            copy.name = name + "(Clone)";
+            if (!(copy is Component))
+            {
+                copy.name = name + "(Clone)";
+            }
             return copy;
         }
 
@@ -617,16 +619,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> list = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                list.AddRange(t.gameObject.GetComponents<T>());
-            }
-            return list.ToArray();
-        }
-
         // Finds an active game object by name, or by a path of names separated by '/'.
         public static GameObject Find(string name)
         {
@@ -678,7 +670,6 @@ namespace UnityEngine
                     continue;
                 }
                 Component cc = (Component)c.CloneObject();
-                cc.name = c.name;
                 cc.Attach(copy);
                 cc.ResetLifecycle();
                 copy.m_components.Add(cc);
@@ -885,11 +876,6 @@ namespace UnityEngine
             return m_gameObject.GetComponentInParent<T>(includeInactive);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            return m_gameObject.GetComponentsInParent<T>();
-        }
-
         // Called when the object becomes active in the hierarchy: Awake once, then OnEnable when enabled.
         internal virtual void Activate()
         {
@@ -1088,7 +1074,7 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
+        internal void StopAllCoroutines()
         {
             foreach (Coroutine c in m_coroutines)
             {
@@ -1117,11 +1103,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             m_invokes.RemoveAll(i => i.Method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return m_invokes.Exists(i => i.Method == methodName);
         }
     }
 

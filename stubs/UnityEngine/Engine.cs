@@ -113,7 +113,8 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        public static bool isBatchMode { get; set; } = true;
+        // The host plays a game client; a host program may set it to play a dedicated server.
+        public static bool isBatchMode { get; set; }
 
         internal static void Raise(string condition, string stackTrace, LogType type)
         {
@@ -175,11 +176,6 @@ namespace UnityEngine
             return false;
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return false;
-        }
-
         public static bool GetMouseButton(int button)
         {
             return s_held.Contains(KeyCode.Mouse0 + button);
@@ -236,10 +232,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static Rendering.GraphicsDeviceType graphicsDeviceType
-        {
-            get { return Rendering.GraphicsDeviceType.Null; }
-        }
+        // A client with a graphics device, though nothing is drawn; settable by the host program.
+        public static Rendering.GraphicsDeviceType graphicsDeviceType { get; set; } = Rendering.GraphicsDeviceType.OpenGLCore;
     }
 
     public static class Resources
@@ -322,7 +316,7 @@ namespace UnityEngine
                 bool first = true;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                    if (field.GetCustomAttribute<NonSerializedAttribute>() != null || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
                     {
                         continue;
                     }
@@ -374,7 +368,7 @@ namespace UnityEngine
 
     public class GUIStyleState
     {
-        public Color textColor { get; set; } = Color.black;
+        public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
 
         public Texture2D background { get; set; }
     }
@@ -390,7 +384,6 @@ namespace UnityEngine
             alignment = other.alignment;
             fontSize = other.fontSize;
             fontStyle = other.fontStyle;
-            wordWrap = other.wordWrap;
             normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
         }
 
@@ -401,8 +394,6 @@ namespace UnityEngine
         public int fontSize { get; set; }
 
         public FontStyle fontStyle { get; set; }
-
-        public bool wordWrap { get; set; }
     }
 
     public class GUISkin

@@ -11,21 +11,14 @@ namespace UnityEngine.EventSystems
             currentInputModule = eventSystem;
         }
 
-        internal EventSystem currentInputModule { get; private set; }
-
-        public GameObject selectedObject
-        {
-            get { return currentInputModule != null ? currentInputModule.currentSelectedGameObject : null; }
-        }
-    }
+        internal EventSystem currentInputModule { get; private set; }    }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton
         {
             Left,
-            Right,
-            Middle
+            Right
         }
 
         public PointerEventData(EventSystem eventSystem)
@@ -40,8 +33,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
 
         public Vector2 scrollDelta { get; set; }
-
-        public GameObject pointerEnter { get; set; }
     }
 
     public struct RaycastResult
@@ -134,32 +125,6 @@ namespace UnityEngine.EventSystems
                 return m_delegates;
             }
             set { m_delegates = value; }
-        }
-
-        private void Execute(EventTriggerType id, BaseEventData eventData)
-        {
-            foreach (Entry entry in triggers.ToArray())
-            {
-                if (entry.eventID == id && entry.callback != null)
-                {
-                    entry.callback.Invoke(eventData);
-                }
-            }
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerEnter, eventData);
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerExit, eventData);
-        }
-
-        public virtual void OnScroll(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.Scroll, eventData);
         }
     }
 }

@@ -5,7 +5,8 @@ namespace UnityEngine.Rendering
 {
     public enum GraphicsDeviceType
     {
-        Null = 4
+        Null = 4,
+        OpenGLCore = 17
     }
 
     public enum BlendMode

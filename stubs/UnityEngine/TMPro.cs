@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine, written from this plug-in's calls.
 using System;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace TMPro
 {
@@ -19,13 +18,7 @@ namespace TMPro
     public enum FontStyles
     {
         Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64
+        Bold = 1
     }
 
     public enum TextWrappingModes
@@ -48,7 +41,7 @@ namespace TMPro
     }
 
     // Holds the text and settings set on it; sizes are measured with a fixed glyph width.
-    public class TMP_Text : UnityEngine.UI.MaskableGraphic
+    public class TMP_Text : UnityEngine.UI.Graphic
     {
         private string m_text = "";
 
@@ -98,11 +91,6 @@ namespace TMPro
             return new Vector2(longest * fontSize * 0.5f, lines.Length * fontSize * 1.2f);
         }
 
-        public float preferredWidth
-        {
-            get { return GetPreferredValues(m_text).x; }
-        }
-
         public float preferredHeight
         {
             get { return GetPreferredValues(m_text).y; }
@@ -148,32 +136,6 @@ namespace TMPro
             MultiLineNewline
         }
 
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
-        private string m_text = "";
-
-        public string text
-        {
-            get { return m_text; }
-            set
-            {
-                string v = value ?? "";
-                if (m_text != v)
-                {
-                    m_text = v;
-                    if (textComponent != null)
-                    {
-                        textComponent.text = v;
-                    }
-                    onValueChanged.Invoke(v);
-                }
-            }
-        }
-
-        public TMP_Text textComponent { get; set; }
-
         public LineType lineType { get; set; }
 
         public bool richText { get; set; } = true;
@@ -182,13 +144,9 @@ namespace TMPro
 
         public UnityEngine.UI.Scrollbar verticalScrollbar { get; set; }
 
-        public bool isFocused { get; private set; }
-
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
+        // No keyboard here: focusing the field changes nothing.
         public void ActivateInputField()
         {
-            isFocused = true;
         }
     }
 }

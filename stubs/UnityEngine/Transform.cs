@@ -92,11 +92,6 @@ namespace UnityEngine
                 scale.z != 0f ? local.z / scale.z : 0f);
         }
 
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
         public Vector3 InverseTransformVector(Vector3 vector)
         {
             Vector3 local = Quaternion.Inverse(rotation) * vector;
@@ -105,11 +100,6 @@ namespace UnityEngine
                 scale.x != 0f ? local.x / scale.x : 0f,
                 scale.y != 0f ? local.y / scale.y : 0f,
                 scale.z != 0f ? local.z / scale.z : 0f);
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
         }
 
         public void SetParent(Transform parent)
@@ -253,57 +243,9 @@ namespace UnityEngine
             m_parent.m_children.Insert(index, this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
         public void SetAsLastSibling()
         {
             SetSiblingIndex(int.MaxValue);
-        }
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 direction = worldPosition - position;
-            if (direction.sqrMagnitude > 0f)
-            {
-                rotation = Quaternion.LookRotation(direction);
-            }
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position);
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            localRotation = localRotation * Quaternion.Euler(eulers);
-        }
-
-        public void Rotate(float x, float y, float z)
-        {
-            Rotate(new Vector3(x, y, z));
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
         }
 
         public IEnumerator GetEnumerator()
@@ -320,14 +262,6 @@ namespace UnityEngine
             Vertical
         }
 
-        public enum Edge
-        {
-            Left,
-            Right,
-            Top,
-            Bottom
-        }
-
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -337,12 +271,6 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); }
-        }
 
         // The size of the parent's rectangle, for stretched anchors.
         private Vector2 ParentSize()
@@ -399,37 +327,6 @@ namespace UnityEngine
             {
                 delta.y = size - anchorSpan;
             }
-            sizeDelta = delta;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            bool horizontal = edge == Edge.Left || edge == Edge.Right;
-            bool end = edge == Edge.Right || edge == Edge.Top;
-            Vector2 min = anchorMin;
-            Vector2 max = anchorMax;
-            Vector2 pos = anchoredPosition;
-            Vector2 delta = sizeDelta;
-            float anchor = end ? 1f : 0f;
-            float p = horizontal ? pivot.x : pivot.y;
-            float position = end ? -inset - size * (1f - p) : inset + size * p;
-            if (horizontal)
-            {
-                min.x = anchor;
-                max.x = anchor;
-                pos.x = position;
-                delta.x = size;
-            }
-            else
-            {
-                min.y = anchor;
-                max.y = anchor;
-                pos.y = position;
-                delta.y = size;
-            }
-            anchorMin = min;
-            anchorMax = max;
-            anchoredPosition = pos;
             sizeDelta = delta;
         }
 

@@ -23,25 +23,9 @@ namespace UnityEngine.UI
         public void SetVerticesDirty()
         {
         }
-
-        public void SetAllDirty()
-        {
-        }
-
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            Color c = color;
-            c.a = alpha;
-            color = c;
-        }
     }
 
-    public class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public enum Type
         {
@@ -49,15 +33,6 @@ namespace UnityEngine.UI
             Sliced,
             Tiled,
             Filled
-        }
-
-        public enum FillMethod
-        {
-            Horizontal,
-            Vertical,
-            Radial90,
-            Radial180,
-            Radial360
         }
 
         public Sprite sprite { get; set; }
@@ -73,18 +48,9 @@ namespace UnityEngine.UI
         public Type type { get; set; }
 
         public bool preserveAspect { get; set; }
-
-        public float fillAmount { get; set; } = 1f;
-
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
-    }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
 
@@ -92,11 +58,7 @@ namespace UnityEngine.UI
 
         public int fontSize { get; set; } = 14;
 
-        public FontStyle fontStyle { get; set; }
-
         public TextAnchor alignment { get; set; }
-
-        public bool supportRichText { get; set; } = true;
     }
 
     public struct ColorBlock
@@ -188,30 +150,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
-    public class Toggle : Selectable
-    {
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
-        private bool m_isOn;
-
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        public bool isOn
-        {
-            get { return m_isOn; }
-            set
-            {
-                if (m_isOn != value)
-                {
-                    m_isOn = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
-        }
-    }
-
     public class Scrollbar : Selectable
     {
         public enum Direction
@@ -220,10 +158,6 @@ namespace UnityEngine.UI
             RightToLeft,
             BottomToTop,
             TopToBottom
-        }
-
-        public class ScrollEvent : UnityEvent<float>
-        {
         }
 
         private float m_value;
@@ -236,20 +170,10 @@ namespace UnityEngine.UI
 
         public int numberOfSteps { get; set; }
 
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-
         public float value
         {
             get { return m_value; }
-            set
-            {
-                float clamped = Mathf.Clamp01(value);
-                if (m_value != clamped)
-                {
-                    m_value = clamped;
-                    onValueChanged.Invoke(clamped);
-                }
-            }
+            set { m_value = Mathf.Clamp01(value); }
         }
     }
 
@@ -263,10 +187,6 @@ namespace UnityEngine.UI
         }
 
         public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
-        public class SubmitEvent : UnityEvent<string>
         {
         }
 
@@ -296,23 +216,9 @@ namespace UnityEngine.UI
 
         public LineType lineType { get; set; }
 
-        public int characterLimit { get; set; }
-
         public bool isFocused { get; private set; }
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-
-        public void ActivateInputField()
-        {
-            isFocused = true;
-        }
-
-        public void DeactivateInputField()
-        {
-            isFocused = false;
-        }
     }
 
     public class ScrollRect : UnityEngine.Behaviour
@@ -331,10 +237,6 @@ namespace UnityEngine.UI
             AutoHideAndExpandViewport
         }
 
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
-        }
-
         public RectTransform content { get; set; }
 
         public RectTransform viewport { get; set; }
@@ -347,29 +249,13 @@ namespace UnityEngine.UI
 
         public float scrollSensitivity { get; set; } = 1f;
 
-        public Scrollbar horizontalScrollbar { get; set; }
-
         public Scrollbar verticalScrollbar { get; set; }
 
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
 
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-
         public float verticalNormalizedPosition { get; set; } = 1f;
 
         public float horizontalNormalizedPosition { get; set; }
-
-        public Vector2 normalizedPosition
-        {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set
-            {
-                horizontalNormalizedPosition = value.x;
-                verticalNormalizedPosition = value.y;
-            }
-        }
-
-        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         public virtual void OnScroll(EventSystems.PointerEventData data)
         {
@@ -381,26 +267,14 @@ namespace UnityEngine.UI
             {
                 horizontalNormalizedPosition = Mathf.Clamp01(horizontalNormalizedPosition - data.scrollDelta.x * 0.05f * scrollSensitivity);
             }
-            onValueChanged.Invoke(normalizedPosition);
         }
     }
 
-    public class Shadow : UnityEngine.Behaviour
+    public class Outline : UnityEngine.Behaviour
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
 
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-
-        public bool useGraphicAlpha { get; set; } = true;
-    }
-
-    public class Outline : Shadow
-    {
-    }
-
-    public class Mask : UnityEngine.Behaviour
-    {
-        public bool showMaskGraphic { get; set; } = true;
     }
 
     public class RectMask2D : UnityEngine.Behaviour
@@ -463,10 +337,6 @@ namespace UnityEngine.UI
         public float scaleFactor { get; set; } = 1f;
 
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-    }
-
-    public class GraphicRaycaster : UnityEngine.Behaviour
-    {
     }
 }
 
