@@ -99,7 +99,7 @@ namespace UnityEngine
         }
 
         // Copies from the active render texture; nothing is rendered here, so that is blank.
-        public void ReadPixels(Rect source, int destX, int destY)
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             RenderTexture active = RenderTexture.active;
             for (int y = 0; y < (int)source.height; y++)
@@ -541,6 +541,11 @@ namespace UnityEngine
     {
         private readonly List<string> m_asked = new List<string>();
         private readonly Dictionary<string, Object> m_loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        public static AssetBundle LoadFromStream(Stream stream, uint crc, uint managedReadBufferSize)
+        {
+            return LoadFromStream(stream);
+        }
 
         public static AssetBundle LoadFromStream(Stream stream)
         {

@@ -328,7 +328,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] m_materials = new Material[0];
-        private MaterialPropertyBlock m_block;
+        private Dictionary<int, MaterialPropertyBlock> m_blocks = new Dictionary<int, MaterialPropertyBlock>();
 
         public bool enabled { get; set; } = true;
 
@@ -391,11 +391,12 @@ namespace UnityEngine
             m.AddRange(m_materials);
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        // One block per material index.
+        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
-            if (m_block != null)
+            if (m_blocks.TryGetValue(materialIndex, out MaterialPropertyBlock block))
             {
-                m_block.CopyTo(properties);
+                block.CopyTo(properties);
             }
             else
             {
@@ -403,26 +404,28 @@ namespace UnityEngine
             }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             if (properties == null)
             {
-                m_block = null;
+                m_blocks.Remove(materialIndex);
                 return;
             }
-            m_block = new MaterialPropertyBlock();
-            properties.CopyTo(m_block);
+            MaterialPropertyBlock block = new MaterialPropertyBlock();
+            properties.CopyTo(block);
+            m_blocks[materialIndex] = block;
         }
 
         internal override Object CloneObject()
         {
             Renderer copy = (Renderer)base.CloneObject();
             copy.m_materials = (Material[])m_materials.Clone();
-            copy.m_block = null;
-            if (m_block != null)
+            copy.m_blocks = new Dictionary<int, MaterialPropertyBlock>();
+            foreach (KeyValuePair<int, MaterialPropertyBlock> pair in m_blocks)
             {
-                copy.m_block = new MaterialPropertyBlock();
-                m_block.CopyTo(copy.m_block);
+                MaterialPropertyBlock block = new MaterialPropertyBlock();
+                pair.Value.CopyTo(block);
+                copy.m_blocks[pair.Key] = block;
             }
             return copy;
         }
@@ -581,10 +584,24 @@ namespace UnityEngine
                 get { return m_system.m_shapeMesh; }
                 set { m_system.m_shapeMesh = value; }
             }
+
+            public bool enabled
+            {
+                get { return m_system.m_shapeEnabled; }
+                set { m_system.m_shapeEnabled = value; }
+            }
+
+            public float radius
+            {
+                get { return m_system.m_shapeRadius; }
+                set { m_system.m_shapeRadius = value; }
+            }
         }
 
         private ParticleSystemShapeType m_shapeType = ParticleSystemShapeType.Cone;
         private Mesh m_shapeMesh;
+        private bool m_shapeEnabled = true;
+        private float m_shapeRadius = 1f;
 
         public ShapeModule shape
         {
@@ -735,6 +752,12 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
     }
 
+    public struct AnimatorStateInfo
+    {
+        public int fullPathHash { get; internal set; }
+    }
+
+    // No animator controller is loaded here (the art is missing), so it has no states; parameters are stored.
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
@@ -743,6 +766,16 @@ namespace UnityEngine
         public static int StringToHash(string name)
         {
             return Shader.PropertyToID(name);
+        }
+
+        public bool HasState(int layerIndex, int stateID)
+        {
+            return false;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return default(AnimatorStateInfo);
         }
 
         public void SetBool(string name, bool value)
