@@ -33,8 +33,34 @@ public class CookingStation : MonoBehaviour
 
     public ItemConversion GetItemConversion(string itemName)
     {
-        // Matching by prefab name needs the engine object names; none match until then.
+        foreach (ItemConversion conversion in m_conversion)
+        {
+            if (conversion.m_from != null && conversion.m_from.gameObject.name == itemName)
+            {
+                return conversion;
+            }
+        }
         return null;
+    }
+
+    /// <summary>Puts a raw item from the user's inventory into the first free slot.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public bool UseItem(Humanoid user, ItemDrop.ItemData item)
+    {
+        if (item == null || item.m_dropPrefab == null || GetItemConversion(item.m_dropPrefab.name) == null)
+        {
+            return false;
+        }
+        int slot = Array.IndexOf(m_slotItems, "");
+        if (slot < 0)
+        {
+            return false;
+        }
+        m_slotItems[slot] = item.m_dropPrefab.name;
+        m_slotCookedTime[slot] = 0f;
+        m_slotStatus[slot] = Status.NotDone;
+        user.GetInventory().RemoveOneItem(item);
+        return true;
     }
 
     /// <summary>Takes the cooked item out of the slot; the item itself is spawned by the game.</summary>
