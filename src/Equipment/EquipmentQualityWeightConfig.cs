@@ -36,27 +36,27 @@ namespace Brivovel.Equipment
             LightArmorPercentPerQuality = Sync(ConfigurationManagerIntegration.Bind(plugin.Config,
                 "12 - Equipment - Quality Weight", "Light Armor Weight Per Quality Percent", 1f,
                 "Extra weight per quality step above Q1 for Light armor, including Light belts/capes when classified by NORLAZO. Q4 at 1% is 3% heavier than Q1.", order--,
-                synced: true, acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Light Armor (% per quality)"));
+                acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Light Armor (% per quality)"));
             MediumArmorPercentPerQuality = Sync(ConfigurationManagerIntegration.Bind(plugin.Config,
                 "12 - Equipment - Quality Weight", "Medium Armor Weight Per Quality Percent", 2f,
                 "Extra weight per quality step above Q1 for Medium armor, including Medium belts/capes when classified by NORLAZO. Q4 at 2% is 6% heavier than Q1.", order--,
-                synced: true, acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Medium Armor (% per quality)"));
+                acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Medium Armor (% per quality)"));
             HeavyArmorPercentPerQuality = Sync(ConfigurationManagerIntegration.Bind(plugin.Config,
                 "12 - Equipment - Quality Weight", "Heavy Armor Weight Per Quality Percent", 3f,
                 "Extra weight per quality step above Q1 for Heavy armor, including Heavy belts/capes when classified by NORLAZO. Q4 at 3% is 9% heavier than Q1.", order--,
-                synced: true, acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Heavy Armor (% per quality)"));
+                acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Heavy Armor (% per quality)"));
             ShieldPercentPerQuality = Sync(ConfigurationManagerIntegration.Bind(plugin.Config,
                 "12 - Equipment - Quality Weight", "Shield Weight Per Quality Percent", 3f,
                 "Extra weight per quality step above Q1 for NORLAZO-managed shields. Q4 at 3% is 9% heavier than Q1.", order--,
-                synced: true, acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Shields (% per quality)"));
+                acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Shields (% per quality)"));
             StandardWeaponPercentPerQuality = Sync(ConfigurationManagerIntegration.Bind(plugin.Config,
                 "12 - Equipment - Quality Weight", "Standard Weapon Weight Per Quality Percent", 2f,
                 "Extra weight per quality step above Q1 for ordinary NORLAZO-managed weapons. Q4 at 2% is 6% heavier than Q1.", order--,
-                synced: true, acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Standard Weapons (% per quality)"));
+                acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Standard Weapons (% per quality)"));
             HeavyTwoHandedWeaponPercentPerQuality = Sync(ConfigurationManagerIntegration.Bind(plugin.Config,
                 "12 - Equipment - Quality Weight", "Heavy Two Handed Weapon Weight Per Quality Percent", 3f,
                 "Extra weight per quality step above Q1 for true two-handed/heavy NORLAZO-managed weapons. Q4 at 3% is 9% heavier than Q1.", order--,
-                synced: true, acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Heavy / Two-Handed Weapons (% per quality)"));
+                acceptableValues: new AcceptableValueRange<float>(0f, 5f), displayName: "Heavy / Two-Handed Weapons (% per quality)"));
             BindRuntimeHandlers();
         }
         private static ConfigEntry<T> Sync<T>(ConfigEntry<T> entry)

@@ -37,37 +37,37 @@ namespace Brivovel.Equipment
             EnableQuarryStrike = ConfigurationManagerIntegration.Bind(plugin.Config, Section,
                 "Enable Quarry Strike", true,
                 "Give compatible pickaxes without an existing secondary attack a NORLAZO-owned heavy mining AoE secondary attack.",
-                100, synchronized: false);
+                100, false);
             ServerSyncBridge.AddConfigEntry(EnableQuarryStrike);
 
             StaminaCostMultiplier = ConfigurationManagerIntegration.Bind(plugin.Config, Section,
                 "Quarry Strike Stamina Cost Multiplier", DefaultSecondaryStaminaMultiplier,
                 "Heavy area strike. Stamina cost relative to the primary attack; the secondary should not outperform a single-target primary. Range: 2.5-5.", 90,
-                synchronized: true, new AcceptableValueRange<float>(MinStaminaMultiplier, MaxStaminaMultiplier), false, "Stamina Cost Multiplier");
+                false, new AcceptableValueRange<float>(MinStaminaMultiplier, MaxStaminaMultiplier), false, "Stamina Cost Multiplier");
             ServerSyncBridge.AddConfigEntry(StaminaCostMultiplier);
 
             PickaxeDamageMultiplier = ConfigurationManagerIntegration.Bind(plugin.Config, Section,
                 "Quarry Strike Pickaxe Damage Multiplier", DefaultSecondaryDamageMultiplier,
                 "Per-hit damage multiplier for the area secondary. This applies to every target struck; keep it lower than primary damage. Range: 0.35-0.85.", 80,
-                synchronized: true, new AcceptableValueRange<float>(MinDamageMultiplier, MaxDamageMultiplier), false, "Pickaxe Damage Multiplier");
+                false, new AcceptableValueRange<float>(MinDamageMultiplier, MaxDamageMultiplier), false, "Pickaxe Damage Multiplier");
             ServerSyncBridge.AddConfigEntry(PickaxeDamageMultiplier);
 
             AoERadius = ConfigurationManagerIntegration.Bind(plugin.Config, Section,
                 "Quarry Strike AoE Radius", DefaultAreaRadius,
                 "Heavy pickaxe Area strike reach in metres, matching its sledge-like sweep. Range: 3.0-5.0. Existing smaller saved values are clamped to 3.0 for the 2.0.4 release.", 70,
-                synchronized: true, new AcceptableValueRange<float>(MinAreaRadius, MaxAreaRadius), false, "AoE Radius");
+                false, new AcceptableValueRange<float>(MinAreaRadius, MaxAreaRadius), false, "AoE Radius");
             ServerSyncBridge.AddConfigEntry(AoERadius);
 
             ExcludedPickaxePrefabs = ConfigurationManagerIntegration.Bind(plugin.Config, Section,
                 "Excluded Pickaxe Prefabs", string.Empty,
                 "Comma-separated prefab IDs that must never receive Quarry Strike.", 60,
-                synchronized: true);
+                false);
             ServerSyncBridge.AddConfigEntry(ExcludedPickaxePrefabs);
 
             AdditionalPickaxePrefabs = ConfigurationManagerIntegration.Bind(plugin.Config, Section,
                 "Additional Pickaxe Prefabs", string.Empty,
                 "Comma-separated compatible prefab IDs to explicitly allow even when their non-pickaxe damage profile would make automatic classification conservative. The item must still use the Pickaxes skill, deal pickaxe damage, and have no existing secondary attack.", 50,
-                synchronized: true);
+                false);
             ServerSyncBridge.AddConfigEntry(AdditionalPickaxePrefabs);
 
             BindRuntimeHandlers();

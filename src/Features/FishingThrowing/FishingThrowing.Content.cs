@@ -289,9 +289,9 @@ internal static class FishingThrowingContent
             return false;
 
         AmmoDefinition definition = FletcherCatalog.Find(prefabId);
-        // Only the Ammunition and Bolt families count; other Fletcher families are not
+        // Only the Arrow and Bolt families count; other Fletcher families are not
         // recoverable.
-        return definition != null && (definition.Family == AmmoFamily.Ammunition || definition.Family == AmmoFamily.Bolt);
+        return definition != null && (definition.Family == AmmoFamily.Arrow || definition.Family == AmmoFamily.Bolt);
     }
 
     internal static bool IsRecoverableAmmunition(ItemDrop.ItemData item)

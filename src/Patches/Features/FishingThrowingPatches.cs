@@ -169,12 +169,12 @@ private static void Prefix(FishingFloat __instance, ref float ___m_moveForce, re
     // Active stays false on every early return, so the finalizer restores nothing unless scaling
     // was applied.
     __state = default;
-    if(!Core.Configuration.FeatureGate.Enabled(Core.Configuration.RuntimeFeature.FishingThrowing)
+    if(!Brivovel.Core.Configuration.FeatureGate.Enabled(Brivovel.Core.Configuration.RuntimeFeature.FishingThrowing)
        || FishingThrowingConfig.FishingFloatTuning == null || !FishingThrowingConfig.FishingFloatTuning.Value
        || FishingThrowingConfig.FishingEnhancements == null || !FishingThrowingConfig.FishingEnhancements.Value
        || __instance == null || Player.m_localPlayer == null || __instance.GetOwner() != Player.m_localPlayer
-       || Core.Compatibility.BrivovelModRegistry.IsLoaded(Core.Compatibility.BrivovelModId.ExtraSkills)
-       || Core.Compatibility.RiverheimCompatibilityService.IsPluginLoaded("com.jotunn.AReasonToFish")) return;
+       || Brivovel.Core.Compatibility.BrivovelModRegistry.IsLoaded(Brivovel.Core.Compatibility.BrivovelModId.ExtraSkills)
+       || Brivovel.Core.Compatibility.RiverheimCompatibilityService.IsPluginLoaded("com.jotunn.AReasonToFish")) return;
     float move = FishingThrowingConfig.FishingMoveForceMultiplier.Value;
     float pull = FishingThrowingConfig.FishingPullSpeedMultiplier.Value;
     // NaN passes through Mathf.Clamp unchanged and would corrupt the forces, so non-finite

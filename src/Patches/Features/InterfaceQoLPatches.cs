@@ -21,7 +21,7 @@ internal static class InterfaceQoLPatches
 [HarmonyPostfix]
 static void ItemData_GetTooltip_CompactCompare(ItemDrop.ItemData item, ref string __result)
 {
-    if (!Core.Compatibility.TooltipCompatibility.NorlazoPresentationEnabled()) return;
+    if (!Brivovel.Core.Compatibility.TooltipCompatibility.NorlazoPresentationEnabled()) return;
     CompactEquipmentCompareService.Append(item, ref __result);
 }
 
