@@ -1,13 +1,20 @@
-// The start: does the loader's and the game's part for the plug-in, then runs typed console lines.
+// The start: does the loader's part and the game's part for the plug-in, as the host program would,
+// then runs each line typed on standard input on the game's console until the end of input.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
+using BepInEx.Bootstrap;
+using UnityEngine;
 
 namespace RalneZo.Example
 {
     public static class Program
     {
+        private static readonly string[] StartingItems = { "Wood", "Stone", "Resin", "Flint", "LeatherScraps", "Coins" };
+
         public static int Main(string[] args)
         {
             Assembly plugin = Assembly.Load("RalneZo");
@@ -17,7 +24,65 @@ namespace RalneZo.Example
                 Console.WriteLine("No plug-in class was found in " + plugin.GetName().Name + ".");
                 return 0;
             }
-            Console.WriteLine("Found plug-in " + pluginType.FullName + ".");
+
+            // The loader's part: its folders, the plug-in table, the plug-in on a GameObject (Awake), then Start.
+            string root = Path.Combine(Path.GetTempPath(), "ralnezo-example");
+            Paths.ConfigPath = Path.Combine(root, "config");
+            Paths.PluginPath = Path.Combine(root, "plugins");
+            BepInPlugin metadata = pluginType.GetCustomAttribute<BepInPlugin>();
+            PluginInfo info = new PluginInfo { Metadata = metadata, Location = plugin.Location };
+            Chainloader.PluginInfos[metadata.GUID] = info;
+            GameObject manager = new GameObject("BepInEx_Manager");
+            UnityEngine.Object.DontDestroyOnLoad(manager);
+            info.Instance = (BaseUnityPlugin)manager.AddComponent(pluginType);
+            Frames.Run(1);
+
+            // The game's part, in the game's order: main menu, localization, object database, scene prefabs,
+            // the console, then a local player with a few items.
+            new GameObject("_AudioMan").AddComponent<AudioMan>();
+            new GameObject("FejdStartup").AddComponent<FejdStartup>();
+            Frames.Run(1);
+            Localization.instance.SetupLanguage("English");
+
+            GameObject prefabs = new GameObject("_GamePrefabs");
+            prefabs.SetActive(false);
+            List<GameObject> items = new List<GameObject>();
+            foreach (string name in StartingItems)
+            {
+                GameObject item = new GameObject(name);
+                item.transform.SetParent(prefabs.transform);
+                ItemDrop drop = item.AddComponent<ItemDrop>();
+                drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
+                drop.m_itemData.m_dropPrefab = item;
+                items.Add(item);
+            }
+            GameObject gameMain = new GameObject("_GameMain");
+            gameMain.SetActive(false);
+            ObjectDB objectDB = gameMain.AddComponent<ObjectDB>();
+            objectDB.m_items.AddRange(items);
+            ZNetScene scene = gameMain.AddComponent<ZNetScene>();
+            scene.m_prefabs.AddRange(items);
+            gameMain.SetActive(true);
+
+            Terminal console = new GameObject("Console").AddComponent<Terminal>();
+            Terminal.InitTerminal();
+
+            GameObject playerObject = new GameObject("Player");
+            Player player = playerObject.AddComponent<Player>();
+            foreach (GameObject item in items)
+                player.GetInventory().AddItem(item, 10);
+            player.OnSpawned(true);
+            Frames.Run(10);
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim().Length == 0)
+                    continue;
+                Console.WriteLine("> " + line);
+                console.TryRunCommand(line, false, false);
+                Frames.Run(1);
+            }
             return 0;
         }
     }
