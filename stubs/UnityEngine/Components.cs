@@ -817,6 +817,11 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
+
         public RenderMode renderMode { get; set; }
 
         public Camera worldCamera { get; set; }

@@ -443,6 +443,10 @@ namespace UnityEngine
                 return rect;
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
+            if (component.NeedsRectTransform)
+            {
+                AddComponent(typeof(RectTransform));
+            }
             component.Attach(this);
             m_components.Add(component);
             if (activeInHierarchy)
@@ -757,6 +761,12 @@ namespace UnityEngine
         internal virtual void ResetLifecycle()
         {
             m_awoken = false;
+        }
+
+        // UI components live on a RectTransform; adding one turns the object's transform into one.
+        internal virtual bool NeedsRectTransform
+        {
+            get { return false; }
         }
 
         public GameObject gameObject

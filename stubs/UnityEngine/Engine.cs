@@ -151,24 +151,19 @@ namespace UnityEngine
         LeftShift = 304,
         LeftControl = 306,
         RightAlt = 307,
-        LeftAlt = 308,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325
+        LeftAlt = 308
     }
 
-    // No keyboard or mouse here: keys held are whatever the host program sets (stand-in only, through Press/Release).
+    // No keyboard or mouse here: no key or button is ever held.
     public static class Input
     {
-        private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
-
         public static Vector3 mousePosition { get; set; }
 
         public static Vector2 mouseScrollDelta { get; set; }
 
         public static bool GetKey(KeyCode key)
         {
-            return s_held.Contains(key);
+            return false;
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -178,7 +173,7 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button)
         {
-            return s_held.Contains(KeyCode.Mouse0 + button);
+            return false;
         }
 
         public static bool GetMouseButtonDown(int button)
@@ -189,18 +184,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button)
         {
             return false;
-        }
-
-        // Stand-in only.
-        public static void Press(KeyCode key)
-        {
-            s_held.Add(key);
-        }
-
-        // Stand-in only.
-        public static void Release(KeyCode key)
-        {
-            s_held.Remove(key);
         }
     }
 

@@ -5,6 +5,11 @@ namespace UnityEngine.UI
 {
     public class Graphic : UnityEngine.Behaviour
     {
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
+
         public virtual Color color { get; set; } = Color.white;
 
         public bool raycastTarget { get; set; } = true;
@@ -13,7 +18,7 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform
         {
-            get { return transform as RectTransform ?? (RectTransform)gameObject.AddComponent(typeof(RectTransform)); }
+            get { return transform as RectTransform; }
         }
 
         public void SetMaterialDirty()
@@ -98,16 +103,15 @@ namespace UnityEngine.UI
     public struct SpriteState
     {
         public Sprite highlightedSprite { get; set; }
-
-        public Sprite pressedSprite { get; set; }
-
-        public Sprite selectedSprite { get; set; }
-
-        public Sprite disabledSprite { get; set; }
     }
 
     public class Selectable : UnityEngine.Behaviour
     {
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
+
         public enum Transition
         {
             None,
@@ -223,6 +227,11 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UnityEngine.Behaviour
     {
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
+
         public enum MovementType
         {
             Unrestricted,
@@ -279,34 +288,34 @@ namespace UnityEngine.UI
 
     public class RectMask2D : UnityEngine.Behaviour
     {
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
+
     }
 
     public class LayoutElement : UnityEngine.Behaviour
     {
-        public bool ignoreLayout { get; set; }
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
 
-        public float minWidth { get; set; } = -1f;
+        public bool ignoreLayout { get; set; }
 
         public float minHeight { get; set; } = -1f;
 
-        public float preferredWidth { get; set; } = -1f;
-
         public float preferredHeight { get; set; } = -1f;
-
-        public float flexibleWidth { get; set; } = -1f;
-
-        public float flexibleHeight { get; set; } = -1f;
     }
 
-    public class LayoutGroup : UnityEngine.Behaviour
+    public class GridLayoutGroup : UnityEngine.Behaviour
     {
-        public RectOffset padding { get; set; } = new RectOffset();
+        internal override bool NeedsRectTransform
+        {
+            get { return true; }
+        }
 
-        public TextAnchor childAlignment { get; set; }
-    }
-
-    public class GridLayoutGroup : LayoutGroup
-    {
         public enum Constraint
         {
             Flexible,
@@ -335,33 +344,5 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode { get; set; }
 
         public float scaleFactor { get; set; } = 1f;
-
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-    }
-}
-
-namespace UnityEngine
-{
-    public class RectOffset
-    {
-        public RectOffset()
-        {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
-
-        public int left { get; set; }
-
-        public int right { get; set; }
-
-        public int top { get; set; }
-
-        public int bottom { get; set; }
     }
 }
