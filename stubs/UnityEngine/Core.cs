@@ -702,18 +702,57 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!typeof(Object).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(object))
+                        Type fieldType = field.FieldType;
+                        if (fieldType.IsArray && typeof(Object).IsAssignableFrom(fieldType.GetElementType()))
+                        {
+                            Array array = field.GetValue(c) as Array;
+                            if (array != null)
+                            {
+                                Array copy = (Array)array.Clone();
+                                for (int i = 0; i < copy.Length; i++)
+                                {
+                                    copy.SetValue(Mapped(map, (Object)copy.GetValue(i), fieldType.GetElementType()), i);
+                                }
+                                field.SetValue(c, copy);
+                            }
+                            continue;
+                        }
+                        if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)
+                            && typeof(Object).IsAssignableFrom(fieldType.GetGenericArguments()[0]))
+                        {
+                            System.Collections.IList list = field.GetValue(c) as System.Collections.IList;
+                            if (list != null)
+                            {
+                                System.Collections.IList copy = (System.Collections.IList)Activator.CreateInstance(fieldType);
+                                foreach (object item in list)
+                                {
+                                    copy.Add(Mapped(map, (Object)item, fieldType.GetGenericArguments()[0]));
+                                }
+                                field.SetValue(c, copy);
+                            }
+                            continue;
+                        }
+                        if (!typeof(Object).IsAssignableFrom(fieldType) && fieldType != typeof(object))
                         {
                             continue;
                         }
                         Object current = field.GetValue(c) as Object;
-                        if ((object)current != null && map.TryGetValue(current, out Object mapped) && field.FieldType.IsInstanceOfType(mapped))
+                        if ((object)current != null)
                         {
-                            field.SetValue(c, mapped);
+                            field.SetValue(c, Mapped(map, current, fieldType));
                         }
                     }
                 }
             }
+        }
+
+        private static Object Mapped(Dictionary<Object, Object> map, Object value, Type type)
+        {
+            if ((object)value != null && map.TryGetValue(value, out Object mapped) && type.IsInstanceOfType(mapped))
+            {
+                return mapped;
+            }
+            return value;
         }
 
         internal override void DestroyNow()
