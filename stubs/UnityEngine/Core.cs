@@ -1082,13 +1082,14 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             Coroutine coroutine = new Coroutine(routine, this);
-            if (!isActiveAndEnabled && gameObject != null && !gameObject.activeInHierarchy)
+            if (gameObject != null && !gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 coroutine.m_done = true;
                 return coroutine;
             }
             m_coroutines.Add(coroutine);
+            Frames.Register(this);
             coroutine.Step();
             return coroutine;
         }
@@ -1296,7 +1297,7 @@ namespace UnityEngine
             m_stack.Push(routine);
         }
 
-        // Runs the routine up to its next yield; answers false when it has finished.
+        // Runs the routine up to its next yield, unless it still waits.
         internal void Step()
         {
             if (m_done)

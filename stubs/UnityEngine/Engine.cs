@@ -341,19 +341,9 @@ namespace UnityEngine
         LowerRight
     }
 
-    public enum FontStyle
-    {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
-    }
-
     public class GUIStyleState
     {
         public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
-
-        public Texture2D background { get; set; }
     }
 
     public class GUIStyle
@@ -366,8 +356,7 @@ namespace UnityEngine
         {
             alignment = other.alignment;
             fontSize = other.fontSize;
-            fontStyle = other.fontStyle;
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+            normal = new GUIStyleState { textColor = other.normal.textColor };
         }
 
         public GUIStyleState normal { get; set; } = new GUIStyleState();
@@ -375,15 +364,11 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
 
         public int fontSize { get; set; }
-
-        public FontStyle fontStyle { get; set; }
     }
 
     public class GUISkin
     {
         public GUIStyle box { get; set; } = new GUIStyle();
-
-        public GUIStyle label { get; set; } = new GUIStyle();
     }
 
     // Immediate-mode drawing: nothing is drawn here.
