@@ -443,6 +443,10 @@ namespace UnityEngine
                 return rect;
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
+            if (component.NeedsRectTransform)
+            {
+                AddComponent(typeof(RectTransform));
+            }
             component.Attach(this);
             m_components.Add(component);
             if (activeInHierarchy)
@@ -698,18 +702,57 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!typeof(Object).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(object))
+                        Type fieldType = field.FieldType;
+                        if (fieldType.IsArray && typeof(Object).IsAssignableFrom(fieldType.GetElementType()))
+                        {
+                            Array array = field.GetValue(c) as Array;
+                            if (array != null)
+                            {
+                                Array copy = (Array)array.Clone();
+                                for (int i = 0; i < copy.Length; i++)
+                                {
+                                    copy.SetValue(Mapped(map, (Object)copy.GetValue(i), fieldType.GetElementType()), i);
+                                }
+                                field.SetValue(c, copy);
+                            }
+                            continue;
+                        }
+                        if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)
+                            && typeof(Object).IsAssignableFrom(fieldType.GetGenericArguments()[0]))
+                        {
+                            System.Collections.IList list = field.GetValue(c) as System.Collections.IList;
+                            if (list != null)
+                            {
+                                System.Collections.IList copy = (System.Collections.IList)Activator.CreateInstance(fieldType);
+                                foreach (object item in list)
+                                {
+                                    copy.Add(Mapped(map, (Object)item, fieldType.GetGenericArguments()[0]));
+                                }
+                                field.SetValue(c, copy);
+                            }
+                            continue;
+                        }
+                        if (!typeof(Object).IsAssignableFrom(fieldType) && fieldType != typeof(object))
                         {
                             continue;
                         }
                         Object current = field.GetValue(c) as Object;
-                        if ((object)current != null && map.TryGetValue(current, out Object mapped) && field.FieldType.IsInstanceOfType(mapped))
+                        if ((object)current != null)
                         {
-                            field.SetValue(c, mapped);
+                            field.SetValue(c, Mapped(map, current, fieldType));
                         }
                     }
                 }
             }
+        }
+
+        private static Object Mapped(Dictionary<Object, Object> map, Object value, Type type)
+        {
+            if ((object)value != null && map.TryGetValue(value, out Object mapped) && type.IsInstanceOfType(mapped))
+            {
+                return mapped;
+            }
+            return value;
         }
 
         internal override void DestroyNow()
@@ -757,6 +800,12 @@ namespace UnityEngine
         internal virtual void ResetLifecycle()
         {
             m_awoken = false;
+        }
+
+        // UI components live on a RectTransform; adding one turns the object's transform into one.
+        internal virtual bool NeedsRectTransform
+        {
+            get { return false; }
         }
 
         public GameObject gameObject
@@ -1033,13 +1082,14 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             Coroutine coroutine = new Coroutine(routine, this);
-            if (!isActiveAndEnabled && gameObject != null && !gameObject.activeInHierarchy)
+            if (gameObject != null && !gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 coroutine.m_done = true;
                 return coroutine;
             }
             m_coroutines.Add(coroutine);
+            Frames.Register(this);
             coroutine.Step();
             return coroutine;
         }
@@ -1247,7 +1297,7 @@ namespace UnityEngine
             m_stack.Push(routine);
         }
 
-        // Runs the routine up to its next yield; answers false when it has finished.
+        // Runs the routine up to its next yield, unless it still waits.
         internal void Step()
         {
             if (m_done)
