@@ -5,6 +5,7 @@ public class Destructible : MonoBehaviour
 {
     public DestructibleType m_destructibleType = DestructibleType.Default;
     public float m_health = 1f;
+    public HitData.DamageModifiers m_damages;
     public float m_minDamageTreshold;
     public int m_minToolTier;
     public float m_hitNoise;

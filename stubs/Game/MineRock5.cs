@@ -4,6 +4,7 @@ using UnityEngine;
 public class MineRock5 : MonoBehaviour
 {
     public int m_minToolTier;
+    public HitData.DamageModifiers m_damageModifiers;
     public EffectList m_destroyedEffect = new EffectList();
     public EffectList m_hitEffect = new EffectList();
     public DropTable m_dropItems = new DropTable();

@@ -5,6 +5,16 @@ namespace SoftReferenceableAssets
     {
         public T Asset;
 
+        public bool IsValid
+        {
+            get { return Asset != null; }
+        }
+
+        public string name
+        {
+            get { return Asset != null ? Asset.name : ""; }
+        }
+
         public SoftReference(T asset)
         {
             Asset = asset;

@@ -3,15 +3,22 @@ using UnityEngine;
 
 public class Switch : MonoBehaviour
 {
+    public delegate bool Callback(Switch caller, Humanoid user, ItemDrop.ItemData item);
+
     public delegate string TooltipCallback();
 
+    public Callback m_onUse;
     public TooltipCallback m_onHover;
     public string m_hoverText = "";
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid character, bool hold, bool alt)
     {
-        return !hold;
+        if (hold)
+        {
+            return false;
+        }
+        return m_onUse == null || m_onUse(this, character, null);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -37,6 +37,7 @@ public class WearNTear : MonoBehaviour
     public float m_ashDamageTime;
     public bool m_ashroof;
     public Heightmap.Biome m_biome;
+    public HitData.DamageModifiers m_damages;
     public EffectList m_destroyedEffect = new EffectList();
     public EffectList m_hitEffect = new EffectList();
     public EffectList m_switchEffect = new EffectList();

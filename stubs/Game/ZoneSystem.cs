@@ -63,6 +63,7 @@ public class ZoneSystem : MonoBehaviour
     {
         public bool m_enable = true;
         public string m_prefabName;
+        public SoftReferenceableAssets.SoftReference<GameObject> m_prefab;
         public Heightmap.Biome m_biome;
         public Heightmap.BiomeArea m_biomeArea = Heightmap.BiomeArea.Everything;
         public int m_quantity;
@@ -114,6 +115,37 @@ public class ZoneSystem : MonoBehaviour
     private void SetupLocations()
     {
         m_locations.RemoveAll(x => x == null);
+    }
+
+    public ZoneLocation GetLocation(int hash)
+    {
+        foreach (ZoneLocation location in m_locations)
+        {
+            if (location != null && location.m_prefabName != null && location.m_prefabName.GetStableHashCode() == hash)
+            {
+                return location;
+            }
+        }
+        return null;
+    }
+
+    public ZoneLocation GetLocation(string name)
+    {
+        foreach (ZoneLocation location in m_locations)
+        {
+            if (location != null && location.m_prefabName == name)
+            {
+                return location;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>Position of a placed location's map icon; the stand-in world places no locations.</summary>
+    public bool GetLocationIcon(string name, out Vector3 pos)
+    {
+        pos = Vector3.zero;
+        return false;
     }
 
     public bool GetGlobalKey(string name)

@@ -1,0 +1,7 @@
+// Stand-in for the game's own classes, written from this plug-in's calls.
+using UnityEngine;
+
+public class SpawnAbility : MonoBehaviour
+{
+    public GameObject[] m_spawnPrefab = new GameObject[0];
+}
