@@ -323,7 +323,13 @@ namespace UnityEngine
 
         public SceneManagement.Scene scene
         {
-            get { return new SceneManagement.Scene(!m_isAsset); }
+            get { return new SceneManagement.Scene(!m_transform.root.gameObject.m_isAsset); }
+        }
+
+        // Active in a scene: assets never wake up or run; their copies do.
+        internal bool Live
+        {
+            get { return activeInHierarchy && !m_transform.root.gameObject.m_isAsset; }
         }
 
         public string tag { get; set; } = "Untagged";
@@ -372,7 +378,7 @@ namespace UnityEngine
             Dictionary<GameObject, bool> states = new Dictionary<GameObject, bool>();
             foreach (Transform t in root.SelfAndDescendants())
             {
-                states[t.gameObject] = t.gameObject.activeInHierarchy;
+                states[t.gameObject] = t.gameObject.Live;
             }
             return states;
         }
@@ -382,7 +388,7 @@ namespace UnityEngine
             foreach (KeyValuePair<GameObject, bool> pair in before)
             {
                 GameObject go = pair.Key;
-                bool now = go.activeInHierarchy;
+                bool now = go.Live;
                 if (now == pair.Value || go.m_destroyed)
                 {
                     continue;
@@ -405,7 +411,7 @@ namespace UnityEngine
         {
             foreach (Transform t in root.SelfAndDescendants())
             {
-                if (!t.gameObject.activeInHierarchy)
+                if (!t.gameObject.Live)
                 {
                     continue;
                 }
@@ -449,7 +455,7 @@ namespace UnityEngine
             }
             component.Attach(this);
             m_components.Add(component);
-            if (activeInHierarchy)
+            if (Live)
             {
                 component.Activate();
             }
