@@ -3,6 +3,8 @@ using UnityEngine;
 
 public class Demister : MonoBehaviour
 {
+    public ParticleSystemForceField m_forceField;
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void OnEnable()
     {

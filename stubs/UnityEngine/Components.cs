@@ -485,6 +485,11 @@ namespace UnityEngine
         Mesh = 6
     }
 
+    public class ParticleSystemForceField : Behaviour
+    {
+        public float endRange { get; set; }
+    }
+
     public class ParticleSystem : Component
     {
         private MinMaxGradient m_startColor = new MinMaxGradient(Color.white);
