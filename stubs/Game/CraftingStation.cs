@@ -26,7 +26,7 @@ public class CraftingStation : MonoBehaviour
         return player != null;
     }
 
-    public int GetLevel(bool checkExtensions = true)
+    public int GetLevel(bool fromItems = true)
     {
         return m_level;
     }

@@ -173,7 +173,7 @@ public class HitData
             m_spirit *= multiplier;
         }
 
-        public DamageType GetMajorityDamageType()
+        public DamageType GetMajorityDamageType(out float damage)
         {
             DamageType best = DamageType.Blunt;
             float most = m_blunt;
@@ -184,6 +184,7 @@ public class HitData
             if (m_lightning > most) { most = m_lightning; best = DamageType.Lightning; }
             if (m_poison > most) { most = m_poison; best = DamageType.Poison; }
             if (m_spirit > most) { most = m_spirit; best = DamageType.Spirit; }
+            damage = most;
             return best;
         }
 

@@ -22,15 +22,15 @@ public class MessageHud : MonoBehaviour
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null)
+    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null, bool insertFirst = false, bool skipDuplicates = false)
     {
         string line = Localization.instance.Localize(text);
-        Console.WriteLine(amount > 0 ? line + " x" + amount : line);
+        System.Console.WriteLine(amount > 0 ? line + " x" + amount : line);
     }
 
     public void ShowBiomeFoundMsg(string text, bool playStinger)
     {
-        Console.WriteLine(Localization.instance.Localize(text));
+        System.Console.WriteLine(Localization.instance.Localize(text));
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

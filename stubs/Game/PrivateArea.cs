@@ -28,7 +28,7 @@ public class PrivateArea : MonoBehaviour
     }
 
     /// <summary>True unless an enabled area covers the point; areas owned or shared with the local player do not block.</summary>
-    public static bool CheckAccess(Vector3 point, float radius, bool flash, bool wardCheck)
+    public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false)
     {
         foreach (PrivateArea area in m_allAreas)
         {

@@ -1,7 +1,7 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 using UnityEngine;
 
-public class Projectile : MonoBehaviour
+public class Projectile : MonoBehaviour, IProjectile
 {
     public HitData.DamageTypes m_damage;
     public float m_ttl = 4f;

@@ -9,6 +9,8 @@ public class SE_Stats : StatusEffect
     public float m_healthOverTime;
     public float m_healthOverTimeDuration;
     public float m_healthOverTimeInterval = 5f;
+    public float m_tickInterval;
+    public EffectList m_tickEffect = new EffectList();
     public float m_staminaUpFront;
     public float m_staminaOverTime;
     public float m_staminaOverTimeDuration;

@@ -67,6 +67,15 @@ public class StatusEffect : ScriptableObject
         return m_ttl > 0f && m_time > m_ttl;
     }
 
+    protected void TriggerStartEffects()
+    {
+        if (m_character == null)
+        {
+            return;
+        }
+        m_startEffects.Create(m_character.transform.position, m_character.transform.rotation, m_character.transform, 1f, -1);
+    }
+
     public virtual void ResetTime()
     {
         m_time = 0f;

@@ -103,11 +103,11 @@ public class Terminal : MonoBehaviour
     public void AddString(string text)
     {
         m_chatBuffer.Add(text);
-        Console.WriteLine(text);
+        System.Console.WriteLine(text);
     }
 
     public static void Log(object obj)
     {
-        Console.WriteLine(obj);
+        System.Console.WriteLine(obj);
     }
 }

@@ -43,6 +43,11 @@ public class ZNetView : MonoBehaviour
         return m_zdo != null;
     }
 
+    public string GetPrefabName()
+    {
+        return Utils.GetPrefabName(gameObject);
+    }
+
     public ZDO GetZDO()
     {
         return m_zdo;

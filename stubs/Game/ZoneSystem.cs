@@ -116,6 +116,11 @@ public class ZoneSystem : MonoBehaviour
         m_locations.RemoveAll(x => x == null);
     }
 
+    public bool GetGlobalKey(GlobalKeys key)
+    {
+        return GetGlobalKey(key.ToString());
+    }
+
     public bool GetGlobalKey(string name)
     {
         return name != null && m_globalKeys.Contains(name);

@@ -1,0 +1,7 @@
+// Stand-in for the game's own classes, written from this plug-in's calls.
+public enum GlobalKeys
+{
+    NoCraftCost,
+    NoWorkbench,
+    PassiveMobs
+}

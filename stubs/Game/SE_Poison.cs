@@ -1,0 +1,4 @@
+// Stand-in for the game's own classes, written from this plug-in's calls.
+public class SE_Poison : SE_Stats
+{
+}
