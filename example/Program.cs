@@ -21,7 +21,7 @@ namespace RalneZo.Example
             Type pluginType = plugin.GetTypes().FirstOrDefault(type => type.GetCustomAttribute<BepInPlugin>() != null);
             if (pluginType == null)
             {
-                Console.WriteLine("No plug-in class was found in " + plugin.GetName().Name + ".");
+                System.Console.WriteLine("No plug-in class was found in " + plugin.GetName().Name + ".");
                 return 0;
             }
 
@@ -75,11 +75,11 @@ namespace RalneZo.Example
             Frames.Run(10);
 
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = System.Console.ReadLine()) != null)
             {
                 if (line.Trim().Length == 0)
                     continue;
-                Console.WriteLine("> " + line);
+                System.Console.WriteLine("> " + line);
                 console.TryRunCommand(line, false, false);
                 Frames.Run(1);
             }

@@ -148,6 +148,11 @@ public class ZoneSystem : MonoBehaviour
         return false;
     }
 
+    public bool GetGlobalKey(GlobalKeys key)
+    {
+        return GetGlobalKey(key.ToString());
+    }
+
     public bool GetGlobalKey(string name)
     {
         return name != null && m_globalKeys.Contains(name);
