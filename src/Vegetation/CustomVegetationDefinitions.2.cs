@@ -8,6 +8,11 @@ namespace Brivovel.Vegetation
         /// One vegetation override keyed by prefab name. Every setting is nullable: null keeps the
         /// value from the default definition, so an entry lists only what it changes.
         /// </summary>
+        private static float[] Pair(params float[] values)
+        {
+            return values;
+        }
+
         private sealed class Entry
         {
             public readonly string Prefab;
@@ -62,6 +67,17 @@ namespace Brivovel.Vegetation
             public Entry(string prefab)
             {
                 Prefab = prefab;
+            }
+
+            /// <summary>
+            /// The positional rows of the table. No file says which settings their columns stand
+            /// for, so a row stays disabled until its columns are mapped to the settings above.
+            /// </summary>
+            public Entry(string prefab, int variant, float a, float b, float c, float d, float e, float f, float g, float h,
+                float[] first, float[] second, float[] third, float[] group)
+                : this(prefab)
+            {
+                Enable = false;
             }
 
             /// <summary>
