@@ -17,19 +17,47 @@ namespace RalneZo.Example
 
         public static int Main(string[] args)
         {
+            Terminal console = Start(Path.Combine(Path.GetTempPath(), "ralnezo-example"));
+            if (console == null)
+                return 0;
+
+            string line;
+            while ((line = System.Console.ReadLine()) != null)
+            {
+                if (line.Trim().Length == 0)
+                    continue;
+                System.Console.WriteLine("> " + line);
+                console.TryRunCommand(line, false, false);
+                Frames.Run(1);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Loads the plug-in as the loader does and drives the game's start-up; returns the game's
+        /// console, or null when the assembly holds no plug-in class.
+        /// </summary>
+        public static Terminal Start(string root)
+        {
             Assembly plugin = Assembly.Load("RalneZo");
             Type pluginType = plugin.GetTypes().FirstOrDefault(type => type.GetCustomAttribute<BepInPlugin>() != null);
             if (pluginType == null)
             {
                 System.Console.WriteLine("No plug-in class was found in " + plugin.GetName().Name + ".");
-                return 0;
+                return null;
             }
 
-            // The loader's part: its folders, the plug-in table, the plug-in on a GameObject (Awake), then Start.
-            string root = Path.Combine(Path.GetTempPath(), "ralnezo-example");
+            // The loader's part: its folders, the plug-in table, the plug-in on a GameObject (Awake),
+            // then Start. Debug Mode is on at the first start, so the start-up stages are logged.
             Paths.ConfigPath = Path.Combine(root, "config");
             Paths.PluginPath = Path.Combine(root, "plugins");
             BepInPlugin metadata = pluginType.GetCustomAttribute<BepInPlugin>();
+            string configFile = Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg");
+            if (!File.Exists(configFile))
+            {
+                Directory.CreateDirectory(Paths.ConfigPath);
+                File.WriteAllText(configFile, "[90 - Diagnostics]\n\nDebug Mode = true\n");
+            }
             PluginInfo info = new PluginInfo { Metadata = metadata, Location = plugin.Location };
             Chainloader.PluginInfos[metadata.GUID] = info;
             GameObject manager = new GameObject("BepInEx_Manager");
@@ -37,8 +65,8 @@ namespace RalneZo.Example
             info.Instance = (BaseUnityPlugin)manager.AddComponent(pluginType);
             Frames.Run(1);
 
-            // The game's part, in the game's order: main menu, localization, object database, scene prefabs,
-            // the console, then a local player with a few items.
+            // The game's part, in the game's order: main menu, localization, object database, scene
+            // prefabs, the console, then a local player with a few items.
             new GameObject("_AudioMan").AddComponent<AudioMan>();
             new GameObject("FejdStartup").AddComponent<FejdStartup>();
             Frames.Run(1);
@@ -73,17 +101,7 @@ namespace RalneZo.Example
                 player.GetInventory().AddItem(item, 10);
             player.OnSpawned(true);
             Frames.Run(10);
-
-            string line;
-            while ((line = System.Console.ReadLine()) != null)
-            {
-                if (line.Trim().Length == 0)
-                    continue;
-                System.Console.WriteLine("> " + line);
-                console.TryRunCommand(line, false, false);
-                Frames.Run(1);
-            }
-            return 0;
+            return console;
         }
     }
 }

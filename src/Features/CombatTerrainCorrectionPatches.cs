@@ -50,7 +50,7 @@ namespace Brivovel.Features
                     code[i + 4].opcode == OpCodes.Ldc_I4_1 && IsLessEqualBranch(code[i + 5]) && code[i + 8].Calls(getCount) &&
                     code[i + 9].opcode == OpCodes.Conv_R4 && code[i + 10].opcode == OpCodes.Ldc_R4 && Equals(code[i + 10].operand, 0.75f) &&
                     code[i + 11].opcode == OpCodes.Mul && code[i + 12].opcode == OpCodes.Div &&
-                    Equals(code[i - 2].operand, code[i + 1].operand) && Equals(code[i + 1].operand, code[i + 5].operand))) continue;
+                    SameTarget(code, code[i - 2].operand, code[i + 1].operand) && SameTarget(code, code[i + 1].operand, code[i + 5].operand))) continue;
 
                 int list = LoadLocal(code[i + 2]), difference = LoadLocal(code[i + 6]);
                 if (!HasType(locals, list, typeof(List<Attack.HitPoint>)) || LoadLocal(code[i + 7]) != list ||
@@ -117,6 +117,12 @@ namespace Brivovel.Features
         }
 
         private static bool LoadsField(CodeInstruction code, FieldInfo field) => code.opcode == OpCodes.Ldfld && Equals(code.operand, field);
+        /// <summary>
+        /// Harmony gives each branch its own label, so two branches jump to the same place when one
+        /// instruction carries both labels.
+        /// </summary>
+        private static bool SameTarget(List<CodeInstruction> code, object first, object second) =>
+            Equals(first, second) || (first is Label a && second is Label b && code.Exists(c => c.labels.Contains(a) && c.labels.Contains(b)));
         private static bool IsFalseBranch(CodeInstruction code) => code.opcode == OpCodes.Brfalse || code.opcode == OpCodes.Brfalse_S;
         private static bool IsLessEqualBranch(CodeInstruction code) => code.opcode == OpCodes.Ble || code.opcode == OpCodes.Ble_S;
         private static bool HasType(IList<LocalVariableInfo> locals, int index, Type type) => index >= 0 && index < locals.Count && locals[index].LocalType == type;

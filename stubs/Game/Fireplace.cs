@@ -27,6 +27,7 @@ public class Fireplace : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void CheckUnderTerrain()
     {
-        m_blocked = false;
+        RaycastHit hit;
+        m_blocked = Physics.Raycast(transform.position + Vector3.up * 0.5f, Vector3.up, out hit, 0.5f, -1);
     }
 }
