@@ -34,6 +34,7 @@ namespace RalneZo.Tests
 
             Assert.Contains("ZNetScene=ready", output);
             Assert.Contains("UpgradeWorld=not installed", output);
+            Assert.Contains("TooltipOwner=NORLAZO", output);
             Assert.Contains("ServerSync initialized=True", output);
             Assert.Contains("critical=0", output);
         }

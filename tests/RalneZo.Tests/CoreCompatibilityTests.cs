@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
+using Brivovel.Core.Commands;
 using Brivovel.Core.Compatibility;
 using Xunit;
 
@@ -50,6 +53,30 @@ namespace RalneZo.Tests
                 ExternalFeatureCompatibilityService.Reset();
             }
             Assert.False(ExternalFeatureCompatibilityService.IsExternalProviderActive(ExternalFeature.LogoutPersistence));
+        }
+
+        [Fact]
+        public void WorldUpgradeCommandsAreRegisteredOnlyWhenTheUpgradePlugInIsInstalled()
+        {
+            Assert.DoesNotContain("norlazo_vegetation_add", Terminal.commands.Keys);
+            List<string> before = Terminal.commands.Keys.ToList();
+            Chainloader.PluginInfos["upgrade_world"] = new PluginInfo { Metadata = new BepInPlugin("upgrade_world", "Upgrade World", "1.0.0") };
+            try
+            {
+                NorlazoCommandService.Reset();
+                Terminal.InitTerminal();
+
+                Assert.Contains("No registered prefab IDs were available for vegetation_add", Host.Instance.Run("norlazo_vegetation_add"));
+                Assert.Contains("brivovelamazingnature_locations", Terminal.commands.Keys);
+            }
+            finally
+            {
+                Chainloader.PluginInfos.Remove("upgrade_world");
+                foreach (string added in Terminal.commands.Keys.Except(before).ToList())
+                    Terminal.commands.Remove(added);
+                NorlazoCommandService.Reset();
+                Terminal.InitTerminal();
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivovel.Core.Assets;
+using Brivovel.Core.Diagnostics;
 using Brivovel.Core.Lifecycle;
 using Brivovel.Core.Runtime;
 using UnityEngine;
@@ -54,6 +55,8 @@ namespace RalneZo.Tests
             {
                 ObjectDB.m_instance = previous;
                 RuntimeRegistry.Recipes.Rebuild(previous);
+                DiagnosticsCoordinator.NotifyObjectDbReady(previous);
+                ContentResolver.PrepareObjectDb(previous, true);
                 UnityEngine.Object.DestroyImmediate(holder);
             }
         }
@@ -80,6 +83,33 @@ namespace RalneZo.Tests
                     Assert.Same(loaded, db.GetItemPrefab("TestIngot_bal"));
                     Assert.True(Brivovel.Core.Launch.IsObjectDBValid());
                     Assert.Equal(1, db.m_items.Count(i => i.name == "TestIngot_bal"));
+                });
+            }
+            finally
+            {
+                AssetRegistry.Items.Remove(loaded);
+                AssetRegistry.RebuildAllItemDropPrefabs();
+                UnityEngine.Object.DestroyImmediate(holder);
+            }
+        }
+
+        [Fact]
+        public void CopiedDatabaseGetsTheLoadedItemsAgain()
+        {
+            GameObject holder = new GameObject("_TestBundleItems");
+            holder.SetActive(false);
+            GameObject loaded = CoreKit.Item("TestIngot_bal", holder.transform);
+            AssetRegistry.Items.Add(loaded);
+            try
+            {
+                CoreKit.WithWokenObjectDb(new[] { "Wood" }, items => new Recipe[0], (db, items) =>
+                {
+                    ObjectDB source = holder.AddComponent<ObjectDB>();
+                    source.m_items.AddRange(new[] { items["Amber"], items["Wood"] });
+
+                    db.CopyOtherDB(source);
+
+                    Assert.Same(loaded, db.GetItemPrefab("TestIngot_bal"));
                 });
             }
             finally
@@ -152,6 +182,7 @@ namespace RalneZo.Tests
                 AssetRegistry.Other.Remove(other);
                 ZNetScene.instance = previous;
                 RuntimeRegistry.Prefabs.Rebuild(previous.m_prefabs);
+                DiagnosticsCoordinator.NotifySceneReady(previous);
                 UnityEngine.Object.DestroyImmediate(holder);
             }
         }
