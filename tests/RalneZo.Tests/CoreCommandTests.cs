@@ -28,6 +28,31 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void CensusCountsLiveInstancesByPrefabAndDistanceButNotStagedOnes()
+        {
+            UnityEngine.Vector3 player = Player.m_localPlayer.transform.position;
+            UnityEngine.GameObject near = new UnityEngine.GameObject("TestCensusRock(Clone)");
+            near.AddComponent<ZNetView>();
+            near.transform.position = player + new UnityEngine.Vector3(10f, 0f, 0f);
+            UnityEngine.GameObject far = new UnityEngine.GameObject("TestCensusRock(Clone)");
+            far.AddComponent<ZNetView>();
+            far.transform.position = player + new UnityEngine.Vector3(200f, 0f, 0f);
+            UnityEngine.GameObject staged = Brivovel.Core.Launch.CloneMe(near, "TestCensusRock");
+            try
+            {
+                Host.Instance.Run("norlazo_instance_census");
+
+                Assert.Contains("TestCensusRock\t2\t1\t1\t2", File.ReadAllLines(DiagnosticReportPaths.GetPath("NORLAZO_InstanceCensus.txt")));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(near);
+                UnityEngine.Object.DestroyImmediate(far);
+                UnityEngine.Object.DestroyImmediate(staged);
+            }
+        }
+
+        [Fact]
         public void StatusPrintsReadinessOfTheGameParts()
         {
             string output = Host.Instance.Run("norlazo_status");
