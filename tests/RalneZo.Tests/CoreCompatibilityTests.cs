@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using Brivovel.Core.Commands;
+using Brivovel.Core.Compatibility;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class CoreCompatibilityTests
+    {
+        public CoreCompatibilityTests()
+        {
+            Assert.NotNull(Host.Instance.Console);
+        }
+
+        [Theory]
+        [InlineData("PathTravel")]
+        [InlineData("LogoutPersistence")]
+        [InlineData("AreaRepair")]
+        public void FeatureOfAnAbsentPlugInStaysWithNorlazo(string name)
+        {
+            ExternalFeature feature = (ExternalFeature)Enum.Parse(typeof(ExternalFeature), name);
+
+            Assert.False(ExternalFeatureCompatibilityService.IsExternalProviderActive(feature));
+            Assert.Equal("NORLAZO", ExternalFeatureCompatibilityService.GetProviderLabel(feature, true));
+        }
+
+        [Theory]
+        [InlineData("MonsterMayhem", false)]
+        [InlineData("AbsoluteOverhaul", true)]
+        public void OnlyLoadedRelatedPlugInsCountAsLoaded(string name, bool loaded)
+        {
+            Assert.Equal(loaded, BrivovelModRegistry.IsLoaded((BrivovelModId)Enum.Parse(typeof(BrivovelModId), name)));
+        }
+
+        [Fact]
+        public void InstalledPlugInTakesOverItsFeatureAfterReset()
+        {
+            const string guid = "com.orianaventure.mod.LogoutTweaks";
+            Chainloader.PluginInfos[guid] = new PluginInfo { Metadata = new BepInPlugin(guid, "LogoutTweaks", "1.0.0") };
+            ExternalFeatureCompatibilityService.Reset();
+            try
+            {
+                Assert.True(ExternalFeatureCompatibilityService.IsExternalProviderActive(ExternalFeature.LogoutPersistence));
+                Assert.Equal("LogoutTweaks (" + guid + ")", ExternalFeatureCompatibilityService.GetExternalProviderName(ExternalFeature.LogoutPersistence));
+            }
+            finally
+            {
+                Chainloader.PluginInfos.Remove(guid);
+                ExternalFeatureCompatibilityService.Reset();
+            }
+            Assert.False(ExternalFeatureCompatibilityService.IsExternalProviderActive(ExternalFeature.LogoutPersistence));
+        }
+
+        [Fact]
+        public void WorldUpgradeCommandsAreRegisteredOnlyWhenTheUpgradePlugInIsInstalled()
+        {
+            Assert.DoesNotContain("norlazo_vegetation_add", Terminal.commands.Keys);
+            List<string> before = Terminal.commands.Keys.ToList();
+            Chainloader.PluginInfos["upgrade_world"] = new PluginInfo { Metadata = new BepInPlugin("upgrade_world", "Upgrade World", "1.0.0") };
+            try
+            {
+                NorlazoCommandService.Reset();
+                Terminal.InitTerminal();
+
+                Assert.Contains("No registered prefab IDs were available for vegetation_add", Host.Instance.Run("norlazo_vegetation_add"));
+                Assert.Contains("brivovelamazingnature_locations", Terminal.commands.Keys);
+            }
+            finally
+            {
+                Chainloader.PluginInfos.Remove("upgrade_world");
+                foreach (string added in Terminal.commands.Keys.Except(before).ToList())
+                    Terminal.commands.Remove(added);
+                NorlazoCommandService.Reset();
+                Terminal.InitTerminal();
+            }
+        }
+    }
+}
