@@ -43,7 +43,6 @@ namespace Brivovel.Crafting
             player.Message(MessageHud.MessageType.Center, text);
         }
 
-        [HarmonyPatch]
         internal static class Attack_Durability_Patch
         {
             internal static IEnumerable<MethodBase> TargetMethods()

@@ -207,5 +207,9 @@ public class Attack
 
     public void DoNonAttack()
     {
+        if (m_weapon.m_shared.m_useDurability && m_character.IsPlayer())
+        {
+            m_weapon.m_durability -= m_weapon.m_shared.m_useDurabilityDrain;
+        }
     }
 }

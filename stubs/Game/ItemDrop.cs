@@ -176,6 +176,7 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
             public bool m_useDurability;
             public float m_useDurabilityDrain = 1f;
             public bool m_canBeReparied = true;
+            public float m_upgradeChance = 1f;
             public float m_maxDurability = 100f;
             public float m_durabilityPerLevel = 50f;
             public float m_movementModifier;

@@ -101,8 +101,8 @@ namespace Brivovel.Core.Lifecycle
                 AlchemyProductEffectFactory.BuildCodeDefinedStatuses(AssetRegistry.GeneratedStatusEffects);
                 Launch.databaseAddMethods.AddStatusEffects(db, AssetRegistry.AllStatusEffects);
             });
-            Step("Armor harmony effects", () => ArmorHarmonyStatusFactory.Rebind(db));
-            Step("Belt effects", () => BeltStatusFactory.Rebind(db));
+            Step("Armor harmony effects", () => { ArmorHarmonyStatusFactory.Initialize(db); ArmorHarmonyStatusFactory.Rebind(db); });
+            Step("Belt effects", () => { BeltStatusFactory.Initialize(db); BeltStatusFactory.Rebind(db); });
             Step("Alchemy items", () => AlchemyProductEffectFactory.BindGeneratedItems(db));
             Step("Item edits", () =>
             {

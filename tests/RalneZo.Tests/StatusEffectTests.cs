@@ -1,0 +1,122 @@
+using System.Linq;
+using Brivovel.Core.Assets;
+using Brivovel.Status;
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class StatusEffectTests
+    {
+        public StatusEffectTests()
+        {
+            Assert.NotNull(Host.Instance);
+        }
+
+        private static StatusEffect Generated(string name)
+        {
+            return AssetRegistry.GeneratedStatusEffects.Single(effect => effect.name == name);
+        }
+
+        /// <summary>A second player beside the local one, so that effects meant for the local player skip it.</summary>
+        private static void WithOtherPlayer(System.Action<Player> action)
+        {
+            Player original = Player.m_localPlayer;
+            GameObject playerObject = new GameObject("StatusTestPlayer");
+            Player player = playerObject.AddComponent<Player>();
+            original.SetLocalPlayer();
+            try
+            {
+                action(player);
+            }
+            finally
+            {
+                Object.DestroyImmediate(playerObject);
+                original.SetLocalPlayer();
+            }
+        }
+
+        [Fact]
+        public void LuckyCharmCleanseIsBuiltAndRaisesRegen()
+        {
+            StatusEffect built = Generated("SE_LuckyCharmCleanse_bal");
+            Assert.IsType<Brivovel.Features.Forsaken.SE_LuckyCharmCleanse>(built);
+            Assert.Equal(600f, built.m_ttl);
+
+            WithOtherPlayer(player =>
+            {
+                player.m_seman.AddStatusEffect(built);
+                float regen = 2f;
+                player.m_seman.ModifyHealthRegen(ref regen);
+
+                Assert.Equal(2.02f, regen, 4);
+            });
+        }
+
+        [Theory]
+        [InlineData("SE_SitHeal_bal", 3f)]
+        [InlineData("CampFire", 6f)]
+        public void ScorchedRunsDownFasterBesideItsRelief(string relief, float seconds)
+        {
+            WithOtherPlayer(player =>
+            {
+                StatusEffect reliefEffect = ScriptableObject.CreateInstance<StatusEffect>();
+                reliefEffect.name = relief;
+                player.m_seman.AddStatusEffect(reliefEffect);
+                StatusEffect scorched = player.m_seman.AddStatusEffect(Generated(StatusEffectFactory.SE_SCORCHED));
+
+                scorched.UpdateStatusEffect(1f);
+
+                Assert.Equal(seconds, scorched.m_time, 4);
+            });
+        }
+
+        [Fact]
+        public void VisualsGiveTheScorchedEffectItsSceneVfx()
+        {
+            StatusEffect scorched = Generated(StatusEffectFactory.SE_SCORCHED);
+            EffectList previous = scorched.m_startEffects;
+            GameObject vfx = new GameObject(StatusEffectFactory.VFX_SCORCHED);
+            ZNetScene.instance.m_prefabs.Add(vfx);
+            try
+            {
+                StatusEffectFactory.InitVisuals(ZNetScene.instance);
+
+                Assert.Same(vfx, scorched.m_startEffects.m_effectPrefabs.Single().m_prefab);
+            }
+            finally
+            {
+                ZNetScene.instance.m_prefabs.Remove(vfx);
+                scorched.m_startEffects = previous;
+                Object.Destroy(vfx);
+            }
+        }
+
+        [Fact]
+        public void IconAuditGivesOnlyThePluginsOwnEffectsThePlaceholder()
+        {
+            Sprite placeholder = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            Sprite previous = StatusEffectFactory.PlaceholderIcon;
+            StatusEffect own = ScriptableObject.CreateInstance<StatusEffect>();
+            own.name = "SE_IconTest_bal";
+            StatusEffect foreign = ScriptableObject.CreateInstance<StatusEffect>();
+            foreign.name = "SE_IconTest";
+            ObjectDB.instance.m_StatusEffects.Add(own);
+            ObjectDB.instance.m_StatusEffects.Add(foreign);
+            StatusEffectFactory.PlaceholderIcon = placeholder;
+            try
+            {
+                StatusIconAuditService.RepairMissingIcons(ObjectDB.instance);
+
+                Assert.Same(placeholder, own.m_icon);
+                Assert.Null(foreign.m_icon);
+            }
+            finally
+            {
+                StatusEffectFactory.PlaceholderIcon = previous;
+                ObjectDB.instance.m_StatusEffects.Remove(own);
+                ObjectDB.instance.m_StatusEffects.Remove(foreign);
+            }
+        }
+    }
+}
