@@ -66,6 +66,7 @@ namespace RalneZo.Tests
         public readonly InventoryGui Gui;
         public readonly BrivovelAlchemyLab Lab;
         public readonly Player Player = Player.m_localPlayer;
+        private readonly InventoryGui previous = InventoryGui.instance;
 
         public LabSession()
         {
@@ -111,7 +112,7 @@ namespace RalneZo.Tests
             AlchemyLabUiController.Reset();
             UnityEngine.Object.Destroy(Lab.gameObject);
             UnityEngine.Object.Destroy(Gui.gameObject);
-            InventoryGui.instance = null;
+            InventoryGui.instance = previous;
             Frames.Run(1);
         }
     }

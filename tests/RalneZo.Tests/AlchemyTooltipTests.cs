@@ -52,13 +52,22 @@ namespace RalneZo.Tests
         [Theory]
         [InlineData("MeadBase_Major_bal", "Alchemy Mead Base</color>\nTier: Major")]
         [InlineData("MeadBase_Flask_bal", "Alchemy Mead Base</color>\nPurpose: Tonic Base")]
-        [InlineData("ElementalExtract_bal", "Alchemy Catalyst</color>\nResistance Potions")]
-        public void BasesAndCatalystsNameTheirUse(string prefabId, string expected)
+        public void MeadBasesNameTheirTierOrPurpose(string prefabId, string expected)
         {
             Host host = Host.Instance;
             using (AlchemyItems items = new AlchemyItems())
             {
                 Assert.Contains(expected, Tooltip(items, prefabId));
+            }
+        }
+
+        [Fact]
+        public void CatalystsNameTheirFormulaGroup()
+        {
+            Host host = Host.Instance;
+            using (AlchemyItems items = new AlchemyItems())
+            {
+                Assert.Contains("Alchemy Catalyst</color>\nResistance Potions", Tooltip(items, "ElementalExtract_bal"));
             }
         }
 
