@@ -50,6 +50,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     public Rigidbody m_body;
     public Vector3 m_currentVel;
     public Vector3 m_moveDir;
+    public bool m_running;
     public Collider m_lastGroundCollider;
 
     private float m_currentHealth = -1f;
@@ -439,7 +440,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
 
     public bool IsRunning()
     {
-        return false;
+        return m_running;
     }
 
     public bool IsOnGround()
