@@ -12,3 +12,11 @@ internal static class HotSpringComfortPatch
     [HarmonyPostfix]
     static void Postfix(Player player, ref int __result) => HotSpringRestService.AddComfort(player, ref __result);
 }
+
+/// <summary>Registers hot spring locations as they wake, so the comfort and Resting checks can find them.</summary>
+[HarmonyPatch(typeof(Location), "Awake")]
+internal static class HotSpringLocationAwakePatch
+{
+    [HarmonyPostfix]
+    static void Postfix(Location __instance) => HotSpringRestService.OnLocationAwake(__instance);
+}
