@@ -34,6 +34,7 @@ public class Fish : MonoBehaviour
         m_fishingFloat = ff;
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Escape()
     {
         m_fishingFloat = null;

@@ -123,6 +123,17 @@ public class Piece : MonoBehaviour
         m_nview = GetComponent<ZNetView>();
     }
 
+    public void SetInvalidPlacementHeightlight(bool enabled)
+    {
+        foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
+        {
+            foreach (Material material in renderer.materials)
+            {
+                material.color = enabled ? new Color(1f, 0f, 0f, 1f) : Color.white;
+            }
+        }
+    }
+
     public long GetCreator()
     {
         return m_creator;

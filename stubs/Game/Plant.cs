@@ -17,6 +17,7 @@ public class Plant : MonoBehaviour
     public string m_name = "Plant";
     public float m_growTime = 10f;
     public float m_growTimeMax = 2000f;
+    public float m_growRadius = 1f;
     public GameObject[] m_grownPrefabs = new GameObject[0];
     public ZNetView m_nview;
 
