@@ -22,6 +22,14 @@ namespace Brivovel.Features
             RingRuntimeService.Player_OnSpawned_ClearInvalidHands_Patch.Postfix(__instance);
             Brivovel.Equipment.HumanoidPatches.RefreshSpawn(__instance);
             ForsakenPowerService.OnPlayerSpawned(__instance);
+            LogoutStatusPersistenceService.AfterPlayerSpawned(__instance);
+        }
+
+        [HarmonyPatch(typeof(Player), "Save")]
+        [HarmonyPrefix]
+        private static void Player_Save(Player __instance)
+        {
+            LogoutStatusPersistenceService.BeforePlayerSave(__instance);
         }
 
         [HarmonyPatch(typeof(Player), "OnDeath")]

@@ -141,6 +141,17 @@ public class Player : Humanoid
         m_teleporting = false;
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Save(ZPackage pkg)
+    {
+        pkg.Write(m_customData.Count);
+        foreach (KeyValuePair<string, string> entry in m_customData)
+        {
+            pkg.Write(entry.Key);
+            pkg.Write(entry.Value);
+        }
+    }
+
     public override void OnDestroy()
     {
         s_players.Remove(this);
