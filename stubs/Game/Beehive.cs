@@ -14,6 +14,7 @@ public class Beehive : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
     {
+        m_nview = GetComponent<ZNetView>();
     }
 
     public int GetHoneyLevel()

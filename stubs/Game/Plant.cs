@@ -28,6 +28,7 @@ public class Plant : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
     {
+        m_nview = GetComponent<ZNetView>();
     }
 
     public Status GetStatus()

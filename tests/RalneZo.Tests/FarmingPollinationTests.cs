@@ -1,0 +1,59 @@
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class FarmingPollinationTests
+    {
+        [Theory]
+        [InlineData(3f, "tag_farming_pollinated_yes_bal")]
+        [InlineData(60f, "tag_farming_pollinated_no_bal")]
+        public void APlantNearABeehiveShowsItIsPollinated(float distance, string expected)
+        {
+            Host unused = Host.Instance;
+            GameObject hive = new GameObject("Beehive");
+            GameObject crop = new GameObject("sapling_carrot");
+            try
+            {
+                hive.transform.position = new Vector3(900f, 0f, 900f);
+                hive.AddComponent<ZNetView>();
+                hive.AddComponent<Beehive>();
+                crop.transform.position = hive.transform.position + new Vector3(distance, 0f, 0f);
+                crop.AddComponent<ZNetView>();
+                Plant plant = crop.AddComponent<Plant>();
+
+                Assert.Contains(expected, plant.GetHoverText());
+            }
+            finally
+            {
+                Object.DestroyImmediate(hive);
+                Object.DestroyImmediate(crop);
+            }
+        }
+
+        [Fact]
+        public void BankedBeeSecondsAddToTheGrowthTime()
+        {
+            Host unused = Host.Instance;
+            GameObject crop = new GameObject("sapling_carrot");
+            // The growth read needs the network clock; the host starts no ZNet.
+            GameObject net = new GameObject("ZNet");
+            net.AddComponent<ZNet>();
+            try
+            {
+                ZNetView view = crop.AddComponent<ZNetView>();
+                Plant plant = crop.AddComponent<Plant>();
+                plant.m_timeSincePlanted = 100d;
+                view.GetZDO().Set("norlazo_bee_bonus_seconds", 30f);
+
+                Assert.Equal(130d, plant.TimeSincePlanted(), 3);
+            }
+            finally
+            {
+                Object.DestroyImmediate(crop);
+                Object.DestroyImmediate(net);
+                ZNet.instance = null;
+            }
+        }
+    }
+}
