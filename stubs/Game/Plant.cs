@@ -17,6 +17,7 @@ public class Plant : MonoBehaviour
     public string m_name = "Plant";
     public float m_growTime = 10f;
     public float m_growTimeMax = 2000f;
+    public float m_growRadius = 1f;
     public GameObject[] m_grownPrefabs = new GameObject[0];
     public ZNetView m_nview;
 
@@ -27,6 +28,7 @@ public class Plant : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
     {
+        m_nview = GetComponent<ZNetView>();
     }
 
     public Status GetStatus()
