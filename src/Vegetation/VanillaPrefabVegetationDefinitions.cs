@@ -40,6 +40,11 @@ public static class VanillaPrefabVegetationDefinitions
         }
     }
 
+    internal static void ResetRuntimeState()
+    {
+        _registered = false;
+    }
+
     /// <summary>
     /// Returns distinct names in first-seen table order, compared ordinally. The current 11 entries
     /// yield 7 names. It doesn't consult ZNetScene, so names whose prefab is missing at

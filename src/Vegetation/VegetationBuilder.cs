@@ -76,6 +76,7 @@ namespace Brivovel.Vegetation
         {
             ZoneVegetations.Clear();
             _registry.Reset();
+            VanillaPrefabVegetationDefinitions.ResetRuntimeState();
             CustomVegetationDefinitions.ResetRuntimeState();
             VegetationClearAreaRegistry.Reset();
         }

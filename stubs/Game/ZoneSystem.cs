@@ -110,6 +110,13 @@ public class ZoneSystem : MonoBehaviour
     public List<AltBiomeList> m_altBiomeLists = new List<AltBiomeList>();
     public readonly HashSet<string> m_globalKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private void Awake()
+    {
+        instance = this;
+        SetupLocations();
+    }
+
     /// <summary>Assembles the location list; the stand-in world has only the records the host put in m_locations.</summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void SetupLocations()
