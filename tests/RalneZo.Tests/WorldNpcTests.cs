@@ -1,0 +1,85 @@
+using System.Reflection;
+using Brivovel.NPC;
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class WorldNpcTests
+    {
+        [Fact]
+        public void HildirBuysAReturnedChestAtTheSalePriceUntilTheStoreCloses()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject chest = new GameObject("chest_hildir1");
+            ItemDrop drop = chest.AddComponent<ItemDrop>();
+            drop.m_itemData.m_dropPrefab = chest;
+            drop.m_itemData.m_shared.m_value = 0;
+            GameObject zone = new GameObject("_ZoneSystem");
+            GameObject hildir = new GameObject("Hildir");
+            GameObject gui = new GameObject("Store");
+            Inventory inventory = Player.m_localPlayer.GetInventory();
+            try
+            {
+                zone.AddComponent<ZoneSystem>().m_globalKeys.Add("Hildir1");
+                inventory.AddItem(chest, 1);
+                ItemDrop.ItemData carried = inventory.GetAllItems().Find(item => item.m_dropPrefab == chest);
+                ItemDrop.ItemData.SharedData original = carried.m_shared;
+                StoreGui store = gui.AddComponent<StoreGui>();
+                store.Show(hildir.AddComponent<Trader>());
+
+                typeof(StoreGui).GetMethod("GetSellableItem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(store, null);
+
+                Assert.Equal(HildirChestSaleService.SalePrice, carried.m_shared.m_value);
+                Assert.Equal(0, original.m_value);
+                store.Hide();
+                Assert.Same(original, carried.m_shared);
+                inventory.RemoveItem(carried);
+            }
+            finally
+            {
+                Object.DestroyImmediate(gui);
+                Object.DestroyImmediate(hildir);
+                Object.DestroyImmediate(zone);
+                ZoneSystem.instance = null;
+                Brivovel.Vegetation.VegetationBuilder.Reset();
+                StoreGui.instance = null;
+                Object.DestroyImmediate(chest);
+            }
+        }
+
+        [Fact]
+        public void TentacleIsClonedFromTheRootAsATamedPlayerCreature()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject holder = new GameObject("_SceneCopy");
+            holder.SetActive(false);
+            ZNetScene scene = holder.AddComponent<ZNetScene>();
+            GameObject root = new GameObject("TentaRoot");
+            root.AddComponent<Humanoid>().m_health = 200f;
+            GameObject skeleton = new GameObject("Skeleton_Friendly");
+            skeleton.AddComponent<Tameable>().m_tamingTime = 42f;
+            scene.m_prefabs.Add(root);
+            scene.m_prefabs.Add(skeleton);
+            try
+            {
+                GameObject tentacle = TentaclePrefabFactory.GetOrCreate(scene);
+
+                Assert.Equal("tentacle_plant_bal", tentacle.name);
+                Humanoid humanoid = tentacle.GetComponent<Humanoid>();
+                Assert.Equal(Character.Faction.Players, humanoid.m_faction);
+                Assert.Equal(33f, humanoid.m_health);
+                Tameable tameable = tentacle.GetComponent<Tameable>();
+                Assert.True(tameable.m_startsTamed);
+                Assert.Equal(42f, tameable.m_tamingTime);
+                Assert.Same(tentacle, TentaclePrefabFactory.GetOrCreate(null));
+            }
+            finally
+            {
+                Object.DestroyImmediate(holder);
+                Object.DestroyImmediate(root);
+                Object.DestroyImmediate(skeleton);
+            }
+        }
+    }
+}
