@@ -81,5 +81,36 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(skeleton);
             }
         }
+
+        [Fact]
+        public void TrollMeleeAttacksDigTerrainLikeABronzePickaxe()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            ObjectDB db = ObjectDB.instance;
+            GameObject terrainHit = new GameObject("vfx_pickaxe_terrain");
+            GameObject pickaxe = new GameObject("PickaxeBronze");
+            pickaxe.AddComponent<ItemDrop>().m_itemData.m_shared.m_spawnOnHitTerrain = terrainHit;
+            GameObject punch = new GameObject("troll_punch");
+            ItemDrop.ItemData.SharedData shared = punch.AddComponent<ItemDrop>().m_itemData.m_shared;
+            db.m_items.Add(pickaxe);
+            db.m_items.Add(punch);
+            try
+            {
+                db.CopyOtherDB(db);
+
+                Assert.Same(terrainHit, shared.m_spawnOnHitTerrain);
+                Assert.Equal(35f, shared.m_damages.m_pickaxe);
+                Assert.Equal(2, shared.m_toolTier);
+            }
+            finally
+            {
+                db.m_items.Remove(pickaxe);
+                db.m_items.Remove(punch);
+                db.UpdateRegisters();
+                Object.DestroyImmediate(pickaxe);
+                Object.DestroyImmediate(punch);
+                Object.DestroyImmediate(terrainHit);
+            }
+        }
     }
 }

@@ -119,6 +119,7 @@ namespace Brivovel.Core.Lifecycle
             Step("Perfect meals", () => PerfectMealService.InitializeObjectDb(db));
             Step("Fletcher items", () => FletcherPrefabService.Build(db));
             Step("Build pieces", () => BuildPieceTableService.SetupObjectDb(db, AssetRegistry.BuildPieces));
+            Step("Monster terrain dig", () => Brivovel.NPC.MonsterTerrainDigService.Apply(db));
             Step("Recipes", () =>
             {
                 if (FeatureGate.Enabled(RuntimeFeature.Crafting))
