@@ -235,7 +235,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
 
     public void SetHealth(float health)
     {
-        m_currentHealth = Mathf.Min(health, GetMaxHealth());
+        m_currentHealth = Mathf.Max(0f, Mathf.Min(health, GetMaxHealth()));
     }
 
     public virtual float GetMaxHealth()

@@ -112,5 +112,35 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(terrainHit);
             }
         }
+
+        [Fact]
+        public void KillingADvergerMarksThePlayerAndHaldorRefusesTrade()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            Player player = Player.m_localPlayer;
+            GameObject dverger = new GameObject("Dverger(Clone)");
+            GameObject haldor = new GameObject("Haldor");
+            try
+            {
+                Character character = dverger.AddComponent<Character>();
+                character.m_faction = Character.Faction.Dverger;
+                character.m_health = 10f;
+                HitData hit = new HitData();
+                hit.m_damage.m_blunt = 1000f;
+                hit.SetAttacker(player);
+
+                character.Damage(hit);
+
+                Assert.True(character.IsDead());
+                Assert.True(DvergerBetrayal.HasMark(player));
+                Assert.False(haldor.AddComponent<Trader>().Interact(player, false, false));
+            }
+            finally
+            {
+                player.GetSEMan().RemoveStatusEffect("SE_BetrayerMark_bal".GetStableHashCode(), true);
+                Object.DestroyImmediate(dverger);
+                Object.DestroyImmediate(haldor);
+            }
+        }
     }
 }
