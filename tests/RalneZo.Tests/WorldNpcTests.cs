@@ -142,5 +142,34 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(haldor);
             }
         }
+
+        [Fact]
+        public void BuildableHaldorGetsTheVanillaOffersItLacksWhenOpened()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject arrows = new GameObject("ArrowWood");
+            GameObject mead = new GameObject("MeadTasty");
+            GameObject vanilla = new GameObject("Haldor");
+            GameObject built = new GameObject(BuildableTraderService.HaldorBasePrefab + "(Clone)");
+            try
+            {
+                Trader source = vanilla.AddComponent<Trader>();
+                foreach (GameObject item in new[] { arrows, arrows, mead })
+                    source.m_items.Add(new Trader.TradeItem { m_prefab = item.AddComponent<ItemDrop>() });
+                Trader trader = built.AddComponent<Trader>();
+                trader.m_items.Add(new Trader.TradeItem { m_prefab = arrows.GetComponent<ItemDrop>() });
+                Brivovel.Core.Runtime.RuntimeRegistry.Prefabs.Register(vanilla);
+
+                trader.Interact(Player.m_localPlayer, false, false);
+
+                Assert.Equal(new[] { "ArrowWood", "ArrowWood", "MeadTasty" }, trader.m_items.ConvertAll(trade => trade.m_prefab.name));
+            }
+            finally
+            {
+                Brivovel.Core.Runtime.RuntimeRegistry.Prefabs.Rebuild(ZNetScene.instance.m_prefabs);
+                foreach (GameObject prefab in new[] { arrows, mead, vanilla, built })
+                    Object.DestroyImmediate(prefab);
+            }
+        }
     }
 }
