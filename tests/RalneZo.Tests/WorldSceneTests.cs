@@ -103,5 +103,32 @@ namespace RalneZo.Tests
                     Object.DestroyImmediate(prefab);
             }
         }
+
+        [Fact]
+        public void BirdNestDropsFeathersWithARareCrowEgg()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject feathers = Item("Feathers");
+            GameObject egg = Item("CrowEgg_bal");
+            GameObject nest = new GameObject("Pickable_BirdNest_bal");
+            try
+            {
+                Pickable pickable = nest.AddComponent<Pickable>();
+                RuntimeRegistry.Prefabs.Register(feathers);
+                RuntimeRegistry.Prefabs.Register(egg);
+
+                Brivovel.Core.Launch.vegetationDropFix.ApplySingle(new PrefabEditContext(nest, RuntimeRegistry.Prefabs), ZNetScene.instance);
+
+                Assert.Same(feathers, pickable.m_itemPrefab);
+                Assert.Equal(0.1f, pickable.m_extraDrops.m_dropChance);
+                Assert.Same(egg, Assert.Single(pickable.m_extraDrops.m_drops).m_item);
+            }
+            finally
+            {
+                RuntimeRegistry.Prefabs.Rebuild(ZNetScene.instance.m_prefabs);
+                foreach (GameObject prefab in new[] { feathers, egg, nest })
+                    Object.DestroyImmediate(prefab);
+            }
+        }
     }
 }
