@@ -267,6 +267,23 @@ public class Inventory
         return true;
     }
 
+    public void RemoveItem(string name, int amount)
+    {
+        foreach (ItemDrop.ItemData item in new List<ItemDrop.ItemData>(m_inventory))
+        {
+            if (amount <= 0)
+            {
+                break;
+            }
+            if (item.m_shared.m_name == name)
+            {
+                int taken = Math.Min(amount, item.m_stack);
+                amount -= taken;
+                RemoveItem(item, taken);
+            }
+        }
+    }
+
     public bool RemoveOneItem(ItemDrop.ItemData item)
     {
         return RemoveItem(item, 1);

@@ -152,6 +152,18 @@ public class InventoryGui : MonoBehaviour
         {
             return;
         }
+        if (m_craftUpgradeItem == null && player.HaveRequirements(m_craftRecipe, false, 1))
+        {
+            foreach (Piece.Requirement requirement in m_craftRecipe.m_resources)
+            {
+                if (requirement.m_resItem != null)
+                {
+                    player.GetInventory().RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, requirement.GetAmount(1));
+                }
+            }
+            player.GetInventory().AddItem(m_craftRecipe.m_item.gameObject.name, m_craftRecipe.m_amount, -1f, new Vector2i(-1, -1), false, 1,
+                0, player.GetPlayerID(), player.GetPlayerName(), null, 0, false);
+        }
         m_craftRecipe = null;
         m_craftUpgradeItem = null;
     }

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Brivovel.Core;
+using Brivovel.Core.Lifecycle;
+using Brivovel.Crafting;
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class CraftingJobsTests : IDisposable
+    {
+        private readonly List<GameObject> _made = new List<GameObject>();
+
+        public CraftingJobsTests()
+        {
+            Assert.NotNull(Host.Instance.Console);
+        }
+
+        public void Dispose()
+        {
+            ObjectDB db = ObjectDB.instance;
+            foreach (GameObject made in _made)
+            {
+                db.m_items.Remove(made);
+                ZNetScene.instance.m_prefabs.Remove(made);
+                ZNetScene.instance.m_namedPrefabs.Remove(made.name.GetStableHashCode());
+                UnityEngine.Object.Destroy(made);
+            }
+            db.UpdateRegisters();
+        }
+
+        /// <summary>An item prefab registered in the object database and the scene, as the game holds it.</summary>
+        private GameObject Item(string name, int maxStack = 50)
+        {
+            GameObject item = new GameObject(name);
+            ItemDrop drop = item.AddComponent<ItemDrop>();
+            drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
+            drop.m_itemData.m_shared.m_maxStackSize = maxStack;
+            drop.m_itemData.m_dropPrefab = item;
+            ObjectDB.instance.m_items.Add(item);
+            ObjectDB.instance.UpdateRegisters();
+            ZNetScene.instance.m_prefabs.Add(item);
+            ZNetScene.instance.m_namedPrefabs[name.GetStableHashCode()] = item;
+            _made.Add(item);
+            return item;
+        }
+
+        private GameObject Station(string name)
+        {
+            GameObject station = new GameObject(name);
+            station.AddComponent<CraftingStation>().m_name = "$piece_" + name;
+            ZNetScene.instance.m_namedPrefabs[name.GetStableHashCode()] = station;
+            _made.Add(station);
+            return station;
+        }
+
+        [Fact]
+        public void ScrapRecipeIsBuiltAndRegisteredWhenItsItemsExist()
+        {
+            ObjectDB db = ObjectDB.instance;
+            // The database counts as ready only once "Amber" resolves (the example's start has none).
+            Item("Amber");
+            Item("IronScrap");
+            Item("Coal");
+            Item("Iron");
+            GameObject smelter = Station("piece_scrapsmelter_bal");
+            try
+            {
+                Launch.recipeFactory.ReleaseCraftingRecipes(db);
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Recipe recipe = db.m_recipes.SingleOrDefault(r => r.name == "Recipe_ScrapForgeIron");
+                Assert.NotNull(recipe);
+                Assert.Equal("Iron", recipe.m_item.name);
+                Assert.Same(smelter.GetComponent<CraftingStation>(), recipe.m_craftingStation);
+                Assert.Equal(new[] { "IronScrap:2", "Coal:3" }, recipe.m_resources.Select(r => r.m_resItem.name + ":" + r.m_amount));
+                Assert.Contains(db.m_recipes, r => r.name == "Recipe_ScrapForge5Iron" && r.m_amount == 5);
+            }
+            finally
+            {
+                Launch.recipeFactory.ReleaseCraftingRecipes(db);
+            }
+        }
+
+        [Fact]
+        public void CraftOutputThatDoesNotFitIsQueuedNotLost()
+        {
+            Player player = Player.m_localPlayer;
+            GameObject output = Item("NorlazoTestOutput", 1);
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.name = "Recipe_NorlazoTestOutput";
+            recipe.m_item = output.GetComponent<ItemDrop>();
+            recipe.m_resources = new Piece.Requirement[0];
+            int free = player.GetInventory().GetEmptySlots();
+            recipe.m_amount = free + 2;
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            try
+            {
+                gui.m_craftRecipe = recipe;
+                gui.DoCrafting(player);
+
+                Assert.Equal(0, player.GetInventory().GetEmptySlots());
+                Assert.Equal(2, CraftingOverflowDeliveryService.CountPending("NorlazoTestOutput"));
+            }
+            finally
+            {
+                foreach (ItemDrop.ItemData pending in CraftingOverflowDeliveryService.GetPendingItems().ToList())
+                    CraftingOverflowDeliveryService.RemovePending(pending, pending.m_stack);
+                player.GetInventory().RemoveItem("$item_norlazotestoutput", recipe.m_amount);
+                UnityEngine.Object.Destroy(gui.gameObject);
+                UnityEngine.Object.Destroy(recipe);
+            }
+        }
+
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(2, false)]
+        public void RepairNeedsTheRecipeStationAtItsLevel(int recipeLevel, bool expected)
+        {
+            Player player = Player.m_localPlayer;
+            ObjectDB db = ObjectDB.instance;
+            CraftingStation station = Station("forge").GetComponent<CraftingStation>();
+            GameObject sword = Item("NorlazoTestSword", 1);
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.m_item = sword.GetComponent<ItemDrop>();
+            recipe.m_craftingStation = station;
+            recipe.m_minStationLevel = recipeLevel;
+            db.m_recipes.Add(recipe);
+            ItemDrop.ItemData item = recipe.m_item.m_itemData.Clone();
+            item.m_shared.m_canBeReparied = true;
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            player.SetCraftingStation(station);
+            try
+            {
+                Assert.Equal(expected, gui.CanRepair(item));
+            }
+            finally
+            {
+                player.SetCraftingStation(null);
+                db.m_recipes.Remove(recipe);
+                UnityEngine.Object.Destroy(recipe);
+                UnityEngine.Object.Destroy(gui.gameObject);
+            }
+        }
+    }
+}
