@@ -145,5 +145,40 @@ namespace RalneZo.Tests
                 UnityEngine.Object.Destroy(gui.gameObject);
             }
         }
+
+        [Theory]
+        [InlineData("PerfectNorlazoStew_bal", true)]
+        [InlineData("NorlazoStew_bal", false)]
+        public void PerfectMealGrantsTheGoodMealStatus(string prefab, bool granted)
+        {
+            Player player = Player.m_localPlayer;
+            Item("Amber");
+            ItemDrop.ItemData meal = Item(prefab).GetComponent<ItemDrop>().m_itemData.Clone();
+            meal.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            meal.m_shared.m_foodStamina = 20f;
+            meal.m_stack = 2;
+            player.GetInventory().AddItem(meal);
+            int hash = GoodMealStatusService.EffectName.GetStableHashCode();
+            try
+            {
+                player.ConsumeItem(player.GetInventory(), meal, false);
+                StatusEffect first = player.GetSEMan().GetStatusEffect(hash);
+                Assert.Equal(granted, first != null);
+                if (!granted)
+                    return;
+                float duration = CookingContentConfig.EffectiveGoodMealDurationSeconds;
+                float cap = CookingContentConfig.EffectiveGoodMealMaxDurationSeconds;
+                Assert.Equal(Mathf.Min(cap, duration), first.m_ttl);
+
+                player.ConsumeItem(player.GetInventory(), meal, false);
+
+                Assert.Equal(Mathf.Min(cap, Mathf.Min(cap, duration) + duration), player.GetSEMan().GetStatusEffect(hash).m_ttl);
+            }
+            finally
+            {
+                player.GetSEMan().RemoveStatusEffect(hash, true);
+                player.GetInventory().RemoveItem(meal);
+            }
+        }
     }
 }

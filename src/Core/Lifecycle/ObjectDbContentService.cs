@@ -117,7 +117,11 @@ namespace Brivovel.Core.Lifecycle
             Step("Elemental statuses", () => ElementalDamageReworkService.RegisterStatuses(db));
             Step("Hearthstone", () => HearthstoneService.RegisterObjectDb(db));
             Step("Perfect meals", () => PerfectMealService.InitializeObjectDb(db));
-            Step("Fletcher items", () => FletcherPrefabService.Build(db));
+            Step("Fletcher items", () =>
+            {
+                FletcherPrefabService.Build(db);
+                Launch.databaseAddMethods.AddItems(db, CollectAllLoadedItemPrefabs());
+            });
             Step("Build pieces", () => BuildPieceTableService.SetupObjectDb(db, AssetRegistry.BuildPieces));
             Step("Recipes", () =>
             {

@@ -1,0 +1,91 @@
+using System.Linq;
+using Brivovel.Core.Lifecycle;
+using Brivovel.Fletcher;
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class FletcherPrefabTests
+    {
+        /// <summary>A template as the asset bundle would hold it: the visual variant groups under FletcherVisual.</summary>
+        private static GameObject Template(string name, AmmoDefinition definition)
+        {
+            GameObject template = new GameObject(name);
+            template.AddComponent<ZNetView>();
+            Transform visual = new GameObject("FletcherVisual").transform;
+            visual.SetParent(template.transform);
+            foreach ((string group, string variant) in new[] { ("Body", definition.VisualWood), ("Tip", definition.Tip.Id), ("Offset", definition.Offset.Id) })
+            {
+                Transform parent = new GameObject(group).transform;
+                parent.SetParent(visual);
+                new GameObject(variant).transform.SetParent(parent);
+                new GameObject("other").transform.SetParent(parent);
+            }
+            return template;
+        }
+
+        private static GameObject Bolt(string name)
+        {
+            GameObject bolt = name == "BoltBone" ? new GameObject(name) : Template(name, Basic());
+            ItemDrop drop = bolt.AddComponent<ItemDrop>();
+            drop.m_itemData.m_shared.m_ammoType = "bolt";
+            drop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Ammo;
+            drop.m_itemData.m_dropPrefab = bolt;
+            return bolt;
+        }
+
+        private static AmmoDefinition Basic()
+        {
+            return FletcherCatalog.Definitions.First(d => d.Family == AmmoFamily.Bolt && d.Basic && d.Wood.Id == "wood");
+        }
+
+        [Fact]
+        public void BasicBoltIsClonedFromItsTemplateAndRegistered()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            ObjectDB db = ObjectDB.instance;
+            AmmoDefinition definition = Basic();
+            GameObject amber = new GameObject("Amber");
+            amber.AddComponent<ItemDrop>();
+            GameObject native = Bolt("BoltBone");
+            db.m_items.Add(amber);
+            db.m_items.Add(native);
+            db.UpdateRegisters();
+            GameObject item = Bolt("template_bolt_item");
+            GameObject projectile = Template("template_bolt_projectile", definition);
+            projectile.AddComponent<Projectile>();
+            FletcherAssets.Templates["bolt_item"] = item;
+            FletcherAssets.Templates["bolt_projectile"] = projectile;
+            FletcherAssets.Icons[FletcherAssets.IconKey(definition)] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero, 100f);
+            try
+            {
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                GameObject built = db.GetItemPrefab(definition.Id);
+                Assert.NotNull(built);
+                ItemDrop.ItemData.SharedData shared = built.GetComponent<ItemDrop>().m_itemData.m_shared;
+                Assert.NotSame(item.GetComponent<ItemDrop>().m_itemData.m_shared, shared);
+                Assert.Equal(definition.ProjectileId, shared.m_attack.m_attackProjectile.name);
+                Assert.Equal(definition.Pierce, shared.m_damages.m_pierce);
+                Assert.Equal(1, shared.m_maxQuality);
+                Assert.True(built.transform.Find("FletcherVisual/Body/" + definition.VisualWood).gameObject.activeSelf);
+                Assert.False(built.transform.Find("FletcherVisual/Body/other").gameObject.activeSelf);
+            }
+            finally
+            {
+                foreach (GameObject built in FletcherAssets.Templates.Values.Concat(new[] { amber, native }))
+                    Object.Destroy(built);
+                db.m_items.RemoveAll(i => i == null || i == amber || i == native || FletcherCatalog.Find(i.name) != null);
+                ZNetScene.instance.m_prefabs.RemoveAll(p => p == null || FletcherCatalog.Find(p.name) != null);
+                foreach (int hash in ZNetScene.instance.m_namedPrefabs.Where(p => p.Value == null || FletcherCatalog.Find(p.Value.name) != null).Select(p => p.Key).ToList())
+                    ZNetScene.instance.m_namedPrefabs.Remove(hash);
+                FletcherPrefabService.Reset();
+                db.m_items.RemoveAll(i => i == null);
+                db.m_recipes.RemoveAll(r => r == null || r.m_item == null);
+                db.UpdateRegisters();
+            }
+        }
+    }
+}
