@@ -180,5 +180,40 @@ namespace RalneZo.Tests
                 player.GetInventory().RemoveItem(meal);
             }
         }
+
+        [Fact]
+        public void CraftedFoodLeavesLeftoversPerItemAtFullChance()
+        {
+            Player player = Player.m_localPlayer;
+            Item("Leftovers_bal");
+            GameObject pie = Item("NorlazoTestPie");
+            ItemDrop.ItemData.SharedData food = pie.GetComponent<ItemDrop>().m_itemData.m_shared;
+            food.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            food.m_food = 10f;
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.m_item = pie.GetComponent<ItemDrop>();
+            recipe.m_amount = 2;
+            recipe.m_resources = new Piece.Requirement[0];
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            float chance = CookingContentConfig.LeftoversChance.Value;
+            CookingContentConfig.LeftoversChance.Value = 1f;
+            try
+            {
+                gui.m_craftRecipe = recipe;
+                gui.DoCrafting(player);
+
+                ItemDrop.ItemData leftovers = player.GetInventory().GetItem("$item_leftovers_bal");
+                Assert.NotNull(leftovers);
+                Assert.Equal(2, leftovers.m_stack);
+            }
+            finally
+            {
+                CookingContentConfig.LeftoversChance.Value = chance;
+                player.GetInventory().RemoveItem("$item_leftovers_bal", 99);
+                player.GetInventory().RemoveItem("$item_norlazotestpie", 99);
+                UnityEngine.Object.Destroy(gui.gameObject);
+                UnityEngine.Object.Destroy(recipe);
+            }
+        }
     }
 }
