@@ -215,5 +215,42 @@ namespace RalneZo.Tests
                 UnityEngine.Object.Destroy(recipe);
             }
         }
+
+        [Theory]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        public void CarriedUpgradableItemShowsItsRecipeOnTheUpgradeTab(bool craftTab, bool listed)
+        {
+            Player player = Player.m_localPlayer;
+            ObjectDB db = ObjectDB.instance;
+            CraftingStation station = Station("forge").GetComponent<CraftingStation>();
+            GameObject axe = Item("NorlazoTestAxe", 1);
+            axe.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxQuality = 4;
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.m_item = axe.GetComponent<ItemDrop>();
+            recipe.m_craftingStation = station;
+            db.m_recipes.Add(recipe);
+            ItemDrop.ItemData carried = recipe.m_item.m_itemData.Clone();
+            carried.m_dropPrefab = axe;
+            player.GetInventory().AddItem(carried);
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            player.SetCraftingStation(station);
+            try
+            {
+                if (craftTab) gui.OnTabCraftPressed(); else gui.OnTabUpgradePressed();
+                List<Recipe> available = new List<Recipe>();
+                player.GetAvailableRecipes(ref available);
+
+                Assert.Equal(listed, available.Contains(recipe));
+            }
+            finally
+            {
+                player.SetCraftingStation(null);
+                player.GetInventory().RemoveItem(carried);
+                db.m_recipes.Remove(recipe);
+                UnityEngine.Object.Destroy(recipe);
+                UnityEngine.Object.Destroy(gui.gameObject);
+            }
+        }
     }
 }
