@@ -252,5 +252,45 @@ namespace RalneZo.Tests
                 UnityEngine.Object.Destroy(gui.gameObject);
             }
         }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void GameRecipeEditTakesNewCostsOnlyWhenEveryItemResolves(bool complete)
+        {
+            ObjectDB db = ObjectDB.instance;
+            CraftingStation workbench = Station("piece_workbench").GetComponent<CraftingStation>();
+            Item("TrophyBoar");
+            if (complete)
+                Item("BoneFragments");
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.name = "Recipe_SpearWolfFang";
+            recipe.m_item = Item("SpearWolfFang", 1).GetComponent<ItemDrop>();
+            Piece.Requirement[] original = { new Piece.Requirement { m_resItem = db.GetItemPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 5 } };
+            recipe.m_resources = original;
+            db.m_recipes.Add(recipe);
+            try
+            {
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                if (complete)
+                {
+                    Assert.Same(workbench, recipe.m_craftingStation);
+                    Assert.Equal(new[] { "TrophyBoar:1", "LeatherScraps:14", "Wood:14", "BoneFragments:14" }, recipe.m_resources.Select(r => r.m_resItem.name + ":" + r.m_amount));
+                }
+                else
+                {
+                    Assert.Same(original, recipe.m_resources);
+                    Assert.Null(recipe.m_craftingStation);
+                }
+            }
+            finally
+            {
+                db.m_recipes.Remove(recipe);
+                ExistingRecipeEditService.Forget(recipe);
+                UnityEngine.Object.Destroy(recipe);
+            }
+        }
     }
 }
