@@ -292,5 +292,27 @@ namespace RalneZo.Tests
                 UnityEngine.Object.Destroy(recipe);
             }
         }
+
+        [Fact]
+        public void FoodBalanceGivesCatalogFoodsTheirValuesAndTakesFoodFromRawIngredients()
+        {
+            FoodBalanceEntry entry = FoodBalanceCatalog.FinishedFoods[0];
+            GameObject food = new GameObject(entry.PrefabId);
+            food.AddComponent<ItemDrop>();
+            GameObject raw = new GameObject(FoodBalanceCatalog.NonEdibleRawIngredients[0]);
+            ItemDrop.ItemData.SharedData rawData = raw.AddComponent<ItemDrop>().m_itemData.m_shared;
+            rawData.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            rawData.m_food = 30f;
+            _made.Add(food);
+            _made.Add(raw);
+
+            Launch.itemEdits.editItems(new List<GameObject> { food, raw });
+
+            ItemDrop.ItemData.SharedData data = food.GetComponent<ItemDrop>().m_itemData.m_shared;
+            Assert.Equal(ItemDrop.ItemData.ItemType.Consumable, data.m_itemType);
+            Assert.Equal(new[] { entry.Health, entry.Stamina, entry.Eitr, entry.DurationSeconds }, new[] { data.m_food, data.m_foodStamina, data.m_foodEitr, data.m_foodBurnTime });
+            Assert.Equal(ItemDrop.ItemData.ItemType.Material, rawData.m_itemType);
+            Assert.Equal(0f, rawData.m_food);
+        }
     }
 }
