@@ -40,6 +40,11 @@ namespace RalneZo.Tests
             return FletcherCatalog.Definitions.First(d => d.Family == AmmoFamily.Bolt && d.Basic && d.Wood.Id == "wood");
         }
 
+        private static int Count(Player player, string name)
+        {
+            return player.GetInventory().GetAllItems().Where(i => i.m_shared.m_name == name).Sum(i => i.m_stack);
+        }
+
         [Fact]
         public void BasicBoltIsClonedFromItsTemplateAndRegistered()
         {
@@ -72,6 +77,30 @@ namespace RalneZo.Tests
                 Assert.Equal(1, shared.m_maxQuality);
                 Assert.True(built.transform.Find("FletcherVisual/Body/" + definition.VisualWood).gameObject.activeSelf);
                 Assert.False(built.transform.Find("FletcherVisual/Body/other").gameObject.activeSelf);
+
+                // The fletching screen's craft: the inputs go, the ammunition comes.
+                Player player = Player.m_localPlayer;
+                CraftingStation bench = new GameObject("piece_fletcher_bal").AddComponent<CraftingStation>();
+                player.SetCraftingStation(bench);
+                var snapshot = player.GetInventory().GetAllItems().ToDictionary(i => i, i => i.m_stack);
+                int wood = Count(player, "$item_wood");
+                try
+                {
+                    Assert.True(FletcherCraftService.Commit(player, bench, definition, definition.Wood, 1, out string error), error);
+                    Assert.Equal(FletcherCatalog.OutputAmount(definition.Wood, 1), player.GetInventory().GetAllItems().Where(i => i.m_dropPrefab == built).Sum(i => i.m_stack));
+                    Assert.True(Count(player, "$item_wood") < wood);
+                }
+                finally
+                {
+                    player.SetCraftingStation(null);
+                    player.GetInventory().GetAllItems().Clear();
+                    foreach (var kept in snapshot)
+                    {
+                        kept.Key.m_stack = kept.Value;
+                        player.GetInventory().GetAllItems().Add(kept.Key);
+                    }
+                    Object.Destroy(bench.gameObject);
+                }
             }
             finally
             {
