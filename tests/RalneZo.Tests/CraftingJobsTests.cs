@@ -314,5 +314,34 @@ namespace RalneZo.Tests
             Assert.Equal(ItemDrop.ItemData.ItemType.Material, rawData.m_itemType);
             Assert.Equal(0f, rawData.m_food);
         }
+
+        [Theory]
+        [InlineData("UpgradeStation", false)]
+        [InlineData("forge", true)]
+        public void ForgeOfPotentialCraftTabListsOnlyIdolRecipes(string stationName, bool listed)
+        {
+            Player player = Player.m_localPlayer;
+            CraftingStation station = new GameObject(stationName).AddComponent<CraftingStation>();
+            _made.Add(station.gameObject);
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.m_item = Item("NorlazoTestAxe", 1).GetComponent<ItemDrop>();
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            player.SetCraftingStation(station);
+            try
+            {
+                gui.Show(null);
+                gui.UpdateRecipeList(new List<Recipe> { recipe });
+
+                Assert.Equal(listed, gui.m_availableRecipes.Any(pair => pair.Recipe == recipe));
+            }
+            finally
+            {
+                gui.Hide();
+                player.SetCraftingStation(null);
+                UpgradeStationCraftingService.PrepareForShow();
+                UnityEngine.Object.Destroy(recipe);
+                UnityEngine.Object.Destroy(gui.gameObject);
+            }
+        }
     }
 }
