@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Brivovel.Core;
 using Brivovel.Core.Lifecycle;
+using Brivovel.Core.Runtime;
 using Brivovel.Crafting;
 using UnityEngine;
 using Xunit;
@@ -342,6 +343,29 @@ namespace RalneZo.Tests
                 UnityEngine.Object.Destroy(recipe);
                 UnityEngine.Object.Destroy(gui.gameObject);
             }
+        }
+
+        [Fact]
+        public void StationExtensionIsBoundToItsTableAndListedStationsNeedNoRoof()
+        {
+            GameObject fletcher = new GameObject("piece_fletcher_bal");
+            fletcher.AddComponent<CraftingStation>();
+            GameObject extension = new GameObject("fletcher_ext1_bal");
+            Piece piece = extension.AddComponent<Piece>();
+            GameObject forge = new GameObject("forge");
+            CraftingStation forgeStation = forge.AddComponent<CraftingStation>();
+            forgeStation.m_craftRequireRoof = true;
+            _made.AddRange(new[] { fletcher, extension, forge });
+            RuntimeRegistry.Prefabs.Register(fletcher);
+
+            Launch.craftingStationEdits.Prepare(RuntimeRegistry.Prefabs);
+            foreach (GameObject prefab in new[] { extension, forge })
+                Launch.craftingStationEdits.ApplySingle(new PrefabEditContext(prefab, RuntimeRegistry.Prefabs));
+
+            Assert.Same(fletcher.GetComponent<CraftingStation>(), extension.GetComponent<StationExtension>().m_craftingStation);
+            Assert.Same(fletcher.GetComponent<CraftingStation>(), piece.m_craftingStation);
+            Assert.True(piece.m_isUpgrade);
+            Assert.False(forgeStation.m_craftRequireRoof);
         }
     }
 }
