@@ -367,5 +367,31 @@ namespace RalneZo.Tests
             Assert.True(piece.m_isUpgrade);
             Assert.False(forgeStation.m_craftRequireRoof);
         }
+
+        [Fact]
+        public void CookingStationSpawnGivesLeftoversToTheLocalPlayer()
+        {
+            Player player = Player.m_localPlayer;
+            Item("Leftovers_bal");
+            ItemDrop.ItemData.SharedData food = Item("NorlazoTestSteak").GetComponent<ItemDrop>().m_itemData.m_shared;
+            food.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            food.m_food = 10f;
+            CookingStation station = new GameObject("piece_cookingstation").AddComponent<CookingStation>();
+            _made.Add(station.gameObject);
+            float chance = CookingContentConfig.LeftoversChance.Value;
+            CookingContentConfig.LeftoversChance.Value = 1f;
+            try
+            {
+                typeof(CookingStation).GetMethod("SpawnItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(station, new object[] { "NorlazoTestSteak", 0, Vector3.zero });
+
+                Assert.Equal(1, player.GetInventory().GetItem("$item_leftovers_bal")?.m_stack);
+            }
+            finally
+            {
+                CookingContentConfig.LeftoversChance.Value = chance;
+                player.GetInventory().RemoveItem("$item_leftovers_bal", 99);
+            }
+        }
     }
 }
