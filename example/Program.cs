@@ -13,7 +13,7 @@ namespace RalneZo.Example
 {
     public static class Program
     {
-        private static readonly string[] StartingItems = { "Wood", "Stone", "Resin", "Flint", "LeatherScraps", "Coins" };
+        private static readonly string[] StartingItems = { "Wood", "Stone", "Resin", "Flint", "LeatherScraps", "Coins", "Amber" };
 
         public static int Main(string[] args)
         {
@@ -66,7 +66,7 @@ namespace RalneZo.Example
             Frames.Run(1);
 
             // The game's part, in the game's order: main menu, localization, object database, scene
-            // prefabs, the console, then a local player with a few items.
+            // prefabs, the network, the console, then a local player with a few items.
             new GameObject("_AudioMan").AddComponent<AudioMan>();
             new GameObject("FejdStartup").AddComponent<FejdStartup>();
             Frames.Run(1);
@@ -90,12 +90,15 @@ namespace RalneZo.Example
             objectDB.m_items.AddRange(items);
             ZNetScene scene = gameMain.AddComponent<ZNetScene>();
             scene.m_prefabs.AddRange(items);
+            gameMain.AddComponent<ZoneSystem>();
             gameMain.SetActive(true);
 
-            Terminal console = new GameObject("Console").AddComponent<Terminal>();
+            new GameObject("_ZNet").AddComponent<ZNet>();
+            Terminal console = new GameObject("Console").AddComponent<Console>();
             Terminal.InitTerminal();
 
             GameObject playerObject = new GameObject("Player");
+            playerObject.AddComponent<ZNetView>();
             Player player = playerObject.AddComponent<Player>();
             foreach (GameObject item in items)
                 player.GetInventory().AddItem(item, 10);

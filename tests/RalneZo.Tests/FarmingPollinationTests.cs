@@ -36,9 +36,6 @@ namespace RalneZo.Tests
         {
             Host unused = Host.Instance;
             GameObject crop = new GameObject("sapling_carrot");
-            // The growth read needs the network clock; the host starts no ZNet.
-            GameObject net = new GameObject("ZNet");
-            net.AddComponent<ZNet>();
             try
             {
                 ZNetView view = crop.AddComponent<ZNetView>();
@@ -51,8 +48,6 @@ namespace RalneZo.Tests
             finally
             {
                 Object.DestroyImmediate(crop);
-                Object.DestroyImmediate(net);
-                ZNet.instance = null;
             }
         }
     }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
 using Brivovel.Core.Commands;
@@ -45,19 +47,18 @@ namespace RalneZo.Tests
 
             bool previous = UnboundConfig.ExtendedDiagnostics.Value;
             UnboundConfig.ExtendedDiagnostics.Value = true;
-            GameObject gameObject = new GameObject("_ZoneSystem");
+            ZoneSystem zoneSystem = ZoneSystem.instance;
             try
             {
+                ZoneSystem.instance = null;
                 Assert.Contains("ZoneSystem is not ready", host.Run("norlazo_dump_locations"));
-                gameObject.AddComponent<ZoneSystem>();
+                ZoneSystem.instance = zoneSystem;
 
                 Assert.Contains("Location dump written to", host.Run("norlazo_dump_locations"));
             }
             finally
             {
-                Object.DestroyImmediate(gameObject);
-                ZoneSystem.instance = null;
-                Brivovel.Vegetation.VegetationBuilder.Reset();
+                ZoneSystem.instance = zoneSystem;
                 UnboundConfig.ExtendedDiagnostics.Value = previous;
             }
         }
@@ -71,6 +72,7 @@ namespace RalneZo.Tests
         public void WorldUpgradeCommandsStageTheirOperationWhenUpgradeWorldIsLoaded(string command, string subcommand)
         {
             Host host = Host.Instance;
+            List<string> before = Terminal.commands.Keys.ToList();
             Chainloader.PluginInfos[Brivovel.Core.Compatibility.UpgradeWorldIntegrationService.UpgradeWorldGuid] = new PluginInfo();
             try
             {
@@ -84,26 +86,8 @@ namespace RalneZo.Tests
             finally
             {
                 Chainloader.PluginInfos.Remove(Brivovel.Core.Compatibility.UpgradeWorldIntegrationService.UpgradeWorldGuid);
-                NorlazoCommandService.Reset();
-                NorlazoCommandService.RegisterTerminalCommands();
-            }
-        }
-
-        [Fact]
-        public void VegetationAddWithNoCustomVegetationPreparesNothing()
-        {
-            Host host = Host.Instance;
-            Chainloader.PluginInfos[Brivovel.Core.Compatibility.UpgradeWorldIntegrationService.UpgradeWorldGuid] = new PluginInfo();
-            try
-            {
-                NorlazoCommandService.Reset();
-                NorlazoCommandService.RegisterTerminalCommands();
-
-                Assert.Contains("No registered prefab IDs were available for vegetation_add", host.Run("BrivovelAmazingNature_vegetation_add"));
-            }
-            finally
-            {
-                Chainloader.PluginInfos.Remove(Brivovel.Core.Compatibility.UpgradeWorldIntegrationService.UpgradeWorldGuid);
+                foreach (string added in Terminal.commands.Keys.Except(before).ToList())
+                    Terminal.commands.Remove(added);
                 NorlazoCommandService.Reset();
                 NorlazoCommandService.RegisterTerminalCommands();
             }

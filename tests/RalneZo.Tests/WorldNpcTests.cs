@@ -15,6 +15,7 @@ namespace RalneZo.Tests
             ItemDrop drop = chest.AddComponent<ItemDrop>();
             drop.m_itemData.m_dropPrefab = chest;
             drop.m_itemData.m_shared.m_value = 0;
+            ZoneSystem hostZone = ZoneSystem.instance;
             GameObject zone = new GameObject("_ZoneSystem");
             GameObject hildir = new GameObject("Hildir");
             GameObject gui = new GameObject("Store");
@@ -41,7 +42,7 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(gui);
                 Object.DestroyImmediate(hildir);
                 Object.DestroyImmediate(zone);
-                ZoneSystem.instance = null;
+                ZoneSystem.instance = hostZone;
                 Brivovel.Vegetation.VegetationBuilder.Reset();
                 StoreGui.instance = null;
                 Object.DestroyImmediate(chest);

@@ -30,6 +30,7 @@ namespace RalneZo.Tests
         public void ZoneSetupEditsNativeLocationsAndDropsTheLegacyMeteorite()
         {
             Assert.NotNull(Host.Instance.Console);
+            ZoneSystem hostZone = ZoneSystem.instance;
             GameObject holder = new GameObject("_ZoneSystem");
             try
             {
@@ -43,7 +44,7 @@ namespace RalneZo.Tests
             finally
             {
                 Object.DestroyImmediate(holder);
-                ZoneSystem.instance = null;
+                ZoneSystem.instance = hostZone;
                 VegetationBuilder.Reset();
             }
         }
@@ -55,6 +56,7 @@ namespace RalneZo.Tests
             GameObject stone = new GameObject("Pinetree_01");
             int hash = stone.name.GetStableHashCode();
             scene.m_namedPrefabs[hash] = stone;
+            ZoneSystem hostZone = ZoneSystem.instance;
             GameObject first = new GameObject("_ZoneSystem");
             GameObject second = new GameObject("_ZoneSystem");
             try
@@ -69,7 +71,7 @@ namespace RalneZo.Tests
             {
                 Object.DestroyImmediate(first);
                 Object.DestroyImmediate(second);
-                ZoneSystem.instance = null;
+                ZoneSystem.instance = hostZone;
                 scene.m_namedPrefabs.Remove(hash);
                 VegetationBuilder.Reset();
                 Object.DestroyImmediate(stone);
