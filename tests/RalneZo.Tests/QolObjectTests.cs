@@ -1,0 +1,74 @@
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class QolObjectTests
+    {
+        [Fact]
+        public void LabelledChestShowsItsLabelAndTheChestKeys()
+        {
+            Host host = Host.Instance;
+            GameObject chest = new GameObject("piece_chest_wood");
+            try
+            {
+                chest.transform.position = Player.m_localPlayer.transform.position;
+                chest.AddComponent<Piece>();
+                chest.AddComponent<ZNetView>().GetZDO().Set("norlazo_chest_label_v1", "Ores");
+                Container container = chest.AddComponent<Container>();
+
+                string hover = container.GetHoverText();
+
+                Assert.StartsWith("Ores", hover);
+                Assert.Contains("Rename chest", hover);
+            }
+            finally
+            {
+                Object.DestroyImmediate(chest);
+            }
+        }
+
+        [Fact]
+        public void TippedCartOffersRighting()
+        {
+            Host host = Host.Instance;
+            GameObject cart = new GameObject("Cart");
+            try
+            {
+                Vagon vagon = cart.AddComponent<Vagon>();
+                Assert.DoesNotContain("Right cart", vagon.GetHoverText());
+
+                cart.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+
+                Assert.Contains("Right cart", vagon.GetHoverText());
+            }
+            finally
+            {
+                Object.DestroyImmediate(cart);
+            }
+        }
+
+        [Fact]
+        public void WetPlayerCannotSleep()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject bedObject = new GameObject("bed");
+            StatusEffect wet = ScriptableObject.CreateInstance<StatusEffect>();
+            wet.name = "Wet";
+            player.m_seman.AddStatusEffect(wet);
+            try
+            {
+                Bed bed = bedObject.AddComponent<Bed>();
+                string output = Host.Capture(() => Assert.False(bed.Interact(player, false, false)));
+
+                Assert.Contains("$msg_bedwet", output);
+            }
+            finally
+            {
+                player.m_seman.RemoveStatusEffect(SEMan.s_statusEffectWet, true);
+                Object.DestroyImmediate(bedObject);
+            }
+        }
+    }
+}
