@@ -1,3 +1,4 @@
+using Brivovel.Features.QualityOfLife;
 using UnityEngine;
 using Xunit;
 
@@ -68,6 +69,50 @@ namespace RalneZo.Tests
             {
                 player.m_seman.RemoveStatusEffect(SEMan.s_statusEffectWet, true);
                 Object.DestroyImmediate(bedObject);
+            }
+        }
+
+        [Fact]
+        public void LiquidOfAVanishedObjectIsCleared()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject water = new GameObject("water");
+            Component liquid = water.transform;
+            Object.DestroyImmediate(water);
+
+            player.SetLiquidLevel(5f, LiquidType.Water, liquid);
+
+            Assert.Equal(-10000f, player.GetLiquidLevel());
+        }
+
+        [Fact]
+        public void CreaturePrefabGetsAHeadWeakSpot()
+        {
+            Host host = Host.Instance;
+            GameObject boar = new GameObject("Boar");
+            try
+            {
+                Transform head = boar.transform;
+                foreach (string bone in "Visual/CG/Pelvis/Spine/Spine1/Spine2/Neck/Head".Split('/'))
+                {
+                    Transform child = new GameObject(bone).transform;
+                    child.SetParent(head, false);
+                    head = child;
+                }
+                boar.AddComponent<CapsuleCollider>().radius = 0.5f;
+                Character character = boar.AddComponent<Character>();
+                NorlazoHeadWeakSpots.BeginScene();
+
+                NorlazoHeadWeakSpots.Prepare(character);
+
+                Assert.Single(character.m_weakSpots);
+                Assert.Equal(HitData.DamageModifier.Weak, character.m_weakSpots[0].m_damageModifiers.m_pierce);
+                Assert.Same(head, character.m_weakSpots[0].m_collider.transform.parent);
+            }
+            finally
+            {
+                Object.DestroyImmediate(boar);
             }
         }
     }
