@@ -21,6 +21,11 @@ public class CraftingStation : MonoBehaviour
         m_allStations.Add(this);
     }
 
+    public void OnDestroy()
+    {
+        m_allStations.Remove(this);
+    }
+
     public bool CheckUsable(Player player, bool showMessage)
     {
         return player != null;
@@ -47,7 +52,7 @@ public class CraftingStation : MonoBehaviour
     {
         foreach (CraftingStation station in m_allStations)
         {
-            if (station.m_name == name)
+            if (station.m_name == name && Vector3.Distance(station.transform.position, point) < station.m_rangeBuild)
             {
                 return station;
             }
@@ -60,7 +65,7 @@ public class CraftingStation : MonoBehaviour
     {
         foreach (CraftingStation station in m_allStations)
         {
-            if (station.m_name == name)
+            if (station.m_name == name && Vector3.Distance(station.transform.position, point) < range)
             {
                 return station;
             }
