@@ -1,3 +1,4 @@
+using Brivovel.Features;
 using Brivovel.Features.QualityOfLife;
 using UnityEngine;
 using Xunit;
@@ -113,6 +114,23 @@ namespace RalneZo.Tests
             finally
             {
                 Object.DestroyImmediate(boar);
+            }
+        }
+
+        [Fact]
+        public void SmokePuffGetsTheCollisionFilter()
+        {
+            Host host = Host.Instance;
+            GameObject puff = new GameObject("smoke");
+            try
+            {
+                puff.AddComponent<Smoke>();
+
+                Assert.NotNull(puff.GetComponent<SmokeCollisionFilter>());
+            }
+            finally
+            {
+                Object.DestroyImmediate(puff);
             }
         }
     }
