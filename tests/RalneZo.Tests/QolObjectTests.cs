@@ -133,5 +133,44 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(puff);
             }
         }
+
+        [Fact]
+        public void CuttingFishAtTheCookingStationNeedsAKnife()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject station = new GameObject("piece_cookingstation");
+            GameObject gui = new GameObject("InventoryGui_test");
+            GameObject fishPrefab = new GameObject("Fish_test");
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.name = "Recipe_Fish1";
+            ItemDrop fish = fishPrefab.AddComponent<ItemDrop>();
+            fish.m_itemData.m_shared.m_name = "$item_fish_test";
+            fish.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Fish;
+            fish.m_itemData.m_dropPrefab = fishPrefab;
+            recipe.m_resources = new[] { new Piece.Requirement { m_resItem = fish } };
+            ObjectDB.instance.m_recipes.Add(recipe);
+            player.GetInventory().AddItem(fishPrefab, 1);
+            ItemDrop.ItemData carried = player.GetInventory().GetItem("$item_fish_test");
+            try
+            {
+                gui.AddComponent<InventoryGui>();
+                CookingStation cooking = station.AddComponent<CookingStation>();
+                bool used = false;
+
+                string output = Host.Capture(() => used = cooking.UseItem(player, carried));
+
+                Assert.True(used);
+                Assert.Contains("$msg_missingrequirement: $skill_knives", output);
+            }
+            finally
+            {
+                player.GetInventory().RemoveItem(carried);
+                ObjectDB.instance.m_recipes.Remove(recipe);
+                Object.DestroyImmediate(gui);
+                Object.DestroyImmediate(station);
+                Object.DestroyImmediate(fishPrefab);
+            }
+        }
     }
 }
