@@ -15,6 +15,7 @@ namespace RalneZo.Tests
         [InlineData("norlazo_instance_census", "NORLAZO_InstanceCensus.txt")]
         public void CommandPrintsItsReplyAndWritesItsReportUnderTheConfigPath(string command, string report)
         {
+            Assert.NotNull(Host.Instance.Console);
             string path = DiagnosticReportPaths.GetPath(report);
             Assert.StartsWith(BepInEx.Paths.ConfigPath, path);
             if (File.Exists(path)) File.Delete(path);
@@ -67,6 +68,7 @@ namespace RalneZo.Tests
         [Fact]
         public void DesignAuditExportsOnlyWithExtendedDiagnostics()
         {
+            Assert.NotNull(Host.Instance.Console);
             string manifest = DiagnosticReportPaths.GetPath("NORLAZO_DesignAudit_Manifest.txt");
             if (File.Exists(manifest)) File.Delete(manifest);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Brivovel.Core.Assets;
 using Brivovel.Core.Diagnostics;
 using Brivovel.Core.Lifecycle;
@@ -156,6 +157,8 @@ namespace RalneZo.Tests
         public void WakingTheScenePrefabsRegistersLoadedContentOnce()
         {
             ZNetScene previous = ZNetScene.instance;
+            FieldInfo[] guards = { typeof(LifecycleCoordinator).GetField("_registeredScene", BindingFlags.NonPublic | BindingFlags.Static), typeof(LifecycleCoordinator).GetField("_initializedScene", BindingFlags.NonPublic | BindingFlags.Static) };
+            object[] guarded = guards.Select(guard => guard.GetValue(null)).ToArray();
             GameObject holder = new GameObject("_TestScene");
             holder.SetActive(false);
             GameObject other = new GameObject("TestMarker_bal");
@@ -181,6 +184,8 @@ namespace RalneZo.Tests
             {
                 AssetRegistry.Other.Remove(other);
                 ZNetScene.instance = previous;
+                for (int i = 0; i < guards.Length; i++)
+                    guards[i].SetValue(null, guarded[i]);
                 RuntimeRegistry.Prefabs.Rebuild(previous.m_prefabs);
                 DiagnosticsCoordinator.NotifySceneReady(previous);
                 UnityEngine.Object.DestroyImmediate(holder);

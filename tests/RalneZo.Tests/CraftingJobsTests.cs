@@ -33,6 +33,12 @@ namespace RalneZo.Tests
         }
 
         /// <summary>An item prefab registered in the object database and the scene, as the game holds it.</summary>
+        private static List<ItemDrop> Dropped(GameObject prefab)
+        {
+            return UnityEngine.Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None)
+                .Where(drop => drop.gameObject != prefab && drop.m_itemData.m_dropPrefab == prefab).ToList();
+        }
+
         private GameObject Item(string name, int maxStack = 50)
         {
             GameObject item = new GameObject(name);
@@ -87,7 +93,7 @@ namespace RalneZo.Tests
         }
 
         [Fact]
-        public void CraftOutputThatDoesNotFitIsQueuedNotLost()
+        public void CraftOutputThatDoesNotFitIsDroppedNotLost()
         {
             Player player = Player.m_localPlayer;
             GameObject output = Item("NorlazoTestOutput", 1);
@@ -104,10 +110,13 @@ namespace RalneZo.Tests
                 gui.DoCrafting(player);
 
                 Assert.Equal(0, player.GetInventory().GetEmptySlots());
-                Assert.Equal(2, CraftingOverflowDeliveryService.CountPending("NorlazoTestOutput"));
+                Assert.Equal(0, CraftingOverflowDeliveryService.CountPending("NorlazoTestOutput"));
+                Assert.Equal(2, Dropped(output).Sum(drop => drop.m_itemData.m_stack));
             }
             finally
             {
+                foreach (ItemDrop drop in Dropped(output))
+                    UnityEngine.Object.DestroyImmediate(drop.gameObject);
                 foreach (ItemDrop.ItemData pending in CraftingOverflowDeliveryService.GetPendingItems().ToList())
                     CraftingOverflowDeliveryService.RemovePending(pending, pending.m_stack);
                 player.GetInventory().RemoveItem("$item_norlazotestoutput", recipe.m_amount);
