@@ -217,18 +217,25 @@ namespace RalneZo.Tests
             Assert.NotNull(Host.Instance.Console);
             GameObject haldor = new GameObject("Haldor(Clone)");
             GameObject arrows = new GameObject("ArrowWood");
+            GameObject envHolder = new GameObject("_EnvMan");
             try
             {
+                envHolder.AddComponent<EnvMan>().m_totalSeconds = 3 * 1200;
                 Trader trader = haldor.AddComponent<Trader>();
                 trader.m_items.Add(new Trader.TradeItem { m_prefab = arrows.AddComponent<ItemDrop>() });
+                List<Trader.TradeItem> stock = trader.m_items;
 
                 trader.Interact(Player.m_localPlayer, false, false);
 
                 Assert.Equal("Haldor", haldor.GetComponent<DailyTraderController>().TraderId);
+                Assert.NotSame(stock, trader.m_items);
                 Assert.Same(arrows.GetComponent<ItemDrop>(), Assert.Single(trader.m_items).m_prefab);
             }
             finally
             {
+                Object.DestroyImmediate(envHolder);
+                EnvMan.instance = null;
+                Brivovel.Weather.WeatherPatches.ResetSession();
                 Object.DestroyImmediate(haldor);
                 Object.DestroyImmediate(arrows);
             }
