@@ -197,13 +197,13 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void AddFrostDamage(float damage, short variant)
     {
-        ApplyElementalDamage(damage);
+        // Frost and lightning already count in the direct damage; here they only add their effect.
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void AddLightningDamage(float damage, short variant)
     {
-        ApplyElementalDamage(damage);
+        // Frost and lightning already count in the direct damage; here they only add their effect.
     }
 
     private void ApplyElementalDamage(float damage)

@@ -22,6 +22,7 @@ public class Humanoid : Character
     public Inventory m_inventory;
     public VisEquipment m_visEquipment;
     public Attack m_currentAttack;
+    public ItemDrop m_unarmedWeapon;
     public HashSet<StatusEffect> m_equipmentStatusEffects = new HashSet<StatusEffect>();
 
     public override void Awake()
@@ -45,7 +46,7 @@ public class Humanoid : Character
         {
             return m_leftItem;
         }
-        return null;
+        return m_unarmedWeapon != null ? m_unarmedWeapon.m_itemData : null;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
