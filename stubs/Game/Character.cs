@@ -28,6 +28,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     public bool m_boss;
     public bool m_tolerateFire;
     public bool m_staggerWhenBlocked = true;
+    public float m_jumpStaminaUsage = 10f;
     public float m_backstabTime = 300f;
     public float m_health = 10f;
     public int m_level = 1;
@@ -107,6 +108,15 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         if (!force && (!IsOnGround() || IsDead()))
         {
             return;
+        }
+        Player player = this as Player;
+        if (player != null && !force)
+        {
+            if (!HaveStamina(m_jumpStaminaUsage))
+            {
+                return;
+            }
+            player.UseStamina(m_jumpStaminaUsage);
         }
         m_currentVel.y += 8f;
     }

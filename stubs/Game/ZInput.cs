@@ -1,11 +1,15 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class ZInput
 {
+    // Buttons held down; the host has no input device, so whoever drives it presses them here.
+    public static readonly HashSet<string> s_heldButtons = new HashSet<string>();
+
     public static bool GetButton(string name)
     {
-        return false;
+        return s_heldButtons.Contains(name);
     }
 
     public static bool GetButtonDown(string name)
