@@ -872,6 +872,12 @@ public class Player : Humanoid
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Repair(ItemDrop.ItemData toolItem, Piece repairPiece)
     {
+        Piece piece = GetHoveringPiece();
+        WearNTear wear = piece != null ? piece.GetComponent<WearNTear>() : null;
+        if (wear != null && wear.Repair())
+        {
+            UseStamina(GetBuildStamina());
+        }
     }
 
     public CraftingStation GetCurrentCraftingStation()
