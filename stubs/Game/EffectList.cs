@@ -30,7 +30,7 @@ public class EffectList
         {
             if (effect != null && effect.m_enabled && effect.m_prefab != null && (effect.m_variant < 0 || variant < 0 || effect.m_variant == variant))
             {
-                created.Add(effect.m_prefab);
+                created.Add(UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot, baseParent));
             }
         }
         return created.ToArray();

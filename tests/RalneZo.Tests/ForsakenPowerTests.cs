@@ -1,3 +1,4 @@
+using System.Linq;
 using Brivovel.Core.Compatibility;
 using Brivovel.Core.Lifecycle;
 using Brivovel.Features.Forsaken;
@@ -71,6 +72,46 @@ namespace RalneZo.Tests
                 ForsakenPowerService.ClearCurse(player, true);
                 player.GetSEMan().RemoveStatusEffect(active);
                 player.SetGuardianPower(before ?? string.Empty);
+            }
+        }
+        [Fact]
+        public void ChoosingACursePlaysTheTempleSelectionEffect()
+        {
+            Host unused = Host.Instance;
+            Player player = Player.m_localPlayer;
+            string before = GuardianPower(player);
+            GameObject temple = new GameObject("StartTemple");
+            GameObject effect = new GameObject("TestSelectionFx");
+            temple.SetActive(false);
+            ZoneSystem.ZoneLocation location = new ZoneSystem.ZoneLocation { m_prefabName = "StartTemple" };
+            location.m_prefab = new SoftReferenceableAssets.SoftReference<GameObject>(temple);
+            StatusEffect bonemass = ScriptableObject.CreateInstance<StatusEffect>();
+            bonemass.name = "GP_Bonemass";
+            try
+            {
+                GameObject standObject = new GameObject("BossStone");
+                standObject.transform.SetParent(temple.transform);
+                ItemStand stand = standObject.AddComponent<ItemStand>();
+                stand.m_guardianPower = bonemass;
+                stand.m_activatePowerEffects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = effect } };
+                stand.m_activatePowerEffectsPlayer.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = effect } };
+                ZoneSystem.instance.m_locations.Add(location);
+
+                player.GetSEMan().AddStatusEffect(CurseStatusFactory.GetPassive("CurseOfGreydwarf"));
+
+                Assert.Equal(2, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "TestSelectionFx(Clone)"));
+            }
+            finally
+            {
+                ForsakenPowerService.ClearCurse(player, true);
+                player.SetGuardianPower(before ?? string.Empty);
+                ZoneSystem.instance.m_locations.Remove(location);
+                CursePowerSelectionEffects.Reset();
+                foreach (Transform t in Object.FindObjectsByType<Transform>(FindObjectsSortMode.None))
+                    if (t != null && t.name == "TestSelectionFx(Clone)") Object.DestroyImmediate(t.gameObject);
+                Object.DestroyImmediate(temple);
+                Object.DestroyImmediate(effect);
+                Object.DestroyImmediate(bonemass);
             }
         }
     }
