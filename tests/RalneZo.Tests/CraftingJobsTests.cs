@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivovel.Core;
+using Brivovel.Core.Assets;
 using Brivovel.Core.Lifecycle;
 using Brivovel.Core.Runtime;
 using Brivovel.Crafting;
@@ -89,6 +90,59 @@ namespace RalneZo.Tests
             finally
             {
                 Launch.recipeFactory.ReleaseCraftingRecipes(db);
+            }
+        }
+
+        [Theory]
+        [InlineData("Recipe_NORLAZO_Honey_From_HoneyComb", "Honey", "piece_cauldron", "HoneyComb_bal")]
+        [InlineData("Recipe_RawMeadBase_Minor_bal", "RawMeadBase_Minor_bal", "piece_MeadCauldron", "Honey,Raspberry,Dandelion,WaterJug_bal")]
+        public void AuthoredCatalogRecipeReachesTheDatabaseWhenItsItemsExist(string recipeName, string output, string station, string ingredients)
+        {
+            ObjectDB db = ObjectDB.instance;
+            Item(output);
+            foreach (string ingredient in ingredients.Split(','))
+                if (db.GetItemPrefab(ingredient) == null)
+                    Item(ingredient);
+            GameObject table = Station(station);
+            try
+            {
+                Launch.recipeFactory.ReleaseCraftingRecipes(db);
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Recipe recipe = db.m_recipes.SingleOrDefault(r => r.name == recipeName);
+                Assert.NotNull(recipe);
+                Assert.Same(table.GetComponent<CraftingStation>(), recipe.m_craftingStation);
+                Assert.Equal(ingredients.Split(','), recipe.m_resources.Select(r => r.m_resItem.name));
+            }
+            finally
+            {
+                Launch.recipeFactory.ReleaseCraftingRecipes(db);
+            }
+        }
+
+        [Fact]
+        public void EquipmentCatalogRecipeReachesTheDatabaseForALoadedWeapon()
+        {
+            ObjectDB db = ObjectDB.instance;
+            GameObject atgeir = Item("AtgeirWood_bal", 1);
+            AssetRegistry.WeaponItems.Add(atgeir);
+            GameObject workbench = Station("piece_workbench");
+            try
+            {
+                Launch.recipeFactory.ReleaseRecipes(db);
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Recipe recipe = db.m_recipes.SingleOrDefault(r => r.name == "Recipe_AtgeirWood_bal");
+                Assert.NotNull(recipe);
+                Assert.Same(workbench.GetComponent<CraftingStation>(), recipe.m_craftingStation);
+                Assert.Equal(new[] { "Wood:14:7" }, recipe.m_resources.Select(r => r.m_resItem.name + ":" + r.m_amount + ":" + r.m_amountPerLevel));
+            }
+            finally
+            {
+                AssetRegistry.WeaponItems.Remove(atgeir);
+                Launch.recipeFactory.ReleaseRecipes(db);
             }
         }
 

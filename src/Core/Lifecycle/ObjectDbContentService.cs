@@ -129,6 +129,7 @@ namespace Brivovel.Core.Lifecycle
                 if (FeatureGate.Enabled(RuntimeFeature.Crafting))
                     Launch.databaseAddMethods.AddFinalRecipes(db, Launch.recipeFactory.CreateRecipes(db.m_items, AssetRegistry.Items));
             });
+            Step("Equipment recipes", () => Launch.databaseAddMethods.AddFinalRecipes(db, Launch.recipeFactory.CreateEquipmentRecipes(new List<GameObject>(AssetRegistry.EquipmentItems))));
             Step("Fletcher recipes", () => FletcherLegacyRecipes.Reconcile(db));
             Step("Existing recipe edits", () => ExistingRecipeEditService.Apply(db));
             Step("Perfect meal sources", () =>
