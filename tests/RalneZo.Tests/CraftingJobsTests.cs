@@ -456,5 +456,47 @@ namespace RalneZo.Tests
                 player.GetInventory().RemoveItem("$item_leftovers_bal", 99);
             }
         }
+
+        [Fact]
+        public void CraftedBreadDoughCanComeOutAsThePerfectOvenInput()
+        {
+            Player player = Player.m_localPlayer;
+            ObjectDB db = ObjectDB.instance;
+            GameObject dough = Item("BreadDough");
+            Skills.SkillDef cooking = new Skills.SkillDef { m_skill = Skills.SkillType.Cooking };
+            player.GetSkills().m_skills.Add(cooking);
+            player.GetSkills().GetSkill(Skills.SkillType.Cooking).m_level = 100f;
+            float chance = CookingContentConfig.PerfectMealMaxChance.Value;
+            CookingContentConfig.PerfectMealMaxChance.Value = 1f;
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.m_item = dough.GetComponent<ItemDrop>();
+            recipe.m_resources = new Piece.Requirement[0];
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            try
+            {
+                PerfectMealService.Reset();
+                PerfectMealService.InitializeObjectDb(db);
+                gui.m_craftRecipe = recipe;
+                gui.DoCrafting(player);
+
+                Assert.Equal(1, player.GetInventory().GetAllItems().Count(item => item.m_dropPrefab != null && item.m_dropPrefab.name == "PerfectBreadDough_bal"));
+                Assert.Null(player.GetInventory().GetItem("$item_breaddough"));
+            }
+            finally
+            {
+                foreach (GameObject generated in PerfectMealService.GeneratedPrefabs)
+                {
+                    player.GetInventory().RemoveItem(generated.GetComponent<ItemDrop>().m_itemData.m_shared.m_name, 99);
+                    _made.Add(generated);
+                }
+                player.GetInventory().RemoveItem("$item_breaddough", 99);
+                PerfectMealService.Reset();
+                CookingContentConfig.PerfectMealMaxChance.Value = chance;
+                player.GetSkills().GetSkill(Skills.SkillType.Cooking).m_level = 0f;
+                player.GetSkills().m_skills.Remove(cooking);
+                UnityEngine.Object.Destroy(gui.gameObject);
+                UnityEngine.Object.Destroy(recipe);
+            }
+        }
     }
 }
