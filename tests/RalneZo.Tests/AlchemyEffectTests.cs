@@ -38,7 +38,6 @@ namespace RalneZo.Tests
             Host host = Host.Instance;
             using (AlchemyItems items = new AlchemyItems())
             {
-                items.Make("Amber");
                 GameObject potion = MakeProduct(items, "MinorHealthPotion_bal");
                 try
                 {

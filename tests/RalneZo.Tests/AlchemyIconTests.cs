@@ -71,7 +71,6 @@ namespace RalneZo.Tests
             var built = (Dictionary<string, GameObject>)typeof(AlchemyGeneratedPrefabFactory).GetField("Items", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             using (AlchemyItems items = new AlchemyItems())
             {
-                items.Make("Amber");
                 GameObject template = new GameObject("AlchemyTemplate_MeadLevel_Minor_bal");
                 template.AddComponent<ItemDrop>().m_itemData.m_shared.m_name = "$template";
                 AssetRegistry.AlchemyVisualTemplates.Add(template);

@@ -68,8 +68,6 @@ namespace RalneZo.Tests
         public void ScrapRecipeIsBuiltAndRegisteredWhenItsItemsExist()
         {
             ObjectDB db = ObjectDB.instance;
-            // The database counts as ready only once "Amber" resolves (the example's start has none).
-            Item("Amber");
             Item("IronScrap");
             Item("Coal");
             Item("Iron");
@@ -101,8 +99,7 @@ namespace RalneZo.Tests
             ObjectDB db = ObjectDB.instance;
             Item(output);
             foreach (string ingredient in ingredients.Split(','))
-                if (db.GetItemPrefab(ingredient) == null)
-                    Item(ingredient);
+                Item(ingredient);
             GameObject table = Station(station);
             try
             {
@@ -216,7 +213,6 @@ namespace RalneZo.Tests
         public void PerfectMealGrantsTheGoodMealStatus(string prefab, bool granted)
         {
             Player player = Player.m_localPlayer;
-            Item("Amber");
             ItemDrop.ItemData meal = Item(prefab).GetComponent<ItemDrop>().m_itemData.Clone();
             meal.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
             meal.m_shared.m_foodStamina = 20f;
@@ -461,40 +457,33 @@ namespace RalneZo.Tests
         public void CraftedBreadDoughCanComeOutAsThePerfectOvenInput()
         {
             Player player = Player.m_localPlayer;
-            ObjectDB db = ObjectDB.instance;
-            GameObject dough = Item("BreadDough");
             Skills.SkillDef cooking = new Skills.SkillDef { m_skill = Skills.SkillType.Cooking };
             player.GetSkills().m_skills.Add(cooking);
             player.GetSkills().GetSkill(Skills.SkillType.Cooking).m_level = 100f;
             float chance = CookingContentConfig.PerfectMealMaxChance.Value;
             CookingContentConfig.PerfectMealMaxChance.Value = 1f;
             Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
-            recipe.m_item = dough.GetComponent<ItemDrop>();
+            recipe.m_item = Item("BreadDough").GetComponent<ItemDrop>();
             recipe.m_resources = new Piece.Requirement[0];
             InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
             try
             {
                 PerfectMealService.Reset();
-                PerfectMealService.InitializeObjectDb(db);
+                PerfectMealService.InitializeObjectDb(ObjectDB.instance);
                 gui.m_craftRecipe = recipe;
                 gui.DoCrafting(player);
 
-                Assert.Equal(1, player.GetInventory().GetAllItems().Count(item => item.m_dropPrefab != null && item.m_dropPrefab.name == "PerfectBreadDough_bal"));
-                Assert.Null(player.GetInventory().GetItem("$item_breaddough"));
+                Assert.Equal(new[] { "PerfectBreadDough_bal" }, player.GetInventory().GetAllItems().Where(i => i.m_shared.m_name.Contains("breaddough")).Select(i => i.m_dropPrefab.name));
             }
             finally
             {
-                foreach (GameObject generated in PerfectMealService.GeneratedPrefabs)
-                {
-                    player.GetInventory().RemoveItem(generated.GetComponent<ItemDrop>().m_itemData.m_shared.m_name, 99);
-                    _made.Add(generated);
-                }
-                player.GetInventory().RemoveItem("$item_breaddough", 99);
+                _made.AddRange(PerfectMealService.GeneratedPrefabs);
+                player.GetInventory().GetAllItems().RemoveAll(i => i.m_shared.m_name.Contains("breaddough"));
                 PerfectMealService.Reset();
                 CookingContentConfig.PerfectMealMaxChance.Value = chance;
                 player.GetSkills().GetSkill(Skills.SkillType.Cooking).m_level = 0f;
                 player.GetSkills().m_skills.Remove(cooking);
-                UnityEngine.Object.Destroy(gui.gameObject);
                 UnityEngine.Object.Destroy(recipe);
             }
         }

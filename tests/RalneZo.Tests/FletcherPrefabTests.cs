@@ -51,10 +51,7 @@ namespace RalneZo.Tests
             Assert.NotNull(Host.Instance.Console);
             ObjectDB db = ObjectDB.instance;
             AmmoDefinition definition = Basic();
-            GameObject amber = new GameObject("Amber");
-            amber.AddComponent<ItemDrop>();
             GameObject native = Bolt("BoltBone");
-            db.m_items.Add(amber);
             db.m_items.Add(native);
             db.UpdateRegisters();
             GameObject item = Bolt("template_bolt_item");
@@ -104,9 +101,9 @@ namespace RalneZo.Tests
             }
             finally
             {
-                foreach (GameObject built in FletcherAssets.Templates.Values.Concat(new[] { amber, native }))
+                foreach (GameObject built in FletcherAssets.Templates.Values.Concat(new[] { native }))
                     Object.Destroy(built);
-                db.m_items.RemoveAll(i => i == null || i == amber || i == native || FletcherCatalog.Find(i.name) != null);
+                db.m_items.RemoveAll(i => i == null || i == native || FletcherCatalog.Find(i.name) != null);
                 ZNetScene.instance.m_prefabs.RemoveAll(p => p == null || FletcherCatalog.Find(p.name) != null);
                 foreach (int hash in ZNetScene.instance.m_namedPrefabs.Where(p => p.Value == null || FletcherCatalog.Find(p.Value.name) != null).Select(p => p.Key).ToList())
                     ZNetScene.instance.m_namedPrefabs.Remove(hash);

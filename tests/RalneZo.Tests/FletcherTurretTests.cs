@@ -45,26 +45,24 @@ namespace RalneZo.Tests
             Assert.NotNull(Host.Instance.Console);
             ObjectDB db = ObjectDB.instance;
             ZNetScene scene = ZNetScene.instance;
-            GameObject boarTrophy = new GameObject("TrophyBoar");
-            boarTrophy.AddComponent<ItemDrop>();
+            GameObject boarTrophy = new GameObject("TrophyBoar", typeof(ItemDrop));
             GameObject vanilla = new GameObject("piece_turret");
             vanilla.AddComponent<Turret>().m_configTargets.Add(new Turret.TrophyTarget { m_item = boarTrophy.GetComponent<ItemDrop>() });
-            GameObject crowTrophy = new GameObject("TrophyCrow_bal");
-            crowTrophy.AddComponent<ItemDrop>().m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Trophy;
-            GameObject crow = new GameObject("Crow_bal");
-            Character character = crow.AddComponent<Character>();
+            GameObject crowTrophy = new GameObject("TrophyCrow_bal", typeof(ItemDrop));
+            crowTrophy.GetComponent<ItemDrop>().m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Trophy;
+            GameObject crow = new GameObject("Crow_bal", typeof(Character));
+            GameObject placed = new GameObject("piece_turret(Clone)");
             db.m_items.Add(crowTrophy);
             db.UpdateRegisters();
             scene.m_namedPrefabs["piece_turret".GetStableHashCode()] = vanilla;
             scene.m_namedPrefabs["Crow_bal".GetStableHashCode()] = crow;
-            GameObject placed = null;
             try
             {
-                placed = new GameObject("piece_turret(Clone)");
+                db.Awake();
                 Turret turret = placed.AddComponent<Turret>();
 
                 Assert.Equal(new[] { "TrophyBoar", "TrophyCrow_bal" }, turret.m_configTargets.Select(t => t.m_item.name));
-                Assert.Same(character, turret.m_configTargets[1].m_targets.Single());
+                Assert.Same(crow.GetComponent<Character>(), turret.m_configTargets[1].m_targets.Single());
             }
             finally
             {
