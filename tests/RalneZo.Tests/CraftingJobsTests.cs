@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivovel.Core;
+using Brivovel.Core.Assets;
 using Brivovel.Core.Lifecycle;
 using Brivovel.Core.Runtime;
 using Brivovel.Crafting;
@@ -67,8 +68,6 @@ namespace RalneZo.Tests
         public void ScrapRecipeIsBuiltAndRegisteredWhenItsItemsExist()
         {
             ObjectDB db = ObjectDB.instance;
-            // The database counts as ready only once "Amber" resolves (the example's start has none).
-            Item("Amber");
             Item("IronScrap");
             Item("Coal");
             Item("Iron");
@@ -89,6 +88,58 @@ namespace RalneZo.Tests
             finally
             {
                 Launch.recipeFactory.ReleaseCraftingRecipes(db);
+            }
+        }
+
+        [Theory]
+        [InlineData("Recipe_NORLAZO_Honey_From_HoneyComb", "Honey", "piece_cauldron", "HoneyComb_bal")]
+        [InlineData("Recipe_RawMeadBase_Minor_bal", "RawMeadBase_Minor_bal", "piece_MeadCauldron", "Honey,Raspberry,Dandelion,WaterJug_bal")]
+        public void AuthoredCatalogRecipeReachesTheDatabaseWhenItsItemsExist(string recipeName, string output, string station, string ingredients)
+        {
+            ObjectDB db = ObjectDB.instance;
+            Item(output);
+            foreach (string ingredient in ingredients.Split(','))
+                Item(ingredient);
+            GameObject table = Station(station);
+            try
+            {
+                Launch.recipeFactory.ReleaseCraftingRecipes(db);
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Recipe recipe = db.m_recipes.SingleOrDefault(r => r.name == recipeName);
+                Assert.NotNull(recipe);
+                Assert.Same(table.GetComponent<CraftingStation>(), recipe.m_craftingStation);
+                Assert.Equal(ingredients.Split(','), recipe.m_resources.Select(r => r.m_resItem.name));
+            }
+            finally
+            {
+                Launch.recipeFactory.ReleaseCraftingRecipes(db);
+            }
+        }
+
+        [Fact]
+        public void EquipmentCatalogRecipeReachesTheDatabaseForALoadedWeapon()
+        {
+            ObjectDB db = ObjectDB.instance;
+            GameObject atgeir = Item("AtgeirWood_bal", 1);
+            AssetRegistry.WeaponItems.Add(atgeir);
+            GameObject workbench = Station("piece_workbench");
+            try
+            {
+                Launch.recipeFactory.ReleaseRecipes(db);
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Recipe recipe = db.m_recipes.SingleOrDefault(r => r.name == "Recipe_AtgeirWood_bal");
+                Assert.NotNull(recipe);
+                Assert.Same(workbench.GetComponent<CraftingStation>(), recipe.m_craftingStation);
+                Assert.Equal(new[] { "Wood:14:7" }, recipe.m_resources.Select(r => r.m_resItem.name + ":" + r.m_amount + ":" + r.m_amountPerLevel));
+            }
+            finally
+            {
+                AssetRegistry.WeaponItems.Remove(atgeir);
+                Launch.recipeFactory.ReleaseRecipes(db);
             }
         }
 
@@ -162,7 +213,6 @@ namespace RalneZo.Tests
         public void PerfectMealGrantsTheGoodMealStatus(string prefab, bool granted)
         {
             Player player = Player.m_localPlayer;
-            Item("Amber");
             ItemDrop.ItemData meal = Item(prefab).GetComponent<ItemDrop>().m_itemData.Clone();
             meal.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
             meal.m_shared.m_foodStamina = 20f;
@@ -400,6 +450,41 @@ namespace RalneZo.Tests
             {
                 CookingContentConfig.LeftoversChance.Value = chance;
                 player.GetInventory().RemoveItem("$item_leftovers_bal", 99);
+            }
+        }
+
+        [Fact]
+        public void CraftedBreadDoughCanComeOutAsThePerfectOvenInput()
+        {
+            Player player = Player.m_localPlayer;
+            Skills.SkillDef cooking = new Skills.SkillDef { m_skill = Skills.SkillType.Cooking };
+            player.GetSkills().m_skills.Add(cooking);
+            player.GetSkills().GetSkill(Skills.SkillType.Cooking).m_level = 100f;
+            float chance = CookingContentConfig.PerfectMealMaxChance.Value;
+            CookingContentConfig.PerfectMealMaxChance.Value = 1f;
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.m_item = Item("BreadDough").GetComponent<ItemDrop>();
+            recipe.m_resources = new Piece.Requirement[0];
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            try
+            {
+                PerfectMealService.Reset();
+                PerfectMealService.InitializeObjectDb(ObjectDB.instance);
+                gui.m_craftRecipe = recipe;
+                gui.DoCrafting(player);
+
+                Assert.Equal(new[] { "PerfectBreadDough_bal" }, player.GetInventory().GetAllItems().Where(i => i.m_shared.m_name.Contains("breaddough")).Select(i => i.m_dropPrefab.name));
+            }
+            finally
+            {
+                _made.AddRange(PerfectMealService.GeneratedPrefabs);
+                player.GetInventory().GetAllItems().RemoveAll(i => i.m_shared.m_name.Contains("breaddough"));
+                PerfectMealService.Reset();
+                CookingContentConfig.PerfectMealMaxChance.Value = chance;
+                player.GetSkills().GetSkill(Skills.SkillType.Cooking).m_level = 0f;
+                player.GetSkills().m_skills.Remove(cooking);
+                UnityEngine.Object.Destroy(recipe);
             }
         }
     }

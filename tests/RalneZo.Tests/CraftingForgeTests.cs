@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    /// <summary>A Q5 weapon at the Forge of Potential, whose recipe holds the step 0 idol.</summary>
+    public class CraftingForgeTests : IDisposable
+    {
+        private readonly List<GameObject> _made = new List<GameObject>();
+        private readonly Player _player;
+        private readonly Recipe _recipe = ScriptableObject.CreateInstance<Recipe>();
+        private readonly ItemDrop.ItemData _sword;
+
+        public CraftingForgeTests()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            _player = Player.m_localPlayer;
+            CraftingStation forge = new GameObject("UpgradeStation").AddComponent<CraftingStation>();
+            forge.m_upgrader = true;
+            _made.Add(forge.gameObject);
+            GameObject sword = Make("ForgeTestSword", false);
+            TestItems.Shared(sword).m_maxQuality = 12;
+            _recipe.m_item = sword.GetComponent<ItemDrop>();
+            _recipe.m_resources = new[] { new Piece.Requirement { m_resItem = Make("Upgrader0Weapon", true).GetComponent<ItemDrop>(), m_amountPerLevel = 1, m_upgraderResource = true } };
+            _sword = TestItems.Give(_player, sword, 5);
+            _player.SetCraftingStation(forge);
+        }
+
+        public void Dispose()
+        {
+            _player.SetCraftingStation(null);
+            foreach (GameObject made in _made)
+            {
+                ObjectDB.instance.m_items.Remove(made);
+                if (made.GetComponent<ItemDrop>() != null)
+                    _player.GetInventory().RemoveItem(TestItems.Shared(made).m_name, 99);
+                UnityEngine.Object.Destroy(made);
+            }
+            ObjectDB.instance.UpdateRegisters();
+            UnityEngine.Object.Destroy(_recipe);
+        }
+
+        private GameObject Make(string name, bool registered)
+        {
+            GameObject item = TestItems.Make(name, ItemDrop.ItemData.ItemType.Material);
+            TestItems.Shared(item).m_maxStackSize = 50;
+            _made.Add(item);
+            if (registered)
+            {
+                ObjectDB.instance.m_items.Add(item);
+                ObjectDB.instance.UpdateRegisters();
+            }
+            return item;
+        }
+
+        [Fact]
+        public void UpgradeToQ6AsksForTheStepOneIdolOnlyDuringTheCheck()
+        {
+            Piece.Requirement[] resources = _recipe.m_resources;
+            _player.GetInventory().AddItem(resources[0].m_resItem.gameObject, 5);
+            Assert.False(_player.HaveRequirements(_recipe, false, 6));
+
+            _player.GetInventory().AddItem(Make("Upgrader1Weapon", true), 5);
+
+            Assert.True(_player.HaveRequirements(_recipe, false, 6));
+            Assert.Same(resources, _recipe.m_resources);
+        }
+
+        [Theory]
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        public void PreviewIsAllowedOnlyWhenTheStepIdolExists(bool registered, bool allowed)
+        {
+            Make("Upgrader1Weapon", registered);
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            gui.m_selectedRecipe = new InventoryGui.RecipeDataPair(_recipe, _sword, null);
+
+            Assert.Equal(allowed, gui.SetupRequirementList(6, _player, true));
+        }
+    }
+}
