@@ -13,7 +13,7 @@ namespace RalneZo.Example
 {
     public static class Program
     {
-        private static readonly string[] StartingItems = { "Wood", "Stone", "Resin", "Flint", "LeatherScraps", "Coins", "Amber" };
+        private static readonly string[] StartingItems = { "Wood", "Stone", "Resin", "Flint", "LeatherScraps", "Coins", "Amber", "BeltStrength" };
 
         public static int Main(string[] args)
         {
@@ -82,6 +82,14 @@ namespace RalneZo.Example
                 ItemDrop drop = item.AddComponent<ItemDrop>();
                 drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
                 drop.m_itemData.m_dropPrefab = item;
+                if (name == "BeltStrength")
+                {
+                    SE_Stats strength = ScriptableObject.CreateInstance<SE_Stats>();
+                    strength.name = name;
+                    strength.m_addMaxCarryWeight = 150f;
+                    drop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Utility;
+                    drop.m_itemData.m_shared.m_equipStatusEffect = strength;
+                }
                 items.Add(item);
             }
             GameObject gameMain = new GameObject("_GameMain");

@@ -17,6 +17,7 @@ namespace RalneZo.Tests
                 Assert.Contains("Awake " + stage + "/7", timings);
             Assert.Contains("initialized.", host.StartLog);
             Assert.DoesNotContain("initialization failed", host.StartLog);
+            Assert.DoesNotContain("[Error", host.StartLog);
             Assert.Equal(0, HarmonyPatchHealthService.CriticalFailureCount);
             Assert.Equal(0, HarmonyPatchHealthService.DisabledCount);
         }
