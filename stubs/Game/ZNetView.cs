@@ -79,19 +79,7 @@ public class ZNetView : MonoBehaviour
 
     public void InvokeRPC(long targetID, string method, params object[] parameters)
     {
-        Delegate f;
-        if (!m_functions.TryGetValue(method.GetStableHashCode(), out f))
-        {
-            return;
-        }
-        object[] args = new object[parameters.Length + 1];
-        args[0] = ZNet.GetUID();
-        for (int i = 0; i < parameters.Length; i++)
-        {
-            ZPackage package = parameters[i] as ZPackage;
-            args[i + 1] = package != null ? new ZPackage(package.GetBase64()) : parameters[i];
-        }
-        f.DynamicInvoke(args);
+        ZRoutedRpc.Dispatch(m_functions, method, parameters);
     }
 
     public void InvokeRPC(string method, params object[] parameters)

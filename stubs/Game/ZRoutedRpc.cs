@@ -20,8 +20,14 @@ public class ZRoutedRpc
 
     public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters)
     {
+        Dispatch(m_functions, methodName, parameters);
+    }
+
+    /// <summary>Runs a registered handler here, as sent by this peer, each package a fresh copy.</summary>
+    internal static void Dispatch(Dictionary<int, Delegate> functions, string method, object[] parameters)
+    {
         Delegate f;
-        if (!m_functions.TryGetValue(methodName.GetStableHashCode(), out f))
+        if (!functions.TryGetValue(method.GetStableHashCode(), out f))
         {
             return;
         }
