@@ -20,6 +20,7 @@ namespace RalneZo.Tests
             Assert.DoesNotContain("[Error", host.StartLog);
             Assert.Equal(0, HarmonyPatchHealthService.CriticalFailureCount);
             Assert.Equal(0, HarmonyPatchHealthService.DisabledCount);
+            Assert.Contains(ObjectDB.instance.m_StatusEffects, effect => effect.name == "SE_Scorched_bal");
         }
 
         [Fact]
