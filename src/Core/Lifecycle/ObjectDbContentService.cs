@@ -116,6 +116,7 @@ namespace Brivovel.Core.Lifecycle
             Step("Curse artifacts", () => CurseArtifactService.ApplyObjectDb(db));
             Step("Elemental statuses", () => ElementalDamageReworkService.RegisterStatuses(db));
             Step("Hearthstone", () => HearthstoneService.RegisterObjectDb(db));
+            Step("Metal scrap teleport", () => Brivovel.Features.MetalScrapTeleportService.Apply(db));
             Step("Perfect meals", () => PerfectMealService.InitializeObjectDb(db));
             Step("Fletcher items", () =>
             {

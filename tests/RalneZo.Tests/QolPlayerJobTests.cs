@@ -1,0 +1,109 @@
+using Brivovel.Core;
+using Brivovel.Core.Configuration;
+using BepInEx.Configuration;
+using UnityEngine;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class QolPlayerJobTests
+    {
+        [Fact]
+        public void GodModeAdminSurvivesTheEdgeOfTheWorld()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            Vector3 position = player.transform.position;
+            bool cheat = Terminal.m_cheat;
+            try
+            {
+                player.SetGodMode(true);
+                Terminal.m_cheat = true;
+                player.transform.position = new Vector3(11000f, 0f, 0f);
+
+                player.EdgeOfWorldKill(0.1f);
+
+                Assert.False(player.IsDead());
+            }
+            finally
+            {
+                player.SetGodMode(false);
+                Terminal.m_cheat = cheat;
+                player.transform.position = position;
+            }
+        }
+
+        [Fact]
+        public void BlueMushroomGhostOutsideACaveIsTheWrongBiome()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject ghost = new GameObject("sapling_MushroomBlue_bal");
+            GameObject previous = player.m_placementGhost;
+            try
+            {
+                player.m_placementGhost = ghost;
+
+                player.UpdatePlacementGhost(false);
+
+                Assert.Equal(Player.PlacementStatus.WrongBiome, player.m_placementStatus);
+            }
+            finally
+            {
+                player.m_placementGhost = previous;
+                Object.DestroyImmediate(ghost);
+            }
+        }
+
+        [Fact]
+        public void RunningOnAStoneFloorIsFaster()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject floor = new GameObject("stone_floor");
+            Collider previous = player.m_lastGroundCollider;
+            try
+            {
+                floor.AddComponent<WearNTear>().m_materialType = WearNTear.MaterialType.Stone;
+                player.m_lastGroundCollider = floor.AddComponent<BoxCollider>();
+                Frames.Run(1);
+
+                Assert.Equal(1.4f, player.GetRunSpeedFactor(), 3);
+            }
+            finally
+            {
+                player.m_lastGroundCollider = previous;
+                Object.DestroyImmediate(floor);
+                Frames.Run(1);
+                player.GetRunSpeedFactor();
+            }
+        }
+
+        [Fact]
+        public void PortalsSettingMakesMetalScrapTeleportable()
+        {
+            Host host = Host.Instance;
+            Launch.Instance.Config.TryGetEntry(new ConfigDefinition("01 - Features", "Portals"), out ConfigEntry<bool> portals);
+            GameObject scrap = new GameObject("IronScrap");
+            ItemDrop drop = scrap.AddComponent<ItemDrop>();
+            ObjectDB.instance.m_items.Add(scrap);
+            try
+            {
+                portals.Value = false;
+                Frames.Run(2);
+                Assert.False(drop.m_itemData.m_shared.m_teleportable);
+
+                portals.Value = true;
+                Frames.Run(2);
+                Assert.True(drop.m_itemData.m_shared.m_teleportable);
+            }
+            finally
+            {
+                portals.Value = true;
+                Frames.Run(2);
+                ObjectDB.instance.m_items.Remove(scrap);
+                Object.DestroyImmediate(scrap);
+            }
+        }
+    }
+}
