@@ -161,14 +161,18 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta { get; set; }
 
+        // Stand-in only: keys a test holds down (GetKey) or presses in this frame (GetKeyDown).
+        public static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
+        public static readonly HashSet<KeyCode> PressedKeys = new HashSet<KeyCode>();
+
         public static bool GetKey(KeyCode key)
         {
-            return false;
+            return HeldKeys.Contains(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return PressedKeys.Contains(key);
         }
 
         public static bool GetMouseButton(int button)

@@ -1,0 +1,85 @@
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace RalneZo.Tests
+{
+    public class InterfaceHudJobTests
+    {
+        [Fact]
+        public void StaminaFoodTintsItsHudSlotYellow()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            Hud previous = Hud.instance;
+            GameObject hudObject = new GameObject("Hud_food_test");
+            ItemDrop.ItemData berries = new ItemDrop.ItemData();
+            berries.m_shared.m_food = 10f;
+            berries.m_shared.m_foodStamina = 20f;
+            player.m_foods.Add(new Player.Food { m_item = berries });
+            try
+            {
+                Hud hud = hudObject.AddComponent<Hud>();
+                Image bar = new GameObject("food0").AddComponent<Image>();
+                bar.transform.SetParent(hudObject.transform);
+                bar.color = Color.white;
+                hud.m_foodBars = new[] { bar };
+
+                hud.UpdateFood(player);
+
+                Assert.True(bar.color.r > bar.color.b + 0.3f && bar.color.g > bar.color.b + 0.3f);
+            }
+            finally
+            {
+                player.m_foods.RemoveAt(player.m_foods.Count - 1);
+                Object.DestroyImmediate(hudObject);
+                Hud.instance = previous;
+            }
+        }
+
+        [Fact]
+        public void HammerShowsTheHealthOfTheHoveredPiece()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            Hud previousHud = Hud.instance;
+            ItemDrop.ItemData previousItem = player.m_rightItem;
+            FieldInfo placeMode = typeof(Player).GetField("m_placeMode", BindingFlags.NonPublic | BindingFlags.Instance);
+            GameObject hudObject = new GameObject("Hud_hammer_test");
+            GameObject hammer = new GameObject("Hammer");
+            GameObject wall = new GameObject("wood_wall");
+            try
+            {
+                Hud hud = hudObject.AddComponent<Hud>();
+                hud.m_healthText = new GameObject("health").AddComponent<TextMeshProUGUI>();
+                hud.m_healthText.transform.SetParent(hudObject.transform);
+                hud.m_pieceHealthRoot = new GameObject("pieceHealth").AddComponent<RectTransform>();
+                hud.m_pieceHealthRoot.SetParent(hudObject.transform);
+                wall.AddComponent<Piece>();
+                wall.AddComponent<WearNTear>().m_health = 400f;
+                wall.AddComponent<ZNetView>().GetZDO().Set("health", 100f);
+                player.m_rightItem = new ItemDrop.ItemData { m_dropPrefab = hammer };
+                player.m_hovering = wall;
+                placeMode.SetValue(player, true);
+
+                hud.UpdateCrosshair(player, 0f);
+
+                TMP_Text label = hud.m_pieceHealthRoot.GetComponentInChildren<TMP_Text>(true);
+                Assert.StartsWith("HP 100/400 (25%)", label.text);
+            }
+            finally
+            {
+                placeMode.SetValue(player, false);
+                player.m_hovering = null;
+                player.m_rightItem = previousItem;
+                Object.DestroyImmediate(wall);
+                Object.DestroyImmediate(hammer);
+                Object.DestroyImmediate(hudObject);
+                Hud.instance = previousHud;
+                Brivovel.Features.QualityOfLife.NextHammerHealthRuntime.Reset();
+            }
+        }
+    }
+}
