@@ -129,7 +129,12 @@ public class Humanoid : Character
         {
             UnequipItem(item, false);
         }
-        return inventory.RemoveItem(item, amount);
+        if (!inventory.RemoveItem(item, amount))
+        {
+            return false;
+        }
+        ItemDrop.DropItem(item, amount, transform.position + transform.forward + transform.up, transform.rotation);
+        return true;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -1,5 +1,6 @@
 using System.Reflection;
 using TMPro;
+using Brivovel.Features.QualityOfLife;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -79,6 +80,33 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(hudObject);
                 Hud.instance = previousHud;
                 Brivovel.Features.QualityOfLife.NextHammerHealthRuntime.Reset();
+            }
+        }
+
+        [Fact]
+        public void SavedAnchorPlacesThePlayerInventoryWindow()
+        {
+            Host host = Host.Instance;
+            InventoryGui previousGui = InventoryGui.instance;
+            Vector2 previousAnchor = NextQolConfig.PlayerWindowPosition.Value;
+            GameObject guiObject = new GameObject("InventoryGui_test");
+            try
+            {
+                InventoryGui gui = guiObject.AddComponent<InventoryGui>();
+                gui.m_player = new GameObject("Player").AddComponent<RectTransform>();
+                gui.m_player.SetParent(guiObject.transform);
+                NextQolConfig.PlayerWindowPosition.Value = new Vector2(0.25f, 0.75f);
+
+                gui.Update();
+
+                Assert.Equal(new Vector2(0.25f, 0.75f), gui.m_player.anchorMin);
+            }
+            finally
+            {
+                NextMovableInventoryWindows.Reset();
+                NextQolConfig.PlayerWindowPosition.Value = previousAnchor;
+                Object.DestroyImmediate(guiObject);
+                InventoryGui.instance = previousGui;
             }
         }
     }

@@ -1,6 +1,7 @@
 using Brivovel.Core;
 using Brivovel.Core.Configuration;
 using BepInEx.Configuration;
+using Brivovel.Features.QualityOfLife;
 using UnityEngine;
 using Xunit;
 
@@ -103,6 +104,71 @@ namespace RalneZo.Tests
                 Frames.Run(2);
                 ObjectDB.instance.m_items.Remove(scrap);
                 Object.DestroyImmediate(scrap);
+            }
+        }
+
+        [Fact]
+        public void DroppedItemLandsAtChestHeightWithoutTheThrow()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            Inventory previousInventory = player.m_inventory;
+            GameObject prefab = new GameObject("Resin");
+            GameObject dropped = null;
+            try
+            {
+                prefab.AddComponent<ZNetView>();
+                ItemDrop.ItemData resin = prefab.AddComponent<ItemDrop>().m_itemData;
+                resin.m_dropPrefab = prefab;
+                player.m_inventory = new Inventory("Inventory", null, 8, 4);
+                player.m_inventory.AddItem(resin);
+
+                Assert.True(player.DropItem(player.m_inventory, resin, 1));
+
+                dropped = GameObject.Find("Resin(Clone)");
+                Assert.Equal(player.transform.position + player.transform.up, dropped.transform.position);
+            }
+            finally
+            {
+                player.m_inventory = previousInventory;
+                Object.DestroyImmediate(dropped);
+                Object.DestroyImmediate(prefab);
+            }
+        }
+
+        [Fact]
+        public void TerrainResetJoinsTheHoeMenuWhenSwitchedOn()
+        {
+            Host host = Host.Instance;
+            ObjectDB db = ObjectDB.instance;
+            GameObject hoe = new GameObject("Hoe");
+            GameObject level = new GameObject("mud_road");
+            PieceTable table = new PieceTable();
+            try
+            {
+                level.AddComponent<Piece>();
+                level.AddComponent<TerrainOp>();
+                table.m_pieces.Add(level);
+                hoe.AddComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = table;
+                db.m_items.Add(hoe);
+                db.UpdateRegisters();
+
+                NorlazoAdvancedQol.TerrainReset.Value = false;
+                Frames.Run(2);
+                NorlazoAdvancedQol.TerrainReset.Value = true;
+                Frames.Run(2);
+
+                Assert.Equal(2, table.m_pieces.Count);
+                Assert.Equal(NorlazoTerrainRestore.Id, table.m_pieces[1].name);
+            }
+            finally
+            {
+                NorlazoAdvancedQol.TerrainReset.Value = true;
+                NorlazoTerrainRestore.Reset();
+                db.m_items.Remove(hoe);
+                db.UpdateRegisters();
+                Object.DestroyImmediate(hoe);
+                Object.DestroyImmediate(level);
             }
         }
     }
