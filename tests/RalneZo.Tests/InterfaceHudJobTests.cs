@@ -109,5 +109,29 @@ namespace RalneZo.Tests
                 InventoryGui.instance = previousGui;
             }
         }
+
+        [Fact]
+        public void InventorySlotShowsTheQualityOfItsItem()
+        {
+            Host host = Host.Instance;
+            GameObject gridObject = new GameObject("PlayerGrid");
+            try
+            {
+                InventoryGrid grid = gridObject.AddComponent<InventoryGrid>();
+                Inventory inventory = new Inventory("Inventory", null, 2, 1);
+                ItemDrop.ItemData sword = new ItemDrop.ItemData { m_quality = 3 };
+                sword.m_shared.m_maxQuality = 4;
+                inventory.AddItem(sword, new Vector2i(1, 0));
+
+                grid.UpdateInventory(inventory, Player.m_localPlayer, null);
+
+                TMP_Text[] labels = gridObject.GetComponentsInChildren<TMP_Text>(true);
+                Assert.Equal("3", Assert.Single(labels).text);
+            }
+            finally
+            {
+                Object.DestroyImmediate(gridObject);
+            }
+        }
     }
 }
