@@ -133,5 +133,81 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(gridObject);
             }
         }
+
+        [Fact]
+        public void SmallMapShowsThePlayerCoordinates()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            Vector3 position = player.transform.position;
+            Hud previousHud = Hud.instance;
+            Minimap previousMap = Minimap.instance;
+            GameObject hudObject = new GameObject("Hud_map_test");
+            GameObject mapObject = new GameObject("Minimap_test");
+            try
+            {
+                Transform miniMap = new GameObject("MiniMap").transform;
+                miniMap.SetParent(hudObject.transform);
+                Transform small = new GameObject("small").AddComponent<RectTransform>();
+                small.SetParent(miniMap);
+                TextMeshProUGUI label = new GameObject("label").AddComponent<TextMeshProUGUI>();
+                label.font = new TMP_FontAsset();
+                label.transform.SetParent(small);
+                hudObject.AddComponent<Hud>();
+                mapObject.AddComponent<Minimap>();
+                player.transform.position = new Vector3(101.2f, 32f, -7.6f);
+
+                Frames.Run(30);
+
+                TMP_Text coordinates = small.Find("NORLAZO_MapCoordinates").GetComponent<TMP_Text>();
+                Assert.Contains("X: 101  Y: 32  Z: -8", coordinates.text);
+            }
+            finally
+            {
+                player.transform.position = position;
+                Object.DestroyImmediate(hudObject);
+                Object.DestroyImmediate(mapObject);
+                Hud.instance = previousHud;
+                Minimap.instance = previousMap;
+                NextMapCoordinateOverlay.Reset();
+            }
+        }
+
+        [Fact]
+        public void UpgradeAtTheForgeStationOffersTheDetailsButton()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            InventoryGui previousGui = InventoryGui.instance;
+            GameObject guiObject = new GameObject("InventoryGui_forge_test");
+            GameObject station = new GameObject("UpgradeStation");
+            GameObject sword = new GameObject("SwordIron");
+            try
+            {
+                station.AddComponent<CraftingStation>().m_upgrader = true;
+                player.SetCraftingStation(station.GetComponent<CraftingStation>());
+                InventoryGui gui = guiObject.AddComponent<InventoryGui>();
+                gui.m_recipeName = new GameObject("RecipeName").AddComponent<TextMeshProUGUI>();
+                gui.m_recipeName.font = new TMP_FontAsset();
+                gui.m_recipeName.transform.SetParent(guiObject.transform);
+                Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+                recipe.m_item = sword.AddComponent<ItemDrop>();
+                gui.m_selectedRecipe = new InventoryGui.RecipeDataPair(recipe, recipe.m_item.m_itemData, null);
+                gui.OnTabUpgradePressed();
+
+                gui.UpdateRecipe(player, 0f);
+
+                Assert.True(guiObject.transform.Find("NORLAZO_ForgeDetailsButton").gameObject.activeSelf);
+            }
+            finally
+            {
+                player.SetCraftingStation(null);
+                guiObject.GetComponent<InventoryGui>().Hide();
+                Object.DestroyImmediate(guiObject);
+                Object.DestroyImmediate(station);
+                Object.DestroyImmediate(sword);
+                InventoryGui.instance = previousGui;
+            }
+        }
     }
 }
