@@ -171,5 +171,53 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(level);
             }
         }
+
+        [Fact]
+        public void DebugModeWithCheatsSpendsNoEitr()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            float eitr = player.m_eitr;
+            bool debugMode = Player.m_debugMode;
+            bool cheat = Terminal.m_cheat;
+            try
+            {
+                Player.m_debugMode = true;
+                Terminal.m_cheat = true;
+                player.m_eitr = 50f;
+
+                player.UseEitr(20f);
+
+                Assert.Equal(50f, player.m_eitr);
+            }
+            finally
+            {
+                Player.m_debugMode = debugMode;
+                Terminal.m_cheat = cheat;
+                player.m_eitr = eitr;
+            }
+        }
+
+        [Fact]
+        public void GodModeOfAnAdminToleratesFire()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            bool cheat = Terminal.m_cheat;
+            try
+            {
+                Terminal.m_cheat = true;
+
+                player.SetGodMode(true);
+
+                Assert.True(player.m_tolerateFire);
+            }
+            finally
+            {
+                player.SetGodMode(false);
+                Terminal.m_cheat = cheat;
+            }
+            Assert.False(player.m_tolerateFire);
+        }
     }
 }
