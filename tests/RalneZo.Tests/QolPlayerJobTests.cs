@@ -219,5 +219,30 @@ namespace RalneZo.Tests
             }
             Assert.False(player.m_tolerateFire);
         }
+
+        [Fact]
+        public void RespawnWithoutASleepStateGivesNotTired()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            int[] states = { "Rested".GetStableHashCode(), "SE_Tired_bal".GetStableHashCode(), "SE_NotTired_bal".GetStableHashCode(), "SE_NoSleep_bal".GetStableHashCode(), "SE_WellSlept_bal".GetStableHashCode() };
+            bool[] had = System.Array.ConvertAll(states, player.m_seman.HaveStatusEffect);
+            try
+            {
+                foreach (int state in states) player.m_seman.RemoveStatusEffect(state, true);
+
+                player.OnRespawn();
+
+                Assert.True(player.m_seman.HaveStatusEffect(states[2]));
+            }
+            finally
+            {
+                for (int index = 0; index < states.Length; index++)
+                {
+                    player.m_seman.RemoveStatusEffect(states[index], true);
+                    if (had[index]) player.m_seman.AddStatusEffect(states[index], false, 0, 0f);
+                }
+            }
+        }
     }
 }
