@@ -49,6 +49,21 @@ public class Minimap : MonoBehaviour
         instance = this;
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Start()
+    {
+    }
+
+    public void Update()
+    {
+        UpdatePins();
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private void UpdatePins()
+    {
+    }
+
     public static bool IsOpen()
     {
         return instance != null && instance.m_largeOpen;

@@ -3,4 +3,13 @@ using UnityEngine;
 
 public class Ship : MonoBehaviour
 {
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void OnDestroy()
+    {
+    }
 }
