@@ -77,7 +77,7 @@ public class Localization
             }
             else
             {
-                result.Append('[').Append(key).Append(']');
+                result.Append('$').Append(key);
             }
             i = end;
         }

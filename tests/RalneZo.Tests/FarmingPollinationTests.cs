@@ -6,8 +6,8 @@ namespace RalneZo.Tests
     public class FarmingPollinationTests
     {
         [Theory]
-        [InlineData(3f, "tag_farming_pollinated_yes_bal")]
-        [InlineData(60f, "tag_farming_pollinated_no_bal")]
+        [InlineData(3f, "Pollinated: Yes")]
+        [InlineData(60f, "Pollinated: No")]
         public void APlantNearABeehiveShowsItIsPollinated(float distance, string expected)
         {
             Host unused = Host.Instance;

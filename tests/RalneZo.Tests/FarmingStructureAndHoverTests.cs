@@ -44,9 +44,9 @@ namespace RalneZo.Tests
                 string hover = plant.GetHoverText();
 
                 Assert.StartsWith("Carrot", hover);
-                Assert.Contains("tag_farming_growth_progress_remaining_bal", hover);
-                Assert.Contains("tag_farming_watered_bal", hover);
-                Assert.Contains("tag_farming_pollinated_no_bal", hover);
+                Assert.Contains("Growth: ", hover);
+                Assert.Contains("Watered: ", hover);
+                Assert.Contains("Pollinated: No", hover);
             }
             finally
             {
