@@ -87,6 +87,7 @@ public class Player : Humanoid
     public float m_stamina = 50f;
     public float m_eitr;
     public bool m_teleporting;
+    public bool m_crouchToggled;
     public bool m_isLoading;
     public float m_foodUpdateTimer;
     public List<Food> m_foods = new List<Food>();
@@ -689,6 +690,11 @@ public class Player : Humanoid
     public override bool IsTeleporting()
     {
         return m_teleporting;
+    }
+
+    public override bool IsCrouching()
+    {
+        return m_crouchToggled;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
