@@ -175,14 +175,18 @@ namespace UnityEngine
             return PressedKeys.Contains(key);
         }
 
+        // Stand-in only: mouse buttons a test holds down (GetMouseButton) or presses in this frame (GetMouseButtonDown).
+        public static readonly HashSet<int> HeldMouseButtons = new HashSet<int>();
+        public static readonly HashSet<int> PressedMouseButtons = new HashSet<int>();
+
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return HeldMouseButtons.Contains(button);
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return PressedMouseButtons.Contains(button);
         }
 
         public static bool GetMouseButtonUp(int button)

@@ -61,7 +61,7 @@ namespace UnityEngine.EventSystems
         void OnDrop(PointerEventData eventData);
     }
 
-    // No pointer here: raycasts over the UI find nothing.
+    // Raycasts over the UI find the active raycast-target graphics under the pointer.
     public class EventSystem : UnityEngine.Behaviour
     {
         private static EventSystem s_current;
@@ -90,6 +90,13 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            foreach (UnityEngine.UI.Graphic graphic in Object.FindObjectsByType<UnityEngine.UI.Graphic>(FindObjectsSortMode.None))
+            {
+                if (graphic.isActiveAndEnabled && graphic.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, null))
+                {
+                    raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject });
+                }
+            }
         }
     }
 

@@ -1,6 +1,9 @@
 using System.Reflection;
 using Brivovel.Features.Interface;
+using Brivovel.Features.QualityOfLife;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RalneZo.Tests
@@ -101,6 +104,53 @@ namespace RalneZo.Tests
                 player.m_inventory = previousInventory;
                 if (drop != null) Object.DestroyImmediate(drop.gameObject);
                 Object.DestroyImmediate(prefab);
+            }
+        }
+
+        [Fact]
+        public void CtrlDragOnThePanelBackgroundMovesAndSavesTheInventoryWindow()
+        {
+            Host host = Host.Instance;
+            InventoryGui previousGui = InventoryGui.instance;
+            EventSystem previousEvents = EventSystem.current;
+            Vector2 previousAnchor = NextQolConfig.PlayerWindowPosition.Value;
+            GameObject guiObject = new GameObject("InventoryGui_drag_test");
+            GameObject eventsObject = new GameObject("EventSystem_drag_test");
+            try
+            {
+                NextQolConfig.PlayerWindowPosition.Value = new Vector2(-1f, -1f);
+                EventSystem.current = eventsObject.AddComponent<EventSystem>();
+                InventoryGui gui = guiObject.AddComponent<InventoryGui>();
+                typeof(InventoryGui).GetField("m_visible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gui, true);
+                gui.m_player = new GameObject("Player").AddComponent<RectTransform>();
+                gui.m_player.SetParent(guiObject.transform);
+                new GameObject("Bkg").AddComponent<Image>().transform.SetParent(gui.m_player, false);
+                Input.HeldKeys.Add(KeyCode.LeftControl);
+                Input.HeldMouseButtons.Add(0);
+                Input.PressedMouseButtons.Add(0);
+                Input.mousePosition = Vector3.zero;
+                gui.Update();
+                Input.PressedMouseButtons.Clear();
+                Input.mousePosition = new Vector3(192f, 0f, 0f);
+                gui.Update();
+                Input.HeldMouseButtons.Clear();
+
+                gui.Update();
+
+                Assert.Equal(0.5f + 192f / Screen.width, NextQolConfig.PlayerWindowPosition.Value.x, 4);
+            }
+            finally
+            {
+                Input.HeldKeys.Clear();
+                Input.HeldMouseButtons.Clear();
+                Input.PressedMouseButtons.Clear();
+                Input.mousePosition = Vector3.zero;
+                NextMovableInventoryWindows.Reset();
+                NextQolConfig.PlayerWindowPosition.Value = previousAnchor;
+                Object.DestroyImmediate(eventsObject);
+                Object.DestroyImmediate(guiObject);
+                EventSystem.current = previousEvents;
+                InventoryGui.instance = previousGui;
             }
         }
     }
