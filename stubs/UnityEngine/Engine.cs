@@ -154,7 +154,7 @@ namespace UnityEngine
         LeftAlt = 308
     }
 
-    // No keyboard or mouse here: no key or button is ever held.
+    // No keyboard or mouse here: only what a test holds through the sets below is down.
     public static class Input
     {
         public static Vector3 mousePosition { get; set; }
