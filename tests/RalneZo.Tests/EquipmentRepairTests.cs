@@ -5,18 +5,29 @@ using Xunit;
 
 namespace RalneZo.Tests
 {
-    public class EquipmentRepairTests
+    public class EquipmentRepairTests : System.IDisposable
     {
         public EquipmentRepairTests()
         {
             Assert.NotNull(Host.Instance);
         }
 
-        private static InventoryGui Gui()
+        private GameObject _gui;
+
+        private InventoryGui Gui()
         {
             if (InventoryGui.instance == null)
-                new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            {
+                _gui = new GameObject("InventoryGui");
+                _gui.AddComponent<InventoryGui>();
+            }
             return InventoryGui.instance;
+        }
+
+        public void Dispose()
+        {
+            if (_gui != null)
+                Object.DestroyImmediate(_gui);
         }
 
         [Theory]
