@@ -52,4 +52,13 @@ namespace Brivovel.Locations
                    && bowl.m_bossPrefab.name == "SeekerQueen";
         }
     }
+
+    /// <summary>
+    /// Altars take their boss item when they wake in a spawned location.
+    /// </summary>
+    [HarmonyPatch(typeof(OfferingBowl), "Awake")]
+    internal static class OfferingBowlAwakePatch
+    {
+        private static void Postfix(OfferingBowl __instance) => OfferingBowlService.Configure(__instance);
+    }
 }

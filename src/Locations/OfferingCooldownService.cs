@@ -65,4 +65,13 @@ namespace Brivovel.Locations
             return true;
         }
     }
+
+    /// <summary>
+    /// A blocked offering starts no boss spawn.
+    /// </summary>
+    [HarmonyPatch(typeof(OfferingBowl), "InitiateSpawnBoss")]
+    internal static class OfferingBowlInitiateSpawnBossPatch
+    {
+        private static bool Prefix(OfferingBowl __instance) => OfferingCooldownService.CanInitiate(__instance);
+    }
 }
