@@ -44,38 +44,55 @@ namespace UnityEngine
     {
         private static System.Random s_random = new System.Random(12345);
 
+        // A state is the seed and how many numbers were drawn since; setting it draws that many again.
         public struct State
         {
             internal int Seed;
+            internal long Draws;
         }
 
         private static int s_seed = 12345;
+        private static long s_draws;
 
         public static State state
         {
-            get { return new State { Seed = s_seed }; }
-            set { InitState(value.Seed); }
+            get { return new State { Seed = s_seed, Draws = s_draws }; }
+            set
+            {
+                InitState(value.Seed);
+                for (long i = 0; i < value.Draws; i++)
+                {
+                    Sample();
+                }
+            }
+        }
+
+        private static double Sample()
+        {
+            s_draws++;
+            return s_random.NextDouble();
         }
 
         private static void InitState(int seed)
         {
             s_seed = seed;
+            s_draws = 0;
             s_random = new System.Random(seed);
         }
 
         public static float value
         {
-            get { return (float)s_random.NextDouble(); }
+            get { return (float)Sample(); }
         }
 
         public static float Range(float minInclusive, float maxInclusive)
         {
-            return minInclusive + (float)s_random.NextDouble() * (maxInclusive - minInclusive);
+            return minInclusive + (float)Sample() * (maxInclusive - minInclusive);
         }
 
         public static int Range(int minInclusive, int maxExclusive)
         {
-            return maxExclusive <= minInclusive ? minInclusive : s_random.Next(minInclusive, maxExclusive);
+            return maxExclusive <= minInclusive ? minInclusive : minInclusive + (int)(Sample() * ((long)maxExclusive - minInclusive));
         }
 
         public static Vector3 insideUnitSphere
