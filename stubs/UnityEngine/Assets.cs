@@ -536,10 +536,10 @@ namespace UnityEngine
         }
     }
 
-    // The art is missing: a bundle opens the blank placeholder and answers blank objects named after the asset.
+    // The art is missing: the placeholder bundle file is a plain list of asset paths, one a line (empty file: no assets); LoadAsset answers blank objects named after the asset.
     public class AssetBundle : Object
     {
-        private readonly List<string> m_asked = new List<string>();
+        private readonly List<string> m_names = new List<string>();
         private readonly Dictionary<string, Object> m_loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         public static AssetBundle LoadFromStream(Stream stream, uint crc, uint managedReadBufferSize)
@@ -553,11 +553,19 @@ namespace UnityEngine
             {
                 return null;
             }
-            using (MemoryStream copy = new MemoryStream())
+            AssetBundle bundle = new AssetBundle { name = "bundle" };
+            using (StreamReader reader = new StreamReader(stream, System.Text.Encoding.UTF8, true, 1024, true))
             {
-                stream.CopyTo(copy);
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (line.Trim().Length > 0)
+                    {
+                        bundle.m_names.Add(line.Trim());
+                    }
+                }
             }
-            return new AssetBundle { name = "bundle" };
+            return bundle;
         }
 
         public T LoadAsset<T>(string name) where T : Object
@@ -575,10 +583,6 @@ namespace UnityEngine
             if (m_loaded.TryGetValue(key, out Object existing) && existing != null)
             {
                 return existing;
-            }
-            if (!m_asked.Contains(name))
-            {
-                m_asked.Add(name);
             }
             string assetName = Path.GetFileNameWithoutExtension(name);
             Object asset;
@@ -617,7 +621,7 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames()
         {
-            return m_asked.ToArray();
+            return m_names.ToArray();
         }
 
         public void Unload(bool unloadAllLoadedObjects)
