@@ -1,4 +1,5 @@
 using System.Reflection;
+using HarmonyLib;
 using Brivovel.Core.Diagnostics;
 using Brivovel.Crafting;
 
@@ -114,4 +115,18 @@ internal static class ForgePotentialService
     }
 
     internal static void Reset() { }
+}
+
+/// <summary>
+/// The admin guarantee holds for the refinement in progress only. The low priority lets the forge
+/// transaction swap in the step's upgrader first.
+/// </summary>
+[HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.DoCrafting), new[] { typeof(Player) })]
+internal static class ForgePotentialAdminChancePatch
+{
+    [HarmonyPriority(Priority.Low)]
+    private static void Prefix(InventoryGui __instance, Player player, out ForgePotentialService.AdminChanceScope __state)
+        => __state = ForgePotentialService.BeginAdminChance(__instance, player);
+
+    private static void Finalizer(ForgePotentialService.AdminChanceScope __state) => ForgePotentialService.EndAdminChance(__state);
 }

@@ -68,6 +68,37 @@ namespace RalneZo.Tests
             Assert.Same(resources, _recipe.m_resources);
         }
 
+        [Fact]
+        public void AnAdminRefinementAlwaysSucceedsAndLeavesTheIdolChanceAsItWas()
+        {
+            GameObject idol = Make("Upgrader1Weapon", true);
+            TestItems.Shared(idol).m_upgradeChance = 0f;
+            _player.GetInventory().AddItem(idol, 5);
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            Assert.NotNull(global::Console.instance);
+            bool cheats = Terminal.m_cheat, debug = Player.m_debugMode;
+            try
+            {
+                Terminal.m_cheat = Player.m_debugMode = true;
+                Brivovel.Equipment.ForgeAdminModeService.SetAlwaysSucceed(true);
+                gui.OnTabUpgradePressed();
+                gui.m_craftRecipe = _recipe;
+                gui.m_craftUpgradeItem = _sword;
+
+                gui.DoCrafting(_player);
+
+                Assert.Equal(6, _sword.m_quality);
+                Assert.Equal(0f, TestItems.Shared(idol).m_upgradeChance);
+            }
+            finally
+            {
+                Terminal.m_cheat = cheats;
+                Player.m_debugMode = debug;
+                Brivovel.Equipment.ForgeAdminModeService.Reset();
+            }
+        }
+
         [Theory]
         [InlineData(true, true)]
         [InlineData(false, false)]

@@ -83,6 +83,21 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void WakingTheObjectDatabaseTiersItsWeaponsAndSetsTheIdolChances()
+        {
+            CoreKit.WithWokenObjectDb(new[] { "SwordIron", "Upgrader3Weapon" }, items =>
+            {
+                TestItems.Shared(items["SwordIron"]).m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
+                TestItems.Shared(items["SwordIron"]).m_skillType = Skills.SkillType.Swords;
+                return new Recipe[0];
+            }, (db, items) =>
+            {
+                Assert.Equal(225f, TestItems.Shared(items["SwordIron"]).m_maxDurability);
+                Assert.Equal(ForgePotentialConfig.GetUpgradeChance(3), TestItems.Shared(items["Upgrader3Weapon"]).m_upgradeChance);
+            });
+        }
+
+        [Fact]
         public void ShieldTierGivesFourQualitiesAndRoundProfile()
         {
             GameObject shield = TestItems.Make("ShieldWood", ItemDrop.ItemData.ItemType.Shield, Skills.SkillType.Blocking);

@@ -110,6 +110,8 @@ namespace Brivovel.Core.Lifecycle
                 _itemEditsApplied = true;
                 Launch.itemEdits.editItems(db.m_items);
             });
+            Step("Equipment items", () => { if (FeatureGate.Enabled(RuntimeFeature.Equipment)) EquipmentItemPipeline.ApplyObjectDb(db.m_items); });
+            Step("Forge potential", () => ForgePotentialService.Apply(db));
             Step("Rings", () => RingBootstrap.Install(db));
             Step("Soulblight weapons", () => SoulblightWeaponContentService.ApplyObjectDb(db));
             Step("Accessories", () => AccessoryItemService.ApplyObjectDb(db));
