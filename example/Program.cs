@@ -99,6 +99,7 @@ namespace RalneZo.Example
             ZNetScene scene = gameMain.AddComponent<ZNetScene>();
             scene.m_prefabs.AddRange(items);
             gameMain.AddComponent<ZoneSystem>();
+            gameMain.AddComponent<EnvMan>();
             gameMain.SetActive(true);
 
             new GameObject("_ZNet").AddComponent<ZNet>();

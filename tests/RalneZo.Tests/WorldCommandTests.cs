@@ -17,26 +17,15 @@ namespace RalneZo.Tests
         public void WeatherCatalogJoinsTheEnvironmentManagerAndIsReported()
         {
             Host host = Host.Instance;
-            GameObject gameObject = new GameObject("_EnvMan");
-            EnvMan manager = gameObject.AddComponent<EnvMan>();
-            try
-            {
-                Assert.Same(manager, EnvMan.instance);
-                Assert.Contains(manager.m_environments, setup => setup.m_name.StartsWith("NORLAZO") || setup.m_name.Length > 0);
-                Assert.NotEmpty(manager.m_biomes);
+            EnvMan manager = EnvMan.instance;
+            Assert.Contains(manager.m_environments, setup => setup.m_name.StartsWith("NORLAZO") || setup.m_name.Length > 0);
+            Assert.NotEmpty(manager.m_biomes);
 
-                string output = host.Run("norlazo_weather");
+            string output = host.Run("norlazo_weather");
 
-                Assert.Contains("Live EnvMan weather report written to", output);
-                string report = File.ReadAllText(DiagnosticReportPaths.GetPath("NORLAZO_EnvMan_Weather.txt"));
-                Assert.Contains(manager.m_environments[0].m_name, report);
-            }
-            finally
-            {
-                Object.DestroyImmediate(gameObject);
-                EnvMan.instance = null;
-                Brivovel.Weather.WeatherPatches.ResetSession();
-            }
+            Assert.Contains("Live EnvMan weather report written to", output);
+            string report = File.ReadAllText(DiagnosticReportPaths.GetPath("NORLAZO_EnvMan_Weather.txt"));
+            Assert.Contains(manager.m_environments[0].m_name, report);
         }
 
         [Fact]

@@ -217,10 +217,10 @@ namespace RalneZo.Tests
             Assert.NotNull(Host.Instance.Console);
             GameObject haldor = new GameObject("Haldor(Clone)");
             GameObject arrows = new GameObject("ArrowWood");
-            GameObject envHolder = new GameObject("_EnvMan");
+            long totalSeconds = EnvMan.instance.m_totalSeconds;
             try
             {
-                envHolder.AddComponent<EnvMan>().m_totalSeconds = 3 * 1200;
+                EnvMan.instance.m_totalSeconds = 3 * 1200;
                 Trader trader = haldor.AddComponent<Trader>();
                 trader.m_items.Add(new Trader.TradeItem { m_prefab = arrows.AddComponent<ItemDrop>() });
                 List<Trader.TradeItem> stock = trader.m_items;
@@ -233,9 +233,7 @@ namespace RalneZo.Tests
             }
             finally
             {
-                Object.DestroyImmediate(envHolder);
-                EnvMan.instance = null;
-                Brivovel.Weather.WeatherPatches.ResetSession();
+                EnvMan.instance.m_totalSeconds = totalSeconds;
                 Object.DestroyImmediate(haldor);
                 Object.DestroyImmediate(arrows);
             }
