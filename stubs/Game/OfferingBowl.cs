@@ -15,18 +15,6 @@ public class OfferingBowl : MonoBehaviour
         m_nview = GetComponentInParent<ZNetView>();
     }
 
-    // An offering of the boss item starts the boss spawn.
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item)
-    {
-        if (m_bossItem == null || item == null || item.m_shared.m_name != m_bossItem.m_itemData.m_shared.m_name)
-        {
-            return false;
-        }
-        m_interactUser = user;
-        InitiateSpawnBoss(transform.position + Vector3.forward * 5f, true);
-        return true;
-    }
-
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void InitiateSpawnBoss(Vector3 point, bool removeItemsFromInventory)
     {

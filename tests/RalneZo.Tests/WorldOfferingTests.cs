@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Brivovel.Locations;
 using UnityEngine;
 using Xunit;
@@ -59,10 +60,13 @@ namespace RalneZo.Tests
                 OfferingCooldownConfig.Enabled.Value = true;
                 OfferingCooldownConfig.CooldownSeconds.Value = 300;
                 Assert.True(inventory.AddItem(bowl.m_bossItem.gameObject, 2));
-                ItemDrop.ItemData resin = inventory.GetAllItems().First(item => item.m_shared.m_name == name);
+                // The game's offering hands the offerer on and starts the boss spawn.
+                bowl.m_interactUser = Player.m_localPlayer;
+                MethodInfo initiate = typeof(OfferingBowl).GetMethod("InitiateSpawnBoss", BindingFlags.Instance | BindingFlags.NonPublic);
+                object[] offering = { altar.transform.position, true };
 
-                Assert.True(bowl.UseItem(Player.m_localPlayer, resin));
-                string blocked = Host.Capture(() => bowl.UseItem(Player.m_localPlayer, resin));
+                initiate.Invoke(bowl, offering);
+                string blocked = Host.Capture(() => initiate.Invoke(bowl, offering));
 
                 Assert.Contains("This altar is resting (300s remaining).", blocked);
                 Assert.NotNull(GameObject.Find("OfferingTestBoss(Clone)"));
