@@ -46,8 +46,7 @@ internal static class SmokeRuntimeService
     /// </summary>
     internal static void PrepareSpawner(SmokeSpawner spawner)
     {
-        if (!Enabled() || spawner == null || spawner.m_smokePrefab == null) return;
-        if (spawner.m_smokePrefab.GetComponent<SmokeCollisionFilter>() == null) spawner.m_smokePrefab.AddComponent<SmokeCollisionFilter>();
+        if (spawner != null && spawner.m_smokePrefab != null) ConfigureSmoke(spawner.m_smokePrefab.GetComponent<Smoke>());
     }
 
     internal static bool IsIgnored(Collider collider)

@@ -9,7 +9,7 @@ namespace Brivovel.Status
     public class SE_BrivovelAcceleratedDebuff : SE_Stats, IReducibleDebuff
     {
         [Header("Acceleration Conditions")]
-        public string m_statusAName = "SE_SitHeal_bal";
+        public string m_statusAName = StatusEffectFactory.SE_SIT_HEAL;
         public string m_statusBName = "CampFire";
         [Header("Acceleration Multipliers")]
         public float m_accelerationIfOnlyA = 3f;

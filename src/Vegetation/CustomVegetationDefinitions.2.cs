@@ -4,15 +4,15 @@ namespace Brivovel.Vegetation
 {
     public static partial class CustomVegetationDefinitions
     {
-        /// <summary>
-        /// One vegetation override keyed by prefab name. Every setting is nullable: null keeps the
-        /// value from the default definition, so an entry lists only what it changes.
-        /// </summary>
         private static float[] Pair(params float[] values)
         {
             return values;
         }
 
+        /// <summary>
+        /// One vegetation override keyed by prefab name. Every setting is nullable: null keeps the
+        /// value from the default definition, so an entry lists only what it changes.
+        /// </summary>
         private sealed class Entry
         {
             public readonly string Prefab;

@@ -12,7 +12,7 @@ namespace Brivovel.Core.Compatibility
     /// </summary>
     internal static class RiverheimCompatibilityService
     {
-        internal const string Guid = "dev.gurebu.riverheim.stable";
+        internal const string Guid = Launch.RiverheimGuid;
         internal const string ExpandWorldSizeGuid = "expand_world_size";
         internal const string ExpandWorldDataGuid = "expand_world_data";
         internal const string ExpandWorldRiversGuid = "expand_world_rivers";
