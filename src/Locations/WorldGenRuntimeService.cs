@@ -12,19 +12,14 @@ namespace Brivovel.Locations
         private static readonly Dictionary<string, string> PrefabNames = new Dictionary<string, string>(StringComparer.Ordinal);
 
         /// <summary>
-        /// Removes the "(Clone)" marker and everything from the first "(" onward, then trims, as
-        /// VegetationDropFix.editZnetName does. Example: "Troll (1)(Clone)" becomes "Troll". A null
-        /// name throws.
+        /// The prefab name as VegetationDropFix.editZnetName gives it. Example: "Troll (1)(Clone)"
+        /// becomes "Troll". A null name throws.
         /// </summary>
         internal static string editZnetName(string name)
         {
             string result;
             if (PrefabNames.TryGetValue(name, out result)) return result;
-            result = name.Replace("(Clone)", "");
-            int cloneIndex = result.IndexOf("(");
-            if (cloneIndex >= 0)
-                result = result.Substring(0, cloneIndex);
-            result = result.Trim();
+            result = Brivovel.Core.Launch.vegetationDropFix.editZnetName(name);
             if (PrefabNames.Count > 4096) PrefabNames.Clear();
             PrefabNames[name] = result;
             return result;

@@ -202,11 +202,11 @@ namespace Brivovel.Misc
 
         /// <summary>
         /// Returns the first case-sensitive name match, skipping null slots, or null when there is
-        /// none.
+        /// none or no name.
         /// </summary>
-        private static EnvSetup FindEnvironment(EnvMan envMan, string envName)
+        internal static EnvSetup FindEnvironment(EnvMan envMan, string envName)
         {
-            if (envMan == null || envMan.m_environments == null)
+            if (string.IsNullOrEmpty(envName) || envMan == null || envMan.m_environments == null)
             {
                 return null;
             }
@@ -226,7 +226,7 @@ namespace Brivovel.Misc
         /// <summary>
         /// Returns the first setup for the biome, skipping null slots.
         /// </summary>
-        private static BiomeEnvSetup FindBiomeSetup(EnvMan envMan, Heightmap.Biome biome)
+        internal static BiomeEnvSetup FindBiomeSetup(EnvMan envMan, Heightmap.Biome biome)
         {
             if (envMan == null || envMan.m_biomes == null)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Brivovel.Core.Configuration;
 using Brivovel.Core.Diagnostics;
+using Brivovel.Misc;
 using HarmonyLib;
 using UnityEngine;
 
@@ -64,10 +65,10 @@ namespace Brivovel.Weather
 
         private static int AddEnvironment(EnvMan envMan, WeatherDefinition definition)
         {
-            if (definition == null || string.IsNullOrEmpty(definition.Name) || FindEnvironment(envMan, definition.Name) != null)
+            if (definition == null || string.IsNullOrEmpty(definition.Name) || DeepNorthEnvironmentService.FindEnvironment(envMan, definition.Name) != null)
                 return 0;
 
-            EnvSetup parent = FindEnvironment(envMan, definition.ParticleParent);
+            EnvSetup parent = DeepNorthEnvironmentService.FindEnvironment(envMan, definition.ParticleParent);
             if (parent == null && !string.IsNullOrEmpty(definition.ParticleParent) && MissingParentsLogged.Add(definition.ParticleParent))
                 ModLog.DiagnosticWarning("Weather", "Particle parent '" + definition.ParticleParent + "' was not found; '" + definition.Name + "' has no weather effects.");
 
@@ -123,10 +124,10 @@ namespace Brivovel.Weather
         private static int AddBiomeEntry(EnvMan envMan, BiomeWeatherDefinition definition)
         {
             if (definition == null || string.IsNullOrEmpty(definition.Environment)) return 0;
-            EnvSetup env = FindEnvironment(envMan, definition.Environment);
+            EnvSetup env = DeepNorthEnvironmentService.FindEnvironment(envMan, definition.Environment);
             if (env == null) return 0;
 
-            BiomeEnvSetup setup = FindBiomeSetup(envMan, definition.Biome);
+            BiomeEnvSetup setup = DeepNorthEnvironmentService.FindBiomeSetup(envMan, definition.Biome);
             if (setup == null)
             {
                 setup = new BiomeEnvSetup
@@ -136,7 +137,7 @@ namespace Brivovel.Weather
                     m_environments = new List<EnvEntry>()
                 };
                 envMan.AppendBiomeSetup(setup);
-                setup = FindBiomeSetup(envMan, definition.Biome) ?? setup;
+                setup = DeepNorthEnvironmentService.FindBiomeSetup(envMan, definition.Biome) ?? setup;
             }
             if (setup.m_environments == null) setup.m_environments = new List<EnvEntry>();
 
@@ -157,28 +158,6 @@ namespace Brivovel.Weather
                 m_env = env
             });
             return 1;
-        }
-
-        private static EnvSetup FindEnvironment(EnvMan envMan, string name)
-        {
-            if (string.IsNullOrEmpty(name) || envMan.m_environments == null) return null;
-            for (int i = 0; i < envMan.m_environments.Count; i++)
-            {
-                EnvSetup candidate = envMan.m_environments[i];
-                if (candidate != null && string.Equals(candidate.m_name, name, StringComparison.Ordinal)) return candidate;
-            }
-            return null;
-        }
-
-        private static BiomeEnvSetup FindBiomeSetup(EnvMan envMan, Heightmap.Biome biome)
-        {
-            if (envMan.m_biomes == null) return null;
-            for (int i = 0; i < envMan.m_biomes.Count; i++)
-            {
-                BiomeEnvSetup candidate = envMan.m_biomes[i];
-                if (candidate != null && candidate.m_biome == biome) return candidate;
-            }
-            return null;
         }
     }
 }

@@ -14,14 +14,8 @@ namespace Brivovel.Core.Diagnostics
     {
         internal const string ReportFileName = "NORLAZO_ContentCheck.tsv";
 
-        /// <summary>
-        /// The result of the last run, until Reset.
-        /// </summary>
-        private static bool? _lastPassed;
-
         internal static void Reset()
         {
-            _lastPassed = null;
         }
 
         /// <summary>
@@ -31,10 +25,7 @@ namespace Brivovel.Core.Diagnostics
         internal static bool Run(ObjectDB db, ZNetScene scene, bool writeReport)
         {
             if (db == null || scene == null)
-            {
-                _lastPassed = false;
                 return false;
-            }
 
             List<string> rows = new List<string>();
             int checkedItems = 0;
@@ -55,7 +46,6 @@ namespace Brivovel.Core.Diagnostics
             checkedPrefabs += CheckScene(scene, AssetRegistry.Locations, "Location", rows);
 
             bool passed = rows.Count == 0;
-            _lastPassed = passed;
             ModLog.Info("[NORLAZO Diagnostics] Content check " + (passed ? "passed" : "found " + rows.Count + " missing registration(s)") +
                 ": items=" + checkedItems + ", scenePrefabs=" + checkedPrefabs + ".");
             if (writeReport) WriteReport(rows, checkedItems, checkedPrefabs, passed);

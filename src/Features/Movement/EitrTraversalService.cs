@@ -59,11 +59,7 @@ namespace Brivovel.Features.Movement
         /// <summary>
         /// A sprint-boosted jump costs its Stamina multiplied, e.g. 10 at 1.5 becomes 15.
         /// </summary>
-        internal static void AdjustJumpStaminaCharge(Player player, ref float amount)
-        {
-            if (player == null || player != _jumping || !_sprintJumpEligible || amount <= 0f) return;
-            amount *= Mathf.Max(1f, MovementConfig.SprintJumpStaminaMultiplier?.Value ?? 1f);
-        }
+        internal static void AdjustJumpStaminaCharge(Player player, ref float amount) => AdjustJumpStaminaCheck(player, ref amount);
 
         /// <summary>
         /// The Stamina check of the same jump asks for the multiplied amount, so the charge never

@@ -8,18 +8,12 @@ namespace Brivovel.Features.Movement
     /// </summary>
     internal static class FeatherfallService
     {
-        private static bool _active;
-
-        internal static bool Active => _active;
-
         internal static void Reset()
         {
-            _active = false;
         }
 
         internal static void AfterMotion(Character character, float dt)
         {
-            _active = false;
             Player player = character as Player;
             if (player == null || player != Player.m_localPlayer || MovementConfig.EnableFeatherfall?.Value != true
                 || player.IsDead() || player.IsOnGround() || player.IsSwimming() || player.IsAttached() || player.IsDebugFlying()
@@ -37,7 +31,6 @@ namespace Brivovel.Features.Movement
             }
             velocity.y = -terminal;
             player.m_body.linearVelocity = velocity;
-            _active = true;
         }
     }
 }

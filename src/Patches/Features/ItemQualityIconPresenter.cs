@@ -36,14 +36,13 @@ namespace Brivovel.Patches.Features
             if (grid == null || inventory == null) return;
             IList elements = ReadList(grid, "m_elements");
             if (elements == null) return;
-            List<ItemDrop.ItemData> items = inventory.GetAllItems();
             foreach (object element in elements)
             {
                 GameObject slot = ReadField(element, "m_go") as GameObject;
                 object pos = ReadField(element, "m_pos");
                 if (slot == null || !(pos is Vector2i)) continue;
                 Vector2i cell = (Vector2i)pos;
-                Show(slot, FindAt(items, cell.x, cell.y));
+                Show(slot, inventory.GetItemAt(cell.x, cell.y));
             }
         }
 
@@ -56,20 +55,11 @@ namespace Brivovel.Patches.Features
             if (bar == null || player == null || player.GetInventory() == null) return;
             IList elements = ReadList(bar, "m_elements");
             if (elements == null) return;
-            List<ItemDrop.ItemData> items = player.GetInventory().GetAllItems();
             for (int i = 0; i < elements.Count; i++)
             {
                 GameObject slot = ReadField(elements[i], "m_go") as GameObject;
-                if (slot != null) Show(slot, FindAt(items, i, 0));
+                if (slot != null) Show(slot, player.GetInventory().GetItemAt(i, 0));
             }
-        }
-
-        private static ItemDrop.ItemData FindAt(List<ItemDrop.ItemData> items, int x, int y)
-        {
-            if (items == null) return null;
-            for (int i = 0; i < items.Count; i++)
-                if (items[i] != null && items[i].m_gridPos.x == x && items[i].m_gridPos.y == y) return items[i];
-            return null;
         }
 
         private static void Show(GameObject slot, ItemDrop.ItemData item)
