@@ -115,7 +115,7 @@ namespace Brivovel.Alchemy
             {
                 AlchemyGeneratedItemDefinition definition = definitions[i];
                 if (definition == null || string.IsNullOrEmpty(definition.PrefabId) || Items.ContainsKey(definition.PrefabId)) continue;
-                GameObject template = FindTemplate(definition.TemplateId);
+                GameObject template = AlchemyGenerationDiagnosticService.FindTemplate(definition.TemplateId);
                 if (template == null)
                 {
                     AlchemyGeneratedAssetState.RecordMissingTemplate(definition.TemplateId, definition.PrefabId);
@@ -158,17 +158,6 @@ namespace Brivovel.Alchemy
             Launch.databaseAddMethods.AddItems(db, built);
             IsBuilt = true;
             ModLog.DiagnosticInfo("Alchemy", "Generated items=" + Items.Count + "/" + definitions.Length + ".");
-        }
-
-        private static GameObject FindTemplate(string templateId)
-        {
-            if (string.IsNullOrEmpty(templateId)) return null;
-            for (int i = 0; i < AssetRegistry.AlchemyVisualTemplates.Count; i++)
-            {
-                GameObject template = AssetRegistry.AlchemyVisualTemplates[i];
-                if (template != null && string.Equals(template.name, templateId, StringComparison.Ordinal)) return template;
-            }
-            return null;
         }
 
         private static AlchemyVisualEffect Effect(EssenceType essence)

@@ -443,7 +443,7 @@ namespace Brivovel.Core.Diagnostics
         /// <summary>
         /// Linear search by exact ordinal name; the first match wins when names repeat.
         /// </summary>
-        private static GameObject FindTemplate(string id)
+        internal static GameObject FindTemplate(string id)
         {
             if (string.IsNullOrEmpty(id)) return null;
             for (int i = 0; i < AssetRegistry.AlchemyVisualTemplates.Count; i++)

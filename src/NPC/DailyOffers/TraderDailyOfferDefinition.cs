@@ -44,15 +44,8 @@ internal static class TraderDailyOfferPlanner {
             offers.Add(new DailyTraderOfferPlanner.Offer(defn.ItemPrefabId, defn.CostPerUnit, 1, defn.Amount, defn.RequiredGlobalKey));
             if (defn.RequiredGlobalKey.Length > 0 && hasKey != null && hasKey(defn.RequiredGlobalKey)) keys.Add(defn.RequiredGlobalKey);
         }
-        foreach (var offer in DailyTraderOfferPlanner.Select(id, StableSeed(world), day, keys, offers, SelectionCount))
+        foreach (var offer in DailyTraderOfferPlanner.Select(id, Brivovel.Core.Compatibility.BrivovelHashCompat.StableHash(world), day, keys, offers, SelectionCount))
             result.Add(byPrefab[offer.PrefabId]);
         return result;
-    }
-
-    /// <summary>FNV-1a over the world id, so the seed is the same in every process.</summary>
-    private static int StableSeed(string world) {
-        uint hash = 2166136261u;
-        if (world != null) foreach (char c in world) hash = (hash ^ c) * 16777619u;
-        return unchecked((int)hash);
     }
 }
