@@ -106,7 +106,7 @@ namespace Brivovel.Alchemy
         /// one was loaded and adds it to the ObjectDB. Missing templates and failures are recorded
         /// in AlchemyGeneratedAssetState.
         /// </summary>
-        private static void Build(ObjectDB db)
+        internal static void Build(ObjectDB db)
         {
             if (db == null || db.m_items == null || db.m_items.Count == 0 || Launch.PrefabContainer == null) return;
             List<GameObject> built = new List<GameObject>();

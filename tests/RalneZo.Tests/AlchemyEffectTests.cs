@@ -20,7 +20,7 @@ namespace RalneZo.Tests
             return product;
         }
 
-        private static void Forget(GameObject product)
+        internal static void Forget(GameObject product)
         {
             AssetRegistry.Items.Remove(product);
             StatusEffect status = product.GetComponent<ItemDrop>().m_itemData.m_shared.m_consumeStatusEffect;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Brivovel.Alchemy;
 using Brivovel.Core.Assets;
@@ -64,7 +65,7 @@ namespace RalneZo.Tests
         }
 
         [Fact]
-        public void GeneratedItemsAreBuiltFromTheirTemplateNamedAndRegistered()
+        public void GeneratedItemsAreBuiltFromTheirTemplateNamedRegisteredAndBoundToTheirStatus()
         {
             Host host = Host.Instance;
             PropertyInfo isBuilt = typeof(AlchemyGeneratedPrefabFactory).GetProperty("IsBuilt", BindingFlags.Static | BindingFlags.NonPublic);
@@ -74,6 +75,9 @@ namespace RalneZo.Tests
                 GameObject template = new GameObject("AlchemyTemplate_MeadLevel_Minor_bal");
                 template.AddComponent<ItemDrop>().m_itemData.m_shared.m_name = "$template";
                 AssetRegistry.AlchemyVisualTemplates.Add(template);
+                GameObject potionTemplate = new GameObject(AlchemyGeneratedPrefabCatalog.Definitions.First(d => d.PrefabId == "MinorHealthPotion_bal").TemplateId);
+                potionTemplate.AddComponent<ItemDrop>();
+                AssetRegistry.AlchemyVisualTemplates.Add(potionTemplate);
                 GameObject mead = null;
                 try
                 {
@@ -90,16 +94,20 @@ namespace RalneZo.Tests
                     Assert.Equal("$tag_meadbase_minor_bal_description", shared.m_description);
                     Assert.Equal("$template", template.GetComponent<ItemDrop>().m_itemData.m_shared.m_name);
                     Assert.NotNull(mead.GetComponentInChildren<AlchemyVisualTemplate>(true));
+                    StatusEffect status = ObjectDB.instance.GetItemPrefab("MinorHealthPotion_bal").GetComponent<ItemDrop>().m_itemData.m_shared.m_consumeStatusEffect;
+                    Assert.Equal("SE_Alchemy_MinorHealthPotion_bal", status.name);
                 }
                 finally
                 {
                     AssetRegistry.AlchemyVisualTemplates.Remove(template);
+                    AssetRegistry.AlchemyVisualTemplates.Remove(potionTemplate);
+                    UnityEngine.Object.Destroy(potionTemplate);
                     foreach (GameObject item in built.Values)
                     {
                         ObjectDB.instance.m_items.Remove(item);
                         ZNetScene.instance.m_prefabs.Remove(item);
                         ZNetScene.instance.m_namedPrefabs.Remove(item.name.GetStableHashCode());
-                        AssetRegistry.Items.Remove(item);
+                        AlchemyEffectTests.Forget(item);
                         UnityEngine.Object.Destroy(item);
                     }
                     built.Clear();

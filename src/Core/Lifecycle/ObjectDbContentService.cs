@@ -96,6 +96,7 @@ namespace Brivovel.Core.Lifecycle
             _initializedDb = db;
             Step("Content resolver", () => ContentResolver.PrepareObjectDb(db, true));
             Step("Items", () => Launch.databaseAddMethods.AddItems(db, CollectAllLoadedItemPrefabs()));
+            Step("Generated alchemy items", () => { if (!AlchemyGeneratedPrefabFactory.IsBuilt) AlchemyGeneratedPrefabFactory.Build(db); });
             Step("Status effects", () =>
             {
                 AlchemyProductEffectFactory.BuildCodeDefinedStatuses(AssetRegistry.GeneratedStatusEffects);
