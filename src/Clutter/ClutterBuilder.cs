@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using HarmonyLib;
 using UnityEngine;
 
 namespace Brivovel.Clutter
@@ -42,5 +43,14 @@ namespace Brivovel.Clutter
                 system.m_clutter.Add(clutter);
             }
         }
+    }
+
+    /// <summary>
+    /// A clutter system that wakes after the plug-in's start takes the kept records.
+    /// </summary>
+    [HarmonyPatch(typeof(ClutterSystem), "Awake")]
+    internal static class ClutterSystemAwakePatch
+    {
+        private static void Postfix(ClutterSystem __instance) => ClutterBuilder.AddTo(__instance);
     }
 }

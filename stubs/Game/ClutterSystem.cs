@@ -17,6 +17,12 @@ public class ClutterSystem : MonoBehaviour
 
     public List<Clutter> m_clutter = new List<Clutter>();
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void Awake()
+    {
+        instance = this;
+    }
+
     public void ResetGrass(Vector3 center, float radius)
     {
     }

@@ -85,12 +85,13 @@ namespace RalneZo.Tests
         }
 
         [Fact]
-        public void ClutterPrefabsJoinTheClutterSystemOnceByName()
+        public void ClutterPrefabsJoinTheClutterSystemOnceByNameAndOneThatWakesLater()
         {
             Assert.NotNull(Host.Instance.Console);
             ClutterSystem hostClutter = ClutterSystem.instance;
             GameObject holder = new GameObject("_GameMain");
             GameObject grass = new GameObject("grass_heath_bal");
+            GameObject later = new GameObject("_GameMain");
             try
             {
                 ClutterSystem.instance = holder.AddComponent<ClutterSystem>();
@@ -100,12 +101,14 @@ namespace RalneZo.Tests
                 ClutterSystem.Clutter clutter = Assert.Single(ClutterSystem.instance.m_clutter);
                 Assert.Equal("grass_heath_bal", clutter.m_name);
                 Assert.Same(grass, clutter.m_prefab);
+                Assert.Same(clutter, Assert.Single(later.AddComponent<ClutterSystem>().m_clutter));
             }
             finally
             {
                 ClutterBuilder.Clutters.RemoveAll(clutter => clutter.m_prefab == grass);
                 ClutterSystem.instance = hostClutter;
                 Object.DestroyImmediate(holder);
+                Object.DestroyImmediate(later);
                 Object.DestroyImmediate(grass);
             }
         }
