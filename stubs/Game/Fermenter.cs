@@ -37,21 +37,11 @@ public class Fermenter : MonoBehaviour
 
     public int GetContent()
     {
-        return string.IsNullOrEmpty(m_content) ? 0 : StableHash(m_content);
+        return string.IsNullOrEmpty(m_content) ? 0 : m_content.GetStableHashCode();
     }
 
     public double GetFermentationTime()
     {
         return m_fermentationTime;
-    }
-
-    private static int StableHash(string text)
-    {
-        int hash = 5381;
-        foreach (char c in text)
-        {
-            hash = unchecked(hash * 33 + c);
-        }
-        return hash;
     }
 }

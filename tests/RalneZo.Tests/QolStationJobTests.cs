@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Brivovel.Features.Building;
+using Brivovel.Features.Interface.Hover;
 using UnityEngine;
 using Xunit;
 
@@ -62,6 +63,33 @@ namespace RalneZo.Tests
             {
                 Localization.instance.m_translations.Remove("tag_norlazo_station_storage");
                 Object.DestroyImmediate(chestObject);
+            }
+        }
+
+        [Fact]
+        public void FermenterHoverShowsTheConversionOfItsContent()
+        {
+            Host host = Host.Instance;
+            GameObject station = new GameObject("fermenter");
+            try
+            {
+                Fermenter fermenter = station.AddComponent<Fermenter>();
+                fermenter.m_conversion.Add(new Fermenter.ItemConversion
+                {
+                    m_from = ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>(),
+                    m_to = ObjectDB.instance.GetItemPrefab("Flint").GetComponent<ItemDrop>()
+                });
+                fermenter.m_content = "Stone";
+                fermenter.m_status = Fermenter.Status.Fermenting;
+                string hover = "Fermenter";
+
+                StationHoverService.Append(fermenter, ref hover);
+
+                Assert.Contains("Processing: ", hover);
+            }
+            finally
+            {
+                Object.DestroyImmediate(station);
             }
         }
     }
