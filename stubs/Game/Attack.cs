@@ -20,9 +20,6 @@ public class Attack
     {
         public GameObject go;
         public Vector3 avgPoint;
-        public int count;
-        public Vector3 firstPoint;
-        public Collider collider;
     }
 
     public AttackType m_attackType;
@@ -151,7 +148,7 @@ public class Attack
             }
             if (Vector3.Distance(target.transform.position, origin) <= m_attackRange + m_attackRayWidth)
             {
-                list.Add(new HitPoint { go = target.gameObject, firstPoint = target.GetCenterPoint(), avgPoint = target.GetCenterPoint(), count = 1 });
+                list.Add(new HitPoint { go = target.gameObject, avgPoint = target.GetCenterPoint() });
             }
         }
         foreach (HitPoint hitPoint in list)

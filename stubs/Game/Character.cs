@@ -57,7 +57,6 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     private float m_currentHealth = -1f;
     private bool m_dead;
     private float m_liquidLevel = -10000f;
-    private float m_staggerTimer;
 
     public virtual void Awake()
     {
@@ -90,10 +89,6 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     {
         UpdateMotion(dt);
         m_seman.Update(dt);
-        if (m_staggerTimer > 0f)
-        {
-            m_staggerTimer -= dt;
-        }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -343,11 +338,6 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         return m_level;
     }
 
-    public void SetLevel(int level)
-    {
-        m_level = level;
-    }
-
     public Vector3 GetVelocity()
     {
         return m_currentVel;
@@ -393,14 +383,9 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         return tameable != null && tameable.IsTamed();
     }
 
-    public void Stagger(Vector3 forceDirection)
-    {
-        m_staggerTimer = 1f;
-    }
-
     public bool IsStaggering()
     {
-        return m_staggerTimer > 0f;
+        return false;
     }
 
     public virtual bool IsTeleporting()

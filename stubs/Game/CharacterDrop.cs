@@ -12,9 +12,6 @@ public class CharacterDrop : MonoBehaviour
         public int m_amountMin = 1;
         public int m_amountMax = 1;
         public float m_chance = 1f;
-        public bool m_onePerPlayer;
-        public bool m_levelMultiplier = true;
-        public bool m_dontScale;
     }
 
     public List<Drop> m_drops = new List<Drop>();

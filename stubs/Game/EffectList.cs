@@ -13,12 +13,7 @@ public class EffectList
         public bool m_enabled = true;
         public int m_variant = -1;
         public bool m_attach;
-        public bool m_follow;
-        public bool m_inheritParentRotation;
-        public bool m_inheritParentScale;
-        public bool m_randomRotation;
         public bool m_scale;
-        public string m_childTransform = "";
     }
 
     public EffectData[] m_effectPrefabs = new EffectData[0];

@@ -23,7 +23,6 @@ public class Fermenter : MonoBehaviour
 
     public float m_fermentationDuration = 2400f;
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
-    public ZNetView m_nview;
 
     /// <summary>Name of the item fermenting, empty when none.</summary>
     public string m_content = "";

@@ -19,7 +19,6 @@ public class Fish : MonoBehaviour
     public float m_escapeMaxPerLevel = 1.5f;
     public List<BaitSetting> m_baits = new List<BaitSetting>();
 
-    private FishingFloat m_fishingFloat;
     private ItemDrop m_itemDrop;
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -31,13 +30,11 @@ public class Fish : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void OnHooked(FishingFloat ff)
     {
-        m_fishingFloat = ff;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Escape()
     {
-        m_fishingFloat = null;
     }
 
     public bool Pickup(Humanoid character)

@@ -226,7 +226,6 @@ public class HitData
     public bool m_dodgeable;
     public bool m_blockable;
     public bool m_ranged;
-    public short m_toolTier;
     public float m_pushForce;
     public float m_backstabBonus = 1f;
     public float m_staggerMultiplier = 1f;

@@ -256,8 +256,7 @@ public class Humanoid : Character
     public void UpdateEquipmentStatusEffects()
     {
         HashSet<StatusEffect> wanted = new HashSet<StatusEffect>();
-        ItemDrop.ItemData[] slots = { m_rightItem, m_leftItem, m_chestItem, m_legItem, m_helmetItem, m_shoulderItem, m_utilityItem, m_trinketItem };
-        foreach (ItemDrop.ItemData item in slots)
+        foreach (ItemDrop.ItemData item in GetEquippedSlotItems())
         {
             if (item != null && item.m_shared.m_equipStatusEffect != null)
             {
@@ -279,5 +278,11 @@ public class Humanoid : Character
             }
         }
         m_equipmentStatusEffects = wanted;
+    }
+
+    /// <summary>The eight slots whose items give equipment effects (ammunition excluded), in slot order; empty slots are null.</summary>
+    protected ItemDrop.ItemData[] GetEquippedSlotItems()
+    {
+        return new ItemDrop.ItemData[] { m_rightItem, m_leftItem, m_chestItem, m_legItem, m_helmetItem, m_shoulderItem, m_utilityItem, m_trinketItem };
     }
 }

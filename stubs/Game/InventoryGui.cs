@@ -152,35 +152,30 @@ public class InventoryGui : MonoBehaviour
         {
             return;
         }
-        if (m_craftUpgradeItem == null && player.HaveRequirements(m_craftRecipe, false, 1))
+        // A craft takes quality 1 resources and adds the item. A refinement takes the next
+        // quality's resources and succeeds with the upgrader resource's chance.
+        bool refine = m_craftUpgradeItem != null;
+        int quality = refine ? m_craftUpgradeItem.m_quality + 1 : 1;
+        if (player.HaveRequirements(m_craftRecipe, false, quality))
         {
-            foreach (Piece.Requirement requirement in m_craftRecipe.m_resources)
-            {
-                if (requirement.m_resItem != null)
-                {
-                    player.GetInventory().RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, requirement.GetAmount(1));
-                }
-            }
-            player.GetInventory().AddItem(m_craftRecipe.m_item.gameObject.name, m_craftRecipe.m_amount, -1f, new Vector2i(-1, -1), false, 1,
-                0, player.GetPlayerID(), player.GetPlayerName(), null, 0, false);
-        }
-        else if (m_craftUpgradeItem != null && player.HaveRequirements(m_craftRecipe, false, m_craftUpgradeItem.m_quality + 1))
-        {
-            // A refinement takes its resources and succeeds with the upgrader resource's chance.
-            int quality = m_craftUpgradeItem.m_quality + 1;
             float chance = 1f;
             foreach (Piece.Requirement requirement in m_craftRecipe.m_resources)
             {
                 if (requirement.m_resItem != null)
                 {
-                    if (requirement.m_upgraderResource)
+                    if (refine && requirement.m_upgraderResource)
                     {
                         chance = requirement.m_resItem.m_itemData.m_shared.m_upgradeChance;
                     }
                     player.GetInventory().RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, requirement.GetAmount(quality));
                 }
             }
-            if (UnityEngine.Random.value < chance)
+            if (!refine)
+            {
+                player.GetInventory().AddItem(m_craftRecipe.m_item.gameObject.name, m_craftRecipe.m_amount, -1f, new Vector2i(-1, -1), false, 1,
+                    0, player.GetPlayerID(), player.GetPlayerName(), null, 0, false);
+            }
+            else if (UnityEngine.Random.value < chance)
             {
                 m_craftUpgradeItem.m_quality = quality;
             }

@@ -33,9 +33,6 @@ public class Minimap : MonoBehaviour
         public string m_name;
         public PinType m_type;
         public Vector3 m_pos;
-        public bool m_save;
-        public bool m_checked;
-        public long m_ownerID;
     }
 
     public PinData m_deathPin;
@@ -75,9 +72,6 @@ public class Minimap : MonoBehaviour
         pin.m_type = type;
         pin.m_name = name;
         pin.m_pos = pos;
-        pin.m_save = save;
-        pin.m_checked = isChecked;
-        pin.m_ownerID = ownerID;
         m_pins.Add(pin);
         return pin;
     }

@@ -32,7 +32,6 @@ public class Player : Humanoid
 
     public class Food
     {
-        public string m_name = "";
         public ItemDrop.ItemData m_item;
         public float m_time;
         public float m_health;
@@ -55,9 +54,6 @@ public class Player : Humanoid
         public float m_time;
         public float m_duration;
         public string m_animation = "";
-        public string m_doneAnimation = "";
-        public float m_staminaDrain;
-        public float m_eitrDrain;
     }
 
     public class Season
@@ -107,7 +103,6 @@ public class Player : Humanoid
     private readonly HashSet<string> m_knownRecipes = new HashSet<string>();
     private readonly HashSet<string> m_knownStations = new HashSet<string>();
     private readonly HashSet<string> m_guardianPowerStats = new HashSet<string>();
-    private readonly HashSet<string> m_knownLocationNames = new HashSet<string>();
     private Skills m_skills;
     private CraftingStation m_currentStation;
     private long m_playerID = 1L;
@@ -394,7 +389,7 @@ public class Player : Humanoid
         }
         if (item.m_shared.m_food > 0f)
         {
-            m_foods.Add(new Food { m_name = item.m_dropPrefab != null ? item.m_dropPrefab.name : item.m_shared.m_name, m_item = item, m_time = item.m_shared.m_foodBurnTime, m_health = item.m_shared.m_food, m_stamina = item.m_shared.m_foodStamina, m_eitr = item.m_shared.m_foodEitr });
+            m_foods.Add(new Food { m_item = item, m_time = item.m_shared.m_foodBurnTime, m_health = item.m_shared.m_food, m_stamina = item.m_shared.m_foodStamina, m_eitr = item.m_shared.m_foodEitr });
         }
         if (item.m_shared.m_consumeStatusEffect != null)
         {
@@ -469,9 +464,8 @@ public class Player : Humanoid
             return 0f;
         }
         float total = 0f;
-        ItemDrop.ItemData[] slots = { m_rightItem, m_leftItem, m_chestItem, m_legItem, m_helmetItem, m_shoulderItem, m_utilityItem, m_trinketItem };
         HashSet<ItemDrop.ItemData> seen = new HashSet<ItemDrop.ItemData>();
-        foreach (ItemDrop.ItemData item in slots)
+        foreach (ItemDrop.ItemData item in GetEquippedSlotItems())
         {
             if (item != null && seen.Add(item))
             {
@@ -755,7 +749,6 @@ public class Player : Humanoid
 
     public void AddKnownLocationName(string label)
     {
-        m_knownLocationNames.Add(label);
     }
 
     public bool InIntro()

@@ -16,12 +16,6 @@ public class PlayerProfile
         return m_customSpawnPoint;
     }
 
-    public void SetCustomSpawnPoint(Vector3 point)
-    {
-        m_haveCustomSpawnPoint = true;
-        m_customSpawnPoint = point;
-    }
-
     public void ClearCustomSpawnPoint()
     {
         m_haveCustomSpawnPoint = false;

@@ -7,7 +7,6 @@ public class PrivateArea : MonoBehaviour
     public static readonly List<PrivateArea> m_allAreas = new List<PrivateArea>();
 
     public Piece m_piece;
-    public float m_radius = 10f;
     public bool m_enabled;
     public readonly List<long> m_permitted = new List<long>();
 

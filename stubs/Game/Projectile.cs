@@ -15,9 +15,7 @@ public class Projectile : MonoBehaviour, IProjectile
     public ZNetView m_nview;
     public Character m_owner;
     public ItemDrop.ItemData m_weapon;
-    private ItemDrop.ItemData m_ammo;
     public bool m_didHit;
-    private Vector3 m_vel;
 
     private HitData m_originalHitData;
 
@@ -30,9 +28,7 @@ public class Projectile : MonoBehaviour, IProjectile
     public void Setup(Character owner, Vector3 velocity, float hitNoise, HitData hitData, ItemDrop.ItemData item, ItemDrop.ItemData ammo)
     {
         m_owner = owner;
-        m_vel = velocity;
         m_weapon = item;
-        m_ammo = ammo;
         m_originalHitData = hitData;
         if (hitData != null)
         {

@@ -3,6 +3,4 @@ using UnityEngine;
 
 public class RoomConnection : MonoBehaviour
 {
-    public string m_type = "";
-    public bool m_entrance;
 }

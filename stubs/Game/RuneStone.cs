@@ -6,9 +6,6 @@ public class RuneStone : MonoBehaviour
     public string m_name = "Rune stone";
     public string m_text = "";
 
-    /// <summary>The last text shown by Interact.</summary>
-    public string m_shownText;
-
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public string GetHoverText()
     {
@@ -22,7 +19,6 @@ public class RuneStone : MonoBehaviour
         {
             return false;
         }
-        m_shownText = m_text;
         return true;
     }
 }

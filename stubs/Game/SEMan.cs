@@ -56,11 +56,6 @@ public class SEMan
         return instance;
     }
 
-    public bool RemoveStatusEffect(StatusEffect se, bool quiet = false)
-    {
-        return se != null && RemoveStatusEffect(se.NameHash(), quiet);
-    }
-
     public bool RemoveStatusEffect(int nameHash, bool quiet = false)
     {
         if (nameHash == 0)
@@ -78,15 +73,6 @@ public class SEMan
             }
         }
         return false;
-    }
-
-    public void RemoveAllStatusEffects(bool quiet = false)
-    {
-        foreach (StatusEffect statusEffect in new List<StatusEffect>(m_statusEffects))
-        {
-            statusEffect.Stop();
-        }
-        m_statusEffects.Clear();
     }
 
     public void Update(float dt)
@@ -159,14 +145,6 @@ public class SEMan
         foreach (StatusEffect statusEffect in m_statusEffects)
         {
             statusEffect.ModifyStaminaRegen(ref staminaMultiplier);
-        }
-    }
-
-    public void ModifyEitrRegen(ref float eitrMultiplier)
-    {
-        foreach (StatusEffect statusEffect in m_statusEffects)
-        {
-            statusEffect.ModifyEitrRegen(ref eitrMultiplier);
         }
     }
 

@@ -5,7 +5,6 @@ using UnityEngine;
 
 public class SE_Stats : StatusEffect
 {
-    public float m_healthUpFront;
     public float m_healthOverTime;
     public float m_healthOverTimeDuration;
     public float m_healthOverTimeInterval = 5f;

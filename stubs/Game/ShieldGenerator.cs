@@ -9,13 +9,11 @@ public class ShieldGenerator : MonoBehaviour
     public float m_maxShieldRadius = 30f;
 
     private float m_fuel;
-    private float m_radius;
     private float m_radiusTarget;
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Start()
     {
-        m_radius = m_minShieldRadius;
         m_radiusTarget = m_minShieldRadius;
     }
 
@@ -28,7 +26,6 @@ public class ShieldGenerator : MonoBehaviour
     public void UpdateShield()
     {
         m_radiusTarget = m_fuel > 0f ? Mathf.Lerp(m_minShieldRadius, m_maxShieldRadius, m_fuel / Mathf.Max(1f, m_maxFuel)) : 0f;
-        m_radius = m_radiusTarget;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

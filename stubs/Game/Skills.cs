@@ -162,16 +162,13 @@ public class Skills : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void CheatRaiseSkill(string name, float value)
     {
-        foreach (SkillType type in Enum.GetValues(typeof(SkillType)))
+        SkillType type;
+        if (FindSkillType(name, out type))
         {
-            if (type != SkillType.None && string.Equals(type.ToString(), name, StringComparison.OrdinalIgnoreCase))
+            Skill skill = GetSkill(type);
+            if (skill != null)
             {
-                Skill skill = GetSkill(type);
-                if (skill != null)
-                {
-                    skill.m_level = Mathf.Clamp(skill.m_level + value, 0f, 100f);
-                }
-                return;
+                skill.m_level = Mathf.Clamp(skill.m_level + value, 0f, 100f);
             }
         }
     }
@@ -179,13 +176,25 @@ public class Skills : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void CheatResetSkill(string name)
     {
+        SkillType type;
+        if (FindSkillType(name, out type))
+        {
+            ResetSkill(type);
+        }
+    }
+
+    /// <summary>The first skill type other than None whose name matches, ignoring case.</summary>
+    private static bool FindSkillType(string name, out SkillType found)
+    {
         foreach (SkillType type in Enum.GetValues(typeof(SkillType)))
         {
             if (type != SkillType.None && string.Equals(type.ToString(), name, StringComparison.OrdinalIgnoreCase))
             {
-                ResetSkill(type);
-                return;
+                found = type;
+                return true;
             }
         }
+        found = SkillType.None;
+        return false;
     }
 }

@@ -39,7 +39,6 @@ public class Smelter : MonoBehaviour
     public EffectList m_fuelAddedEffects = new EffectList();
     public EffectList m_produceEffects = new EffectList();
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
-    public ZNetView m_nview;
 
     /// <summary>Ore names waiting to be processed, first in first out.</summary>
     public readonly List<string> m_queue = new List<string>();

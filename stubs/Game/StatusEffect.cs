@@ -18,7 +18,6 @@ public class StatusEffect : ScriptableObject
     public MessageHud.MessageType m_startMessageType = MessageHud.MessageType.TopLeft;
     public string m_startMessage = "";
     public MessageHud.MessageType m_stopMessageType = MessageHud.MessageType.TopLeft;
-    public string m_stopMessage = "";
     public float m_ttl;
     public EffectList m_startEffects = new EffectList();
     public EffectList m_stopEffects = new EffectList();

@@ -11,8 +11,6 @@ public class Terminal : MonoBehaviour
 
     private static bool m_terminalInitialized;
 
-    private List<string> m_chatBuffer = new List<string>();
-
     public delegate void ConsoleEvent(ConsoleEventArgs args);
 
     public class ConsoleEventArgs
@@ -36,7 +34,6 @@ public class Terminal : MonoBehaviour
     {
         public string Command;
         public string Description;
-        public bool IsCheat;
 
         private ConsoleEvent action;
 
@@ -47,7 +44,6 @@ public class Terminal : MonoBehaviour
         {
             Command = command.ToLower();
             Description = description;
-            IsCheat = isCheat;
             this.action = action;
             commands[Command] = this;
         }
@@ -102,7 +98,6 @@ public class Terminal : MonoBehaviour
 
     public void AddString(string text)
     {
-        m_chatBuffer.Add(text);
         System.Console.WriteLine(text);
     }
 

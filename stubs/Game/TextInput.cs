@@ -5,7 +5,6 @@ public class TextInput : MonoBehaviour
 {
     public static TextInput instance;
 
-    private TextReceiver m_queuedSign;
     private bool m_visibleFrame;
 
     public void Awake()
@@ -20,7 +19,6 @@ public class TextInput : MonoBehaviour
 
     public void RequestText(TextReceiver sign, string topic, int charLimit)
     {
-        m_queuedSign = sign;
         m_visibleFrame = true;
     }
 }

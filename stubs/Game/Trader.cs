@@ -17,7 +17,6 @@ public class Trader : MonoBehaviour
         public string m_tooltip = "";
     }
 
-    public string m_name = "";
     public List<TradeItem> m_items = new List<TradeItem>();
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -24,7 +24,6 @@ public class Turret : MonoBehaviour
     public int m_maxAmmo = 40;
 
     public int m_ammo;
-    public string m_ammoType = "";
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Awake()
@@ -53,6 +52,5 @@ public class Turret : MonoBehaviour
             return;
         }
         m_ammo++;
-        m_ammoType = name;
     }
 }

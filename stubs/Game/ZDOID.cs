@@ -27,16 +27,6 @@ public struct ZDOID : IEquatable<ZDOID>
         return UserID.GetHashCode() ^ ID.GetHashCode();
     }
 
-    public static bool operator ==(ZDOID a, ZDOID b)
-    {
-        return a.Equals(b);
-    }
-
-    public static bool operator !=(ZDOID a, ZDOID b)
-    {
-        return !a.Equals(b);
-    }
-
     public override string ToString()
     {
         return UserID.ToString() + ":" + ID.ToString();

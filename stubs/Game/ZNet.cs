@@ -1,24 +1,16 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class ZNet : MonoBehaviour
 {
     public static ZNet instance;
 
-    private static long m_uid = 1L;
-
-    private List<ZNetPeer> m_peers = new List<ZNetPeer>();
-    private List<string> m_adminList = new List<string>();
-    private double m_netTime = 2040.0;
-    private long m_worldUID = 1L;
-    private bool m_isServer = true;
-    private bool m_isDedicated;
+    private const double NetTime = 2040.0;
 
     public static long GetUID()
     {
-        return m_uid;
+        return 1L;
     }
 
     public void Awake()
@@ -28,49 +20,43 @@ public class ZNet : MonoBehaviour
 
     public bool IsServer()
     {
-        return m_isServer;
+        return true;
     }
 
     public bool IsDedicated()
     {
-        return m_isDedicated;
+        return false;
     }
 
     public DateTime GetTime()
     {
-        return new DateTime(TimeSpan.FromSeconds(m_netTime).Ticks);
+        return new DateTime(TimeSpan.FromSeconds(NetTime).Ticks);
     }
 
     public double GetTimeSeconds()
     {
-        return m_netTime;
+        return NetTime;
     }
 
+    /// <summary>The stand-in has no connected peers.</summary>
     public ZNetPeer GetPeer(long uid)
     {
-        foreach (ZNetPeer peer in m_peers)
-        {
-            if (peer.m_uid == uid)
-            {
-                return peer;
-            }
-        }
         return null;
     }
 
+    /// <summary>The stand-in's admin list is empty.</summary>
     public bool IsAdmin(string hostName)
     {
-        return m_adminList.Contains(hostName);
+        return false;
     }
 
     public long GetWorldUID()
     {
-        return m_worldUID;
+        return 1L;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Shutdown()
     {
-        m_peers.Clear();
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the game's own classes, written from this plug-in's calls.
 public class ZNetPeer
 {
-    public long m_uid;
     public ISocket m_socket;
 }

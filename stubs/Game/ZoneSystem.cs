@@ -98,7 +98,6 @@ public class ZoneSystem : MonoBehaviour
         public float m_maxDistanceFromCenter;
         public float m_minAltitude = -1000f;
         public float m_maxAltitude = 1000f;
-        public string m_discoverLabel = "";
         /// <summary>Name of the alternative biome this record belongs to; null for the base biome.</summary>
         public string AltBiomeParent;
     }

@@ -162,7 +162,7 @@ namespace RalneZo.Tests
             }
             finally
             {
-                player.GetSEMan().RemoveStatusEffect(oil, true);
+                player.GetSEMan().RemoveStatusEffect(oil.NameHash(), true);
                 player.m_rightItem = previous;
                 UnityEngine.Object.Destroy(target);
             }
