@@ -81,17 +81,14 @@ namespace BepInEx
             }
 
             PluginInfo info;
-            if (!Chainloader.PluginInfos.TryGetValue(metadata.GUID, out info) || info == null)
+            if (Chainloader.PluginInfos.TryGetValue(metadata.GUID, out info) && info != null)
             {
-                info = new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location };
+                info.Instance = this;
             }
-            info.Instance = this;
-            Info = info;
             Logger = BepInEx.Logging.Logger.CreateLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), true, metadata);
         }
 
-        public PluginInfo Info { get; }
         protected ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
     }

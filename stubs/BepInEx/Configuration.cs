@@ -76,7 +76,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
 
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -99,11 +98,6 @@ namespace BepInEx.Configuration
             if (MinValue.CompareTo(value) > 0) return MinValue;
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
-        }
-
-        public override bool IsValid(object value)
-        {
-            return MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         }
 
         public override string ToDescriptionString()
@@ -256,6 +250,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
             ConfigDefinition definition = new ConfigDefinition(section, key);
+            ConfigEntry<T> entry;
             lock (_ioLock)
             {
                 ConfigEntryBase existing;
@@ -269,7 +264,7 @@ namespace BepInEx.Configuration
                     return typed;
                 }
 
-                ConfigEntry<T> entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
+                entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
                 string savedText;
                 if (_orphans.TryGetValue(definition, out savedText))
                 {
@@ -279,7 +274,7 @@ namespace BepInEx.Configuration
                 _entries[definition] = entry;
             }
             Save();
-            return _entries[definition] as ConfigEntry<T>;
+            return entry;
         }
 
         public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
@@ -384,10 +379,6 @@ namespace BepInEx.Configuration
     /// </summary>
     public struct KeyboardShortcut : IEquatable<KeyboardShortcut>
     {
-        // The engine stand-in may have no input; then no key counts as held.
-        private static readonly MethodInfo GetKeyMethod = FindInputMethod("GetKey");
-        private static readonly MethodInfo GetKeyDownMethod = FindInputMethod("GetKeyDown");
-
         private readonly KeyCode[] _modifiers;
 
         public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers)
@@ -407,13 +398,13 @@ namespace BepInEx.Configuration
         public bool IsDown()
         {
             if (MainKey.Equals(default(KeyCode))) return false;
-            return CallInput(GetKeyDownMethod, MainKey) && ModifiersHeld();
+            return Input.GetKeyDown(MainKey) && ModifiersHeld();
         }
 
         public bool IsPressed()
         {
             if (MainKey.Equals(default(KeyCode))) return false;
-            return CallInput(GetKeyMethod, MainKey) && ModifiersHeld();
+            return Input.GetKey(MainKey) && ModifiersHeld();
         }
 
         public bool Equals(KeyboardShortcut other)
@@ -455,24 +446,9 @@ namespace BepInEx.Configuration
         {
             foreach (KeyCode modifier in Modifiers)
             {
-                if (!CallInput(GetKeyMethod, modifier)) return false;
+                if (!Input.GetKey(modifier)) return false;
             }
             return true;
-        }
-
-        private static bool CallInput(MethodInfo method, KeyCode key)
-        {
-            if (method == null) return false;
-            object result = method.Invoke(null, new object[] { key });
-            return result is bool && (bool)result;
-        }
-
-        private static MethodInfo FindInputMethod(string name)
-        {
-            Type input = typeof(KeyCode).Assembly.GetType("UnityEngine.Input");
-            if (input == null) return null;
-            MethodInfo method = input.GetMethod(name, BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(KeyCode) }, null);
-            return method != null && method.ReturnType == typeof(bool) ? method : null;
         }
     }
 

@@ -41,7 +41,6 @@ namespace ServerSync
     {
         private readonly List<OwnConfigEntryBase> _entries = new List<OwnConfigEntryBase>();
         private OwnConfigEntryBase _lockingEntry;
-        private bool _sourceOfTruth = true;
 
         private readonly string _name;
 
@@ -63,11 +62,7 @@ namespace ServerSync
         /// <summary>
         /// The setter is for this stand-in's host program, to play a client that has joined a server.
         /// </summary>
-        public bool IsSourceOfTruth
-        {
-            get { return _sourceOfTruth; }
-            set { _sourceOfTruth = value; }
-        }
+        public bool IsSourceOfTruth { get; set; } = true;
 
         public bool IsLocked
         {

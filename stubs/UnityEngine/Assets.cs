@@ -111,10 +111,6 @@ namespace UnityEngine
             }
         }
 
-        public void Apply()
-        {
-        }
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
         }
@@ -333,19 +329,9 @@ namespace UnityEngine
             return m_floats.ContainsKey(name) || m_colors.ContainsKey(name);
         }
 
-        public bool HasProperty(int nameID)
-        {
-            return HasProperty(Shader.IdToName(nameID));
-        }
-
         public float GetFloat(string name)
         {
             return m_floats.TryGetValue(name, out float value) ? value : 0f;
-        }
-
-        public float GetFloat(int nameID)
-        {
-            return GetFloat(Shader.IdToName(nameID));
         }
 
         public void SetFloat(string name, float value)
@@ -353,19 +339,9 @@ namespace UnityEngine
             m_floats[name] = value;
         }
 
-        public void SetFloat(int nameID, float value)
-        {
-            SetFloat(Shader.IdToName(nameID), value);
-        }
-
         public Color GetColor(string name)
         {
             return m_colors.TryGetValue(name, out Color value) ? value : Color.clear;
-        }
-
-        public Color GetColor(int nameID)
-        {
-            return GetColor(Shader.IdToName(nameID));
         }
 
         public void SetColor(string name, Color value)
@@ -409,7 +385,6 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         private readonly Dictionary<int, Color> m_colors = new Dictionary<int, Color>();
-        private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
 
         public void SetColor(int nameID, Color value)
         {
@@ -421,25 +396,9 @@ namespace UnityEngine
             SetColor(Shader.PropertyToID(name), value);
         }
 
-        public Color GetColor(int nameID)
-        {
-            return m_colors.TryGetValue(nameID, out Color value) ? value : Color.clear;
-        }
-
-        public void SetFloat(int nameID, float value)
-        {
-            m_floats[nameID] = value;
-        }
-
-        public float GetFloat(int nameID)
-        {
-            return m_floats.TryGetValue(nameID, out float value) ? value : 0f;
-        }
-
         public void Clear()
         {
             m_colors.Clear();
-            m_floats.Clear();
         }
 
         internal void CopyTo(MaterialPropertyBlock other)
@@ -448,10 +407,6 @@ namespace UnityEngine
             foreach (KeyValuePair<int, Color> p in m_colors)
             {
                 other.m_colors[p.Key] = p.Value;
-            }
-            foreach (KeyValuePair<int, float> p in m_floats)
-            {
-                other.m_floats[p.Key] = p.Value;
             }
         }
     }
@@ -495,44 +450,6 @@ namespace UnityEngine
         {
             this.colorKeys = (GradientColorKey[])colorKeys.Clone();
             this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Color.white;
-            GradientColorKey[] ck = colorKeys;
-            if (ck.Length > 0)
-            {
-                c = ck[0].color;
-                for (int i = 1; i < ck.Length; i++)
-                {
-                    if (time <= ck[i].time)
-                    {
-                        float span = ck[i].time - ck[i - 1].time;
-                        c = Color.Lerp(ck[i - 1].color, ck[i].color, span > 0f ? (time - ck[i - 1].time) / span : 1f);
-                        break;
-                    }
-                    c = ck[i].color;
-                }
-            }
-            GradientAlphaKey[] ak = alphaKeys;
-            float a = 1f;
-            if (ak.Length > 0)
-            {
-                a = ak[0].alpha;
-                for (int i = 1; i < ak.Length; i++)
-                {
-                    if (time <= ak[i].time)
-                    {
-                        float span = ak[i].time - ak[i - 1].time;
-                        a = Mathf.Lerp(ak[i - 1].alpha, ak[i].alpha, span > 0f ? (time - ak[i - 1].time) / span : 1f);
-                        break;
-                    }
-                    a = ak[i].alpha;
-                }
-            }
-            c.a = a;
-            return c;
         }
     }
 

@@ -125,8 +125,6 @@ namespace UnityEngine
 
         public Vector3 angularVelocity { get; set; }
 
-        public float mass { get; set; } = 1f;
-
         public Vector3 position
         {
             get { return transform.position; }
@@ -545,11 +543,6 @@ namespace UnityEngine
             public Gradient gradientMin { get; set; }
 
             public Gradient gradientMax { get; set; }
-
-            public static implicit operator MinMaxGradient(Color color)
-            {
-                return new MinMaxGradient(color);
-            }
         }
 
         // A view on the system's settings, as in the engine: setting through it changes the system.
@@ -788,29 +781,9 @@ namespace UnityEngine
             m_bools[StringToHash(name)] = value;
         }
 
-        public void SetBool(int id, bool value)
-        {
-            m_bools[id] = value;
-        }
-
-        public bool GetBool(int id)
-        {
-            return m_bools.TryGetValue(id, out bool value) && value;
-        }
-
         public void SetFloat(string name, float value)
         {
             m_floats[StringToHash(name)] = value;
-        }
-
-        public void SetFloat(int id, float value)
-        {
-            m_floats[id] = value;
-        }
-
-        public float GetFloat(int id)
-        {
-            return m_floats.TryGetValue(id, out float value) ? value : 0f;
         }
     }
 

@@ -30,8 +30,7 @@ namespace UnityEngine
 
         public Object()
         {
-            m_instanceId = ++s_nextId;
-            s_live.Add(this);
+            Register();
         }
 
         public virtual string name
@@ -229,11 +228,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(obj);
-        }
-
         internal virtual void DestroyNow()
         {
             m_destroyed = true;
@@ -251,13 +245,8 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
             List<T> found = new List<T>();
-            foreach (Object o in s_live.ToArray())
+            foreach (T t in FindAll<T>())
             {
-                T t = o as T;
-                if (t == null || IsNull(t))
-                {
-                    continue;
-                }
                 Component c = t as Component;
                 if (c != null && (c.gameObject == null || !c.gameObject.activeInHierarchy))
                 {
@@ -288,11 +277,6 @@ namespace UnityEngine
         internal readonly List<Component> m_components = new List<Component>();
         private Transform m_transform;
         private bool m_activeSelf = true;
-
-        public GameObject()
-            : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -536,19 +520,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> list = new List<Component>();
-            foreach (Component c in m_components)
-            {
-                if (type.IsInstanceOfType(c) && !IsNull(c))
-                {
-                    list.Add(c);
-                }
-            }
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -581,11 +552,6 @@ namespace UnityEngine
             List<T> list = new List<T>();
             GetComponentsInChildren(includeInactive, list);
             return list.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
         }
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
@@ -886,11 +852,6 @@ namespace UnityEngine
             m_gameObject.GetComponents(results);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            return m_gameObject.GetComponents(type);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_gameObject.GetComponentInChildren<T>(false);
@@ -909,11 +870,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            m_gameObject.GetComponentsInChildren(false, results);
         }
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
@@ -1100,33 +1056,12 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo method = Lifecycle.Find(GetType(), methodName);
-            if (method == null)
-            {
-                return null;
-            }
-            return StartCoroutine((IEnumerator)method.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
             {
                 routine.m_done = true;
                 m_coroutines.Remove(routine);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in m_coroutines.ToArray())
-            {
-                if (c.m_root == routine)
-                {
-                    StopCoroutine(c);
-                }
             }
         }
 
@@ -1289,7 +1224,6 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal readonly IEnumerator m_root;
         internal readonly MonoBehaviour m_owner;
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
@@ -1298,7 +1232,6 @@ namespace UnityEngine
 
         internal Coroutine(IEnumerator routine, MonoBehaviour owner)
         {
-            m_root = routine;
             m_owner = owner;
             m_stack.Push(routine);
         }

@@ -30,8 +30,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
 
-        public Vector2 delta { get; set; }
-
         public Vector2 scrollDelta { get; set; }
     }
 

@@ -129,20 +129,6 @@ namespace UnityEngine.UI
         public SpriteState spriteState { get; set; }
 
         public Transition transition { get; set; } = Transition.ColorTint;
-
-        public Image image
-        {
-            get { return targetGraphic as Image; }
-            set { targetGraphic = value; }
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystems.EventSystem.current != null)
-            {
-                EventSystems.EventSystem.current.SetSelectedGameObject(gameObject);
-            }
-        }
     }
 
     public class Button : Selectable
@@ -303,8 +289,6 @@ namespace UnityEngine.UI
         }
 
         public bool ignoreLayout { get; set; }
-
-        public float minHeight { get; set; } = -1f;
 
         public float preferredHeight { get; set; } = -1f;
     }
