@@ -6,7 +6,7 @@ public class ZNet : MonoBehaviour
 {
     public static ZNet instance;
 
-    private const double NetTime = 2040.0;
+    private const double StartTime = 2040.0;
 
     public static long GetUID()
     {
@@ -30,12 +30,13 @@ public class ZNet : MonoBehaviour
 
     public DateTime GetTime()
     {
-        return new DateTime(TimeSpan.FromSeconds(NetTime).Ticks);
+        return new DateTime(TimeSpan.FromSeconds(GetTimeSeconds()).Ticks);
     }
 
+    /// <summary>The network time starts at a fixed hour of the world and advances with the engine's frames.</summary>
     public double GetTimeSeconds()
     {
-        return NetTime;
+        return StartTime + Time.time;
     }
 
     /// <summary>The stand-in has no connected peers.</summary>
