@@ -173,6 +173,22 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void BeltTooltipShowsItsWordsAndNumbers()
+        {
+            Player player = Player.m_localPlayer;
+            ItemDrop.ItemData belt = player.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null && i.m_dropPrefab.name == "BeltStrength");
+
+            // The game asks for the tooltip of the next quality and shows it through its localization.
+            string tooltip = Localization.instance.Localize(ItemDrop.ItemData.GetTooltip(belt, 2, false, 0f, -1));
+
+            Assert.Contains("A belt of great strength. You can carry 150 more.", tooltip);
+            Assert.Contains("Armor: <color=orange>3</color> (+1 per quality level)", tooltip);
+            Assert.Matches("Armor type: <color=orange>[A-Z][a-z ]+</color>", tooltip);
+            Assert.Contains("Tier: <color=orange>2</color>", tooltip);
+            Assert.DoesNotContain("$tag_", tooltip);
+        }
+
+        [Fact]
         public void ReapplyStartsFromTheBaselineNotFromThePreviousPass()
         {
             GameObject sword = TestItems.Make("SwordBronze", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Swords);
