@@ -1,4 +1,6 @@
+using Brivovel.Core.Lifecycle;
 using Brivovel.Features.FishingThrowing;
+using UnityEngine;
 using Xunit;
 
 namespace RalneZo.Tests
@@ -23,6 +25,29 @@ namespace RalneZo.Tests
                 skills.CheatResetSkill("Throwing");
             }
             Assert.Equal(0f, skills.GetSkill(FishingThrowingContent.ThrowingSkill).m_level);
+        }
+
+        [Fact]
+        public void TheWorldsFishingRodGetsFourQualityLevels()
+        {
+            Host unused = Host.Instance;
+            ObjectDB db = ObjectDB.instance;
+            GameObject rod = CoreKit.Item("FishingRod", null);
+            db.m_items.Add(rod);
+            try
+            {
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Assert.Equal(4, rod.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxQuality);
+            }
+            finally
+            {
+                db.m_items.Remove(rod);
+                ObjectDbContentService.Reset();
+                db.Awake();
+                Object.DestroyImmediate(rod);
+            }
         }
     }
 }

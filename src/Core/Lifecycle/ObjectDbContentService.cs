@@ -9,6 +9,7 @@ using Brivovel.Core.Runtime;
 using Brivovel.Crafting;
 using Brivovel.Equipment;
 using Brivovel.Features.Combat;
+using Brivovel.Features.FishingThrowing;
 using Brivovel.Features.Forsaken;
 using Brivovel.Features.QualityOfLife;
 using Brivovel.Fletcher;
@@ -128,6 +129,7 @@ namespace Brivovel.Core.Lifecycle
             });
             Step("Build pieces", () => BuildPieceTableService.SetupObjectDb(db, AssetRegistry.BuildPieces));
             Step("Monster terrain dig", () => Brivovel.NPC.MonsterTerrainDigService.Apply(db));
+            Step("Fishing and throwing", () => FishingThrowingContent.Apply(db, true));
             Step("Recipes", () =>
             {
                 if (FeatureGate.Enabled(RuntimeFeature.Crafting))
