@@ -1,5 +1,6 @@
 using System.Linq;
 using Brivovel.Core.Assets;
+using Brivovel.Core.Lifecycle;
 using Brivovel.Status;
 using UnityEngine;
 using Xunit;
@@ -33,6 +34,33 @@ namespace RalneZo.Tests
             {
                 Object.DestroyImmediate(playerObject);
                 original.SetLocalPlayer();
+            }
+        }
+
+        [Fact]
+        public void TheWorldsWetSlowsRegenerationLessAndLeavesFrostNormal()
+        {
+            ObjectDB db = ObjectDB.instance;
+            SE_Stats wet = ScriptableObject.CreateInstance<SE_Stats>();
+            wet.name = "Wet";
+            wet.m_healthRegenMultiplier = 0.75f;
+            wet.m_staminaRegenMultiplier = 0.85f;
+            wet.m_eitrRegenMultiplier = 0.85f;
+            wet.m_mods.Add(new HitData.DamageModPair { m_type = HitData.DamageType.Fire, m_modifier = HitData.DamageModifier.Resistant });
+            wet.m_mods.Add(new HitData.DamageModPair { m_type = HitData.DamageType.Frost, m_modifier = HitData.DamageModifier.Weak });
+            db.m_StatusEffects.Add(wet);
+            try
+            {
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Assert.Equal(new[] { 0.9f, 0.95f, 0.95f }, new[] { wet.m_healthRegenMultiplier, wet.m_staminaRegenMultiplier, wet.m_eitrRegenMultiplier });
+                Assert.Equal(new[] { HitData.DamageModifier.Resistant, HitData.DamageModifier.Normal }, wet.m_mods.Select(mod => mod.m_modifier));
+            }
+            finally
+            {
+                db.m_StatusEffects.Remove(wet);
+                Object.DestroyImmediate(wet);
             }
         }
 

@@ -119,6 +119,7 @@ namespace Brivovel.Core.Lifecycle
             Step("Accessories", () => AccessoryItemService.ApplyObjectDb(db));
             Step("Curse artifacts", () => CurseArtifactService.ApplyObjectDb(db));
             Step("Elemental statuses", () => ElementalDamageReworkService.RegisterStatuses(db));
+            Step("Wet tuning", () => Brivovel.Features.WetTuningService.Apply(db));
             Step("Hearthstone", () => HearthstoneService.RegisterObjectDb(db));
             Step("Metal scrap teleport", () => Brivovel.Features.MetalScrapTeleportService.Apply(db));
             Step("Perfect meals", () => PerfectMealService.InitializeObjectDb(db));
