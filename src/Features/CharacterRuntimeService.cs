@@ -1,12 +1,10 @@
 using Brivovel.Core.Configuration;
-using HarmonyLib;
 using UnityEngine;
 
 namespace Brivovel.Features;
 
 internal static class CharacterRuntimeService
 {
-    [HarmonyPatch(typeof(Player), nameof(Player.UpdateStats))]
     internal static class Player_UpdateStats_StaminaCurve_Patch
     {
         private const float MinRegenMultiplier = 0.75f;
