@@ -15,9 +15,10 @@ namespace Brivovel.Features.Movement
         internal static void AfterMotion(Character character, float dt)
         {
             Player player = character as Player;
+            // The sprint jump is asked before the ground check, so that landing ends its suppression.
             if (player == null || player != Player.m_localPlayer || MovementConfig.EnableFeatherfall?.Value != true
-                || player.IsDead() || player.IsOnGround() || player.IsSwimming() || player.IsAttached() || player.IsDebugFlying()
-                || TraversalService.IsActive(player) || SprintJumpBoostService.SuppressFeatherfall(player)
+                || player.IsDead() || SprintJumpBoostService.SuppressFeatherfall(player) || player.IsOnGround() || player.IsSwimming()
+                || player.IsAttached() || player.IsDebugFlying() || TraversalService.IsActive(player)
                 || player.m_body == null || !ZInput.GetButton("Jump")) return;
             Vector3 velocity = player.m_body.linearVelocity;
             float terminal = Mathf.Max(0.1f, MovementConfig.FeatherfallTerminalSpeed?.Value ?? 4f);
