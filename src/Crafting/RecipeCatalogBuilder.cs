@@ -12,11 +12,10 @@ namespace Brivovel.Crafting
     {
         /// <summary>
         /// Returns null for a null item or spec, a station that cannot be resolved (unless the
-        /// fallback station is allowed) or a recipe left with no requirement. With
-        /// skipOnMissingRequirement an unresolved ingredient skips the whole recipe; without it
-        /// only that ingredient is left out. Repeated items keep their first line.
+        /// fallback station is allowed), an unresolved ingredient or a recipe left with no
+        /// requirement. Repeated items keep their first line.
         /// </summary>
-        internal static Recipe Create(GameObject item, RecipeSpec spec, string recipeName, bool requireOnlyOneIngredient, bool useFallbackStation, bool recover, bool skipOnMissingRequirement)
+        internal static Recipe Create(GameObject item, RecipeSpec spec, string recipeName, bool requireOnlyOneIngredient, bool useFallbackStation, bool recover)
         {
             if (item == null || spec == null)
                 return null;
@@ -42,11 +41,7 @@ namespace Brivovel.Crafting
 
                 Piece.Requirement requirement = RecipeItemResolver.CreateRequirement(line.Item, line.Amount, line.PerLevel, recover, "RecipeCatalogBuilder." + recipeName);
                 if (requirement == null)
-                {
-                    if (skipOnMissingRequirement)
-                        return null;
-                    continue;
-                }
+                    return null;
 
                 if (seen.Add(requirement.m_resItem))
                     requirements.Add(requirement);

@@ -144,6 +144,31 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void EquipmentRecipeWithAnAbsentIngredientIsSkipped()
+        {
+            ObjectDB db = ObjectDB.instance;
+            GameObject mace = Item("MaceHardWood_bal", 1);
+            AssetRegistry.WeaponItems.Add(mace);
+            Item("BoneFragments");
+            Item("RoundLog");
+            Station("piece_workbench");
+            try
+            {
+                Launch.recipeFactory.ReleaseRecipes(db);
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Assert.Null(db.GetItemPrefab("Club"));
+                Assert.DoesNotContain(db.m_recipes, r => r.name == "Recipe_MaceHardWood_bal");
+            }
+            finally
+            {
+                AssetRegistry.WeaponItems.Remove(mace);
+                Launch.recipeFactory.ReleaseRecipes(db);
+            }
+        }
+
+        [Fact]
         public void CraftOutputThatDoesNotFitIsDroppedNotLost()
         {
             Player player = Player.m_localPlayer;
