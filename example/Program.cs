@@ -79,6 +79,7 @@ namespace RalneZo.Example
             {
                 GameObject item = new GameObject(name);
                 item.transform.SetParent(prefabs.transform);
+                item.AddComponent<ZNetView>();
                 ItemDrop drop = item.AddComponent<ItemDrop>();
                 drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
                 drop.m_itemData.m_dropPrefab = item;
@@ -100,6 +101,7 @@ namespace RalneZo.Example
             scene.m_prefabs.AddRange(items);
             gameMain.AddComponent<ZoneSystem>();
             gameMain.AddComponent<EnvMan>();
+            gameMain.AddComponent<Game>();
             gameMain.SetActive(true);
 
             new GameObject("_ZNet").AddComponent<ZNet>();

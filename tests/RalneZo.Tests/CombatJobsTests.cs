@@ -31,6 +31,29 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void ACreatureHittingACreatureDoesItsDamage()
+        {
+            Host unused = Host.Instance;
+            Character attacker = MakeTarget(new Vector3(600f, 0f, 600f));
+            Character target = MakeTarget(new Vector3(600f, 0f, 601f));
+            try
+            {
+                HitData hit = new HitData();
+                hit.m_damage.m_slash = 10f;
+                hit.SetAttacker(attacker);
+
+                target.RPC_Damage(0L, hit);
+
+                Assert.True(target.GetHealth() < 1000f);
+            }
+            finally
+            {
+                Object.DestroyImmediate(attacker.gameObject);
+                Object.DestroyImmediate(target.gameObject);
+            }
+        }
+
+        [Fact]
         public void AHitWithAQualifyingWeaponEarnsTheFirstComboStage()
         {
             Host unused = Host.Instance;

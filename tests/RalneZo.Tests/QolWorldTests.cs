@@ -69,26 +69,35 @@ namespace RalneZo.Tests
         public void SoloSleepStartsAndAwardsWellSlept()
         {
             Host host = Host.Instance;
-            GameObject gameObject = new GameObject("_Game_qol");
             Player player = Player.m_localPlayer;
             StatusEffect wellSlept = ScriptableObject.CreateInstance<StatusEffect>();
             wellSlept.name = "SE_WellSlept_bal";
             ObjectDB.instance.m_StatusEffects.Add(wellSlept);
             try
             {
-                Game game = gameObject.AddComponent<Game>();
-                game.SleepStart();
+                Game.instance.SleepStart();
 
                 Assert.True(player.IsSleeping());
                 Assert.True(player.m_seman.HaveStatusEffect("SE_WellSlept_bal".GetStableHashCode()));
             }
             finally
             {
+                Game.instance.UpdateSleeping();
                 player.SetSleeping(false);
                 player.m_seman.RemoveStatusEffect("SE_WellSlept_bal".GetStableHashCode(), false);
                 ObjectDB.instance.m_StatusEffects.Remove(wellSlept);
-                Object.DestroyImmediate(gameObject);
             }
+        }
+
+        [Fact]
+        public void TheHearthstoneIsBuiltOnTheWorldsStone()
+        {
+            Host host = Host.Instance;
+
+            Assert.DoesNotContain("Hearthstone disabled", host.StartLog);
+            GameObject hearthstone = ObjectDB.instance.GetItemPrefab("Hearthstone_bal");
+            Assert.NotNull(hearthstone);
+            Assert.Same(hearthstone, ZNetScene.instance.GetPrefab("Hearthstone_bal"));
         }
 
         [Fact]
