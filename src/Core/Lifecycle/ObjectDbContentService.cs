@@ -9,6 +9,7 @@ using Brivovel.Core.Runtime;
 using Brivovel.Crafting;
 using Brivovel.Equipment;
 using Brivovel.Features.Combat;
+using Brivovel.Features.FishingThrowing;
 using Brivovel.Features.Forsaken;
 using Brivovel.Features.QualityOfLife;
 using Brivovel.Fletcher;
@@ -118,6 +119,7 @@ namespace Brivovel.Core.Lifecycle
             Step("Accessories", () => AccessoryItemService.ApplyObjectDb(db));
             Step("Curse artifacts", () => CurseArtifactService.ApplyObjectDb(db));
             Step("Elemental statuses", () => ElementalDamageReworkService.RegisterStatuses(db));
+            Step("Wet tuning", () => Brivovel.Features.WetTuningService.Apply(db));
             Step("Hearthstone", () => HearthstoneService.RegisterObjectDb(db));
             Step("Metal scrap teleport", () => Brivovel.Features.MetalScrapTeleportService.Apply(db));
             Step("Perfect meals", () => PerfectMealService.InitializeObjectDb(db));
@@ -128,6 +130,7 @@ namespace Brivovel.Core.Lifecycle
             });
             Step("Build pieces", () => BuildPieceTableService.SetupObjectDb(db, AssetRegistry.BuildPieces));
             Step("Monster terrain dig", () => Brivovel.NPC.MonsterTerrainDigService.Apply(db));
+            Step("Fishing and throwing", () => FishingThrowingContent.Apply(db, true));
             Step("Recipes", () =>
             {
                 if (FeatureGate.Enabled(RuntimeFeature.Crafting))
