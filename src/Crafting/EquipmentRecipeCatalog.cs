@@ -132,15 +132,17 @@ namespace Brivovel.Crafting
             var useMigratedRecipeFactories = MigratedRecipeFactoryOutputs.Contains(item.name);
             // The recipe name is "Recipe_" plus the prefab name, e.g. "Recipe_KnifeBone_bal".
             // Table keys are unique, so names differ between items, but building one item twice
-            // gives two recipes with the same name. The fifth argument is false for a migrated
-            // output and true for every other item. The sixth is always true.
+            // gives two recipes with the same name. The fifth and seventh arguments are always
+            // opposite: a migrated output passes false then true, every other item true then
+            // false. The sixth is always true.
             var recipe = RecipeCatalogBuilder.Create(
                 item,
                 spec,
                 "Recipe_" + item.name,
                 requireOnlyOneIngredient,
                 !useMigratedRecipeFactories,
-                true);
+                true,
+                useMigratedRecipeFactories);
             // Applied to the finished recipe and its item after building, so nothing later in this
             // method overwrites its changes with the table row. It also runs for recipes that the
             // override above has disabled.

@@ -13,9 +13,10 @@ namespace Brivovel.Crafting
         /// <summary>
         /// Returns null for a null item or spec, a station that cannot be resolved (unless the
         /// fallback station is allowed), an unresolved ingredient or a recipe left with no
-        /// requirement. Repeated items keep their first line.
+        /// requirement. Repeated items keep their first line. A recipe of the migrated recipe
+        /// factories logs its requirements under RecipeFactory.
         /// </summary>
-        internal static Recipe Create(GameObject item, RecipeSpec spec, string recipeName, bool requireOnlyOneIngredient, bool useFallbackStation, bool recover)
+        internal static Recipe Create(GameObject item, RecipeSpec spec, string recipeName, bool requireOnlyOneIngredient, bool useFallbackStation, bool recover, bool useMigratedRecipeFactories)
         {
             if (item == null || spec == null)
                 return null;
@@ -39,7 +40,7 @@ namespace Brivovel.Crafting
                 if (line == null)
                     continue;
 
-                Piece.Requirement requirement = RecipeItemResolver.CreateRequirement(line.Item, line.Amount, line.PerLevel, recover, "RecipeCatalogBuilder." + recipeName);
+                Piece.Requirement requirement = RecipeItemResolver.CreateRequirement(line.Item, line.Amount, line.PerLevel, recover, (useMigratedRecipeFactories ? "RecipeFactory." : "RecipeCatalogBuilder.") + recipeName);
                 if (requirement == null)
                     return null;
 

@@ -986,6 +986,7 @@ public class RecipeFactory
 				definition.RecipeName,
 				definition.Spec.RequireOnlyOneIngredient,
 				false,
+				true,
 				true);
 			// A null result adds nothing and is not logged here.
 			if (recipe != null)
