@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Brivovel.Building;
 using Brivovel.Components;
@@ -89,6 +90,44 @@ namespace RalneZo.Tests
                 ItemDrop.ItemData left = inventory.GetAllItems().Find(item => item.m_dropPrefab == wood);
                 if (left != null) inventory.RemoveItem(left);
                 DestroyAll(new[] { station, wood, plank });
+            }
+        }
+
+        [Fact]
+        public void ConverterTurnsAQueuedLogIntoAPlankAsNetworkTimePasses()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject wood = Item("RoughLog_test");
+            GameObject plank = Item("FinePlank_bal");
+            GameObject station = new GameObject("piece_sawmill_bal(Clone)");
+            station.SetActive(false);
+            float step = Time.deltaTime;
+            List<GameObject> made = new List<GameObject> { station, wood, plank };
+            try
+            {
+                station.AddComponent<ZNetView>();
+                BrivovelConverter converter = station.AddComponent<BrivovelConverter>();
+                converter.m_maxFuel = 0;
+                converter.m_conversion.Add(new BrivovelConverter.ItemConversion { m_from = wood.GetComponent<ItemDrop>(), m_to = plank.GetComponent<ItemDrop>(), m_secPerProduct = 3f });
+                Switch addOre = new GameObject("add").AddComponent<Switch>();
+                addOre.transform.SetParent(station.transform);
+                converter.m_addOreSwitch = addOre;
+                converter.m_outputPoint = station.transform;
+                station.SetActive(true);
+                Player.m_localPlayer.GetInventory().AddItem(wood, 1);
+                Assert.True(addOre.Interact(Player.m_localPlayer, false, false));
+
+                Time.deltaTime = 0.5f;
+                Frames.Run(20);
+
+                List<ItemDrop> planks = Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None).Where(drop => drop.name.StartsWith("FinePlank_bal(")).ToList();
+                made.AddRange(planks.Select(drop => drop.gameObject));
+                Assert.Equal(1, Assert.Single(planks).m_itemData.m_stack);
+            }
+            finally
+            {
+                Time.deltaTime = step;
+                DestroyAll(made);
             }
         }
 
