@@ -4,8 +4,10 @@ using UnityEngine;
 
 public class ZInput
 {
-    // Buttons held down; the host has no input device, so whoever drives it presses them here.
+    // Buttons held down, and buttons pressed in this frame; the host has no input device, so whoever
+    // drives it presses them here.
     public static readonly HashSet<string> s_heldButtons = new HashSet<string>();
+    public static readonly HashSet<string> s_pressedButtons = new HashSet<string>();
 
     public static bool GetButton(string name)
     {
@@ -14,12 +16,13 @@ public class ZInput
 
     public static bool GetButtonDown(string name)
     {
-        return false;
+        return s_pressedButtons.Contains(name);
     }
 
+    /// <summary>A key reads as the engine's input reads it.</summary>
     public static bool GetKey(KeyCode key, bool logWarning = true)
     {
-        return false;
+        return Input.GetKey(key);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

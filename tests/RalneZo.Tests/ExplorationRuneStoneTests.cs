@@ -31,6 +31,34 @@ namespace RalneZo.Tests
             }
         }
 
+        [Fact]
+        public void ShiftAndUseOpensTheStoneEditor()
+        {
+            Host unused = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject go = new GameObject("TestRuneStone");
+            TextInput previous = TextInput.instance;
+            TextInput input = new GameObject("TextInput").AddComponent<TextInput>();
+            try
+            {
+                go.AddComponent<ZNetView>();
+                BrivovelCustomRuneStone stone = go.AddComponent<BrivovelCustomRuneStone>();
+                Input.HeldKeys.Add(KeyCode.LeftShift);
+
+                Assert.True(stone.Interact(player, false, false));
+                Frames.Run(1);
+
+                Assert.True(TextInput.IsVisible());
+            }
+            finally
+            {
+                Input.HeldKeys.Remove(KeyCode.LeftShift);
+                Object.DestroyImmediate(input.gameObject);
+                TextInput.instance = previous;
+                Object.DestroyImmediate(go);
+            }
+        }
+
         [Theory]
         [InlineData("Ancient words", "Old Notes\nAncient words")]
         [InlineData("  ", "This runestone has no text yet.")]
