@@ -88,5 +88,39 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(chestObject);
             }
         }
+
+        [Fact]
+        public void RenameShortcutNamesTheHoveredChestThroughTheTextInput()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject chestObject = new GameObject("piece_chest_wood");
+            TextInput previous = TextInput.instance;
+            TextInput input = new GameObject("TextInput").AddComponent<TextInput>();
+            try
+            {
+                chestObject.transform.position = player.transform.position;
+                chestObject.AddComponent<Piece>();
+                chestObject.AddComponent<ZNetView>();
+                Container chest = chestObject.AddComponent<Container>();
+                player.m_hovering = chestObject;
+                Input.HeldKeys.Add(KeyCode.LeftAlt);
+                Input.PressedKeys.Add(KeyCode.N);
+
+                player.Update();
+                input.Submit("Ores");
+
+                Assert.Equal("Ores", chest.m_name);
+            }
+            finally
+            {
+                Input.HeldKeys.Clear();
+                Input.PressedKeys.Clear();
+                player.m_hovering = null;
+                Object.DestroyImmediate(input.gameObject);
+                TextInput.instance = previous;
+                Object.DestroyImmediate(chestObject);
+            }
+        }
     }
 }
