@@ -46,6 +46,8 @@ public class InventoryGui : MonoBehaviour
     private TMP_Text m_weight;
     private bool m_visible;
     private bool m_inCraftTab = true;
+    private float m_craftDuration = 1f;
+    private float m_craftTimer = -1f;
 
     public void Awake()
     {
@@ -84,6 +86,10 @@ public class InventoryGui : MonoBehaviour
         if (m_visible)
         {
             UpdateItemDrag();
+            if (Player.m_localPlayer != null)
+            {
+                UpdateRecipe(Player.m_localPlayer, Time.deltaTime);
+            }
         }
     }
 
@@ -124,8 +130,20 @@ public class InventoryGui : MonoBehaviour
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void UpdateRecipe(Player player, float dt)
     {
-        m_craftRecipe = m_selectedRecipe.Recipe;
-        m_craftUpgradeItem = m_selectedRecipe.ItemData;
+        // With no craft running the panel follows the selection; a started craft keeps its recipe
+        // and item until it ends in DoCrafting after the craft duration.
+        if (m_craftTimer < 0f)
+        {
+            m_craftRecipe = m_selectedRecipe.Recipe;
+            m_craftUpgradeItem = m_selectedRecipe.ItemData;
+            return;
+        }
+        m_craftTimer += dt;
+        if (m_craftTimer >= m_craftDuration)
+        {
+            m_craftTimer = -1f;
+            DoCrafting(player);
+        }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -143,6 +161,7 @@ public class InventoryGui : MonoBehaviour
         }
         m_craftRecipe = m_selectedRecipe.Recipe;
         m_craftUpgradeItem = m_selectedRecipe.ItemData;
+        m_craftTimer = 0f;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

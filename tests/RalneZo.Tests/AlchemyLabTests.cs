@@ -96,13 +96,18 @@ namespace RalneZo.Tests
             Gui.GetComponentsInChildren<Button>(true).First(button => button.name == name).onClick.Invoke();
         }
 
-        /// <summary>Runs the inventory screen's recipe update, which the open lab takes over, once a frame.</summary>
+        /// <summary>Runs frames of the given length; the open inventory screen runs its recipe update, which the open lab takes over.</summary>
         public void Tick(float seconds, int frames)
         {
-            for (int i = 0; i < frames; i++)
+            float step = Time.deltaTime;
+            Time.deltaTime = seconds;
+            try
             {
-                Gui.UpdateRecipe(Player, seconds);
-                Frames.Run(1);
+                Frames.Run(frames);
+            }
+            finally
+            {
+                Time.deltaTime = step;
             }
         }
 

@@ -99,6 +99,36 @@ namespace RalneZo.Tests
             }
         }
 
+        [Fact]
+        public void TheUpgradeButtonRefinesTheSwordOnceTheCraftTimePassesWithTheScreenOpen()
+        {
+            GameObject idol = Make("Upgrader1Weapon", true);
+            TestItems.Shared(idol).m_upgradeChance = 1f;
+            _player.GetInventory().AddItem(idol, 5);
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            float step = Time.deltaTime;
+            try
+            {
+                gui.Show(null);
+                gui.OnTabUpgradePressed();
+                gui.m_selectedRecipe = new InventoryGui.RecipeDataPair(_recipe, _sword, null);
+                gui.OnCraftPressed();
+                Assert.Equal(5, _sword.m_quality);
+
+                Time.deltaTime = 0.5f;
+                Frames.Run(3);
+
+                Assert.Equal(6, _sword.m_quality);
+                Assert.Null(_player.GetInventory().GetItem(TestItems.Shared(idol).m_name));
+            }
+            finally
+            {
+                Time.deltaTime = step;
+                gui.Hide();
+            }
+        }
+
         [Theory]
         [InlineData(true, true)]
         [InlineData(false, false)]
