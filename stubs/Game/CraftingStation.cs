@@ -14,8 +14,6 @@ public class CraftingStation : MonoBehaviour
     public bool m_upgrader;
     public EffectList m_repairItemDoneEffects = new EffectList();
 
-    private int m_level = 1;
-
     public void Awake()
     {
         m_allStations.Add(this);
@@ -31,9 +29,19 @@ public class CraftingStation : MonoBehaviour
         return player != null;
     }
 
+    /// <summary>One, plus one for each kind of extension of this station (named after the same station) within the extension's reach.</summary>
     public int GetLevel(bool fromItems = true)
     {
-        return m_level;
+        HashSet<string> kinds = new HashSet<string>();
+        foreach (StationExtension extension in FindObjectsByType<StationExtension>(FindObjectsSortMode.None))
+        {
+            if (extension.m_craftingStation != null && extension.m_craftingStation.m_name == m_name &&
+                Vector3.Distance(extension.transform.position, transform.position) < extension.m_maxStationDistance)
+            {
+                kinds.Add(extension.name);
+            }
+        }
+        return 1 + kinds.Count;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
