@@ -323,10 +323,25 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
             return blockPower + blockPower * skillFactor * 0.5f;
         }
 
+        /// <summary>The item's damages with the per-level damages added for each quality level above the first.</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public HitData.DamageTypes GetDamage()
         {
-            return m_shared.m_damages;
+            HitData.DamageTypes damages = m_shared.m_damages;
+            HitData.DamageTypes perLevel = m_shared.m_damagesPerLevel;
+            float levels = System.Math.Max(0, m_quality - 1);
+            damages.m_damage += perLevel.m_damage * levels;
+            damages.m_blunt += perLevel.m_blunt * levels;
+            damages.m_slash += perLevel.m_slash * levels;
+            damages.m_pierce += perLevel.m_pierce * levels;
+            damages.m_chop += perLevel.m_chop * levels;
+            damages.m_pickaxe += perLevel.m_pickaxe * levels;
+            damages.m_fire += perLevel.m_fire * levels;
+            damages.m_frost += perLevel.m_frost * levels;
+            damages.m_lightning += perLevel.m_lightning * levels;
+            damages.m_poison += perLevel.m_poison * levels;
+            damages.m_spirit += perLevel.m_spirit * levels;
+            return damages;
         }
 
         public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride)

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RalneZo.Tests
@@ -125,6 +128,38 @@ namespace RalneZo.Tests
             finally
             {
                 Time.deltaTime = step;
+                gui.Hide();
+            }
+        }
+
+        [Fact]
+        public void TheOpenScreensForgeInfoShowsTheDamageOfTheNextQualityAndFollowsTheSword()
+        {
+            ItemDrop.ItemData.SharedData shared = _recipe.m_item.m_itemData.m_shared;
+            shared.m_damages.m_slash = 20f;
+            shared.m_damagesPerLevel.m_slash = 5f;
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            gui.m_recipeName = new GameObject("RecipeName").AddComponent<TextMeshProUGUI>();
+            gui.m_recipeName.font = new TMP_FontAsset();
+            gui.m_recipeName.transform.SetParent(gui.transform);
+            try
+            {
+                gui.Show(null);
+                gui.OnTabUpgradePressed();
+                gui.m_selectedRecipe = new InventoryGui.RecipeDataPair(_recipe, _sword, null);
+                Frames.Run(1);
+                gui.GetComponentsInChildren<Button>(true).First(button => button.name == "NORLAZO_ForgeDetailsButton").onClick.Invoke();
+                TMP_Text details = gui.transform.Find("NORLAZO_ForgeDetailsPopup/Details").GetComponent<TMP_Text>();
+                Assert.Contains("Damage: 40 → 45", details.text);
+
+                _sword.m_quality = 6;
+                Frames.Run(1);
+
+                Assert.Contains("Damage: 45 → 50", details.text);
+            }
+            finally
+            {
                 gui.Hide();
             }
         }
