@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RalneZo.Tests
@@ -96,6 +99,68 @@ namespace RalneZo.Tests
                 Terminal.m_cheat = cheats;
                 Player.m_debugMode = debug;
                 Brivovel.Equipment.ForgeAdminModeService.Reset();
+            }
+        }
+
+        [Fact]
+        public void TheUpgradeButtonRefinesTheSwordOnceTheCraftTimePassesWithTheScreenOpen()
+        {
+            GameObject idol = Make("Upgrader1Weapon", true);
+            TestItems.Shared(idol).m_upgradeChance = 1f;
+            _player.GetInventory().AddItem(idol, 5);
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            float step = Time.deltaTime;
+            try
+            {
+                gui.Show(null);
+                gui.OnTabUpgradePressed();
+                gui.m_selectedRecipe = new InventoryGui.RecipeDataPair(_recipe, _sword, null);
+                gui.OnCraftPressed();
+                Assert.Equal(5, _sword.m_quality);
+
+                Time.deltaTime = 0.5f;
+                Frames.Run(3);
+
+                Assert.Equal(6, _sword.m_quality);
+                Assert.Null(_player.GetInventory().GetItem(TestItems.Shared(idol).m_name));
+            }
+            finally
+            {
+                Time.deltaTime = step;
+                gui.Hide();
+            }
+        }
+
+        [Fact]
+        public void TheOpenScreensForgeInfoShowsTheDamageOfTheNextQualityAndFollowsTheSword()
+        {
+            ItemDrop.ItemData.SharedData shared = _recipe.m_item.m_itemData.m_shared;
+            shared.m_damages.m_slash = 20f;
+            shared.m_damagesPerLevel.m_slash = 5f;
+            InventoryGui gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+            _made.Add(gui.gameObject);
+            gui.m_recipeName = new GameObject("RecipeName").AddComponent<TextMeshProUGUI>();
+            gui.m_recipeName.font = new TMP_FontAsset();
+            gui.m_recipeName.transform.SetParent(gui.transform);
+            try
+            {
+                gui.Show(null);
+                gui.OnTabUpgradePressed();
+                gui.m_selectedRecipe = new InventoryGui.RecipeDataPair(_recipe, _sword, null);
+                Frames.Run(1);
+                gui.GetComponentsInChildren<Button>(true).First(button => button.name == "NORLAZO_ForgeDetailsButton").onClick.Invoke();
+                TMP_Text details = gui.transform.Find("NORLAZO_ForgeDetailsPopup/Details").GetComponent<TMP_Text>();
+                Assert.Contains("Damage: 40 → 45", details.text);
+
+                _sword.m_quality = 6;
+                Frames.Run(1);
+
+                Assert.Contains("Damage: 45 → 50", details.text);
+            }
+            finally
+            {
+                gui.Hide();
             }
         }
 
