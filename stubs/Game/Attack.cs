@@ -64,7 +64,13 @@ public class Attack
     public Humanoid m_character;
     public ItemDrop.ItemData m_weapon;
 
+    /// <summary>The stand-in has no animations: a swing hits this long after it starts, and ends at its duration.</summary>
+    private const float HitTime = 0.3f;
+    private const float Duration = 0.6f;
+
     private bool m_done;
+    private bool m_triggered;
+    private float m_time;
 
     public Attack Clone()
     {
@@ -76,6 +82,8 @@ public class Attack
         m_character = character;
         m_weapon = weapon;
         m_done = false;
+        m_triggered = false;
+        m_time = 0f;
         float stamina = GetAttackStamina();
         if (stamina > 0f && !character.HaveStamina(stamina))
         {
@@ -87,8 +95,26 @@ public class Attack
             player.UseStamina(stamina);
             player.UseEitr(GetAttackEitr());
         }
-        OnAttackTrigger();
         return true;
+    }
+
+    /// <summary>Runs the swing on by its owner's frame time: the hit comes at the hit time, and the attack stops at its end.</summary>
+    public void Update(float dt)
+    {
+        if (m_done)
+        {
+            return;
+        }
+        m_time += dt;
+        if (!m_triggered && m_time >= HitTime)
+        {
+            m_triggered = true;
+            OnAttackTrigger();
+        }
+        if (m_time >= Duration)
+        {
+            Stop();
+        }
     }
 
     public bool IsDone()
@@ -133,9 +159,9 @@ public class Attack
                 DoNonAttack();
                 break;
         }
-        Stop();
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void DoMeleeAttack()
     {
         List<HitPoint> list = new List<HitPoint>();
@@ -149,6 +175,15 @@ public class Attack
             if (Vector3.Distance(target.transform.position, origin) <= m_attackRange + m_attackRayWidth)
             {
                 list.Add(new HitPoint { go = target.gameObject, avgPoint = target.GetCenterPoint() });
+            }
+        }
+        // Rocks, pieces and the ground: every other solid collider in reach that belongs to no character.
+        int hitMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain");
+        foreach (Collider collider in Physics.OverlapSphere(origin, m_attackRange + m_attackRayWidth, hitMask, QueryTriggerInteraction.Ignore))
+        {
+            if (collider.GetComponentInParent<Character>() == null)
+            {
+                list.Add(new HitPoint { go = collider.gameObject, avgPoint = collider.bounds.center });
             }
         }
         foreach (HitPoint hitPoint in list)
@@ -176,11 +211,13 @@ public class Attack
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void DoAreaAttack()
     {
         DoMeleeAttack();
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void ProjectileAttackTriggered()
     {
         if (m_attackProjectile == null)
@@ -202,6 +239,7 @@ public class Attack
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void DoNonAttack()
     {
         if (m_weapon.m_shared.m_useDurability && m_character.IsPlayer())

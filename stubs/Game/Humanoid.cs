@@ -73,7 +73,26 @@ public class Humanoid : Character
             return false;
         }
         m_currentAttack = attack.Clone();
-        return m_currentAttack.Start(this, weapon);
+        if (!m_currentAttack.Start(this, weapon))
+        {
+            m_currentAttack = null;
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>The engine's late frame step runs the current attack on; an attack that has ended is cleared.</summary>
+    public void LateUpdate()
+    {
+        if (m_currentAttack == null)
+        {
+            return;
+        }
+        m_currentAttack.Update(Time.deltaTime);
+        if (m_currentAttack != null && m_currentAttack.IsDone())
+        {
+            m_currentAttack = null;
+        }
     }
 
     public override bool InAttack()

@@ -30,25 +30,45 @@ namespace RalneZo.Tests
             return item;
         }
 
+        /// <summary>Starts a swing and runs frames until the attack has ended.</summary>
+        private static void Swing(Player player)
+        {
+            Assert.True(player.StartAttack(null, false));
+            for (int frame = 0; frame < 120 && player.m_currentAttack != null; frame++)
+                Frames.Run(1);
+            Assert.Null(player.m_currentAttack);
+        }
+
+        private static int ComboStage(Player player)
+        {
+            for (int stage = 4; stage >= 1; stage--)
+                if (player.GetSEMan().HaveStatusEffect(Hash("SE_ComboFlow" + stage + "_bal"))) return stage;
+            return 0;
+        }
+
         [Fact]
-        public void AHitWithAQualifyingWeaponEarnsTheFirstComboStage()
+        public void FiveHitsRunTheComboStagesInOrder()
         {
             Host unused = Host.Instance;
             Player player = Player.m_localPlayer;
             ItemDrop.ItemData previous = player.m_rightItem;
             Character target = MakeTarget(player.transform.position + new Vector3(0f, 0f, 1f));
+            List<int> stages = new List<int>();
             try
             {
                 player.m_rightItem = Sword();
-                bool started = player.StartAttack(null, false);
+                for (int swing = 0; swing < 5; swing++)
+                {
+                    Swing(player);
+                    stages.Add(ComboStage(player));
+                }
 
-                Assert.True(started);
-                Assert.True(target.GetHealth() < 1000f);
-                Assert.NotNull(player.GetSEMan().GetStatusEffect(BrivovelHashCompat.StableHash("SE_ComboFlow1_bal")));
+                Assert.Equal(new[] { 1, 2, 3, 4, 1 }, stages);
             }
             finally
             {
                 CombatComboService.Reset();
+                CombatFlowService.Reset(true);
                 player.m_rightItem = previous;
                 player.m_currentAttack = null;
                 Object.DestroyImmediate(target.gameObject);
@@ -70,10 +90,13 @@ namespace RalneZo.Tests
             {
                 player.m_rightItem = Sword();
                 Assert.True(player.StartAttack(null, false));
+                Attack attack = player.m_currentAttack;
+                for (int frame = 0; frame < 60 && target.GetHealth() == 1000f; frame++)
+                    Frames.Run(1);
                 float afterSwing = target.GetHealth();
-                player.m_currentAttack.Stop();
+                attack.Stop();
 
-                player.m_currentAttack.OnAttackTrigger();
+                attack.OnAttackTrigger();
 
                 Assert.True(afterSwing < 1000f);
                 Assert.Equal(afterSwing, target.GetHealth());
@@ -199,7 +222,7 @@ namespace RalneZo.Tests
             try
             {
                 player.m_rightItem = Sword();
-                Assert.True(player.StartAttack(null, false));
+                Swing(player);
 
                 Assert.Contains("nativePatternMatched=True", CombatTerrainCorrectionService.GetDiagnosticSummary());
                 Assert.NotEqual(before, CombatTerrainCorrectionService.GetDiagnosticSummary());
