@@ -45,9 +45,16 @@ public class Smelter : MonoBehaviour
     public float m_fuel;
     public double m_bakeTimer;
 
+    /// <summary>The conversion whose input item's prefab carries the name.</summary>
     public ItemConversion GetItemConversion(string itemName)
     {
-        // Matching by prefab name needs the engine object names; none match until then.
+        foreach (ItemConversion conversion in m_conversion)
+        {
+            if (conversion.m_from != null && conversion.m_from.gameObject.name == itemName)
+            {
+                return conversion;
+            }
+        }
         return null;
     }
 

@@ -92,5 +92,32 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(station);
             }
         }
+
+        [Fact]
+        public void SmelterHoverNamesTheProductOfItsNextOre()
+        {
+            Host host = Host.Instance;
+            GameObject station = new GameObject("smelter");
+            try
+            {
+                Smelter smelter = station.AddComponent<Smelter>();
+                smelter.m_conversion.Add(new Smelter.ItemConversion
+                {
+                    m_from = ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>(),
+                    m_to = ObjectDB.instance.GetItemPrefab("Flint").GetComponent<ItemDrop>()
+                });
+                smelter.m_queue.Add("Stone");
+                smelter.m_fuel = 5f;
+                string hover = "Smelter";
+
+                StationHoverService.Append(smelter, ref hover);
+
+                Assert.Contains("Next: $item_flint", hover);
+            }
+            finally
+            {
+                Object.DestroyImmediate(station);
+            }
+        }
     }
 }
