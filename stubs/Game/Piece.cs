@@ -139,6 +139,12 @@ public class Piece : MonoBehaviour
         return m_creator;
     }
 
+    /// <summary>Set by the host when a player builds the piece.</summary>
+    public void SetCreator(long uid)
+    {
+        m_creator = uid;
+    }
+
     public static void GetAllPiecesInRadius(Vector3 p, float radius, List<Piece> pieces)
     {
         foreach (Piece piece in s_allPieces)

@@ -7,6 +7,7 @@ public class PrivateArea : MonoBehaviour
     public static readonly List<PrivateArea> m_allAreas = new List<PrivateArea>();
 
     public Piece m_piece;
+    public float m_radius = 10f;
     public bool m_enabled;
     public readonly List<long> m_permitted = new List<long>();
 
@@ -20,18 +21,22 @@ public class PrivateArea : MonoBehaviour
         return m_permitted.Contains(playerID);
     }
 
-    /// <summary>The stand-in world has no positions to compare; an enabled area covers everything.</summary>
+    /// <summary>The area reaches its radius around the ward on the ground plane, whatever the height.</summary>
     public bool IsInside(Vector3 point, float radius)
     {
-        return m_enabled;
+        Vector3 offset = point - transform.position;
+        offset.y = 0f;
+        return offset.magnitude < m_radius + radius;
     }
 
     /// <summary>True unless an enabled area covers the point; areas owned or shared with the local player do not block.</summary>
     public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false)
     {
+        long playerID = Player.m_localPlayer != null ? Player.m_localPlayer.GetPlayerID() : 0L;
         foreach (PrivateArea area in m_allAreas)
         {
-            if (area != null && area.IsEnabled() && area.IsInside(point, radius))
+            if (area != null && area.IsEnabled() && area.IsInside(point, radius)
+                && (area.m_piece == null || area.m_piece.GetCreator() != playerID) && !area.IsPermitted(playerID))
             {
                 return false;
             }

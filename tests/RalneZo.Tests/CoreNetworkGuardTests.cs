@@ -54,18 +54,38 @@ namespace RalneZo.Tests
             Assert.Null(actor);
         }
 
+        /// <summary>An enabled ward built by the given player, a few metres from the place.</summary>
+        private PrivateArea MakeWard(long creator)
+        {
+            _ward = new GameObject("Ward");
+            _ward.transform.position = Place + new Vector3(4f, 0f, 0f);
+            PrivateArea area = _ward.AddComponent<PrivateArea>();
+            area.m_piece = _ward.AddComponent<Piece>();
+            area.m_piece.SetCreator(creator);
+            area.m_enabled = true;
+            PrivateArea.m_allAreas.Add(area);
+            return area;
+        }
+
         [Theory]
         [InlineData(false, false)]
         [InlineData(true, true)]
         public void RemotePlayerPassesAWardOnlyWhenPermitted(bool permitted, bool access)
         {
-            _ward = new GameObject("Ward");
-            PrivateArea area = _ward.AddComponent<PrivateArea>();
-            area.m_enabled = true;
+            PrivateArea area = MakeWard(99L);
             if (permitted) area.m_permitted.Add(_visitor.GetPlayerID());
-            PrivateArea.m_allAreas.Add(area);
 
             Assert.Equal(access, NetworkInteractionGuard.HasWardAccess(_visitor, Place));
+        }
+
+        [Theory]
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        public void LocalPlayerPassesOnlyTheWardItBuilt(bool owner, bool access)
+        {
+            MakeWard(owner ? _local.GetPlayerID() : 99L);
+
+            Assert.Equal(access, NetworkInteractionGuard.HasWardAccess(_local, Place));
         }
     }
 }
