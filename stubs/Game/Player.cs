@@ -251,7 +251,7 @@ public class Player : Humanoid
     {
         if (m_localPlayer == this && !string.IsNullOrEmpty(msg))
         {
-            System.Console.WriteLine("[" + type + "] " + msg);
+            System.Console.WriteLine("[" + type + "] " + Localization.instance.Localize(msg));
         }
     }
 

@@ -43,9 +43,14 @@ public class StatusEffect : ScriptableObject
         return (StatusEffect)MemberwiseClone();
     }
 
+    /// <summary>Joins the effect to its character and shows the character its start message.</summary>
     public virtual void Setup(Character character)
     {
         m_character = character;
+        if (!string.IsNullOrEmpty(m_startMessage))
+        {
+            m_character.Message(m_startMessageType, m_startMessage);
+        }
     }
 
     public virtual void SetAttacker(Character attacker)

@@ -118,5 +118,22 @@ namespace RalneZo.Tests
                 ObjectDB.instance.m_StatusEffects.Remove(foreign);
             }
         }
+
+        [Fact]
+        public void BleedingTellsThePlayerWhenItStarts()
+        {
+            Player player = Player.m_localPlayer;
+            int bleeding = StatusEffectFactory.SE_BLEEDING.GetStableHashCode();
+            try
+            {
+                string output = Host.Capture(() => player.GetSEMan().AddStatusEffect(bleeding, true, 0, 0f, -1));
+
+                Assert.Contains("[TopLeft] You are bleeding.", output);
+            }
+            finally
+            {
+                player.GetSEMan().RemoveStatusEffect(bleeding, true);
+            }
+        }
     }
 }
