@@ -30,6 +30,50 @@ public class CookingStation : MonoBehaviour
     public string[] m_slotItems = new string[0];
     public float[] m_slotCookedTime = new float[0];
     public Status[] m_slotStatus = new Status[0];
+    private double m_lastCookTime;
+
+    /// <summary>One empty slot for each slot point.</summary>
+    public void Awake()
+    {
+        m_slotItems = new string[m_slots.Length];
+        Array.Fill(m_slotItems, "");
+        m_slotCookedTime = new float[m_slots.Length];
+        m_slotStatus = new Status[m_slots.Length];
+    }
+
+    /// <summary>Cooks the raw items on the slots by the network time passed since the last frame; a cooked item turns into its conversion's output.</summary>
+    public void Update()
+    {
+        double now = ZNet.instance.GetTimeSeconds();
+        float dt = m_lastCookTime > 0.0 ? (float)(now - m_lastCookTime) : 0f;
+        m_lastCookTime = now;
+        for (int slot = 0; slot < m_slotItems.Length; slot++)
+        {
+            ItemConversion conversion = m_slotStatus[slot] == Status.NotDone ? GetItemConversion(m_slotItems[slot]) : null;
+            if (conversion == null)
+            {
+                continue;
+            }
+            m_slotCookedTime[slot] += dt;
+            if (m_slotCookedTime[slot] >= conversion.m_cookTime)
+            {
+                m_slotItems[slot] = conversion.m_to.gameObject.name;
+                m_slotStatus[slot] = Status.Done;
+            }
+        }
+    }
+
+    /// <summary>Takes the first done item off its slot.</summary>
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        int slot = Array.IndexOf(m_slotStatus, Status.Done);
+        if (hold || slot < 0)
+        {
+            return false;
+        }
+        SpawnItem(m_slotItems[slot], slot, user.transform.position);
+        return true;
+    }
 
     public ItemConversion GetItemConversion(string itemName)
     {
@@ -63,10 +107,15 @@ public class CookingStation : MonoBehaviour
         return true;
     }
 
-    /// <summary>Takes the cooked item out of the slot; the item itself is spawned by the game.</summary>
+    /// <summary>Takes the cooked item out of the slot and spawns it at the user's point (there is no physics to carry it over).</summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void SpawnItem(string name, int slot, Vector3 userPoint)
     {
+        GameObject prefab = ObjectDB.instance.GetItemPrefab(name);
+        if (prefab != null)
+        {
+            UnityEngine.Object.Instantiate(prefab, userPoint, Quaternion.identity);
+        }
         if (slot >= 0 && slot < m_slotItems.Length)
         {
             m_slotItems[slot] = "";

@@ -428,28 +428,43 @@ namespace RalneZo.Tests
         }
 
         [Fact]
-        public void CookingStationSpawnGivesLeftoversToTheLocalPlayer()
+        public void TakingCookedMeatOffTheStationGivesLeftovers()
         {
             Player player = Player.m_localPlayer;
             Item("Leftovers_bal");
-            ItemDrop.ItemData.SharedData food = Item("NorlazoTestSteak").GetComponent<ItemDrop>().m_itemData.m_shared;
+            GameObject raw = Item("NorlazoTestRawSteak");
+            GameObject cooked = Item("NorlazoTestSteak");
+            ItemDrop.ItemData.SharedData food = cooked.GetComponent<ItemDrop>().m_itemData.m_shared;
             food.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
             food.m_food = 10f;
-            CookingStation station = new GameObject("piece_cookingstation").AddComponent<CookingStation>();
-            _made.Add(station.gameObject);
+            GameObject stationObject = new GameObject("piece_cookingstation");
+            _made.Add(stationObject);
+            stationObject.SetActive(false);
+            CookingStation station = stationObject.AddComponent<CookingStation>();
+            station.m_slots = new[] { stationObject.transform };
+            station.m_conversion.Add(new CookingStation.ItemConversion { m_from = raw.GetComponent<ItemDrop>(), m_to = cooked.GetComponent<ItemDrop>(), m_cookTime = 0.5f });
+            stationObject.SetActive(true);
             float chance = CookingContentConfig.LeftoversChance.Value;
             CookingContentConfig.LeftoversChance.Value = 1f;
             try
             {
-                typeof(CookingStation).GetMethod("SpawnItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(station, new object[] { "NorlazoTestSteak", 0, Vector3.zero });
+                player.GetInventory().AddItem(raw, 1);
+                Assert.True(station.UseItem(player, player.GetInventory().GetItem("$item_norlazotestrawsteak")));
+                Assert.False(station.Interact(player, false, false));
 
+                Frames.Run(40);
+
+                Assert.True(station.Interact(player, false, false));
+                Assert.Single(Dropped(cooked));
                 Assert.Equal(1, player.GetInventory().GetItem("$item_leftovers_bal")?.m_stack);
             }
             finally
             {
                 CookingContentConfig.LeftoversChance.Value = chance;
+                player.GetInventory().RemoveItem("$item_norlazotestrawsteak", 99);
                 player.GetInventory().RemoveItem("$item_leftovers_bal", 99);
+                foreach (ItemDrop drop in Dropped(cooked))
+                    UnityEngine.Object.Destroy(drop.gameObject);
             }
         }
 
