@@ -33,6 +33,7 @@ public class Minimap : MonoBehaviour
         public string m_name;
         public PinType m_type;
         public Vector3 m_pos;
+        public RectTransform m_uiElement;
     }
 
     public PinData m_deathPin;
@@ -72,12 +73,18 @@ public class Minimap : MonoBehaviour
         pin.m_type = type;
         pin.m_name = name;
         pin.m_pos = pos;
+        pin.m_uiElement = (RectTransform)new GameObject("pin", typeof(RectTransform)).transform;
+        pin.m_uiElement.SetParent(transform, false);
         m_pins.Add(pin);
         return pin;
     }
 
     public void RemovePin(PinData pin)
     {
+        if (pin.m_uiElement != null)
+        {
+            Object.Destroy(pin.m_uiElement.gameObject);
+        }
         m_pins.Remove(pin);
     }
 
