@@ -244,26 +244,24 @@ namespace RalneZo.Tests
         {
             Host unused = Host.Instance;
             Player player = Player.m_localPlayer;
-            Character victim = MakeTarget(Vector3.zero);
+            ItemDrop.ItemData previous = player.m_rightItem;
+            Character victim = MakeTarget(player.transform.position + new Vector3(0f, 0f, 1f));
             GameObject ground = new GameObject("TestGround");
-            Attack attack = new Attack { m_character = player, m_weapon = Sword() };
             try
             {
-                List<Attack.HitPoint> hits = new List<Attack.HitPoint>();
-                hits.Add(new Attack.HitPoint { go = victim.gameObject });
-                for (int i = 0; i < 3; i++) hits.Add(new Attack.HitPoint { go = ground });
-                Assert.True(CombatTerrainCorrectionService.Begin(attack));
-                try
-                {
-                    Assert.Equal(1, CombatTerrainCorrectionService.GetEffectiveHitCount(hits, attack, victim));
-                }
-                finally
-                {
-                    CombatTerrainCorrectionService.End();
-                }
+                ground.transform.position = player.transform.position;
+                ground.AddComponent<BoxCollider>().size = new Vector3(4f, 0.2f, 4f);
+                player.m_rightItem = Sword();
+                Swing(player);
+
+                Assert.Equal(990f, victim.GetHealth(), 3);
             }
             finally
             {
+                CombatComboService.Reset();
+                CombatFlowService.Reset(true);
+                player.m_rightItem = previous;
+                player.m_currentAttack = null;
                 Object.DestroyImmediate(victim.gameObject);
                 Object.DestroyImmediate(ground);
             }
