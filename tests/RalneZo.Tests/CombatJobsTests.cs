@@ -30,6 +30,22 @@ namespace RalneZo.Tests
             return item;
         }
 
+        /// <summary>Starts a swing and runs frames until the attack has ended.</summary>
+        private static void Swing(Player player)
+        {
+            Assert.True(player.StartAttack(null, false));
+            for (int frame = 0; frame < 120 && player.m_currentAttack != null; frame++)
+                Frames.Run(1);
+            Assert.Null(player.m_currentAttack);
+        }
+
+        private static int ComboStage(Player player)
+        {
+            for (int stage = 4; stage >= 1; stage--)
+                if (player.GetSEMan().HaveStatusEffect(Hash("SE_ComboFlow" + stage + "_bal"))) return stage;
+            return 0;
+        }
+
         [Fact]
         public void ACreatureHittingACreatureDoesItsDamage()
         {
@@ -54,24 +70,28 @@ namespace RalneZo.Tests
         }
 
         [Fact]
-        public void AHitWithAQualifyingWeaponEarnsTheFirstComboStage()
+        public void FiveHitsRunTheComboStagesInOrder()
         {
             Host unused = Host.Instance;
             Player player = Player.m_localPlayer;
             ItemDrop.ItemData previous = player.m_rightItem;
             Character target = MakeTarget(player.transform.position + new Vector3(0f, 0f, 1f));
+            List<int> stages = new List<int>();
             try
             {
                 player.m_rightItem = Sword();
-                bool started = player.StartAttack(null, false);
+                for (int swing = 0; swing < 5; swing++)
+                {
+                    Swing(player);
+                    stages.Add(ComboStage(player));
+                }
 
-                Assert.True(started);
-                Assert.True(target.GetHealth() < 1000f);
-                Assert.NotNull(player.GetSEMan().GetStatusEffect(BrivovelHashCompat.StableHash("SE_ComboFlow1_bal")));
+                Assert.Equal(new[] { 1, 2, 3, 4, 1 }, stages);
             }
             finally
             {
                 CombatComboService.Reset();
+                CombatFlowService.Reset(true);
                 player.m_rightItem = previous;
                 player.m_currentAttack = null;
                 Object.DestroyImmediate(target.gameObject);
@@ -93,10 +113,13 @@ namespace RalneZo.Tests
             {
                 player.m_rightItem = Sword();
                 Assert.True(player.StartAttack(null, false));
+                Attack attack = player.m_currentAttack;
+                for (int frame = 0; frame < 60 && target.GetHealth() == 1000f; frame++)
+                    Frames.Run(1);
                 float afterSwing = target.GetHealth();
-                player.m_currentAttack.Stop();
+                attack.Stop();
 
-                player.m_currentAttack.OnAttackTrigger();
+                attack.OnAttackTrigger();
 
                 Assert.True(afterSwing < 1000f);
                 Assert.Equal(afterSwing, target.GetHealth());
@@ -222,7 +245,7 @@ namespace RalneZo.Tests
             try
             {
                 player.m_rightItem = Sword();
-                Assert.True(player.StartAttack(null, false));
+                Swing(player);
 
                 Assert.Contains("nativePatternMatched=True", CombatTerrainCorrectionService.GetDiagnosticSummary());
                 Assert.NotEqual(before, CombatTerrainCorrectionService.GetDiagnosticSummary());
@@ -244,26 +267,24 @@ namespace RalneZo.Tests
         {
             Host unused = Host.Instance;
             Player player = Player.m_localPlayer;
-            Character victim = MakeTarget(Vector3.zero);
+            ItemDrop.ItemData previous = player.m_rightItem;
+            Character victim = MakeTarget(player.transform.position + new Vector3(0f, 0f, 1f));
             GameObject ground = new GameObject("TestGround");
-            Attack attack = new Attack { m_character = player, m_weapon = Sword() };
             try
             {
-                List<Attack.HitPoint> hits = new List<Attack.HitPoint>();
-                hits.Add(new Attack.HitPoint { go = victim.gameObject });
-                for (int i = 0; i < 3; i++) hits.Add(new Attack.HitPoint { go = ground });
-                Assert.True(CombatTerrainCorrectionService.Begin(attack));
-                try
-                {
-                    Assert.Equal(1, CombatTerrainCorrectionService.GetEffectiveHitCount(hits, attack, victim));
-                }
-                finally
-                {
-                    CombatTerrainCorrectionService.End();
-                }
+                ground.transform.position = player.transform.position;
+                ground.AddComponent<BoxCollider>().size = new Vector3(4f, 0.2f, 4f);
+                player.m_rightItem = Sword();
+                Swing(player);
+
+                Assert.Equal(990f, victim.GetHealth(), 3);
             }
             finally
             {
+                CombatComboService.Reset();
+                CombatFlowService.Reset(true);
+                player.m_rightItem = previous;
+                player.m_currentAttack = null;
                 Object.DestroyImmediate(victim.gameObject);
                 Object.DestroyImmediate(ground);
             }
