@@ -1357,6 +1357,16 @@ namespace UnityEngine
                         }
                     }
                 }
+                // One fixed step a frame; inside it Time.deltaTime reports the fixed step, as in the engine.
+                Time.s_inFixedStep = true;
+                foreach (MonoBehaviour b in behaviours)
+                {
+                    if (Runs(b) && b.m_started)
+                    {
+                        Lifecycle.Call(b, "FixedUpdate");
+                    }
+                }
+                Time.s_inFixedStep = false;
                 foreach (MonoBehaviour b in behaviours)
                 {
                     if (Runs(b) && b.m_started)
@@ -1422,7 +1432,14 @@ namespace UnityEngine
 
         public static float unscaledTime { get; private set; }
 
-        public static float deltaTime { get; set; } = 1f / 60f;
+        private static float s_deltaTime = 1f / 60f;
+        internal static bool s_inFixedStep;
+
+        public static float deltaTime
+        {
+            get { return s_inFixedStep ? fixedDeltaTime : s_deltaTime; }
+            set { s_deltaTime = value; }
+        }
 
         public static float unscaledDeltaTime
         {

@@ -72,6 +72,22 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void ScorchedTicksThroughTheFixedStepsOfFrames()
+        {
+            WithOtherPlayer(player =>
+            {
+                StatusEffect campFire = ScriptableObject.CreateInstance<StatusEffect>();
+                campFire.name = "CampFire";
+                player.m_seman.AddStatusEffect(campFire);
+                StatusEffect scorched = player.m_seman.AddStatusEffect(Generated(StatusEffectFactory.SE_SCORCHED));
+
+                Frames.Run(5);
+
+                Assert.Equal(5 * Time.fixedDeltaTime * 6f, scorched.m_time, 4);
+            });
+        }
+
+        [Fact]
         public void VisualsGiveTheScorchedEffectItsSceneVfx()
         {
             StatusEffect scorched = Generated(StatusEffectFactory.SE_SCORCHED);
