@@ -103,6 +103,7 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         item.m_pickedUp = zdo.GetBool(prefix + "pickedUp", item.m_pickedUp);
     }
 
+    [System.Serializable]
     public class ItemData
     {
         public enum ItemType
@@ -154,6 +155,7 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
             DualAxes
         }
 
+        [System.Serializable]
         public class SharedData
         {
             public string m_name = "";

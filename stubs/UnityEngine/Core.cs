@@ -91,7 +91,8 @@ namespace UnityEngine
             return !IsNull(o);
         }
 
-        // A shallow copy; types holding containers copy them in CopyFrom.
+        // The engine's own state is copied as it is (shallow; engine types holding containers copy them
+        // in their override); a script's fields are copied as the engine's serializer does.
         internal virtual Object CloneObject()
         {
             Object copy = (Object)MemberwiseClone();
@@ -102,6 +103,7 @@ namespace UnityEngine
             {
                 copy.name = name + "(Clone)";
             }
+            Serialization.CopyScriptFields(this, copy);
             return copy;
         }
 

@@ -454,6 +454,28 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void PerfectMealCloneLeavesItsBaseFoodStatsAlone()
+        {
+            ItemDrop.ItemData.SharedData broth = Item("GreycapBroth_bal").GetComponent<ItemDrop>().m_itemData.m_shared;
+            broth.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            broth.m_food = 12f;
+            try
+            {
+                PerfectMealService.Reset();
+                PerfectMealService.InitializeObjectDb(ObjectDB.instance);
+
+                GameObject perfect = PerfectMealService.GeneratedPrefabs.Single(p => p.name == "PerfectGreycapBroth_bal");
+                Assert.Equal(12f * CookingContentConfig.EffectivePerfectMealStatMultiplier, perfect.GetComponent<ItemDrop>().m_itemData.m_shared.m_food, 4);
+                Assert.Equal(12f, ObjectDB.instance.GetItemPrefab("GreycapBroth_bal").GetComponent<ItemDrop>().m_itemData.m_shared.m_food);
+            }
+            finally
+            {
+                _made.AddRange(PerfectMealService.GeneratedPrefabs);
+                PerfectMealService.Reset();
+            }
+        }
+
+        [Fact]
         public void CraftedBreadDoughCanComeOutAsThePerfectOvenInput()
         {
             Player player = Player.m_localPlayer;
