@@ -111,6 +111,7 @@ public class Player : Humanoid
     private bool m_sleeping;
     private bool m_inDodge;
     private bool m_placeMode;
+    internal bool m_noCost;
 
     public override void Awake()
     {
@@ -769,7 +770,7 @@ public class Player : Humanoid
 
     public bool NoCostCheat()
     {
-        return false;
+        return m_noCost;
     }
 
     public bool IsSitting()

@@ -74,6 +74,25 @@ public class Terminal : MonoBehaviour
                 args.Context.AddString(name + " - " + commands[name].Description);
             }
         });
+        // The game's switches: each typed line turns its state over and prints it.
+        new ConsoleCommand("devcommands", "Switches the cheat commands on or off", delegate(ConsoleEventArgs args)
+        {
+            m_cheat = !m_cheat;
+            args.Context.AddString("Dev commands: " + m_cheat);
+        });
+        new ConsoleCommand("debugmode", "Switches debug mode on or off", delegate(ConsoleEventArgs args)
+        {
+            Player.m_debugMode = !Player.m_debugMode;
+            args.Context.AddString("Debug mode: " + Player.m_debugMode);
+        });
+        new ConsoleCommand("nocost", "Switches building and crafting without cost on or off", delegate(ConsoleEventArgs args)
+        {
+            if (Player.m_localPlayer != null)
+            {
+                Player.m_localPlayer.m_noCost = !Player.m_localPlayer.m_noCost;
+                args.Context.AddString("No cost: " + Player.m_localPlayer.m_noCost);
+            }
+        });
     }
 
     public bool TryRunCommand(string text, bool silentFail = false, bool skipAllowedCheck = false)

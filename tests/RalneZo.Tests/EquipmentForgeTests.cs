@@ -50,6 +50,19 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void AdminCommandRunsAfterTheGamesDevcommands()
+        {
+            WithCheats(false, () =>
+            {
+                Host.Instance.Run("devcommands");
+                string output = Host.Instance.Run("norlazo_forge_always_success on");
+
+                Assert.Contains("guarantee ON", output);
+                Assert.True(ForgeAdminModeService.AlwaysSucceed);
+            });
+        }
+
+        [Fact]
         public void AdminCommandNeedsDevcommands()
         {
             WithCheats(false, () =>
