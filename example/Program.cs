@@ -47,7 +47,7 @@ namespace RalneZo.Example
                 return null;
             }
 
-            // The loader's part: its folders, the plug-in table, the plug-in on a GameObject (Awake),
+            // The loader's part: its folders, the plug-in table, the plug-ins on a GameObject (Awake),
             // then Start. Debug Mode is on at the first start, so the start-up stages are logged.
             Paths.ConfigPath = Path.Combine(root, "config");
             Paths.PluginPath = Path.Combine(root, "plugins");
@@ -58,11 +58,16 @@ namespace RalneZo.Example
                 Directory.CreateDirectory(Paths.ConfigPath);
                 File.WriteAllText(configFile, "[90 - Diagnostics]\n\nDebug Mode = true\n");
             }
-            PluginInfo info = new PluginInfo { Metadata = metadata, Location = plugin.Location };
-            Chainloader.PluginInfos[metadata.GUID] = info;
             GameObject manager = new GameObject("BepInEx_Manager");
             UnityEngine.Object.DontDestroyOnLoad(manager);
-            info.Instance = (BaseUnityPlugin)manager.AddComponent(pluginType);
+            // The world-upgrade plug-in (a stand-in) comes first, so the plug-in's soft detection sees it.
+            foreach (Type loadedType in new[] { typeof(WorldUpgrade.WorldUpgradePlugin), pluginType })
+            {
+                BepInPlugin loaded = loadedType.GetCustomAttribute<BepInPlugin>();
+                PluginInfo info = new PluginInfo { Metadata = loaded, Location = loadedType.Assembly.Location };
+                Chainloader.PluginInfos[loaded.GUID] = info;
+                info.Instance = (BaseUnityPlugin)manager.AddComponent(loadedType);
+            }
             Frames.Run(1);
 
             // The game's part, in the game's order: main menu, localization, object database, scene

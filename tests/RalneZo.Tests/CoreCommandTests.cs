@@ -59,7 +59,7 @@ namespace RalneZo.Tests
             string output = Host.Instance.Run("norlazo_status");
 
             Assert.Contains("ZNetScene=ready", output);
-            Assert.Contains("UpgradeWorld=not installed", output);
+            Assert.Contains("UpgradeWorld=detected", output);
             Assert.Contains("TooltipOwner=NORLAZO", output);
             Assert.Contains("ServerSync initialized=True", output);
             Assert.Contains("critical=0", output);

@@ -58,22 +58,26 @@ namespace RalneZo.Tests
         [Fact]
         public void WorldUpgradeCommandsAreRegisteredOnlyWhenTheUpgradePlugInIsInstalled()
         {
-            Assert.DoesNotContain("norlazo_vegetation_add", Terminal.commands.Keys);
-            List<string> before = Terminal.commands.Keys.ToList();
-            Chainloader.PluginInfos["upgrade_world"] = new PluginInfo { Metadata = new BepInPlugin("upgrade_world", "Upgrade World", "1.0.0") };
+            Assert.Contains("brivovelamazingnature_locations", Terminal.commands.Keys);
+            Dictionary<string, Terminal.ConsoleCommand> before = new Dictionary<string, Terminal.ConsoleCommand>(Terminal.commands);
+            PluginInfo upgradeWorld = Chainloader.PluginInfos["upgrade_world"];
+            Chainloader.PluginInfos.Remove("upgrade_world");
             try
             {
+                Terminal.commands.Clear();
                 NorlazoCommandService.Reset();
                 Terminal.InitTerminal();
 
-                Assert.Contains("No registered prefab IDs were available for vegetation_add", Host.Instance.Run("norlazo_vegetation_add"));
-                Assert.Contains("brivovelamazingnature_locations", Terminal.commands.Keys);
+                Assert.Contains("norlazo_status", Terminal.commands.Keys);
+                Assert.DoesNotContain("norlazo_vegetation_add", Terminal.commands.Keys);
+                Assert.DoesNotContain("brivovelamazingnature_locations", Terminal.commands.Keys);
             }
             finally
             {
-                Chainloader.PluginInfos.Remove("upgrade_world");
-                foreach (string added in Terminal.commands.Keys.Except(before).ToList())
-                    Terminal.commands.Remove(added);
+                Chainloader.PluginInfos["upgrade_world"] = upgradeWorld;
+                Terminal.commands.Clear();
+                foreach (KeyValuePair<string, Terminal.ConsoleCommand> command in before)
+                    Terminal.commands.Add(command.Key, command.Value);
                 NorlazoCommandService.Reset();
                 Terminal.InitTerminal();
             }

@@ -1,9 +1,5 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using BepInEx;
-using BepInEx.Bootstrap;
-using Brivovel.Core.Commands;
+using System.Text.RegularExpressions;
 using Brivovel.Core.Configuration;
 using Brivovel.Core.Diagnostics;
 using UnityEngine;
@@ -60,26 +56,11 @@ namespace RalneZo.Tests
         [InlineData("BrivovelAmazingNature_locations", "locations_reset")]
         public void WorldUpgradeCommandsStageTheirOperationWhenUpgradeWorldIsLoaded(string command, string subcommand)
         {
-            Host host = Host.Instance;
-            List<string> before = Terminal.commands.Keys.ToList();
-            Chainloader.PluginInfos[Brivovel.Core.Compatibility.UpgradeWorldIntegrationService.UpgradeWorldGuid] = new PluginInfo();
-            try
-            {
-                NorlazoCommandService.Reset();
-                NorlazoCommandService.RegisterTerminalCommands();
+            string output = Host.Instance.Run(command);
 
-                string output = host.Run(command);
-
-                Assert.Contains("Prepared Upgrade World operation: " + subcommand + " (", output);
-            }
-            finally
-            {
-                Chainloader.PluginInfos.Remove(Brivovel.Core.Compatibility.UpgradeWorldIntegrationService.UpgradeWorldGuid);
-                foreach (string added in Terminal.commands.Keys.Except(before).ToList())
-                    Terminal.commands.Remove(added);
-                NorlazoCommandService.Reset();
-                NorlazoCommandService.RegisterTerminalCommands();
-            }
+            Match prepared = Regex.Match(output, "Prepared Upgrade World operation: " + subcommand + @" \((\d+) IDs\)");
+            Assert.True(prepared.Success, output);
+            Assert.Contains("Staged operation: " + subcommand + " (" + prepared.Groups[1].Value + " IDs).", output);
         }
     }
 }
