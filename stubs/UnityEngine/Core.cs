@@ -91,7 +91,8 @@ namespace UnityEngine
             return !IsNull(o);
         }
 
-        // A shallow copy; types holding containers copy them in CopyFrom.
+        // The engine's own state is copied as it is (shallow; engine types holding containers copy them
+        // in their override); a script's fields are copied as the engine's serializer does.
         internal virtual Object CloneObject()
         {
             Object copy = (Object)MemberwiseClone();
@@ -102,6 +103,7 @@ namespace UnityEngine
             {
                 copy.name = name + "(Clone)";
             }
+            Serialization.CopyScriptFields(this, copy);
             return copy;
         }
 
@@ -1357,6 +1359,16 @@ namespace UnityEngine
                         }
                     }
                 }
+                // One fixed step a frame; inside it Time.deltaTime reports the fixed step, as in the engine.
+                Time.s_inFixedStep = true;
+                foreach (MonoBehaviour b in behaviours)
+                {
+                    if (Runs(b) && b.m_started)
+                    {
+                        Lifecycle.Call(b, "FixedUpdate");
+                    }
+                }
+                Time.s_inFixedStep = false;
                 foreach (MonoBehaviour b in behaviours)
                 {
                     if (Runs(b) && b.m_started)
@@ -1422,7 +1434,14 @@ namespace UnityEngine
 
         public static float unscaledTime { get; private set; }
 
-        public static float deltaTime { get; set; } = 1f / 60f;
+        private static float s_deltaTime = 1f / 60f;
+        internal static bool s_inFixedStep;
+
+        public static float deltaTime
+        {
+            get { return s_inFixedStep ? fixedDeltaTime : s_deltaTime; }
+            set { s_deltaTime = value; }
+        }
 
         public static float unscaledDeltaTime
         {
