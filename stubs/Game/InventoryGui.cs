@@ -46,7 +46,7 @@ public class InventoryGui : MonoBehaviour
     private TMP_Text m_weight;
     private bool m_visible;
     private bool m_inCraftTab = true;
-    private float m_craftDuration = 1f;
+    private const float CraftDuration = 1f;
     private float m_craftTimer = -1f;
 
     public void Awake()
@@ -139,7 +139,7 @@ public class InventoryGui : MonoBehaviour
             return;
         }
         m_craftTimer += dt;
-        if (m_craftTimer >= m_craftDuration)
+        if (m_craftTimer >= CraftDuration)
         {
             m_craftTimer = -1f;
             DoCrafting(player);

@@ -15,8 +15,6 @@ public class ZNetView : MonoBehaviour
 
     public void Awake()
     {
-        // A copy starts without the network record of the object it was copied from.
-        m_zdo = null;
         if (m_forceDisableInit || m_ghostInit)
         {
             return;
