@@ -58,6 +58,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     private bool m_dead;
     private float m_liquidLevel = -10000f;
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public virtual void Awake()
     {
         s_characters.Add(this);
@@ -75,6 +76,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
     {
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public virtual void OnDestroy()
     {
         s_characters.Remove(this);
@@ -129,11 +131,13 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
         RPC_Damage(0L, hit);
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit)
     {
         if (IsDead() || IsTeleporting() || InCutscene())
@@ -224,6 +228,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public virtual void OnDeath()
     {
         m_dead = true;
@@ -279,6 +284,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         return 0f;
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public HitData.DamageModifiers GetDamageModifiers(WeakSpot weakspot = null)
     {
         HitData.DamageModifiers modifiers = weakspot != null ? weakspot.m_damageModifiers : m_damageModifiers.Clone();

@@ -55,6 +55,7 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         drop.m_itemData.m_cheated = cheated;
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
     {
         if (item == null || item.m_dropPrefab == null)

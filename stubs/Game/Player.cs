@@ -200,6 +200,7 @@ public class Player : Humanoid
         return best;
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public new void EdgeOfWorldKill(float dt)
     {
         base.EdgeOfWorldKill(dt);
@@ -304,6 +305,7 @@ public class Player : Humanoid
     {
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void GetTotalFoodValue(out float hp, out float stamina, out float eitr)
     {
         hp = GetBaseFoodHP();

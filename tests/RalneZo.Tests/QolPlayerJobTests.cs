@@ -22,7 +22,7 @@ namespace RalneZo.Tests
                 Terminal.m_cheat = true;
                 player.transform.position = new Vector3(11000f, 0f, 0f);
 
-                player.EdgeOfWorldKill(0.1f);
+                Frames.Run(2);
 
                 Assert.False(player.IsDead());
             }
