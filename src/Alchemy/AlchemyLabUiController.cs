@@ -518,7 +518,7 @@ namespace Brivovel.Alchemy
                     int signature = ComputeResearchInventorySignature(player);
                     if (signature != _lastResearchInventorySignature)
                     {
-                        _lastResearchInventorySignature = signature;
+                        _lastResearchInventorySignature = int.MinValue;
                         _researchDirty = true;
                     }
                 }
