@@ -413,18 +413,28 @@ namespace Brivovel.Core.Assets
                         && assetPath.IndexOf("/resist/", StringComparison.OrdinalIgnoreCase) < 0
                         && assetPath.IndexOf("/oil/", StringComparison.OrdinalIgnoreCase) < 0
                         && assetPath.IndexOf("/boss-flask/", StringComparison.OrdinalIgnoreCase) < 0)
-                    || LoadedPrefabNames.Contains(assetName)) continue;
+                    || IsPrefabNameLoadedIgnoreCase(assetName)) continue;
 
                 GameObject prefab = _bundle.LoadAsset<GameObject>(assetPath);
                 // The root name must match the index key ignoring case. Unlike declared prefabs,
                 // it is not renamed, and a mismatch is skipped without a message.
                 if (prefab == null || !string.Equals(prefab.name, assetName, StringComparison.OrdinalIgnoreCase)
-                    || !LoadedPrefabNames.Add(assetName)) continue;
+                    || !LoadedPrefabNames.Add(prefab.name)) continue;
                 ShaderReplacment.Replace(prefab);
                 AssetRegistry.Other.Add(prefab);
                 loaded++;
             }
             Core.Diagnostics.ModLog.DiagnosticInfo("Alchemy", "Authored potion SFX/VFX available=" + loaded + ".");
+        }
+
+        private static bool IsPrefabNameLoadedIgnoreCase(string name)
+        {
+            foreach (string loadedName in LoadedPrefabNames)
+            {
+                if (string.Equals(loadedName, name, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
         }
 
         private static void LoadAlchemyVisualTemplates()
