@@ -84,7 +84,7 @@ namespace Brivovel.Core
                     string.Equals(name, "brivovel papayon pack", StringComparison.OrdinalIgnoreCase))
                     return name + " [" + guid + "]";
             }
-            // An empty string means no conflict. Awake tests for this with IsNullOrEmpty.
+            // An empty string means no conflict. Awake and Start test for this with IsNullOrEmpty.
             return string.Empty;
         }
 
@@ -285,6 +285,16 @@ namespace Brivovel.Core
         }
         private void Start()
         {
+            // Plugins loaded after this one are only listed once Awake has returned, so the
+            // check runs again here, after the loader has gone through every plugin.
+            string lateConflict = DetectLegacyContentConflicts();
+            if (!string.IsNullOrEmpty(lateConflict))
+            {
+                Logger.LogFatal("[Compatibility] NORLAZO is incompatible with " + lateConflict + ". Remove the legacy content mod before enabling NORLAZO. NORLAZO startup aborted.");
+                SafeShutdown();
+                enabled = false;
+                return;
+            }
             Brivovel.Core.Compatibility.PathOfValheimanCompatibility.Initialize(Logger);
             // It must run after Awake-phase AssetLoader/JSON initialization on
             // dedicated servers, where Start can precede the ObjectDB Awake hook.
