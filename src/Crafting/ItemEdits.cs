@@ -1678,6 +1678,7 @@ namespace Brivovel.Crafting
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
             component.m_itemData.m_durability = durability == -1f ? component.m_itemData.m_durability : durability;
+            component.m_itemData.m_shared.m_maxDurability = durability == -1f ? component.m_itemData.m_shared.m_maxDurability : durability;
             component.m_itemData.m_shared.m_durabilityPerLevel = durabilityPerLevel == -1f ? component.m_itemData.m_shared.m_durabilityPerLevel : durabilityPerLevel;
             component.m_itemData.m_shared.m_useDurabilityDrain = useDrain == -1f ? component.m_itemData.m_shared.m_useDurabilityDrain : useDrain;
         }
