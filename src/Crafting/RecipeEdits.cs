@@ -896,6 +896,7 @@ namespace Brivovel.Crafting
                     requirements.Add(createReq("ElderBark", 16, 8));
                     requirements.Add(createReq("DeerHide", 4, 2));
                     requirements.Add(createReq("NeckSkin_bal", 6, 3));
+                    recipe.m_resources = requirements.ToArray();
                     recipe.m_craftingStation = TableMapper.heavyWorkbench;
                     recipe.m_repairStation = recipe.m_craftingStation;
                     recipe.m_minStationLevel = 1;
@@ -905,6 +906,7 @@ namespace Brivovel.Crafting
                     requirements.Add(createReq("ElderBark", 12, 6));
                     requirements.Add(createReq("BoarHide_bal", 4, 2));
                     requirements.Add(createReq("NeckSkin_bal", 4, 2));
+                    recipe.m_resources = requirements.ToArray();
                     recipe.m_craftingStation = TableMapper.heavyWorkbench;
                     recipe.m_repairStation = recipe.m_craftingStation;
                     recipe.m_minStationLevel = 1;
@@ -914,6 +916,7 @@ namespace Brivovel.Crafting
                     requirements.Add(createReq("ElderBark", 12, 6));
                     requirements.Add(createReq("LeatherScraps", 4, 2));
                     requirements.Add(createReq("NeckSkin_bal", 2, 1));
+                    recipe.m_resources = requirements.ToArray();
                     recipe.m_craftingStation = TableMapper.heavyWorkbench;
                     recipe.m_repairStation = recipe.m_craftingStation;
                     recipe.m_minStationLevel = 1;
@@ -1325,6 +1328,7 @@ namespace Brivovel.Crafting
                     requirements.Add(createReq("StrawThread_bal", 2, 1));
                     requirements.Add(createReq("TrollHide", 4, 2));
                     requirements.Add(createReq("BoneFragments", 4, 2));
+                    recipe.m_resources = requirements.ToArray();
                     recipe.m_craftingStation = TableMapper.heavyWorkbench;
                     recipe.m_repairStation = TableMapper.heavyWorkbench;
                     break;
@@ -1333,6 +1337,7 @@ namespace Brivovel.Crafting
                     requirements.Add(createReq("StrawThread_bal", 4, 2));
                     requirements.Add(createReq("TrollHide", 8, 4));
                     requirements.Add(createReq("BoneFragments", 4, 2));
+                    recipe.m_resources = requirements.ToArray();
                     recipe.m_craftingStation = TableMapper.heavyWorkbench;
                     recipe.m_repairStation = TableMapper.heavyWorkbench;
                     break;
