@@ -752,6 +752,7 @@ namespace Brivovel.Equipment
             if (shared == null || shared.m_attack == null) { rejection = "no-primary"; return false; }
             if (shared.m_skillType != Skills.SkillType.Pickaxes) { rejection = "not-pickaxes-skill"; return false; }
             if (shared.m_damages.m_pickaxe <= 0f) { rejection = "no-pickaxe-damage"; return false; }
+            if (!explicitInclude && HasMeaningfulNonPickaxeDamage(shared.m_damages)) { rejection = "combat-profile"; return false; }
             return true;
         }
 
