@@ -85,9 +85,11 @@ namespace Brivovel.Equipment
             if (shared == null) return false;
             // The floor only ever raises a level. With current 1 and floor 2 the level becomes 2,
             // while current 3 stays and the call returns false. A missing entry counts as below
-            // any floor, so even a floor of 0 adds a Normal entry.
+            // any floor, so even a floor of 0 adds a Normal entry. An Immune entry reads as level 0
+            // but already passes any floor, so it is kept.
             minLevel = Mathf.Clamp(minLevel, -3, 3);
             var current = GetResistanceLevel(shared, type);
+            if (IsImmune(shared, type)) return false;
             if (!current.HasValue || current.Value < minLevel)
                 return SetResistance(shared, type, minLevel);
             return false;
@@ -144,6 +146,18 @@ namespace Brivovel.Equipment
             if (level == 1) return HitData.DamageModifier.SlightlyResistant;
             if (level == 2) return HitData.DamageModifier.Resistant;
             return HitData.DamageModifier.VeryResistant;
+        }
+
+        private static bool IsImmune(ItemDrop.ItemData.SharedData shared, HitData.DamageType type)
+        {
+            if (shared.m_damageModifiers == null) return false;
+            for (int i = 0; i < shared.m_damageModifiers.Count; i++)
+            {
+                var pair = shared.m_damageModifiers[i];
+                if (pair.m_type == type)
+                    return pair.m_modifier == HitData.DamageModifier.Immune;
+            }
+            return false;
         }
 
         private static int ModifierToLevel(HitData.DamageModifier mod)
