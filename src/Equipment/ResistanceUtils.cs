@@ -1314,7 +1314,8 @@ namespace Brivovel.Equipment
             { "Legs", 1.5f },
             { "Helmet", 1.25f },
             { "Shield", 1.25f },
-            { "Cape", 0.75f }
+            { "Cape", 0.75f },
+            { "Belt", 0.5f }
         };
     }
 }
