@@ -51,9 +51,9 @@ public static class WeaponTierApplier
                 // Current durability either refills to the new maximum or is clamped into 0..max,
                 // which keeps it from going over a lowered maximum.
                 if (resetCurrentDurabilityToMax)
-                    data.m_durability = shared.m_maxDurability;
+                    data.m_durability = data.GetMaxDurability();
                 else
-                    data.m_durability = Mathf.Clamp(data.m_durability, 0f, shared.m_maxDurability);
+                    data.m_durability = Mathf.Clamp(data.m_durability, 0f, data.GetMaxDurability());
             }
         }
         // Perks run after the base stats, so they work on the values just written. Subtype perks
