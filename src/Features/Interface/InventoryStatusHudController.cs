@@ -111,6 +111,7 @@ namespace Brivovel.Features.Interface
             AddImage(root.transform, "SlotsIcon", _bagIcon, -30f);
             _weightText = AddText(root.transform, "WeightValue", font, -4f);
             _slotsText = AddText(root.transform, "SlotsValue", font, -29f);
+            _lastSlots = -1; _lastCapacity = -1; _lastWeightTenths = int.MinValue; _lastMaxWeightTenths = int.MinValue;
             ApplyConfiguredLayout();
             root.SetActive(true);
             // Zero makes the next Update sample at once instead of waiting up to 0.25 s.
