@@ -160,12 +160,12 @@ namespace Brivovel.Features.QualityOfLife {
         internal static bool AutoSplit(InventoryGui gui, InventoryGrid grid, ItemDrop.ItemData item,
             int draggedAmount) {
             if (PathOfValheimanCompatibility.IsPresent() || _splitFaulted || NextQolConfig.AutoSplitStack?.Value != true || NextQolConfig.SplitKey?.Value.IsPressed() != true
-                || gui == null || grid == null || item == null || item.m_stack < 2 || draggedAmount > 0
+                || gui == null || grid == null || item == null || item.m_stack < 2 || gui.m_dragItem != null
                 || SetupDragItem == null || Player.m_localPlayer == null || !InventoryGui.IsVisible()) return false;
             Inventory inventory = grid.GetInventory();
             if (inventory == null || !inventory.ContainsItem(item)) return false;
             // Integer halving: a stack of 7 drags 3 and leaves 4. A right-click during an active
-            // drag (draggedAmount > 0) is left to native code.
+            // drag (a drag item is set) is left to native code.
             int half = item.m_stack / 2;
             if (half < 1) return false;
             SetupDragItem.Invoke(gui, new object[] { item, inventory, half });
