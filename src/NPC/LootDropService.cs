@@ -34,7 +34,7 @@ namespace Brivovel.NPC
         /// </summary>
         private static List<KeyValuePair<GameObject, int>> GetLimitedDrops(List<KeyValuePair<GameObject, int>> drops, int limit)
         {
-            if (drops.Count <= limit || drops.Count == limit + 1) return drops;
+            if (drops.Count <= limit) return drops;
             var pool = new List<KeyValuePair<GameObject, int>>(drops);
             var result = new List<KeyValuePair<GameObject, int>>(limit);
             for (var index = 0; index < limit; index++)
