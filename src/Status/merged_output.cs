@@ -889,6 +889,8 @@ namespace Brivovel.Status {
         private void CharacterType()
         {
             string characterName = m_character.gameObject.name;
+            int suffixIndex = characterName.IndexOf('(');
+            if (suffixIndex >= 0) characterName = characterName.Substring(0, suffixIndex).TrimEnd();
 
             switch (characterName)
             {
@@ -918,7 +920,7 @@ namespace Brivovel.Status {
 
             // Capacity scales with creature level. A level 2 Draugr gets 2 * (25 + 10) = 70. Names
             // not listed keep a bonus of 10, so a level 1 creature gets 20. Matching is on the
-            // exact game object name.
+            // game object name without its instance suffix.
             this.m_absorbDamage = this.level * (this.bonusShield + this.m_baseAbsorbDamage);
         }
 
