@@ -1634,6 +1634,7 @@ namespace Brivovel.Vegetation
                     AddDropToPickable(pickable, "Straw_bal", 1, 1, 0.65f);
                     break;
                 case "Pickable_Mushroom_Random_bal":
+                case "Pickable_Mushroom_Random_Farm_bal":
                     setPickablPlantSetup(pickable);
                     AddDropToPickable(pickable, "MushroomBlue", 2, 3, 1f);
                     AddDropToPickable(pickable, "MushroomYellow", 2, 3, 1f);
