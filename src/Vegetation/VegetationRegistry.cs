@@ -108,8 +108,6 @@ namespace Brivovel.Vegetation
                 || name.IndexOf("Tree", StringComparison.OrdinalIgnoreCase) >= 0
                 || name.IndexOf("Cliff", StringComparison.OrdinalIgnoreCase) >= 0
                 || name.IndexOf("Deposit", StringComparison.OrdinalIgnoreCase) >= 0;
-            // Berry prefabs are never thinned.
-            if (!isDecoration || name.IndexOf("Berry", StringComparison.OrdinalIgnoreCase) >= 0) return;
 
             var isLowVisualFiller = name == "ormbunke_blue_bal"
                 || name == "shrub_bal"
@@ -121,6 +119,8 @@ namespace Brivovel.Vegetation
                 || name == "iceLump_bal"
                 || name == "rock2_ice_bal"
                 || name == "rock3_ice_bal";
+            // Berry prefabs are never thinned.
+            if ((!isDecoration && !isLowVisualFiller && !isIceFiller) || name.IndexOf("Berry", StringComparison.OrdinalIgnoreCase) >= 0) return;
             // The named fillers are always thinned. Other decorations are thinned only when m_max
             // is at least 4.
             if (!isLowVisualFiller && !isIceFiller && (vegetation.m_max < 4f || (vegetation.m_forcePlacement && vegetation.m_max < 2f))) return;
