@@ -175,5 +175,22 @@ namespace RalneZo.Tests
             Object.Destroy(sledge);
             Object.Destroy(tool);
         }
+
+        [Fact]
+        public void PickaxeWithAWeaponsDamageGetsNoQuarryStrike()
+        {
+            GameObject sledge = SledgeTemplate();
+            GameObject pickaxe = TestItems.Make("QuarryTestWarPick", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Pickaxes);
+            ItemDrop.ItemData.SharedData shared = TestItems.Shared(pickaxe);
+            shared.m_damages.m_pickaxe = 30f;
+            shared.m_damages.m_slash = 40f;
+            Attack before = shared.m_secondaryAttack;
+
+            Reconcile(sledge, pickaxe);
+
+            Assert.Same(before, shared.m_secondaryAttack);
+            Object.Destroy(sledge);
+            Object.Destroy(pickaxe);
+        }
     }
 }
