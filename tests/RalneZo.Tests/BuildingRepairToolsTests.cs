@@ -77,5 +77,37 @@ namespace RalneZo.Tests
                 Remove(target);
             }
         }
+
+        [Fact]
+        public void ARepairAimedAtAPieceAwayFromItsStationLeavesItDamaged()
+        {
+            Host unused = Host.Instance;
+            Player player = Player.m_localPlayer;
+            GameObject previousHover = player.m_hovering;
+            float stamina = player.m_stamina;
+            WearNTear target = DamagedPiece("TestStationWall", new Vector3(340f, 0f, 340f));
+            GameObject stationObject = new GameObject("TestFarWorkbench");
+            try
+            {
+                stationObject.transform.position = player.transform.position + new Vector3(500f, 0f, 500f);
+                CraftingStation station = stationObject.AddComponent<CraftingStation>();
+                station.m_name = "$piece_testbench";
+                target.GetComponent<Piece>().m_craftingStation = station;
+                player.m_hovering = null;
+                player.m_stamina = 50f;
+
+                player.Repair(CombatJobsTests.Sword(), target.GetComponent<Piece>());
+
+                Assert.Equal(0.5f, target.GetHealthPercentage());
+                Assert.Equal(50f, player.m_stamina);
+            }
+            finally
+            {
+                player.m_hovering = previousHover;
+                player.m_stamina = stamina;
+                Remove(target);
+                Object.DestroyImmediate(stationObject);
+            }
+        }
     }
 }
