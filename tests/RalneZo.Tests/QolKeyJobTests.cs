@@ -122,5 +122,40 @@ namespace RalneZo.Tests
                 Object.DestroyImmediate(chestObject);
             }
         }
+
+        [Fact]
+        public void ShiftRightClickOnAStackDragsHalfOfIt()
+        {
+            Host host = Host.Instance;
+            Player player = Player.m_localPlayer;
+            Inventory previousInventory = player.m_inventory;
+            InventoryGui previousGui = InventoryGui.instance;
+            GameObject guiObject = new GameObject("InventoryGui_split_test");
+            ItemDrop.ItemData resin = new ItemDrop.ItemData { m_stack = 10 };
+            resin.m_shared.m_name = "$item_resin";
+            resin.m_shared.m_maxStackSize = 50;
+            try
+            {
+                player.m_inventory = new Inventory("Inventory", null, 8, 4);
+                player.GetInventory().AddItem(resin);
+                InventoryGui gui = guiObject.AddComponent<InventoryGui>();
+                typeof(InventoryGui).GetField("m_visible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gui, true);
+                InventoryGrid grid = guiObject.AddComponent<InventoryGrid>();
+                grid.UpdateInventory(player.GetInventory(), player, null);
+                Input.HeldKeys.Add(KeyCode.LeftShift);
+
+                gui.OnRightClickItem(grid, resin, new Vector2i(0, 0));
+
+                Assert.Same(resin, gui.m_dragItem);
+                Assert.Equal(5, gui.m_dragAmount);
+            }
+            finally
+            {
+                Input.HeldKeys.Clear();
+                player.m_inventory = previousInventory;
+                Object.DestroyImmediate(guiObject);
+                InventoryGui.instance = previousGui;
+            }
+        }
     }
 }
