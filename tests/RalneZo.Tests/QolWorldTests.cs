@@ -8,8 +8,10 @@ namespace RalneZo.Tests
 {
     public class QolWorldTests
     {
-        [Fact]
-        public void LootDropsAreCutToTwoPlusLevel()
+        [Theory]
+        [InlineData(6)]
+        [InlineData(4)]
+        public void LootDropsAreCutToTwoPlusLevel(int drops)
         {
             Host host = Host.Instance;
             GameObject monster = new GameObject("TestMonster_qol");
@@ -17,7 +19,7 @@ namespace RalneZo.Tests
             {
                 monster.AddComponent<Character>().m_level = 1;
                 CharacterDrop drop = monster.AddComponent<CharacterDrop>();
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < drops; i++)
                     drop.m_drops.Add(new CharacterDrop.Drop { m_prefab = ObjectDB.instance.GetItemPrefab("Wood") });
 
                 Assert.Equal(3, drop.GenerateDropList().Count);
