@@ -132,5 +132,28 @@ namespace RalneZo.Tests
                     Object.DestroyImmediate(prefab);
             }
         }
+
+        [Fact]
+        public void FarmMushroomPickGivesTheMushroomExtras()
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject mushroom = Item("Mushroom");
+            GameObject patch = new GameObject("Pickable_Mushroom_Random_Farm_bal");
+            try
+            {
+                Pickable pickable = patch.AddComponent<Pickable>();
+                RuntimeRegistry.Prefabs.Register(mushroom);
+
+                Brivovel.Core.Launch.vegetationDropFix.ApplySingle(new PrefabEditContext(patch, RuntimeRegistry.Prefabs), ZNetScene.instance);
+
+                Assert.Same(mushroom, Assert.Single(pickable.m_extraDrops.m_drops).m_item);
+            }
+            finally
+            {
+                RuntimeRegistry.Prefabs.Rebuild(ZNetScene.instance.m_prefabs);
+                foreach (GameObject prefab in new[] { mushroom, patch })
+                    Object.DestroyImmediate(prefab);
+            }
+        }
     }
 }
