@@ -222,6 +222,26 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void AReagentPickedUpWhileTheResearchTabIsOpenJoinsTheList()
+        {
+            Host host = Host.Instance;
+            using (AlchemyItems items = new AlchemyItems())
+            using (LabSession lab = new LabSession())
+            {
+                items.Give("Blueberries", 1);
+                lab.Lab.Interact(lab.Player, false, false);
+                lab.Click("ResearchTab");
+                lab.Tick(0.1f, 1);
+                Assert.DoesNotContain(lab.Gui.GetComponentsInChildren<Button>(true), button => button.name == "NORLAZO_AlchemyResearch_Raspberry");
+
+                items.Give("Raspberry", 1);
+                lab.Tick(0.3f, 2);
+
+                Assert.Contains(lab.Gui.GetComponentsInChildren<Button>(true), button => button.name == "NORLAZO_AlchemyResearch_Raspberry");
+            }
+        }
+
+        [Fact]
         public void WalkingAwayFromTheLabClosesTheInventoryAndTheSession()
         {
             Host host = Host.Instance;
