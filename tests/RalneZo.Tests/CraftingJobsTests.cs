@@ -379,6 +379,33 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void GameArmorRecipeEditTakesItsNewCost()
+        {
+            ObjectDB db = ObjectDB.instance;
+            Item("StrawThread_bal");
+            Item("TrollHide");
+            Item("BoneFragments");
+            Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.name = "Recipe_HelmetTrollLeather";
+            recipe.m_item = Item("HelmetTrollLeather", 1).GetComponent<ItemDrop>();
+            recipe.m_resources = new[] { new Piece.Requirement { m_resItem = db.GetItemPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 5 } };
+            db.m_recipes.Add(recipe);
+            try
+            {
+                ObjectDbContentService.Reset();
+                db.Awake();
+
+                Assert.Equal(new[] { "StrawThread_bal:2", "TrollHide:4", "BoneFragments:4" }, recipe.m_resources.Take(3).Select(r => r.m_resItem.name + ":" + r.m_amount));
+            }
+            finally
+            {
+                db.m_recipes.Remove(recipe);
+                ExistingRecipeEditService.Forget(recipe);
+                UnityEngine.Object.Destroy(recipe);
+            }
+        }
+
+        [Fact]
         public void FoodBalanceGivesCatalogFoodsTheirValuesAndTakesFoodFromRawIngredients()
         {
             FoodBalanceEntry entry = FoodBalanceCatalog.FinishedFoods[0];
