@@ -406,6 +406,18 @@ namespace RalneZo.Tests
         }
 
         [Fact]
+        public void HammerRebalanceRaisesItsMaximumDurability()
+        {
+            GameObject hammer = new GameObject("Hammer");
+            ItemDrop.ItemData.SharedData data = hammer.AddComponent<ItemDrop>().m_itemData.m_shared;
+            _made.Add(hammer);
+
+            Launch.itemEdits.editItems(new List<GameObject> { hammer });
+
+            Assert.Equal(300f, data.m_maxDurability);
+        }
+
+        [Fact]
         public void FoodBalanceGivesCatalogFoodsTheirValuesAndTakesFoodFromRawIngredients()
         {
             FoodBalanceEntry entry = FoodBalanceCatalog.FinishedFoods[0];
