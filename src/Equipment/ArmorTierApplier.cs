@@ -97,9 +97,9 @@ namespace Brivovel.Equipment
             // When durability is not reset, it is clamped so it never exceeds a maximum that the
             // new tier may have lowered.
             if (resetCurrentDurabilityToMax)
-                drop.m_itemData.m_durability = shared.m_maxDurability;
+                drop.m_itemData.m_durability = drop.m_itemData.GetMaxDurability();
             else
-                drop.m_itemData.m_durability = Mathf.Clamp(drop.m_itemData.m_durability, 0f, shared.m_maxDurability);
+                drop.m_itemData.m_durability = Mathf.Clamp(drop.m_itemData.m_durability, 0f, drop.m_itemData.GetMaxDurability());
 
             return true;
         }
