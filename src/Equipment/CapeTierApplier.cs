@@ -93,9 +93,9 @@ namespace Brivovel.Equipment
 
             // Durability policy
             if (resetCurrentDurabilityToMax)
-                item.m_itemData.m_durability = sh.m_maxDurability;
+                item.m_itemData.m_durability = item.m_itemData.GetMaxDurability();
             else
-                item.m_itemData.m_durability = Mathf.Clamp(item.m_itemData.m_durability, 0f, sh.m_maxDurability);
+                item.m_itemData.m_durability = Mathf.Clamp(item.m_itemData.m_durability, 0f, item.m_itemData.GetMaxDurability());
 
             return true;
         }

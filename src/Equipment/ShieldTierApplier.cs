@@ -146,9 +146,9 @@ namespace Brivovel.Equipment
             // Without a reset, current durability is kept but clamped into the new range, because
             // the new maximum may be lower than the old one.
             if (resetDurability)
-                itemDrop.m_itemData.m_durability = s.m_maxDurability;
+                itemDrop.m_itemData.m_durability = itemDrop.m_itemData.GetMaxDurability();
             else
-                itemDrop.m_itemData.m_durability = Mathf.Clamp(itemDrop.m_itemData.m_durability, 0f, s.m_maxDurability);
+                itemDrop.m_itemData.m_durability = Mathf.Clamp(itemDrop.m_itemData.m_durability, 0f, itemDrop.m_itemData.GetMaxDurability());
 
             return true;
         }
