@@ -14,14 +14,14 @@ internal static class AlchemyWeaponOilService
     {
         var index = new Dictionary<string, AlchemyFormulaDefinition>(StringComparer.Ordinal);
         var definitions = AlchemyGeneratedPrefabCatalog.Definitions;
-        for (var index1 = 0; index1 < definitions.Length; ++index1)
+        for (var i = 0; i < definitions.Length; ++i)
         {
-            var known = definitions[index1];
-            if (!(known != null && known.IsProduct && known.Formula != null) || known.Formula.Group != AlchemyFormulaGroup.Oil)
+            var definition = definitions[i];
+            if (!(definition != null && definition.IsProduct && definition.Formula != null) || definition.Formula.Group != AlchemyFormulaGroup.Oil)
                 continue;
             // The key must match the status effect's name, because Apply looks up active effects
             // by name.
-            index["SE_Alchemy_" + known.PrefabId] = known.Formula;
+            index["SE_Alchemy_" + definition.PrefabId] = definition.Formula;
         }
 
         return index;
@@ -60,7 +60,7 @@ internal static class AlchemyWeaponOilService
         if (hit.m_damage.m_chop > 0.0 || hit.m_damage.m_pickaxe > 0.0)
             return;
         // Negative components count as zero.
-        var num = Math.Max(0.0f, hit.m_damage.m_blunt) + Math.Max(0.0f, hit.m_damage.m_pierce) +
+        var physical = Math.Max(0.0f, hit.m_damage.m_blunt) + Math.Max(0.0f, hit.m_damage.m_pierce) +
                   Math.Max(0.0f, hit.m_damage.m_slash);
         var seMan = player.GetSEMan();
         var statusEffects = (seMan != null ? seMan.GetStatusEffects() : null);
@@ -75,21 +75,21 @@ internal static class AlchemyWeaponOilService
             if (!OilByStatusName.TryGetValue(statusEffect.name, out formulaDefinition))
                 continue;
             // Minor is 5%, Medium 10%, and any other tier 15%.
-            var num1 = formulaDefinition.Tier == AlchemyTier.Minor
+            var rate = formulaDefinition.Tier == AlchemyTier.Minor
                 ? 0.05f
                 : (formulaDefinition.Tier == AlchemyTier.Medium ? 0.1f : 0.15f);
-            var flag = formulaDefinition.SecondaryAffinity != AffinityType.None;
+            var dual = formulaDefinition.SecondaryAffinity != AffinityType.None;
             // A two-element oil halves the rate for each element, so a Medium oil adds 5% to each.
-            var num2 = flag ? num1 * 0.5f : num1;
+            var elementRate = dual ? rate * 0.5f : rate;
             // Each element's bonus is based on the hit's physical total plus what that element
             // already carries. Both bases are read before anything is added, so the primary bonus
             // never raises the secondary's base. Example: 40 physical, 10 fire, Medium
             // single-element oil gives (40 + 10) × 0.1 = 5 extra fire.
-            var num3 = num + GetElementalDamage(hit.m_damage, formulaDefinition.PrimaryAffinity);
-            var num4 = flag ? num + GetElementalDamage(hit.m_damage, formulaDefinition.SecondaryAffinity) : 0.0f;
-            AddElementalDamage(ref hit.m_damage, formulaDefinition.PrimaryAffinity, num3 * num2);
-            if (flag)
-                AddElementalDamage(ref hit.m_damage, formulaDefinition.SecondaryAffinity, num4 * num2);
+            var primaryBase = physical + GetElementalDamage(hit.m_damage, formulaDefinition.PrimaryAffinity);
+            var secondaryBase = dual ? physical + GetElementalDamage(hit.m_damage, formulaDefinition.SecondaryAffinity) : 0.0f;
+            AddElementalDamage(ref hit.m_damage, formulaDefinition.PrimaryAffinity, primaryBase * elementRate);
+            if (dual)
+                AddElementalDamage(ref hit.m_damage, formulaDefinition.SecondaryAffinity, secondaryBase * elementRate);
             // Only the first matching oil in status-effect order applies; any others are ignored.
             break;
         }
