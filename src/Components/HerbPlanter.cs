@@ -52,16 +52,16 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
             return;
 
         m_nview.Register("RPC_AddFuel", new Action<long>(RPC_AddFuel));
-        WearNTear component = GetComponent<WearNTear>();
-        if (component != null)
-            component.m_onDestroyed += OnDestroyed;
+        WearNTear wearNTear = GetComponent<WearNTear>();
+        if (wearNTear != null)
+            wearNTear.m_onDestroyed += OnDestroyed;
         // Ticks are clamped to at least one second.
         if (m_tick < 1f)
             m_tick = 1f;
         // Since m_tick is at least 1, the Min is always 1, so the offset lies in [0, 1) and
         // staggers first ticks between instances.
-        float num1 = Mathf.Repeat(GetInstanceID() * 0.137f, Mathf.Min(m_tick, 1f));
-        InvokeRepeating("UpdatePlanter", m_tick + num1, m_tick);
+        float offset = Mathf.Repeat(GetInstanceID() * 0.137f, Mathf.Min(m_tick, 1f));
+        InvokeRepeating("UpdatePlanter", m_tick + offset, m_tick);
     }
 
     public string GetHoverText()
@@ -69,10 +69,10 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
         // The hover text checks access without flashing the ward, unlike UseItem and Interact.
         if (!PrivateArea.CheckAccess(transform.position, 0.0f, false, false))
             return Localization.instance.Localize(m_name + "\n$piece_noaccess");
-        var str1 = m_fuel != null && m_fuel.m_itemData != null && m_fuel.m_itemData.m_shared != null ? m_fuel.m_itemData.m_shared.m_name : "$tag_fuel_bal";
-        var str2 = GetCurrentStateText();
-        var str3 = string.Format("{0} ({1}: {2:0.##})\n{3}\n[<color=yellow><b>1-8</b></color>] $piece_smelter_add {1}", m_name, str1, GetFuel(), str2);
-        return Localization.instance.Localize(str3);
+        var fuelName = m_fuel != null && m_fuel.m_itemData != null && m_fuel.m_itemData.m_shared != null ? m_fuel.m_itemData.m_shared.m_name : "$tag_fuel_bal";
+        var stateText = GetCurrentStateText();
+        var hoverText = string.Format("{0} ({1}: {2:0.##})\n{3}\n[<color=yellow><b>1-8</b></color>] $piece_smelter_add {1}", m_name, fuelName, GetFuel(), stateText);
+        return Localization.instance.Localize(hoverText);
     }
 
     public string GetHoverName() => m_name;
@@ -157,9 +157,9 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
             return;
         // Status is set on every client so visuals match, but only the owner advances the growth
         // timer and spawns.
-        var flag1 = UpdateCover();
-        var flag2 = CheckDayNightTime();
-        if (flag1)
+        var blocked = UpdateCover();
+        var rightTime = CheckDayNightTime();
+        if (blocked)
         {
             status = Status.Blocked;
             SetActive(m_disabledObject, true);
@@ -178,7 +178,7 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
             else
             {
                 SetActive(m_haveFuelObject, true);
-                if (!flag2)
+                if (!rightTime)
                 {
                     status = Status.Inactive;
                     SetActive(m_enabledObject, false);
@@ -191,8 +191,8 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
                         return;
                     // With tick 5 and 50 seconds per unit, the owner spawns on the tenth growing
                     // tick.
-                    var num1 = Mathf.Max(0.0f, m_nview.GetZDO().GetFloat(ZDOVars.s_product)) + m_tick;
-                    m_nview.GetZDO().Set(ZDOVars.s_product, num1);
+                    var product = Mathf.Max(0.0f, m_nview.GetZDO().GetFloat(ZDOVars.s_product)) + m_tick;
+                    m_nview.GetZDO().Set(ZDOVars.s_product, product);
                     // Sprout needs status Growing, which was set just above on this same tick.
                     if (!Sprout())
                         return;
@@ -226,13 +226,13 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
             if (m_produceEffects != null)
                 m_produceEffects.Create(position, Quaternion.identity);
             // All copies use the same randomly chosen item; a negative amount yields none.
-            var num = Mathf.Max(0, m_amount);
-            for (var index = 0; index < num; ++index)
+            var count = Mathf.Max(0, m_amount);
+            for (var index = 0; index < count; ++index)
             {
-                var vector2 = UnityEngine.Random.insideUnitCircle * 0.25f;
+                var offset = UnityEngine.Random.insideUnitCircle * 0.25f;
                 // Each copy sits up to 0.25 off the spawn point sideways and 0.1 higher than the
                 // one before.
-                var pos = position + new Vector3(vector2.x, 0.1f * index, vector2.y);
+                var pos = position + new Vector3(offset.x, 0.1f * index, offset.y);
                 var gameObject = UnityEngine.Object.Instantiate(itemDrop, pos, Quaternion.identity);
                 Core.Compatibility.CheatedItemCompat.FinalizeNewItem(gameObject);
             }
@@ -277,10 +277,10 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
     /// </summary>
     private string CheckCover()
     {
-        var vector3 = m_coverPoint != null ? m_coverPoint.position : transform.position;
-        Cover.GetCoverForPoint(vector3, out var num, out m_hasRoof, 0.5f);
+        var point = m_coverPoint != null ? m_coverPoint.position : transform.position;
+        Cover.GetCoverForPoint(point, out var cover, out m_hasRoof, 0.5f);
         // Exposed means cover below m_maxCover, 0.25 by default.
-        m_exposed = num < (double) m_maxCover;
+        m_exposed = cover < (double) m_maxCover;
         if (CheckBiome())
             return m_wrongBiome;
         if (m_requiresRoof && !m_hasRoof)
@@ -325,10 +325,10 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
     {
         if (m_fuel == null)
             return;
-        var float1 = m_nview != null && m_nview.GetZDO() != null ? m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, 0.0f) : 0.0f;
+        var fuel = m_nview != null && m_nview.GetZDO() != null ? m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, 0.0f) : 0.0f;
         // Fractional fuel is floored, e.g. 2.7 drops two seeds and the remainder is lost.
-        var num = Mathf.FloorToInt(Mathf.Max(0.0f, float1));
-        for (var index = 0; index < num; ++index)
+        var count = Mathf.FloorToInt(Mathf.Max(0.0f, fuel));
+        for (var index = 0; index < count; ++index)
         {
             var gameObject = UnityEngine.Object.Instantiate(m_fuel.gameObject, transform.position + Vector3.up + UnityEngine.Random.insideUnitSphere * 0.3f, Quaternion.Euler(0.0f, UnityEngine.Random.Range(0, 360), 0.0f));
             Core.Compatibility.CheatedItemCompat.FinalizeNewItem(gameObject);
