@@ -200,7 +200,7 @@ namespace Brivovel.Alchemy
                     // cooldown counts from the fallback time, so time spent offline still counts.
                     // Example: fallback 10:00, 600 s, now 10:04 gives an expiry of 10:10.
                     long start = c.ObservedActive ? now : c.ActiveUntilUtcTicks;
-                    long until = start + (long)(c.Seconds * (float)TimeSpan.TicksPerSecond);
+                    long until = start + (long)(c.Seconds * TimeSpan.TicksPerSecond);
                     // A cooldown that has already elapsed is not started, but the pending entry is
                     // still removed.
                     if (until > now)

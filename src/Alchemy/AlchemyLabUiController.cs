@@ -922,11 +922,11 @@ namespace Brivovel.Alchemy
                 int row = rows[i];
                 // Each row takes a quarter of the pane from the top. Example: row 2 spans 0.25 to
                 // 0.5.
-                float y0 = 1f - (float)(row + 1) * 0.25f;
-                float y1 = 1f - (float)(row) * 0.25f;
+                float y0 = 1f - (row + 1) * 0.25f;
+                float y1 = 1f - row * 0.25f;
                 RectTransform cell = CreateRect("SlotCell_" + i, slotsPane, Vector2.zero, Vector2.zero);
-                cell.anchorMin = new Vector2((float)col * 0.5f, y0);
-                cell.anchorMax = new Vector2((float)(col + 1) * 0.5f, y1);
+                cell.anchorMin = new Vector2(col * 0.5f, y0);
+                cell.anchorMax = new Vector2((col + 1) * 0.5f, y1);
                 cell.offsetMin = new Vector2(2f, 4f);
                 cell.offsetMax = new Vector2(-2f, -4f);
 
@@ -2893,7 +2893,7 @@ namespace Brivovel.Alchemy
                 ResearchStatMax[2] = Mathf.Max(ResearchStatMax[2], Mathf.Abs(reagent.Stability));
                 ResearchStatMax[3] = Mathf.Max(ResearchStatMax[3], Mathf.Abs(reagent.Volatility));
                 // The cap is not made absolute.
-                ResearchStatMax[4] = Mathf.Max(ResearchStatMax[4], (float)reagent.MaxEffectiveQuantity);
+                ResearchStatMax[4] = Mathf.Max(ResearchStatMax[4], reagent.MaxEffectiveQuantity);
             }
 
             for (int i = 0; i < ResearchStatMax.Length; i++)
@@ -3054,7 +3054,7 @@ namespace Brivovel.Alchemy
         {
             if (!_researching) return;
             // The check against the inventory is by instance, not by prefab.
-            if (_researchingItem == null || !((Humanoid)player).GetInventory().ContainsItem(_researchingItem) || !AlchemyLabService.IsUsable())
+            if (_researchingItem == null || !player.GetInventory().ContainsItem(_researchingItem) || !AlchemyLabService.IsUsable())
             {
                 // Re-renders after cancelling.
                 CancelResearch(); RenderResearch(false); return;

@@ -280,7 +280,7 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
         var point = m_coverPoint != null ? m_coverPoint.position : transform.position;
         Cover.GetCoverForPoint(point, out var cover, out m_hasRoof, 0.5f);
         // Exposed means cover below m_maxCover, 0.25 by default.
-        m_exposed = cover < (double) m_maxCover;
+        m_exposed = cover < m_maxCover;
         if (CheckBiome())
             return m_wrongBiome;
         if (m_requiresRoof && !m_hasRoof)
