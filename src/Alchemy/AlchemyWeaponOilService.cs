@@ -37,8 +37,7 @@ internal static class AlchemyWeaponOilService
         if (currentWeapon == null || currentWeapon.m_shared == null)
             return;
         var shared = currentWeapon.m_shared;
-        var itemType = shared.m_itemType;
-        switch (itemType)
+        switch (shared.m_itemType)
         {
             case ItemDrop.ItemData.ItemType.OneHandedWeapon:
             case ItemDrop.ItemData.ItemType.TwoHandedWeapon:

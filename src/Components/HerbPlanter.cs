@@ -120,8 +120,7 @@ public class HerbPlanter : MonoBehaviour, Hoverable, Interactable
             return false;
         if (!PrivateArea.CheckAccess(transform.position, 0.0f, true, false))
             return true;
-        var currentStateText = GetCurrentStateText();
-        user.Message(MessageHud.MessageType.Center, currentStateText);
+        user.Message(MessageHud.MessageType.Center, GetCurrentStateText());
         return true;
     }
 
