@@ -217,7 +217,7 @@ namespace Brivovel.Building
             conv.m_maxFuel = SAWMILL_MAX_FUEL_ITEMS;
             conv.m_usesPerBlade = SAWMILL_USES_PER_FUEL_ITEM;
             conv.m_maxOre = SAWMILL_MAX_ORE;
-            conv.m_defaultSecPerProduct = 60; // requested: 60s
+            conv.m_defaultSecPerProduct = SAWMILL_DEFAULT_SECONDS; // requested: 60s
             // Unlike the oil press, these tooltips always replace the ones copied from the
             // Smelter.
             conv.m_addOreTooltip = "$tag_sawmill_addWood";
@@ -233,7 +233,7 @@ namespace Brivovel.Building
             conv.m_maxFuel = STONEKILN_MAX_FUEL_ITEMS;
             conv.m_usesPerBlade = STONEKILN_USES_PER_FUEL_ITEM;
             conv.m_maxOre = STONEKILN_MAX_ORE;
-            conv.m_defaultSecPerProduct = 60; // requested: 60s
+            conv.m_defaultSecPerProduct = STONEKILN_DEFAULT_SECONDS; // requested: 60s
         }
 
         private static void ApplyBoilerDefaults(BrivovelConverter conv, Dictionary<string, GameObject> prefabsByName)
@@ -271,7 +271,7 @@ namespace Brivovel.Building
             conv.m_maxFuel = TANNING_MAX_FUEL_ITEMS;
             conv.m_usesPerBlade = TANNING_USES_PER_FUEL_ITEM;
             conv.m_maxOre = TANNING_MAX_ORE;
-            conv.m_defaultSecPerProduct = 60; // requested: 60s
+            conv.m_defaultSecPerProduct = TANNING_DEFAULT_SECONDS; // requested: 60s
             conv.m_addOreTooltip = "$tag_leatherrack_addLeather";
             conv.m_emptyOreTooltip = "$tag_leatherrack_pickupLeather";
             DebugFuel(conv, TANNING_FUEL_PREFAB);
