@@ -773,7 +773,7 @@ namespace Brivovel.Alchemy
             {
                 visual.ApplyIconPreviewTransform(target);
                 Vector3 euler = target.localEulerAngles;
-                euler.y += 45f;
+                euler.y += AlchemyVisualTemplate.DefaultThreeQuarterYaw;
                 target.localRotation = Quaternion.Euler(euler);
             }
             else

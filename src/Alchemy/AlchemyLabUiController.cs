@@ -166,7 +166,7 @@ namespace Brivovel.Alchemy
         private static TMP_Text _brewRequirementHint;
         private static RectTransform _brewRequirementContent;
         private static readonly List<BrewRequirementRow> BrewRequirementRows = new List<BrewRequirementRow>(12);
-        private static readonly List<TMP_Text> BrewSlotContributions = new List<TMP_Text>(6);
+        private static readonly List<TMP_Text> BrewSlotContributions = new List<TMP_Text>(ReagentSlotCount);
         private static TMP_Text _brewStatus;
         private static Button _brewAction;
         private static GameObject _brewProgressRoot;
