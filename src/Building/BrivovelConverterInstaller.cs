@@ -69,7 +69,7 @@ namespace Brivovel.Building
             // Install BrivovelConverter into original station prefabs (those already instantiated by the system)
             SetupOneConverter(prefabsByName, SAWMILL_PREFAB, ApplySawmillDefaults);
             SetupOneConverter(prefabsByName, TANNING_PREFAB, ApplyTanningDefaults);
-            SetupOneConverter(prefabsByName, STONEKILN_PREFAB, ApplyStoneboudnKilnlDefaults);
+            SetupOneConverter(prefabsByName, STONEKILN_PREFAB, ApplyStoneboundKilnDefaults);
             SetupOneConverter(prefabsByName, BOILER_PREFAB, ApplyBoilerDefaults);
             SetupOneConverter(prefabsByName, OILPRESS_PREFAB, ApplyOilPressDefaults);
         }
@@ -225,7 +225,7 @@ namespace Brivovel.Building
             DebugFuel(conv, SAWMILL_FUEL_PREFAB);
         }
 
-        private static void ApplyStoneboudnKilnlDefaults(BrivovelConverter conv, Dictionary<string, GameObject> prefabsByName)
+        private static void ApplyStoneboundKilnDefaults(BrivovelConverter conv, Dictionary<string, GameObject> prefabsByName)
         {
             // Cleared explicitly so that a refresh on an existing converter also drops any earlier
             // fuel item.

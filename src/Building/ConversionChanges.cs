@@ -138,9 +138,9 @@ namespace Brivovel.Building
                 case "piece_cookingstation": editCooking(context.Get<CookingStation>()); break;
                 case "piece_cookingstation_iron": editIronCooking(context.Get<CookingStation>()); break;
                 case "piece_singleIronRack_bal": editSmallIronCooking(context.Get<CookingStation>()); break;
-                case "piece_spinningwheel": editWHeel(context.Get<Smelter>()); break;
+                case "piece_spinningwheel": editWheel(context.Get<Smelter>()); break;
                 case "piece_sapcollector": editSap(context.Get<SapCollector>()); break;
-                case "windmill": editWIndMIll(context.Get<Smelter>()); break;
+                case "windmill": editWindmill(context.Get<Smelter>()); break;
                 case "charcoal_kiln": editKiln(context.Get<Smelter>()); break;
                 case "oilpress_bal": editPress(context.Get<BrivovelConverter>()); break;
                 case "piece_beehive": editBeehive(context.Get<Beehive>()); break;
@@ -561,7 +561,7 @@ namespace Brivovel.Building
             ApplyProductionRoutes(cookingStation.gameObject, "piece_singleIronRack_bal");
         }
 
-        public void editWHeel(Smelter wheel = null)
+        public void editWheel(Smelter wheel = null)
         {
             if (buildPieces != null && wheel == null)
             {
@@ -598,7 +598,7 @@ namespace Brivovel.Building
                 sap.m_maxLevel = 30;
             }
         }
-        public void editWIndMIll(Smelter windmill = null)
+        public void editWindmill(Smelter windmill = null)
         {
             if (buildPieces != null && windmill == null)
             {
