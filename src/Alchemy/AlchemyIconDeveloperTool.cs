@@ -506,7 +506,7 @@ namespace Brivovel.Alchemy
             GameObject cameraObject = null;
             GameObject keyLightObject = null;
             GameObject fillLightObject = null;
-            GameObject uiLightObject = null;
+            GameObject preparedLightObject = null;
             GameObject badgeCanvas = null;
             RenderTexture renderTexture = null;
             Texture2D texture = null;
@@ -614,15 +614,15 @@ namespace Brivovel.Alchemy
                 // it, which relies on this branch having created it.
                 if (!finalProduct)
                 {
-                    uiLightObject = new GameObject("PreparedPreviewLight");
-                    uiLightObject.transform.SetParent(tempRoot.transform, false);
-                    uiLightObject.layer = PreviewLayer;
-                    uiLightObject.transform.position = camera.transform.position;
-                    Light uiLight = uiLightObject.AddComponent<Light>();
-                    uiLight.type = LightType.Point;
-                    uiLight.intensity = 1.55f;
-                    uiLight.range = Mathf.Max(2.5f, extent * 7f);
-                    uiLight.cullingMask = int.MinValue;
+                    preparedLightObject = new GameObject("PreparedPreviewLight");
+                    preparedLightObject.transform.SetParent(tempRoot.transform, false);
+                    preparedLightObject.layer = PreviewLayer;
+                    preparedLightObject.transform.position = camera.transform.position;
+                    Light preparedLight = preparedLightObject.AddComponent<Light>();
+                    preparedLight.type = LightType.Point;
+                    preparedLight.intensity = 1.55f;
+                    preparedLight.range = Mathf.Max(2.5f, extent * 7f);
+                    preparedLight.cullingMask = int.MinValue;
                 }
 
                 // ARGB32 keeps the transparent background, and the 24-bit depth buffer sorts the
@@ -667,7 +667,7 @@ namespace Brivovel.Alchemy
                     camera.transform.position = bounds.center + fallbackDirection * previewDistance;
                     camera.transform.rotation = Quaternion.LookRotation(
                         bounds.center - camera.transform.position, Vector3.up);
-                    uiLightObject.transform.position = camera.transform.position;
+                    preparedLightObject.transform.position = camera.transform.position;
                     camera.Render();
                     RenderTexture.active = renderTexture;
                     texture.ReadPixels(new Rect(0, 0, IconSize, IconSize), 0, 0, false);
@@ -714,7 +714,7 @@ namespace Brivovel.Alchemy
                 if (cameraObject != null) UnityEngine.Object.Destroy(cameraObject);
                 if (keyLightObject != null) UnityEngine.Object.Destroy(keyLightObject);
                 if (fillLightObject != null) UnityEngine.Object.Destroy(fillLightObject);
-                if (uiLightObject != null) UnityEngine.Object.Destroy(uiLightObject);
+                if (preparedLightObject != null) UnityEngine.Object.Destroy(preparedLightObject);
                 if (tempRoot != null) UnityEngine.Object.Destroy(tempRoot);
             }
         }

@@ -9,7 +9,7 @@ namespace Brivovel.Building;
 
 public class BuildPieceBuilder
 {
-    private List<GameObject> list;
+    private List<GameObject> scenePrefabs;
 
     /// <summary>
     /// Keeps the scene's prefab list and prepares the object database. A missing scene or prefab
@@ -22,7 +22,7 @@ public class BuildPieceBuilder
             return;
         }
 
-        list = zNetScene.m_prefabs;
+        scenePrefabs = zNetScene.m_prefabs;
         ContentResolver.PrepareObjectDb(ObjectDB.instance, false);
     }
 

@@ -769,22 +769,22 @@ namespace Brivovel.Building
 
                 // The clone starts inactive and is renamed to drop Unity's "(Clone)" suffix. A
                 // later setup run can then find and replace it by the fixed child name.
-                GameObject stickerObj = UnityEngine.Object.Instantiate(templateSparkles.gameObject);
-                stickerObj.name = SparklesChildName;
-                stickerObj.SetActive(false);
+                GameObject sparklesObj = UnityEngine.Object.Instantiate(templateSparkles.gameObject);
+                sparklesObj.name = SparklesChildName;
+                sparklesObj.SetActive(false);
 
                 try
                 {
                     // worldPositionStays is false, so the clone keeps the template's local offset
                     // relative to the item root.
-                    stickerObj.transform.SetParent(prefab.transform, false);
+                    sparklesObj.transform.SetParent(prefab.transform, false);
                 }
                 catch (Exception ex)
                 {
                     Warn("could not parent sparkles to " + prefab.name + ": " + ex.Message);
                 }
 
-                return stickerObj;
+                return sparklesObj;
             }
             catch (Exception ex)
             {
