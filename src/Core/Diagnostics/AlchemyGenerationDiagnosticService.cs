@@ -178,7 +178,7 @@ namespace Brivovel.Core.Diagnostics
                     .Append('\t')
                     .Append(sprite != null)
                     .Append('\t')
-                    .Append(Safe((sprite != null) ? ((UnityEngine.Object)sprite).name : string.Empty))
+                    .Append(Safe((sprite != null) ? sprite.name : string.Empty))
                     .Append('\t')
                     .Append(Safe(value))
                     .Append('\t')
@@ -340,7 +340,7 @@ namespace Brivovel.Core.Diagnostics
             for (int i = 0; i < scene.m_prefabs.Count; i++)
             {
                 GameObject gameObject = scene.m_prefabs[i];
-                if (gameObject != null && string.Equals(((UnityEngine.Object)gameObject).name, prefabId, StringComparison.Ordinal))
+                if (gameObject != null && string.Equals(gameObject.name, prefabId, StringComparison.Ordinal))
                     return true;
             }
             return false;
@@ -353,7 +353,7 @@ namespace Brivovel.Core.Diagnostics
         private static bool IsSceneNamedRegistered(ZNetScene scene, string prefabId)
         {
             if (scene == null || scene.m_namedPrefabs == null || string.IsNullOrEmpty(prefabId)) return false;
-            return scene.m_namedPrefabs.TryGetValue(BrivovelHashCompat.StableHash(prefabId), out GameObject value) && value != null && string.Equals(((UnityEngine.Object)value).name, prefabId, StringComparison.Ordinal);
+            return scene.m_namedPrefabs.TryGetValue(BrivovelHashCompat.StableHash(prefabId), out GameObject value) && value != null && string.Equals(value.name, prefabId, StringComparison.Ordinal);
         }
 
         /// <summary>
@@ -410,13 +410,13 @@ namespace Brivovel.Core.Diagnostics
                     .Append('\t')
                     .Append(sprite != null)
                     .Append('\t')
-                    .Append(Safe((sprite != null) ? ((UnityEngine.Object)sprite).name : string.Empty))
+                    .Append(Safe((sprite != null) ? sprite.name : string.Empty))
                     .Append('\t')
-                    .Append(Safe((statusEffect != null) ? ((UnityEngine.Object)statusEffect).name : string.Empty))
+                    .Append(Safe((statusEffect != null) ? statusEffect.name : string.Empty))
                     .Append('\t')
                     .Append(sprite2 != null)
                     .Append('\t')
-                    .Append(Safe((sprite2 != null) ? ((UnityEngine.Object)sprite2).name : string.Empty))
+                    .Append(Safe((sprite2 != null) ? sprite2.name : string.Empty))
                     .Append('\t')
                     .Append(sprite2 != null && placeholderIcon != null && (object)sprite2 == (object)placeholderIcon)
                     .Append('\t')
@@ -449,7 +449,7 @@ namespace Brivovel.Core.Diagnostics
             for (int i = 0; i < AssetRegistry.AlchemyVisualTemplates.Count; i++)
             {
                 GameObject gameObject = AssetRegistry.AlchemyVisualTemplates[i];
-                if (gameObject != null && string.Equals(((UnityEngine.Object)gameObject).name, id, StringComparison.Ordinal))
+                if (gameObject != null && string.Equals(gameObject.name, id, StringComparison.Ordinal))
                     return gameObject;
             }
             return null;

@@ -221,11 +221,11 @@ namespace Brivovel.Core.Diagnostics
             if (loaded)
             {
                 // The first component found in this order decides the RuntimeComponent column.
-                component = prefab.GetComponent<Smelter>() as Component;
-                if (component == null) component = prefab.GetComponent<Fermenter>() as Component;
-                if (component == null) component = prefab.GetComponent<CookingStation>() as Component;
-                if (component == null) component = prefab.GetComponent<BrivovelConverter>() as Component;
-                if (component == null) component = prefab.GetComponent<StationExtension>() as Component;
+                component = prefab.GetComponent<Smelter>();
+                if (component == null) component = prefab.GetComponent<Fermenter>();
+                if (component == null) component = prefab.GetComponent<CookingStation>();
+                if (component == null) component = prefab.GetComponent<BrivovelConverter>();
+                if (component == null) component = prefab.GetComponent<StationExtension>();
             }
             AppendTsvRow(sb, stationId, Bool(loaded), "DESIGN_PENDING", string.Empty, string.Empty,
                 "0", "0", "0", "True", component != null ? component.GetType().FullName : string.Empty,
