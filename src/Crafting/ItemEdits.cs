@@ -35,10 +35,10 @@ namespace Brivovel.Crafting
         /// </summary>
         private GameObject FindItem(List<GameObject> list, string name)
         {
-            GameObject item = ((list != null) ? list.Find((GameObject x) => (UnityEngine.Object)x != (UnityEngine.Object)null && ((UnityEngine.Object)x).name == name) : null);
-            if ((UnityEngine.Object)item == (UnityEngine.Object)null && (UnityEngine.Object)ObjectDB.instance != (UnityEngine.Object)null)
+            GameObject item = ((list != null) ? list.Find((GameObject x) => x != null && x.name == name) : null);
+            if (item == null && ObjectDB.instance != null)
                 item = ObjectDB.instance.GetItemPrefab(name);
-            if ((UnityEngine.Object)item != (UnityEngine.Object)null)
+            if (item != null)
                 return item;
             ModLog.Warning("RalneZo: Item Not Found: " + name);
             return null;
@@ -57,7 +57,7 @@ namespace Brivovel.Crafting
 
         private bool statment(GameObject item)
         {
-            return !(!((UnityEngine.Object)item).name.Contains("Sword") && !((UnityEngine.Object)item).name.Contains("Mace") && !((UnityEngine.Object)item).name.Contains("Armor") && !((UnityEngine.Object)item).name.Contains("Bow") && !((UnityEngine.Object)item).name.Contains("Knife") && !((UnityEngine.Object)item).name.Contains("Armor") && !((UnityEngine.Object)item).name.Contains("Helmet") && !((UnityEngine.Object)item).name.Contains("Axe") && !((UnityEngine.Object)item).name.Contains("Spear") && !((UnityEngine.Object)item).name.Contains("Atgeir") && !((UnityEngine.Object)item).name.Contains("Nails") && !((UnityEngine.Object)item).name.Contains("Shield")) || ((UnityEngine.Object)item).name.Contains("Meat");
+            return !(!item.name.Contains("Sword") && !item.name.Contains("Mace") && !item.name.Contains("Armor") && !item.name.Contains("Bow") && !item.name.Contains("Knife") && !item.name.Contains("Armor") && !item.name.Contains("Helmet") && !item.name.Contains("Axe") && !item.name.Contains("Spear") && !item.name.Contains("Atgeir") && !item.name.Contains("Nails") && !item.name.Contains("Shield")) || item.name.Contains("Meat");
         }
 
         /// <summary>
@@ -75,11 +75,11 @@ namespace Brivovel.Crafting
             GameObject gameObject = FindItem(list, "Wood");
             // Wood's Floating component is the template for the hides. If Wood or its Floating is
             // missing, the loop adds no floats at all, but the other edits still run.
-            Floating floating = ((UnityEngine.Object)gameObject != (UnityEngine.Object)null) ? gameObject.GetComponent<Floating>() : null;
+            Floating floating = (gameObject != null) ? gameObject.GetComponent<Floating>() : null;
             for (int i = 0; i < list.Count; i++)
             {
                 GameObject item2 = list[i];
-                if ((UnityEngine.Object)item2 == (UnityEngine.Object)null)
+                if (item2 == null)
                     continue;
                 // A failure on one item is logged and the loop moves on. Any fields already
                 // written to that item before the exception stay written.
@@ -88,7 +88,7 @@ namespace Brivovel.Crafting
                     // The check for an existing Floating stops a second component from being added
                     // when this runs again over the same prefabs. Only the five tuning fields
                     // below are copied from Wood.
-                    if ((UnityEngine.Object)floating != (UnityEngine.Object)null && (UnityEngine.Object)item2.GetComponent<Floating>() == (UnityEngine.Object)null && addFloatTo.Contains(((UnityEngine.Object)item2).name))
+                    if (floating != null && item2.GetComponent<Floating>() == null && addFloatTo.Contains(item2.name))
                     {
                         Floating floating2 = item2.AddComponent<Floating>();
                         floating2.m_waterLevelOffset = floating.m_waterLevelOffset;
@@ -100,11 +100,11 @@ namespace Brivovel.Crafting
                     // Contains matches anywhere in the name, and this test runs before the switch
                     // in CheckStats. Any prefab with "Arrow" or "Trophy" in its name therefore
                     // never reaches CheckStats: it gets no quality cap and no per-name case.
-                    if (((UnityEngine.Object)item2).name.Contains("Arrow"))
+                    if (item2.name.Contains("Arrow"))
                     {
                         editStackAndWeight(item2, 0.05f, 500);
                     }
-                    else if (((UnityEngine.Object)item2).name.Contains("Trophy"))
+                    else if (item2.name.Contains("Trophy"))
                     {
                         // A weight of -1 keeps the trophy's own weight, while the stack is always
                         // forced to 50. Trophy names not listed in eidtTrophyValue keep their
@@ -119,7 +119,7 @@ namespace Brivovel.Crafting
                 }
                 catch (Exception ex)
                 {
-                    ModLog.Error("RalneZo: ItemEdits general pass failed for '" + ((UnityEngine.Object)item2).name + "': " + ex.ToString());
+                    ModLog.Error("RalneZo: ItemEdits general pass failed for '" + item2.name + "': " + ex.ToString());
                 }
             }
 
@@ -150,11 +150,11 @@ namespace Brivovel.Crafting
             for (int i = 0; i < list.Count; i++)
             {
                 GameObject item = list[i];
-                if ((UnityEngine.Object)item == (UnityEngine.Object)null)
+                if (item == null)
                     continue;
                 if (item.name == "Torch" || item.name == "TorchMist" || item.name == "EternalTorch_bal")
                 {
-                    ResistanceEditUtil.EnsureResistanceFloor((UnityEngine.Object)item.GetComponent<ItemDrop>() != (UnityEngine.Object)null ? item.GetComponent<ItemDrop>().m_itemData.m_shared : null, HitData.DamageType.Frost, 1);
+                    ResistanceEditUtil.EnsureResistanceFloor(item.GetComponent<ItemDrop>() != null ? item.GetComponent<ItemDrop>().m_itemData.m_shared : null, HitData.DamageType.Frost, 1);
                 }
             }
         }
@@ -890,16 +890,16 @@ namespace Brivovel.Crafting
         /// </summary>
         private void CheckStats(GameObject gameObject)
         {
-            if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null)
+            if (gameObject == null)
                 return;
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null || component.m_itemData == null || component.m_itemData.m_shared == null)
+            if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             // With hasUpgrade set, only items that already allow more than one quality level are
             // capped at 5. Single-quality items stay at 1. The pickaxe cases below call editLvevel
             // again without the flag, and that call sets 4 unconditionally.
             editLvevel(gameObject, 5, true);
-            switch (((UnityEngine.Object)gameObject).name)
+            switch (gameObject.name)
             {
                 case "RepairKitCrude_bal":
                     addConsumeStatusEffect(gameObject, "SE_RepairKit_T1_bal");
@@ -1510,7 +1510,7 @@ namespace Brivovel.Crafting
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
             component.m_itemData.m_shared.m_damages.m_spirit = spiritDamage;
-            if (((UnityEngine.Object)gameObject).name == "skeleton_mace" || ((UnityEngine.Object)gameObject).name == "imp_fireball_attack")
+            if (gameObject.name == "skeleton_mace" || gameObject.name == "imp_fireball_attack")
             {
                 component.m_itemData.m_shared.m_damages.m_blunt += spiritDamage;
             }
@@ -1543,10 +1543,10 @@ namespace Brivovel.Crafting
         /// </summary>
         private void editLvevel(GameObject gameObject, int lvl, bool hasUpgrade = false)
         {
-            if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null)
+            if (gameObject == null)
                 return;
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null || component.m_itemData == null || component.m_itemData.m_shared == null)
+            if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             if (hasUpgrade)
             {
@@ -1573,17 +1573,17 @@ namespace Brivovel.Crafting
         /// </summary>
         private void addConsumeStatusEffect(GameObject gameObject, string statusName)
         {
-            ItemDrop item = (UnityEngine.Object)gameObject != (UnityEngine.Object)null ? gameObject.GetComponent<ItemDrop>() : null;
-            if ((UnityEngine.Object)item == (UnityEngine.Object)null || item.m_itemData == null || item.m_itemData.m_shared == null)
+            ItemDrop item = gameObject != null ? gameObject.GetComponent<ItemDrop>() : null;
+            if (item == null || item.m_itemData == null || item.m_itemData.m_shared == null)
             {
-                ModLog.WarningOnce("consume-status-item:" + ((UnityEngine.Object)gameObject != (UnityEngine.Object)null ? ((UnityEngine.Object)gameObject).name : "<null>"), "[RalneZo] Cannot assign consume status effect because ItemDrop/shared data is missing on " + ((UnityEngine.Object)gameObject != (UnityEngine.Object)null ? ((UnityEngine.Object)gameObject).name : "<null>"));
+                ModLog.WarningOnce("consume-status-item:" + (gameObject != null ? gameObject.name : "<null>"), "[RalneZo] Cannot assign consume status effect because ItemDrop/shared data is missing on " + (gameObject != null ? gameObject.name : "<null>"));
                 return;
             }
             StatusEffect status = null;
             ObjectDB db = ObjectDB.m_instance;
-            if ((UnityEngine.Object)db != (UnityEngine.Object)null && db.m_StatusEffects != null)
-                status = db.m_StatusEffects.Find((StatusEffect x) => (UnityEngine.Object)x != (UnityEngine.Object)null && ((UnityEngine.Object)x).name == statusName);
-            if ((UnityEngine.Object)status == (UnityEngine.Object)null)
+            if (db != null && db.m_StatusEffects != null)
+                status = db.m_StatusEffects.Find((StatusEffect x) => x != null && x.name == statusName);
+            if (status == null)
             {
                 ModLog.WarningOnce("consume-status-missing:" + statusName, "[RalneZo] Consume status effect was not found: " + statusName);
             }
@@ -1623,9 +1623,9 @@ namespace Brivovel.Crafting
         private void editStackAndWeight(GameObject gameObject, float weight = -1f, int stack = 1)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null)
+            if (component == null)
             {
-                ModLog.Warning("missing itemdrop on:" + ((UnityEngine.Object)gameObject).name);
+                ModLog.Warning("missing itemdrop on:" + gameObject.name);
                 return;
             }
             // Weight is compared exactly with -1f, so -1 is the only value that keeps the current
@@ -1642,7 +1642,7 @@ namespace Brivovel.Crafting
         private void clearArmorSetEffect(GameObject gameObject)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null || component.m_itemData == null || component.m_itemData.m_shared == null)
+            if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             component.m_itemData.m_shared.m_setName = string.Empty;
             component.m_itemData.m_shared.m_setSize = 0;

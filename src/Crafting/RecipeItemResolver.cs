@@ -29,7 +29,7 @@ internal static class RecipeItemResolver
     internal static Piece.Requirement CreateRequirement(string itemId, int amount, int amountPerLevel, bool recover, string context)
     {
         ItemDrop drop = !string.IsNullOrEmpty(itemId) ? ContentResolver.FindItemDrop(itemId) : null;
-        if ((UnityEngine.Object)drop == (UnityEngine.Object)null)
+        if (drop == null)
         {
             MissingItemFallbackRegistry.Record(itemId, context);
             ModLog.DebugOnce("recipe-requirement-missing:" + (context ?? "<unknown>") + ":" + (itemId ?? "<null>"), "Recipes", "Recipe requirement unresolved; recipe will be skipped. Item='" + (itemId ?? "<null>") + "', context='" + (context ?? "<unknown>") + "'.");
