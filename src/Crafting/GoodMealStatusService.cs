@@ -17,8 +17,7 @@ namespace Brivovel.Crafting
             if (db == null)
                 return;
 
-            StatusEffect existingEffect = db.GetStatusEffect(EffectHash);
-            _template = existingEffect as SE_Stats;
+            _template = db.GetStatusEffect(EffectHash) as SE_Stats;
             if (_template == null)
             {
                 _template = ScriptableObject.CreateInstance<SE_Stats>();

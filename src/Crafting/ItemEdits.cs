@@ -1298,8 +1298,7 @@ namespace Brivovel.Crafting
                     clearArmorSetEffect(gameObject);
                     break;
                 case "CapeLox":
-                    ItemDrop component2 = gameObject.GetComponent<ItemDrop>();
-                    component2.m_itemData.m_shared.m_heatResistanceModifier = 0.2f;
+                    gameObject.GetComponent<ItemDrop>().m_itemData.m_shared.m_heatResistanceModifier = 0.2f;
                     break;
                 case "ArmorWolfChest":
                 case "ArmorWolfLegs":
@@ -1319,8 +1318,7 @@ namespace Brivovel.Crafting
                 case "ArmorMageLegs":
                 case "ArmorPaddedGreaves":
                 case "ArmorPaddedCuirass":
-                    ItemDrop component4 = gameObject.GetComponent<ItemDrop>();
-                    component4.m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
+                    gameObject.GetComponent<ItemDrop>().m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
                     break;
                 case "VineberrySeeds":
                 case "FirCone":
@@ -1690,8 +1688,7 @@ namespace Brivovel.Crafting
         private void editValueAndTeleport(GameObject gameObject, int newValue = -1, bool teleportable = true)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            int value = component.m_itemData.m_shared.m_value;
-            component.m_itemData.m_shared.m_value = newValue != -1 ? newValue : value;
+            component.m_itemData.m_shared.m_value = newValue != -1 ? newValue : component.m_itemData.m_shared.m_value;
             // The teleport flag is always written, even when the value is kept.
             component.m_itemData.m_shared.m_teleportable = teleportable;
         }

@@ -42,8 +42,7 @@ namespace Brivovel.Core.Diagnostics
             // Counts how many generated definitions point at each template id. Matching is
             // ordinal, so ids that differ only in case are kept apart.
             Dictionary<string, int> description = new Dictionary<string, int>(StringComparer.Ordinal);
-            AlchemyGeneratedItemDefinition[] array = AlchemyGeneratedPrefabCatalog.Definitions;
-            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in array)
+            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in AlchemyGeneratedPrefabCatalog.Definitions)
             {
                 if (alchemyGeneratedItemDefinition != null && !string.IsNullOrEmpty(alchemyGeneratedItemDefinition.TemplateId))
                 {
@@ -143,8 +142,7 @@ namespace Brivovel.Core.Diagnostics
             }
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine("PrefabId\tKind\tFormulaId\tTemplateId\tTemplateLoaded\tObjectDBRegistered\tZNetSceneListRegistered\tZNetNamedRegistered\tItemDropPresent\tIconPresent\tIconName\tMissingTemplate\tGenerationFailure\tVisualShaderFallback\tIconFailure");
-            AlchemyGeneratedItemDefinition[] array = AlchemyGeneratedPrefabCatalog.Definitions;
-            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in array)
+            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in AlchemyGeneratedPrefabCatalog.Definitions)
             {
                 if (alchemyGeneratedItemDefinition == null) continue;
                 GameObject gameObject = FindTemplate(alchemyGeneratedItemDefinition.TemplateId);
@@ -201,8 +199,7 @@ namespace Brivovel.Core.Diagnostics
         {
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine("FormulaId\tGroup\tTier\tBasePrefabId\tBasePresent\tCatalystPrefabId\tCatalystPresent\tRequiredReagents\tMissingRequiredReagents\tPreparedPrefabId\tPreparedPresent\tFinalStation\tFinalPrefabId\tFinalPresent\tFinalRouteCount\tReady");
-            AlchemyFormulaDefinition[] array = AlchemyFormulaCatalog.Formulas;
-            foreach (AlchemyFormulaDefinition alchemyFormulaDefinition in array)
+            foreach (AlchemyFormulaDefinition alchemyFormulaDefinition in AlchemyFormulaCatalog.Formulas)
             {
                 if (alchemyFormulaDefinition == null) continue;
                 string text = ResolveFormulaBaseId(alchemyFormulaDefinition);
@@ -377,15 +374,13 @@ namespace Brivovel.Core.Diagnostics
             stringBuilder.AppendLine("ProductPrefabId\tObjectDBRegistered\tItemIconPresent\tItemIconName\tConsumeStatus\tStatusIconPresent\tStatusIconName\tUsesPlaceholder\tIconMatchesProduct\tExpectedCategory\tStatusCategory\tExpectedCooldownSeconds\tStatusCooldownSeconds\tCooldownIcon\tCategoryMatches\tCooldownMatches");
             List<string> list = new List<string>();
             HashSet<string> hashSet = new HashSet<string>(StringComparer.Ordinal);
-            AlchemyGeneratedItemDefinition[] array = AlchemyGeneratedPrefabCatalog.Definitions;
-            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in array)
+            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in AlchemyGeneratedPrefabCatalog.Definitions)
             {
                 if (alchemyGeneratedItemDefinition == null || !alchemyGeneratedItemDefinition.IsProduct || string.IsNullOrEmpty(alchemyGeneratedItemDefinition.PrefabId) || !hashSet.Add(alchemyGeneratedItemDefinition.PrefabId))
                     continue;
                 list.Add(alchemyGeneratedItemDefinition.PrefabId);
             }
-            string[] exactTonicFinalPrefabIds = AlchemyProductEffectFactory.GetExactTonicFinalPrefabIds();
-            foreach (string text in exactTonicFinalPrefabIds)
+            foreach (string text in AlchemyProductEffectFactory.GetExactTonicFinalPrefabIds())
             {
                 if (!string.IsNullOrEmpty(text) && hashSet.Add(text))
                     list.Add(text);

@@ -646,8 +646,7 @@ namespace Brivovel.Core.Diagnostics
             if (prefab.GetComponent<CookingStation>() != null) values.Add("CookingStation");
             // This lookup uses the type name as a string, so it matches a component registered
             // under that name.
-            Component brivovelConverter = prefab.GetComponent("BrivovelConverter");
-            if (brivovelConverter != null) values.Add("BrivovelConverter");
+            if (prefab.GetComponent("BrivovelConverter") != null) values.Add("BrivovelConverter");
             if (prefab.GetComponent<Beehive>() != null) values.Add("Beehive");
             return string.Join("|", values.ToArray());
         }

@@ -49,8 +49,7 @@ internal static class LocationPlacementRiskDiagnosticService
 			stringBuilder.AppendLine("No placement attempts are performed. This is NOT proof of the cause of a zero count.");
 			stringBuilder.AppendLine("Check NORLAZO_Locations_Current.tsv and NORLAZO_AltBiomeLocationBlocks.tsv for alt-biome records and blocks.");
 			stringBuilder.AppendLine("Id\tBaseEntries\tAltBiomeParent\tEnabled\tBiome\tArea\tQuantity\tPrioritized\tUnique\tGroup\tAltitude\tTerrainDelta\tVegetation\tSurroundVegetation\tDistance\tSimilarSpacing\tSnapToWater\tFlags");
-			string[] historicalSparseIds = HistoricalSparseIds;
-			foreach (string text in historicalSparseIds)
+			foreach (string text in HistoricalSparseIds)
 			{
 				// An id missing from the location list gets a short three-column row instead of
 				// the full layout.
