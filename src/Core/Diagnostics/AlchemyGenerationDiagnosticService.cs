@@ -41,40 +41,40 @@ namespace Brivovel.Core.Diagnostics
         {
             // Counts how many generated definitions point at each template id. Matching is
             // ordinal, so ids that differ only in case are kept apart.
-            Dictionary<string, int> description = new Dictionary<string, int>(StringComparer.Ordinal);
-            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in AlchemyGeneratedPrefabCatalog.Definitions)
+            Dictionary<string, int> templateUseCounts = new Dictionary<string, int>(StringComparer.Ordinal);
+            foreach (AlchemyGeneratedItemDefinition definition in AlchemyGeneratedPrefabCatalog.Definitions)
             {
-                if (alchemyGeneratedItemDefinition != null && !string.IsNullOrEmpty(alchemyGeneratedItemDefinition.TemplateId))
+                if (definition != null && !string.IsNullOrEmpty(definition.TemplateId))
                 {
-                    // A missing key leaves value at 0, so the first hit stores 1.
-                    description.TryGetValue(alchemyGeneratedItemDefinition.TemplateId, out int value);
-                    description[alchemyGeneratedItemDefinition.TemplateId] = value + 1;
+                    // A missing key leaves useCount at 0, so the first hit stores 1.
+                    templateUseCounts.TryGetValue(definition.TemplateId, out int useCount);
+                    templateUseCounts[definition.TemplateId] = useCount + 1;
                 }
             }
-            HashSet<string> hashSet = new HashSet<string>(StringComparer.Ordinal);
+            HashSet<string> fallbackTemplates = new HashSet<string>(StringComparer.Ordinal);
             foreach (string runtimeMetadataFallbackEntry in AlchemyGeneratedAssetState.RuntimeMetadataFallbackEntries)
             {
-                if (!string.IsNullOrEmpty(runtimeMetadataFallbackEntry)) hashSet.Add(runtimeMetadataFallbackEntry);
+                if (!string.IsNullOrEmpty(runtimeMetadataFallbackEntry)) fallbackTemplates.Add(runtimeMetadataFallbackEntry);
             }
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine("TemplateId\tLoaded\tHasAuthoredAlchemyVisualTemplate\tRendererCount\tMaterialSlots\tPreparedShaderSlots\tFinalShaderSlots\tGeneratedTargetCount\tRuntimeDefaultMetadataUsed");
-            foreach (string text in AlchemyVisualTemplateList.Names)
+            foreach (string templateId in AlchemyVisualTemplateList.Names)
             {
-                GameObject gameObject = FindTemplate(text);
-                int num = 0;
-                int num2 = 0;
-                int num3 = 0;
-                int num4 = 0;
-                bool flag = false;
-                if (gameObject != null)
+                GameObject template = FindTemplate(templateId);
+                int rendererCount = 0;
+                int materialSlots = 0;
+                int preparedShaderSlots = 0;
+                int finalShaderSlots = 0;
+                bool hasAuthoredTemplate = false;
+                if (template != null)
                 {
-                    flag = gameObject.GetComponentInChildren<AlchemyVisualTemplate>(true) != null;
+                    hasAuthoredTemplate = template.GetComponentInChildren<AlchemyVisualTemplate>(true) != null;
                     // Passing true also collects renderers on inactive children.
-                    Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>(true);
-                    num = (componentsInChildren != null ? componentsInChildren.Length : 0);
-                    if (componentsInChildren != null)
+                    Renderer[] renderers = template.GetComponentsInChildren<Renderer>(true);
+                    rendererCount = (renderers != null ? renderers.Length : 0);
+                    if (renderers != null)
                     {
-                        foreach (Renderer renderer in componentsInChildren)
+                        foreach (Renderer renderer in renderers)
                         {
                             if (renderer == null) continue;
                             Material[] sharedMaterials = renderer.sharedMaterials;
@@ -82,32 +82,32 @@ namespace Brivovel.Core.Diagnostics
                             // MaterialSlots includes null slots, but the shader columns below skip
                             // them. For example, a renderer with 3 slots, one null and one
                             // PreparedMead, adds 3 to MaterialSlots and 1 to PreparedShaderSlots.
-                            num2 += sharedMaterials.Length;
+                            materialSlots += sharedMaterials.Length;
                             foreach (Material material in sharedMaterials)
                             {
                                 Shader shader = ((material != null) ? material.shader : null);
                                 if (shader == null) continue;
                                 if (string.Equals(shader.name, "NORLAZO/Alchemy/PreparedMead", StringComparison.Ordinal))
-                                    num3++;
+                                    preparedShaderSlots++;
                                 if (string.Equals(shader.name, "NORLAZO/Alchemy/FinalProduct", StringComparison.Ordinal))
-                                    num4++;
+                                    finalShaderSlots++;
                             }
                         }
                     }
                 }
-                description.TryGetValue(text, out int value);
-                stringBuilder.Append(Safe(text)).Append('\t').Append(gameObject != null).Append('\t').Append(flag).Append('\t')
-                    .Append(num)
+                templateUseCounts.TryGetValue(templateId, out int useCount);
+                stringBuilder.Append(Safe(templateId)).Append('\t').Append(template != null).Append('\t').Append(hasAuthoredTemplate).Append('\t')
+                    .Append(rendererCount)
                     .Append('\t')
-                    .Append(num2)
+                    .Append(materialSlots)
                     .Append('\t')
-                    .Append(num3)
+                    .Append(preparedShaderSlots)
                     .Append('\t')
-                    .Append(num4)
+                    .Append(finalShaderSlots)
                     .Append('\t')
-                    .Append(value)
+                    .Append(useCount)
                     .Append('\t')
-                    .Append(hashSet.Contains(text))
+                    .Append(fallbackTemplates.Contains(templateId))
                     .AppendLine();
             }
             // Encoding.UTF8 makes File.WriteAllText emit a byte-order mark at the start of the
@@ -121,56 +121,56 @@ namespace Brivovel.Core.Diagnostics
         /// </summary>
         private static void WriteGeneratedItemAudit(ObjectDB db)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.Ordinal);
+            Dictionary<string, string> failures = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (KeyValuePair<string, string> failureEntry in AlchemyGeneratedAssetState.FailureEntries)
-                dictionary[failureEntry.Key] = failureEntry.Value ?? string.Empty;
-            Dictionary<string, string> dictionary2 = new Dictionary<string, string>(StringComparer.Ordinal);
+                failures[failureEntry.Key] = failureEntry.Value ?? string.Empty;
+            Dictionary<string, string> shaderFallbacks = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (KeyValuePair<string, string> visualShaderFallbackEntry in AlchemyGeneratedAssetState.VisualShaderFallbackEntries)
-                dictionary2[visualShaderFallbackEntry.Key] = visualShaderFallbackEntry.Value ?? string.Empty;
-            Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.Ordinal);
+                shaderFallbacks[visualShaderFallbackEntry.Key] = visualShaderFallbackEntry.Value ?? string.Empty;
+            Dictionary<string, string> iconFailures = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (KeyValuePair<string, string> iconFailureEntry in AlchemyGeneratedAssetState.IconFailureEntries)
-                dictionary3[iconFailureEntry.Key] = iconFailureEntry.Value ?? string.Empty;
+                iconFailures[iconFailureEntry.Key] = iconFailureEntry.Value ?? string.Empty;
             // MissingTemplateEntries maps template id to a set of prefab ids. This inverts it to
             // prefab id to template id. If a prefab sits under two templates, whichever is
             // enumerated last wins.
-            Dictionary<string, string> dictionary4 = new Dictionary<string, string>(StringComparer.Ordinal);
+            Dictionary<string, string> missingTemplates = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (KeyValuePair<string, HashSet<string>> missingTemplateEntry in AlchemyGeneratedAssetState.MissingTemplateEntries)
             {
                 if (missingTemplateEntry.Value == null) continue;
-                foreach (string item in missingTemplateEntry.Value)
-                    if (!string.IsNullOrEmpty(item)) dictionary4[item] = missingTemplateEntry.Key ?? string.Empty;
+                foreach (string prefabId in missingTemplateEntry.Value)
+                    if (!string.IsNullOrEmpty(prefabId)) missingTemplates[prefabId] = missingTemplateEntry.Key ?? string.Empty;
             }
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine("PrefabId\tKind\tFormulaId\tTemplateId\tTemplateLoaded\tObjectDBRegistered\tZNetSceneListRegistered\tZNetNamedRegistered\tItemDropPresent\tIconPresent\tIconName\tMissingTemplate\tGenerationFailure\tVisualShaderFallback\tIconFailure");
-            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in AlchemyGeneratedPrefabCatalog.Definitions)
+            foreach (AlchemyGeneratedItemDefinition definition in AlchemyGeneratedPrefabCatalog.Definitions)
             {
-                if (alchemyGeneratedItemDefinition == null) continue;
-                GameObject gameObject = FindTemplate(alchemyGeneratedItemDefinition.TemplateId);
-                GameObject itemPrefab = (string.IsNullOrEmpty(alchemyGeneratedItemDefinition.PrefabId) ? null : db.GetItemPrefab(alchemyGeneratedItemDefinition.PrefabId));
+                if (definition == null) continue;
+                GameObject template = FindTemplate(definition.TemplateId);
+                GameObject itemPrefab = (string.IsNullOrEmpty(definition.PrefabId) ? null : db.GetItemPrefab(definition.PrefabId));
                 ItemDrop itemDrop = ((itemPrefab != null) ? itemPrefab.GetComponent<ItemDrop>() : null);
                 Sprite sprite = FirstIcon(itemDrop);
                 // A null PrefabId is looked up as the empty string.
-                dictionary4.TryGetValue(alchemyGeneratedItemDefinition.PrefabId ?? string.Empty, out string value);
-                dictionary.TryGetValue(alchemyGeneratedItemDefinition.PrefabId ?? string.Empty, out string value2);
-                dictionary2.TryGetValue(alchemyGeneratedItemDefinition.PrefabId ?? string.Empty, out string value3);
-                dictionary3.TryGetValue(alchemyGeneratedItemDefinition.PrefabId ?? string.Empty, out string value4);
+                missingTemplates.TryGetValue(definition.PrefabId ?? string.Empty, out string missingTemplate);
+                failures.TryGetValue(definition.PrefabId ?? string.Empty, out string failure);
+                shaderFallbacks.TryGetValue(definition.PrefabId ?? string.Empty, out string shaderFallback);
+                iconFailures.TryGetValue(definition.PrefabId ?? string.Empty, out string iconFailure);
                 // ZNetScene.instance may be null here, for example before a scene exists. Both
                 // scene flags then report false.
-                bool flag = IsSceneListRegistered(ZNetScene.instance, alchemyGeneratedItemDefinition.PrefabId);
-                bool flag2 = IsSceneNamedRegistered(ZNetScene.instance, alchemyGeneratedItemDefinition.PrefabId);
-                stringBuilder.Append(Safe(alchemyGeneratedItemDefinition.PrefabId)).Append('\t').Append(alchemyGeneratedItemDefinition.Kind)
+                bool sceneListRegistered = IsSceneListRegistered(ZNetScene.instance, definition.PrefabId);
+                bool sceneNamedRegistered = IsSceneNamedRegistered(ZNetScene.instance, definition.PrefabId);
+                stringBuilder.Append(Safe(definition.PrefabId)).Append('\t').Append(definition.Kind)
                     .Append('\t')
-                    .Append(Safe(alchemyGeneratedItemDefinition.FormulaId))
+                    .Append(Safe(definition.FormulaId))
                     .Append('\t')
-                    .Append(Safe(alchemyGeneratedItemDefinition.TemplateId))
+                    .Append(Safe(definition.TemplateId))
                     .Append('\t')
-                    .Append(gameObject != null)
+                    .Append(template != null)
                     .Append('\t')
                     .Append(itemPrefab != null)
                     .Append('\t')
-                    .Append(flag)
+                    .Append(sceneListRegistered)
                     .Append('\t')
-                    .Append(flag2)
+                    .Append(sceneNamedRegistered)
                     .Append('\t')
                     .Append(itemDrop != null)
                     .Append('\t')
@@ -178,13 +178,13 @@ namespace Brivovel.Core.Diagnostics
                     .Append('\t')
                     .Append(Safe((sprite != null) ? sprite.name : string.Empty))
                     .Append('\t')
-                    .Append(Safe(value))
+                    .Append(Safe(missingTemplate))
                     .Append('\t')
-                    .Append(Safe(value2))
+                    .Append(Safe(failure))
                     .Append('\t')
-                    .Append(Safe(value3))
+                    .Append(Safe(shaderFallback))
                     .Append('\t')
-                    .Append(Safe(value4))
+                    .Append(Safe(iconFailure))
                     .AppendLine();
             }
             File.WriteAllText(DiagnosticReportPaths.GetPath("NORLAZO_AlchemyGenerationAudit.tsv"), stringBuilder.ToString(), Encoding.UTF8);
@@ -199,84 +199,84 @@ namespace Brivovel.Core.Diagnostics
         {
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine("FormulaId\tGroup\tTier\tBasePrefabId\tBasePresent\tCatalystPrefabId\tCatalystPresent\tRequiredReagents\tMissingRequiredReagents\tPreparedPrefabId\tPreparedPresent\tFinalStation\tFinalPrefabId\tFinalPresent\tFinalRouteCount\tReady");
-            foreach (AlchemyFormulaDefinition alchemyFormulaDefinition in AlchemyFormulaCatalog.Formulas)
+            foreach (AlchemyFormulaDefinition formula in AlchemyFormulaCatalog.Formulas)
             {
-                if (alchemyFormulaDefinition == null) continue;
-                string text = ResolveFormulaBaseId(alchemyFormulaDefinition);
-                string text2 = ResolveFormulaCatalystId(alchemyFormulaDefinition);
-                bool flag = HasItem(db, text);
-                bool flag2 = HasItem(db, text2);
-                StringBuilder stringBuilder2 = new StringBuilder();
-                StringBuilder stringBuilder3 = new StringBuilder();
+                if (formula == null) continue;
+                string baseId = ResolveFormulaBaseId(formula);
+                string catalystId = ResolveFormulaCatalystId(formula);
+                bool hasBase = HasItem(db, baseId);
+                bool hasCatalyst = HasItem(db, catalystId);
+                StringBuilder requiredList = new StringBuilder();
+                StringBuilder missingList = new StringBuilder();
                 // Stays true when RequiredReagents is null or holds only blank entries, so an
                 // empty reagent list never blocks readiness.
-                bool flag3 = true;
-                AlchemyRequiredReagent[] requiredReagents = alchemyFormulaDefinition.RequiredReagents;
+                bool reagentsPresent = true;
+                AlchemyRequiredReagent[] requiredReagents = formula.RequiredReagents;
                 if (requiredReagents != null)
                 {
-                    foreach (AlchemyRequiredReagent alchemyRequiredReagent in requiredReagents)
+                    foreach (AlchemyRequiredReagent reagent in requiredReagents)
                     {
-                        if (alchemyRequiredReagent == null || string.IsNullOrEmpty(alchemyRequiredReagent.PrefabId)) continue;
-                        if (stringBuilder2.Length > 0) stringBuilder2.Append(" | ");
+                        if (reagent == null || string.IsNullOrEmpty(reagent.PrefabId)) continue;
+                        if (requiredList.Length > 0) requiredList.Append(" | ");
                         // Builds text like "A x2 | B x1". If B is missing, the missing column
                         // reads "B".
-                        stringBuilder2.Append(alchemyRequiredReagent.PrefabId).Append(" x").Append(alchemyRequiredReagent.Quantity);
-                        if (!HasItem(db, alchemyRequiredReagent.PrefabId))
+                        requiredList.Append(reagent.PrefabId).Append(" x").Append(reagent.Quantity);
+                        if (!HasItem(db, reagent.PrefabId))
                         {
-                            flag3 = false;
-                            if (stringBuilder3.Length > 0) stringBuilder3.Append(" | ");
-                            stringBuilder3.Append(alchemyRequiredReagent.PrefabId);
+                            reagentsPresent = false;
+                            if (missingList.Length > 0) missingList.Append(" | ");
+                            missingList.Append(reagent.PrefabId);
                         }
                     }
                 }
-                bool flag4 = HasItem(db, alchemyFormulaDefinition.OutputPreparedPrefab);
-                int num = 0;
-                string text3 = string.Empty;
-                string text4 = string.Empty;
-                bool flag5 = false;
-                foreach (ProductionConversionRoute routesForInput in ProductionConversionCatalog.GetRoutesForInput(alchemyFormulaDefinition.OutputPreparedPrefab))
+                bool hasPrepared = HasItem(db, formula.OutputPreparedPrefab);
+                int routeCount = 0;
+                string finalStation = string.Empty;
+                string finalPrefabId = string.Empty;
+                bool hasFinal = false;
+                foreach (ProductionConversionRoute route in ProductionConversionCatalog.GetRoutesForInput(formula.OutputPreparedPrefab))
                 {
-                    if (routesForInput == null || !IsAlchemyFinalizationStation(routesForInput.StationPrefabId)) continue;
-                    num++;
+                    if (route == null || !IsAlchemyFinalizationStation(route.StationPrefabId)) continue;
+                    routeCount++;
                     // With several routes, only the first one's station, output and presence are
                     // shown. FinalRouteCount still counts them all, and Ready turns false.
-                    if (num == 1)
+                    if (routeCount == 1)
                     {
-                        text3 = routesForInput.StationPrefabId ?? string.Empty;
-                        text4 = routesForInput.OutputPrefabId ?? string.Empty;
-                        flag5 = HasItem(db, text4);
+                        finalStation = route.StationPrefabId ?? string.Empty;
+                        finalPrefabId = route.OutputPrefabId ?? string.Empty;
+                        hasFinal = HasItem(db, finalPrefabId);
                     }
                 }
-                bool flag6 = flag && flag2 && flag3 && flag4 && num == 1 && flag5;
-                stringBuilder.Append(Safe(alchemyFormulaDefinition.Id)).Append('\t').Append(alchemyFormulaDefinition.Group)
+                bool ready = hasBase && hasCatalyst && reagentsPresent && hasPrepared && routeCount == 1 && hasFinal;
+                stringBuilder.Append(Safe(formula.Id)).Append('\t').Append(formula.Group)
                     .Append('\t')
-                    .Append(alchemyFormulaDefinition.Tier)
+                    .Append(formula.Tier)
                     .Append('\t')
-                    .Append(Safe(text))
+                    .Append(Safe(baseId))
                     .Append('\t')
-                    .Append(flag)
+                    .Append(hasBase)
                     .Append('\t')
-                    .Append(Safe(text2))
+                    .Append(Safe(catalystId))
                     .Append('\t')
-                    .Append(flag2)
+                    .Append(hasCatalyst)
                     .Append('\t')
-                    .Append(Safe(stringBuilder2.ToString()))
+                    .Append(Safe(requiredList.ToString()))
                     .Append('\t')
-                    .Append(Safe(stringBuilder3.ToString()))
+                    .Append(Safe(missingList.ToString()))
                     .Append('\t')
-                    .Append(Safe(alchemyFormulaDefinition.OutputPreparedPrefab))
+                    .Append(Safe(formula.OutputPreparedPrefab))
                     .Append('\t')
-                    .Append(flag4)
+                    .Append(hasPrepared)
                     .Append('\t')
-                    .Append(Safe(text3))
+                    .Append(Safe(finalStation))
                     .Append('\t')
-                    .Append(Safe(text4))
+                    .Append(Safe(finalPrefabId))
                     .Append('\t')
-                    .Append(flag5)
+                    .Append(hasFinal)
                     .Append('\t')
-                    .Append(num)
+                    .Append(routeCount)
                     .Append('\t')
-                    .Append(flag6)
+                    .Append(ready)
                     .AppendLine();
             }
             File.WriteAllText(DiagnosticReportPaths.GetPath("NORLAZO_AlchemyFormulaAudit.tsv"), stringBuilder.ToString(), Encoding.UTF8);
@@ -309,11 +309,11 @@ namespace Brivovel.Core.Diagnostics
             if (formula.Group == AlchemyFormulaGroup.Oil) return "Oil_bal";
             if (!string.IsNullOrEmpty(formula.ExactCatalystFormulaId))
             {
-                foreach (string allPrefabId in AlchemyCatalystCatalog.AllPrefabIds)
+                foreach (string prefabId in AlchemyCatalystCatalog.AllPrefabIds)
                 {
-                    if (!AlchemyCatalystCatalog.TryGet(allPrefabId, out AlchemyCatalystDefinition item) || item == null) continue;
-                    if (item.Mode == CatalystMode.Exact && string.Equals(item.ExactFormulaId, formula.ExactCatalystFormulaId, StringComparison.Ordinal))
-                        return allPrefabId;
+                    if (!AlchemyCatalystCatalog.TryGet(prefabId, out AlchemyCatalystDefinition catalyst) || catalyst == null) continue;
+                    if (catalyst.Mode == CatalystMode.Exact && string.Equals(catalyst.ExactFormulaId, formula.ExactCatalystFormulaId, StringComparison.Ordinal))
+                        return prefabId;
                 }
             }
             return string.Empty;
@@ -336,8 +336,8 @@ namespace Brivovel.Core.Diagnostics
             if (scene == null || scene.m_prefabs == null || string.IsNullOrEmpty(prefabId)) return false;
             for (int i = 0; i < scene.m_prefabs.Count; i++)
             {
-                GameObject gameObject = scene.m_prefabs[i];
-                if (gameObject != null && string.Equals(gameObject.name, prefabId, StringComparison.Ordinal))
+                GameObject prefab = scene.m_prefabs[i];
+                if (prefab != null && string.Equals(prefab.name, prefabId, StringComparison.Ordinal))
                     return true;
             }
             return false;
@@ -350,7 +350,7 @@ namespace Brivovel.Core.Diagnostics
         private static bool IsSceneNamedRegistered(ZNetScene scene, string prefabId)
         {
             if (scene == null || scene.m_namedPrefabs == null || string.IsNullOrEmpty(prefabId)) return false;
-            return scene.m_namedPrefabs.TryGetValue(BrivovelHashCompat.StableHash(prefabId), out GameObject value) && value != null && string.Equals(value.name, prefabId, StringComparison.Ordinal);
+            return scene.m_namedPrefabs.TryGetValue(BrivovelHashCompat.StableHash(prefabId), out GameObject prefab) && prefab != null && string.Equals(prefab.name, prefabId, StringComparison.Ordinal);
         }
 
         /// <summary>
@@ -372,64 +372,64 @@ namespace Brivovel.Core.Diagnostics
             Sprite placeholderIcon = StatusEffectFactory.GetPlaceholderIcon();
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine("ProductPrefabId\tObjectDBRegistered\tItemIconPresent\tItemIconName\tConsumeStatus\tStatusIconPresent\tStatusIconName\tUsesPlaceholder\tIconMatchesProduct\tExpectedCategory\tStatusCategory\tExpectedCooldownSeconds\tStatusCooldownSeconds\tCooldownIcon\tCategoryMatches\tCooldownMatches");
-            List<string> list = new List<string>();
-            HashSet<string> hashSet = new HashSet<string>(StringComparer.Ordinal);
-            foreach (AlchemyGeneratedItemDefinition alchemyGeneratedItemDefinition in AlchemyGeneratedPrefabCatalog.Definitions)
+            List<string> productIds = new List<string>();
+            HashSet<string> seen = new HashSet<string>(StringComparer.Ordinal);
+            foreach (AlchemyGeneratedItemDefinition definition in AlchemyGeneratedPrefabCatalog.Definitions)
             {
-                if (alchemyGeneratedItemDefinition == null || !alchemyGeneratedItemDefinition.IsProduct || string.IsNullOrEmpty(alchemyGeneratedItemDefinition.PrefabId) || !hashSet.Add(alchemyGeneratedItemDefinition.PrefabId))
+                if (definition == null || !definition.IsProduct || string.IsNullOrEmpty(definition.PrefabId) || !seen.Add(definition.PrefabId))
                     continue;
-                list.Add(alchemyGeneratedItemDefinition.PrefabId);
+                productIds.Add(definition.PrefabId);
             }
-            foreach (string text in AlchemyProductEffectFactory.GetExactTonicFinalPrefabIds())
+            foreach (string prefabId in AlchemyProductEffectFactory.GetExactTonicFinalPrefabIds())
             {
-                if (!string.IsNullOrEmpty(text) && hashSet.Add(text))
-                    list.Add(text);
+                if (!string.IsNullOrEmpty(prefabId) && seen.Add(prefabId))
+                    productIds.Add(prefabId);
             }
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < productIds.Count; j++)
             {
-                string text2 = list[j];
+                string productId = productIds[j];
                 // db is non-null here because Write returns early on null.
-                GameObject itemPrefab = db.GetItemPrefab(text2);
+                GameObject itemPrefab = db.GetItemPrefab(productId);
                 ItemDrop itemDrop = ((itemPrefab != null) ? itemPrefab.GetComponent<ItemDrop>() : null);
-                Sprite sprite = FirstIcon(itemDrop);
+                Sprite itemIcon = FirstIcon(itemDrop);
                 StatusEffect statusEffect = ((itemDrop != null && itemDrop.m_itemData != null && itemDrop.m_itemData.m_shared != null) ? itemDrop.m_itemData.m_shared.m_consumeStatusEffect : null);
-                Sprite sprite2 = ((statusEffect != null) ? statusEffect.m_icon : null);
-                bool flag = AlchemyProductEffectFactory.TryGetExpectedConsumablePolicy(text2, out string expectedCategory, out float expectedCooldownSeconds);
-                string text3 = ((statusEffect != null) ? statusEffect.m_category : string.Empty);
-                float num2 = ((statusEffect != null) ? statusEffect.m_cooldown : 0f);
-                bool flag2 = flag && statusEffect != null && string.Equals(text3, expectedCategory, StringComparison.Ordinal);
+                Sprite statusIcon = ((statusEffect != null) ? statusEffect.m_icon : null);
+                bool hasPolicy = AlchemyProductEffectFactory.TryGetExpectedConsumablePolicy(productId, out string expectedCategory, out float expectedCooldownSeconds);
+                string statusCategory = ((statusEffect != null) ? statusEffect.m_category : string.Empty);
+                float statusCooldown = ((statusEffect != null) ? statusEffect.m_cooldown : 0f);
+                bool categoryMatches = hasPolicy && statusEffect != null && string.Equals(statusCategory, expectedCategory, StringComparison.Ordinal);
                 // Mathf.Approximately tolerates float rounding, so 12.5 stored as 12.500001 still
                 // matches. With no expected policy, both match columns are false.
-                bool flag3 = flag && statusEffect != null && Mathf.Approximately(num2, expectedCooldownSeconds);
-                stringBuilder.Append(Safe(text2)).Append('\t').Append(itemPrefab != null)
+                bool cooldownMatches = hasPolicy && statusEffect != null && Mathf.Approximately(statusCooldown, expectedCooldownSeconds);
+                stringBuilder.Append(Safe(productId)).Append('\t').Append(itemPrefab != null)
                     .Append('\t')
-                    .Append(sprite != null)
+                    .Append(itemIcon != null)
                     .Append('\t')
-                    .Append(Safe((sprite != null) ? sprite.name : string.Empty))
+                    .Append(Safe((itemIcon != null) ? itemIcon.name : string.Empty))
                     .Append('\t')
                     .Append(Safe((statusEffect != null) ? statusEffect.name : string.Empty))
                     .Append('\t')
-                    .Append(sprite2 != null)
+                    .Append(statusIcon != null)
                     .Append('\t')
-                    .Append(Safe((sprite2 != null) ? sprite2.name : string.Empty))
+                    .Append(Safe((statusIcon != null) ? statusIcon.name : string.Empty))
                     .Append('\t')
-                    .Append(sprite2 != null && placeholderIcon != null && (object)sprite2 == (object)placeholderIcon)
+                    .Append(statusIcon != null && placeholderIcon != null && (object)statusIcon == (object)placeholderIcon)
                     .Append('\t')
-                    .Append(sprite != null && sprite2 != null && (object)sprite == (object)sprite2)
+                    .Append(itemIcon != null && statusIcon != null && (object)itemIcon == (object)statusIcon)
                     .Append('\t')
-                    .Append(Safe(flag ? expectedCategory : string.Empty))
+                    .Append(Safe(hasPolicy ? expectedCategory : string.Empty))
                     .Append('\t')
-                    .Append(Safe(text3))
+                    .Append(Safe(statusCategory))
                     .Append('\t')
-                    .Append(flag ? expectedCooldownSeconds.ToString("0.###", CultureInfo.InvariantCulture) : string.Empty)
+                    .Append(hasPolicy ? expectedCooldownSeconds.ToString("0.###", CultureInfo.InvariantCulture) : string.Empty)
                     .Append('\t')
-                    .Append((statusEffect != null) ? num2.ToString("0.###", CultureInfo.InvariantCulture) : string.Empty)
+                    .Append((statusEffect != null) ? statusCooldown.ToString("0.###", CultureInfo.InvariantCulture) : string.Empty)
                     .Append('\t')
                     .Append(statusEffect != null && statusEffect.m_cooldownIcon)
                     .Append('\t')
-                    .Append(flag2)
+                    .Append(categoryMatches)
                     .Append('\t')
-                    .Append(flag3)
+                    .Append(cooldownMatches)
                     .AppendLine();
             }
             File.WriteAllText(DiagnosticReportPaths.GetPath("NORLAZO_AlchemyStatusIconAudit.tsv"), stringBuilder.ToString(), Encoding.UTF8);
@@ -443,9 +443,9 @@ namespace Brivovel.Core.Diagnostics
             if (string.IsNullOrEmpty(id)) return null;
             for (int i = 0; i < AssetRegistry.AlchemyVisualTemplates.Count; i++)
             {
-                GameObject gameObject = AssetRegistry.AlchemyVisualTemplates[i];
-                if (gameObject != null && string.Equals(gameObject.name, id, StringComparison.Ordinal))
-                    return gameObject;
+                GameObject template = AssetRegistry.AlchemyVisualTemplates[i];
+                if (template != null && string.Equals(template.name, id, StringComparison.Ordinal))
+                    return template;
             }
             return null;
         }

@@ -30,17 +30,17 @@ internal static class LocationPlacementRiskDiagnosticService
 			List<ZoneSystem.ZoneLocation> locations = ZoneSystem.instance.m_locations;
 			// Ordinal keys make ids match case-sensitively. Entries that share a prefab name are
 			// grouped, so duplicates appear as separate rows.
-			Dictionary<string, List<ZoneSystem.ZoneLocation>> dictionary = new Dictionary<string, List<ZoneSystem.ZoneLocation>>(StringComparer.Ordinal);
+			Dictionary<string, List<ZoneSystem.ZoneLocation>> byPrefabName = new Dictionary<string, List<ZoneSystem.ZoneLocation>>(StringComparer.Ordinal);
 			for (int i = 0; i < locations.Count; i++)
 			{
 				ZoneSystem.ZoneLocation zoneLocation = locations[i];
 				if (zoneLocation != null && !string.IsNullOrEmpty(zoneLocation.m_prefabName))
 				{
-					if (!dictionary.TryGetValue(zoneLocation.m_prefabName, out var value))
+					if (!byPrefabName.TryGetValue(zoneLocation.m_prefabName, out var entries))
 					{
-						value = (dictionary[zoneLocation.m_prefabName] = new List<ZoneSystem.ZoneLocation>(1));
+						entries = (byPrefabName[zoneLocation.m_prefabName] = new List<ZoneSystem.ZoneLocation>(1));
 					}
-					value.Add(zoneLocation);
+					entries.Add(zoneLocation);
 				}
 			}
 			StringBuilder stringBuilder = new StringBuilder(12000);
@@ -49,107 +49,107 @@ internal static class LocationPlacementRiskDiagnosticService
 			stringBuilder.AppendLine("No placement attempts are performed. This is NOT proof of the cause of a zero count.");
 			stringBuilder.AppendLine("Check NORLAZO_Locations_Current.tsv and NORLAZO_AltBiomeLocationBlocks.tsv for alt-biome records and blocks.");
 			stringBuilder.AppendLine("Id\tBaseEntries\tAltBiomeParent\tEnabled\tBiome\tArea\tQuantity\tPrioritized\tUnique\tGroup\tAltitude\tTerrainDelta\tVegetation\tSurroundVegetation\tDistance\tSimilarSpacing\tSnapToWater\tFlags");
-			foreach (string text in HistoricalSparseIds)
+			foreach (string id in HistoricalSparseIds)
 			{
 				// An id missing from the location list gets a short three-column row instead of
 				// the full layout.
-				if (!dictionary.TryGetValue(text, out var value2))
+				if (!byPrefabName.TryGetValue(id, out var entries))
 				{
-					stringBuilder.Append(text).AppendLine("\t0\tMISSING_IN_BASE_LIST");
+					stringBuilder.Append(id).AppendLine("\t0\tMISSING_IN_BASE_LIST");
 					continue;
 				}
-				foreach (ZoneSystem.ZoneLocation item in value2)
+				foreach (ZoneSystem.ZoneLocation location in entries)
 				{
-					List<string> list = new List<string>();
-					string parent = AltBiomeCompat.GetParent(item);
+					List<string> flags = new List<string>();
+					string parent = AltBiomeCompat.GetParent(location);
 					if (!string.IsNullOrEmpty(parent))
 					{
-						list.Add("native_altbiome_profile");
+						flags.Add("native_altbiome_profile");
 					}
-					if (!item.m_enable)
+					if (!location.m_enable)
 					{
-						list.Add("disabled");
+						flags.Add("disabled");
 					}
-					if (item.m_quantity <= 0)
+					if (location.m_quantity <= 0)
 					{
-						list.Add("no_quantity");
+						flags.Add("no_quantity");
 					}
-					if (item.m_maxAltitude < item.m_minAltitude)
+					if (location.m_maxAltitude < location.m_minAltitude)
 					{
-						list.Add("inverted_altitude");
+						flags.Add("inverted_altitude");
 					}
-					if (item.m_maxTerrainDelta < item.m_minTerrainDelta)
+					if (location.m_maxTerrainDelta < location.m_minTerrainDelta)
 					{
-						list.Add("inverted_terrain");
+						flags.Add("inverted_terrain");
 					}
-					if (item.m_maximumVegetation < item.m_minimumVegetation)
+					if (location.m_maximumVegetation < location.m_minimumVegetation)
 					{
-						list.Add("inverted_vegetation");
+						flags.Add("inverted_vegetation");
 					}
 					// A maximum of zero or below is never compared, so only a positive upper bound
 					// can be flagged as inverted.
-					if (item.m_maxDistance > 0f && item.m_minDistance > item.m_maxDistance)
+					if (location.m_maxDistance > 0f && location.m_minDistance > location.m_maxDistance)
 					{
-						list.Add("inverted_distance");
+						flags.Add("inverted_distance");
 					}
 					// The 0.5 and 8 thresholds mark tight rules, not invalid ones. For example,
 					// vegetation 0..0.4 or terrain delta 0..6 adds a flag.
-					if (item.m_maximumVegetation < 0.5f)
+					if (location.m_maximumVegetation < 0.5f)
 					{
-						list.Add("narrow_vegetation");
+						flags.Add("narrow_vegetation");
 					}
-					if (item.m_maxTerrainDelta < 8f)
+					if (location.m_maxTerrainDelta < 8f)
 					{
-						list.Add("tight_terrain");
+						flags.Add("tight_terrain");
 					}
-					if (item.m_surroundCheckVegetation)
+					if (location.m_surroundCheckVegetation)
 					{
-						list.Add("surround_filter");
+						flags.Add("surround_filter");
 					}
 					// One row per entry. BaseEntries repeats the group size on every row for the
 					// same id, and a null parent appends nothing, which leaves that column empty.
 					// The column order must match the header line.
-					stringBuilder.Append(text).Append('\t').Append(value2.Count)
+					stringBuilder.Append(id).Append('\t').Append(entries.Count)
 						.Append('\t')
 						.Append(parent)
 						.Append('\t')
-						.Append(item.m_enable)
+						.Append(location.m_enable)
 						.Append('\t')
-						.Append(item.m_biome)
+						.Append(location.m_biome)
 						.Append('\t')
-						.Append(item.m_biomeArea)
+						.Append(location.m_biomeArea)
 						.Append('\t')
-						.Append(item.m_quantity)
+						.Append(location.m_quantity)
 						.Append('\t')
-						.Append(item.m_prioritized)
+						.Append(location.m_prioritized)
 						.Append('\t')
-						.Append(item.m_unique)
+						.Append(location.m_unique)
 						.Append('\t')
-						.Append(item.m_group ?? "")
+						.Append(location.m_group ?? "")
 						.Append('\t')
-						.Append(Number(item.m_minAltitude))
+						.Append(Number(location.m_minAltitude))
 						.Append("..")
-						.Append(Number(item.m_maxAltitude))
+						.Append(Number(location.m_maxAltitude))
 						.Append('\t')
-						.Append(Number(item.m_minTerrainDelta))
+						.Append(Number(location.m_minTerrainDelta))
 						.Append("..")
-						.Append(Number(item.m_maxTerrainDelta))
+						.Append(Number(location.m_maxTerrainDelta))
 						.Append('\t')
-						.Append(Number(item.m_minimumVegetation))
+						.Append(Number(location.m_minimumVegetation))
 						.Append("..")
-						.Append(Number(item.m_maximumVegetation))
+						.Append(Number(location.m_maximumVegetation))
 						.Append('\t')
-						.Append(item.m_surroundCheckVegetation)
+						.Append(location.m_surroundCheckVegetation)
 						.Append('\t')
-						.Append(Number(item.m_minDistance))
+						.Append(Number(location.m_minDistance))
 						.Append("..")
-						.Append(Number(item.m_maxDistance))
+						.Append(Number(location.m_maxDistance))
 						.Append('\t')
-						.Append(Number(item.m_minDistanceFromSimilar))
+						.Append(Number(location.m_minDistanceFromSimilar))
 						.Append('\t')
-						.Append(item.m_snapToWater)
+						.Append(location.m_snapToWater)
 						.Append('\t')
-						.AppendLine(string.Join(",", list.ToArray()));
+						.AppendLine(string.Join(",", flags.ToArray()));
 				}
 			}
 			DiagnosticReportPaths.EnsureDirectory();
