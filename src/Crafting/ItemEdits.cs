@@ -55,7 +55,7 @@ namespace Brivovel.Crafting
             component.m_itemData.m_shared.m_attackStatusEffect = ObjectDB.instance.GetStatusEffect(BrivovelHashCompat.StableHash(name));
         }
 
-        private bool statment(GameObject item)
+        private bool IsGearOrMeatName(GameObject item)
         {
             return !(!item.name.Contains("Sword") && !item.name.Contains("Mace") && !item.name.Contains("Armor") && !item.name.Contains("Bow") && !item.name.Contains("Knife") && !item.name.Contains("Armor") && !item.name.Contains("Helmet") && !item.name.Contains("Axe") && !item.name.Contains("Spear") && !item.name.Contains("Atgeir") && !item.name.Contains("Nails") && !item.name.Contains("Shield")) || item.name.Contains("Meat");
         }
@@ -72,14 +72,14 @@ namespace Brivovel.Crafting
             if (list == null || list.Count == 0)
                 return;
             items = list;
-            GameObject gameObject = FindItem(list, "Wood");
+            GameObject wood = FindItem(list, "Wood");
             // Wood's Floating component is the template for the hides. If Wood or its Floating is
             // missing, the loop adds no floats at all, but the other edits still run.
-            Floating floating = (gameObject != null) ? gameObject.GetComponent<Floating>() : null;
+            Floating woodFloating = (wood != null) ? wood.GetComponent<Floating>() : null;
             for (int i = 0; i < list.Count; i++)
             {
-                GameObject item2 = list[i];
-                if (item2 == null)
+                GameObject item = list[i];
+                if (item == null)
                     continue;
                 // A failure on one item is logged and the loop moves on. Any fields already
                 // written to that item before the exception stay written.
@@ -88,38 +88,38 @@ namespace Brivovel.Crafting
                     // The check for an existing Floating stops a second component from being added
                     // when this runs again over the same prefabs. Only the five tuning fields
                     // below are copied from Wood.
-                    if (floating != null && item2.GetComponent<Floating>() == null && addFloatTo.Contains(item2.name))
+                    if (woodFloating != null && item.GetComponent<Floating>() == null && addFloatTo.Contains(item.name))
                     {
-                        Floating floating2 = item2.AddComponent<Floating>();
-                        floating2.m_waterLevelOffset = floating.m_waterLevelOffset;
-                        floating2.m_forceDistance = floating.m_forceDistance;
-                        floating2.m_force = floating.m_force;
-                        floating2.m_balanceForceFraction = floating.m_balanceForceFraction;
-                        floating2.m_damping = floating.m_damping;
+                        Floating floating = item.AddComponent<Floating>();
+                        floating.m_waterLevelOffset = woodFloating.m_waterLevelOffset;
+                        floating.m_forceDistance = woodFloating.m_forceDistance;
+                        floating.m_force = woodFloating.m_force;
+                        floating.m_balanceForceFraction = woodFloating.m_balanceForceFraction;
+                        floating.m_damping = woodFloating.m_damping;
                     }
                     // Contains matches anywhere in the name, and this test runs before the switch
                     // in CheckStats. Any prefab with "Arrow" or "Trophy" in its name therefore
                     // never reaches CheckStats: it gets no quality cap and no per-name case.
-                    if (item2.name.Contains("Arrow"))
+                    if (item.name.Contains("Arrow"))
                     {
-                        editStackAndWeight(item2, 0.05f, 500);
+                        editStackAndWeight(item, 0.05f, 500);
                     }
-                    else if (item2.name.Contains("Trophy"))
+                    else if (item.name.Contains("Trophy"))
                     {
                         // A weight of -1 keeps the trophy's own weight, while the stack is always
                         // forced to 50. Trophy names not listed in eidtTrophyValue keep their
                         // value.
-                        editStackAndWeight(item2, -1f, 50);
-                        eidtTrophyValue(item2);
+                        editStackAndWeight(item, -1f, 50);
+                        eidtTrophyValue(item);
                     }
                     else
                     {
-                        CheckStats(item2);
+                        CheckStats(item);
                     }
                 }
                 catch (Exception ex)
                 {
-                    ModLog.Error("RalneZo: ItemEdits general pass failed for '" + item2.name + "': " + ex.ToString());
+                    ModLog.Error("RalneZo: ItemEdits general pass failed for '" + item.name + "': " + ex.ToString());
                 }
             }
 
@@ -1302,11 +1302,11 @@ namespace Brivovel.Crafting
                     break;
                 case "ArmorWolfChest":
                 case "ArmorWolfLegs":
-                    ItemDrop component3 = gameObject.GetComponent<ItemDrop>();
+                    ItemDrop wolfArmor = gameObject.GetComponent<ItemDrop>();
                     // Only the set effect is removed here, and the set name and size stay. The
                     // heat resistance modifier is written on each piece.
-                    component3.m_itemData.m_shared.m_setStatusEffect = null;
-                    component3.m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
+                    wolfArmor.m_itemData.m_shared.m_setStatusEffect = null;
+                    wolfArmor.m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
                     break;
                 case "ArmorBerserkerUndeadChest":
                 case "ArmorBerserkerUndeadLegs1":
