@@ -107,10 +107,10 @@ namespace Brivovel.Crafting
                     else if (item.name.Contains("Trophy"))
                     {
                         // A weight of -1 keeps the trophy's own weight, while the stack is always
-                        // forced to 50. Trophy names not listed in eidtTrophyValue keep their
+                        // forced to 50. Trophy names not listed in editTrophyValue keep their
                         // value.
                         editStackAndWeight(item, -1f, 50);
-                        eidtTrophyValue(item);
+                        editTrophyValue(item);
                     }
                     else
                     {
@@ -896,9 +896,9 @@ namespace Brivovel.Crafting
             if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             // With hasUpgrade set, only items that already allow more than one quality level are
-            // capped at 5. Single-quality items stay at 1. The pickaxe cases below call editLvevel
+            // capped at 5. Single-quality items stay at 1. The pickaxe cases below call editLevel
             // again without the flag, and that call sets 4 unconditionally.
-            editLvevel(gameObject, 5, true);
+            editLevel(gameObject, 5, true);
             switch (gameObject.name)
             {
                 case "RepairKitCrude_bal":
@@ -985,27 +985,27 @@ namespace Brivovel.Crafting
                 case "imp_fireball_attack":
                     editSurtlingDamageStat(gameObject, 15);
                     break;
-                // editLvevel(…, 4) overrides the earlier quality cap of 5 for pickaxes. editTool
+                // editLevel(…, 4) overrides the earlier quality cap of 5 for pickaxes. editTool
                 // sets the tool tier, from 1 for stone to 5 for black metal.
                 case "PickaxeBlackMetal":
                     editTool(gameObject, 5);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeIron":
                     editTool(gameObject, 4);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeBronze":
                     editTool(gameObject, 3);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeAntler":
                     editTool(gameObject, 2);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeStone":
                     editTool(gameObject, 1);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     editPickaxeStone(gameObject, 70, "Flint Pickaxe");
                     break;
                 case "Hammer":
@@ -1539,7 +1539,7 @@ namespace Brivovel.Crafting
         /// or lowered to lvl: 3 becomes 5, and 1 stays 1. Without the flag, lvl is written as
         /// given.
         /// </summary>
-        private void editLvevel(GameObject gameObject, int lvl, bool hasUpgrade = false)
+        private void editLevel(GameObject gameObject, int lvl, bool hasUpgrade = false)
         {
             if (gameObject == null)
                 return;
@@ -1656,19 +1656,19 @@ namespace Brivovel.Crafting
         }
 
         /// <summary>
-        /// A weightRatio of 0 keeps the current weight scaling, and an equipeSpeed of -1 keeps the
+        /// A weightRatio of 0 keeps the current weight scaling, and an equipSpeed of -1 keeps the
         /// equip time. The movement modifier and max quality are always written.
         /// </summary>
         private void editQualityValues(GameObject gameObject, float weightRatio = 0f, int quality = 4, float weight = -1f,
-            float sppedDebuff = 0f, float equipeSpeed = -1f)
+            float speedDebuff = 0f, float equipSpeed = -1f)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
             component.m_itemData.m_shared.m_weight = weight == -1f ? component.m_itemData.m_shared.m_weight : weight;
             // Weight scaling is compared exactly with 0f, so 0 cannot be written through this
             // parameter.
             component.m_itemData.m_shared.m_scaleWeightByQuality = weightRatio == 0f ? component.m_itemData.m_shared.m_scaleWeightByQuality : weightRatio;
-            component.m_itemData.m_shared.m_equipDuration = equipeSpeed == -1f ? component.m_itemData.m_shared.m_equipDuration : equipeSpeed;
-            component.m_itemData.m_shared.m_movementModifier = sppedDebuff;
+            component.m_itemData.m_shared.m_equipDuration = equipSpeed == -1f ? component.m_itemData.m_shared.m_equipDuration : equipSpeed;
+            component.m_itemData.m_shared.m_movementModifier = speedDebuff;
             component.m_itemData.m_shared.m_maxQuality = quality;
         }
 
@@ -1697,7 +1697,7 @@ namespace Brivovel.Crafting
         /// Sets a fixed trade value for each listed trophy by exact name. Trophies not listed keep
         /// their value.
         /// </summary>
-        private void eidtTrophyValue(GameObject gameObject)
+        private void editTrophyValue(GameObject gameObject)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
 
