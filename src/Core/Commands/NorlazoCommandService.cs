@@ -396,10 +396,10 @@ namespace Brivovel.Core.Commands
                 return;
             }
 
-            string failurePath;
-            bool written = EnvironmentCatalogDiagnosticService.Write(out failurePath);
+            string path;
+            bool written = EnvironmentCatalogDiagnosticService.Write(out path);
             Print(args.Context, written
-                ? "[NORLAZO] Live EnvMan weather report written to " + failurePath + "."
+                ? "[NORLAZO] Live EnvMan weather report written to " + path + "."
                 : "[NORLAZO] Weather report unavailable; EnvMan may not be initialized. See the debug log.");
         }
 
@@ -452,9 +452,9 @@ namespace Brivovel.Core.Commands
         /// </summary>
         private static void RunReleaseValidation(Terminal.ConsoleEventArgs args)
         {
-            string failurePath;
-            ReleaseValidationService.Run(out failurePath);
-            Print(args.Context, failurePath);
+            string message;
+            ReleaseValidationService.Run(out message);
+            Print(args.Context, message);
         }
 
         private static void DumpLocations(Terminal.ConsoleEventArgs args)
@@ -480,12 +480,12 @@ namespace Brivovel.Core.Commands
                 return;
             }
 
-            string failurePath;
-            bool ready = ShaderReplacment.WriteStaticRockRuntimeReport(out failurePath);
+            string path;
+            bool ready = ShaderReplacment.WriteStaticRockRuntimeReport(out path);
             Print(
                 args.Context,
                 ready
-                    ? "[NORLAZO] StaticRock material report written to " + failurePath + "."
+                    ? "[NORLAZO] StaticRock material report written to " + path + "."
                     : "[NORLAZO] StaticRock material report failed; check the log.");
         }
 
@@ -498,10 +498,10 @@ namespace Brivovel.Core.Commands
             }
 
             // On success, the out value is printed as the location of the written snapshot.
-            string failure;
-            bool ready = RuntimePerformanceSnapshotService.Write("norlazo_perf_snapshot", out failure);
+            string path;
+            bool ready = RuntimePerformanceSnapshotService.Write("norlazo_perf_snapshot", out path);
             Print(args.Context, ready
-                ? "[NORLAZO] Performance snapshot written to " + failure + "."
+                ? "[NORLAZO] Performance snapshot written to " + path + "."
                 : "[NORLAZO] Performance snapshot failed; check the warning log.");
         }
 
@@ -513,10 +513,10 @@ namespace Brivovel.Core.Commands
                 return;
             }
 
-            string failure;
-            bool written = SceneInstanceCensusService.Write(out failure);
+            string path;
+            bool written = SceneInstanceCensusService.Write(out path);
             Print(args.Context, written
-                ? "[NORLAZO] One-shot network instance census written to " + failure + "."
+                ? "[NORLAZO] One-shot network instance census written to " + path + "."
                 : "[NORLAZO] Instance census failed; check the warning log.");
         }
 
