@@ -47,8 +47,8 @@ public sealed class DatabaseAddMethods
             // existing item keeps that hash.
             if (byHash.TryGetValue(hashId, out GameObject? hashOwner))
             {
-                string owner2 = hashOwner != null ? hashOwner.name : "<null>";
-                ModLog.ErrorOnce("objectdb-item-hash-collision:" + hashId, "ObjectDB stable-hash collision; candidate skipped without renaming. hash=" + hashId + ", existing='" + owner2 + "', candidate='" + candidate.name + "'.");
+                string hashOwnerName = hashOwner != null ? hashOwner.name : "<null>";
+                ModLog.ErrorOnce("objectdb-item-hash-collision:" + hashId, "ObjectDB stable-hash collision; candidate skipped without renaming. hash=" + hashId + ", existing='" + hashOwnerName + "', candidate='" + candidate.name + "'.");
                 continue;
             }
 

@@ -90,9 +90,9 @@ namespace Brivovel.Core.Runtime
             // more".
             int displayCount = Math.Min(8, newIdentifiers.Count);
             string[] displayNames = newIdentifiers.GetRange(0, displayCount).ToArray();
-            string displayPrefix = newIdentifiers.Count > displayCount ? " ... +" + (newIdentifiers.Count - displayCount) + " more" : string.Empty;
+            string displaySuffix = newIdentifiers.Count > displayCount ? " ... +" + (newIdentifiers.Count - displayCount) + " more" : string.Empty;
             ModLog.DiagnosticInfo("Content", newIdentifiers.Count + " unresolved item ID(s) disabled dependent recipes/pieces; no fallback was applied: " +
-                string.Join(", ", displayNames) + displayPrefix + ". Enable Full Diagnostics / run norlazo_diag for contexts.");
+                string.Join(", ", displayNames) + displaySuffix + ". Enable Full Diagnostics / run norlazo_diag for contexts.");
 
             // Per-ID lines list only contexts not logged before.
             for (int i = 0; i < newIdentifiers.Count; i++)
