@@ -38,7 +38,7 @@ internal static class CookingLeftoversService
 
         // Items already pending are captured so that FinishCraft counts only the ones this craft
         // adds.
-        IReadOnlyList<ItemDrop.ItemData> beore = CraftingOverflowDeliveryService.GetPendingItems();
+        IReadOnlyList<ItemDrop.ItemData> pendingBefore = CraftingOverflowDeliveryService.GetPendingItems();
         // The perfect roll is made here, before the craft, so the outcome is already fixed when
         // FinishCraft runs.
         return new CraftState
@@ -46,7 +46,7 @@ internal static class CookingLeftoversService
             Player = player,
             OutputPrefabId = outputId,
             BeforeCount = CountPrefab(player.GetInventory(), outputId),
-            BeforePending = beore.Count > 0 ? new HashSet<ItemDrop.ItemData>(beore) : null,
+            BeforePending = pendingBefore.Count > 0 ? new HashSet<ItemDrop.ItemData>(pendingBefore) : null,
             PerfectRoll = qualifiesForPerfect && PerfectMealService.RollPerfect(player, outputId),
         };
     }

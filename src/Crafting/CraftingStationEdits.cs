@@ -139,8 +139,8 @@ namespace Brivovel.Crafting
             }
 
             CraftingStation targetStation = target.GetComponent<CraftingStation>();
-            Piece targetPiece = context.Get<Piece>();
-            if (targetStation == null || targetPiece == null)
+            Piece piece = context.Get<Piece>();
+            if (targetStation == null || piece == null)
                 return;
 
             StationExtension extension = context.Get<StationExtension>() ?? context.GetOrAdd<StationExtension>();
@@ -148,8 +148,8 @@ namespace Brivovel.Crafting
                 return;
 
             GameObject connector = UsesMageConnector(targetName) ? _connectorMageVfx : _connectorVfx;
-            targetPiece.m_craftingStation = targetStation;
-            targetPiece.m_isUpgrade = true;
+            piece.m_craftingStation = targetStation;
+            piece.m_isUpgrade = true;
             extension.m_craftingStation = targetStation;
             extension.m_connectionPrefab = connector;
             extension.m_maxStationDistance = range;

@@ -58,7 +58,7 @@ internal static class PerfectMealService
         }
     }
 
-    internal static void RegisterSamePrefabsInScene(PrefabRegistrationService.Session registration)
+    internal static void RegisterGeneratedPrefabsInScene(PrefabRegistrationService.Session registration)
     {
         if (registration == null || Generated.Count == 0)
         {

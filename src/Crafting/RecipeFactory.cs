@@ -1156,9 +1156,9 @@ public class RecipeFactory
 		var uniqueResources = new List<Piece.Requirement>();
 		var resourceSet = new HashSet<ItemDrop>();
 
-		foreach (var (name, amt, amtHL) in ingredients)
+		foreach (var (name, amt, perLevel) in ingredients)
 		{
-			Piece.Requirement req = createReq(name, amt, amtHL);
+			Piece.Requirement req = createReq(name, amt, perLevel);
 			if (req == null)
 			{
 				Core.Diagnostics.ModLog.Warning(

@@ -280,7 +280,7 @@ namespace Brivovel.Core.Lifecycle
 
             runtimeSession.RegisterRange(
                 ObjectDbContentService.CollectAllLoadedItemPrefabs(), "NORLAZO.Items");
-            PerfectMealService.RegisterSamePrefabsInScene(runtimeSession);
+            PerfectMealService.RegisterGeneratedPrefabsInScene(runtimeSession);
             runtimeSession.RegisterRange(AssetRegistry.BuildPieces, "NORLAZO.BuildPieces");
             runtimeSession.RegisterRange(AssetRegistry.Plants, "NORLAZO.Plants");
             runtimeSession.RegisterRange(AssetRegistry.Other, "NORLAZO.Other");
