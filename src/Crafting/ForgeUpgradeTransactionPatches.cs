@@ -27,7 +27,7 @@ internal static class ForgeUpgradeTransactionPatches
         // Refinement stops at quality 12. An item at 12 has target 13, which leaves the button
         // disabled.
         if (current != null && ForgeUpgradeTransactionService.IsForgeUpgrade(player, current.m_quality + 1) &&
-            current.m_quality >= 12)
+            current.m_quality >= ForgeProgressionRules.MaximumQuality)
             __instance.m_craftButton.interactable = false;
     }
 
