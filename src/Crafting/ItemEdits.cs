@@ -35,10 +35,10 @@ namespace Brivovel.Crafting
         /// </summary>
         private GameObject FindItem(List<GameObject> list, string name)
         {
-            GameObject item = ((list != null) ? list.Find((GameObject x) => (UnityEngine.Object)x != (UnityEngine.Object)null && ((UnityEngine.Object)x).name == name) : null);
-            if ((UnityEngine.Object)item == (UnityEngine.Object)null && (UnityEngine.Object)ObjectDB.instance != (UnityEngine.Object)null)
+            GameObject item = ((list != null) ? list.Find((GameObject x) => x != null && x.name == name) : null);
+            if (item == null && ObjectDB.instance != null)
                 item = ObjectDB.instance.GetItemPrefab(name);
-            if ((UnityEngine.Object)item != (UnityEngine.Object)null)
+            if (item != null)
                 return item;
             ModLog.Warning("RalneZo: Item Not Found: " + name);
             return null;
@@ -55,9 +55,9 @@ namespace Brivovel.Crafting
             component.m_itemData.m_shared.m_attackStatusEffect = ObjectDB.instance.GetStatusEffect(BrivovelHashCompat.StableHash(name));
         }
 
-        private bool statment(GameObject item)
+        private bool IsGearOrMeatName(GameObject item)
         {
-            return !(!((UnityEngine.Object)item).name.Contains("Sword") && !((UnityEngine.Object)item).name.Contains("Mace") && !((UnityEngine.Object)item).name.Contains("Armor") && !((UnityEngine.Object)item).name.Contains("Bow") && !((UnityEngine.Object)item).name.Contains("Knife") && !((UnityEngine.Object)item).name.Contains("Armor") && !((UnityEngine.Object)item).name.Contains("Helmet") && !((UnityEngine.Object)item).name.Contains("Axe") && !((UnityEngine.Object)item).name.Contains("Spear") && !((UnityEngine.Object)item).name.Contains("Atgeir") && !((UnityEngine.Object)item).name.Contains("Nails") && !((UnityEngine.Object)item).name.Contains("Shield")) || ((UnityEngine.Object)item).name.Contains("Meat");
+            return !(!item.name.Contains("Sword") && !item.name.Contains("Mace") && !item.name.Contains("Armor") && !item.name.Contains("Bow") && !item.name.Contains("Knife") && !item.name.Contains("Armor") && !item.name.Contains("Helmet") && !item.name.Contains("Axe") && !item.name.Contains("Spear") && !item.name.Contains("Atgeir") && !item.name.Contains("Nails") && !item.name.Contains("Shield")) || item.name.Contains("Meat");
         }
 
         /// <summary>
@@ -72,14 +72,14 @@ namespace Brivovel.Crafting
             if (list == null || list.Count == 0)
                 return;
             items = list;
-            GameObject gameObject = FindItem(list, "Wood");
+            GameObject wood = FindItem(list, "Wood");
             // Wood's Floating component is the template for the hides. If Wood or its Floating is
             // missing, the loop adds no floats at all, but the other edits still run.
-            Floating floating = ((UnityEngine.Object)gameObject != (UnityEngine.Object)null) ? gameObject.GetComponent<Floating>() : null;
+            Floating woodFloating = (wood != null) ? wood.GetComponent<Floating>() : null;
             for (int i = 0; i < list.Count; i++)
             {
-                GameObject item2 = list[i];
-                if ((UnityEngine.Object)item2 == (UnityEngine.Object)null)
+                GameObject item = list[i];
+                if (item == null)
                     continue;
                 // A failure on one item is logged and the loop moves on. Any fields already
                 // written to that item before the exception stay written.
@@ -88,38 +88,38 @@ namespace Brivovel.Crafting
                     // The check for an existing Floating stops a second component from being added
                     // when this runs again over the same prefabs. Only the five tuning fields
                     // below are copied from Wood.
-                    if ((UnityEngine.Object)floating != (UnityEngine.Object)null && (UnityEngine.Object)item2.GetComponent<Floating>() == (UnityEngine.Object)null && addFloatTo.Contains(((UnityEngine.Object)item2).name))
+                    if (woodFloating != null && item.GetComponent<Floating>() == null && addFloatTo.Contains(item.name))
                     {
-                        Floating floating2 = item2.AddComponent<Floating>();
-                        floating2.m_waterLevelOffset = floating.m_waterLevelOffset;
-                        floating2.m_forceDistance = floating.m_forceDistance;
-                        floating2.m_force = floating.m_force;
-                        floating2.m_balanceForceFraction = floating.m_balanceForceFraction;
-                        floating2.m_damping = floating.m_damping;
+                        Floating floating = item.AddComponent<Floating>();
+                        floating.m_waterLevelOffset = woodFloating.m_waterLevelOffset;
+                        floating.m_forceDistance = woodFloating.m_forceDistance;
+                        floating.m_force = woodFloating.m_force;
+                        floating.m_balanceForceFraction = woodFloating.m_balanceForceFraction;
+                        floating.m_damping = woodFloating.m_damping;
                     }
                     // Contains matches anywhere in the name, and this test runs before the switch
                     // in CheckStats. Any prefab with "Arrow" or "Trophy" in its name therefore
                     // never reaches CheckStats: it gets no quality cap and no per-name case.
-                    if (((UnityEngine.Object)item2).name.Contains("Arrow"))
+                    if (item.name.Contains("Arrow"))
                     {
-                        editStackAndWeight(item2, 0.05f, 500);
+                        editStackAndWeight(item, 0.05f, 500);
                     }
-                    else if (((UnityEngine.Object)item2).name.Contains("Trophy"))
+                    else if (item.name.Contains("Trophy"))
                     {
                         // A weight of -1 keeps the trophy's own weight, while the stack is always
-                        // forced to 50. Trophy names not listed in eidtTrophyValue keep their
+                        // forced to 50. Trophy names not listed in editTrophyValue keep their
                         // value.
-                        editStackAndWeight(item2, -1f, 50);
-                        eidtTrophyValue(item2);
+                        editStackAndWeight(item, -1f, 50);
+                        editTrophyValue(item);
                     }
                     else
                     {
-                        CheckStats(item2);
+                        CheckStats(item);
                     }
                 }
                 catch (Exception ex)
                 {
-                    ModLog.Error("RalneZo: ItemEdits general pass failed for '" + ((UnityEngine.Object)item2).name + "': " + ex.ToString());
+                    ModLog.Error("RalneZo: ItemEdits general pass failed for '" + item.name + "': " + ex.ToString());
                 }
             }
 
@@ -150,11 +150,11 @@ namespace Brivovel.Crafting
             for (int i = 0; i < list.Count; i++)
             {
                 GameObject item = list[i];
-                if ((UnityEngine.Object)item == (UnityEngine.Object)null)
+                if (item == null)
                     continue;
                 if (item.name == "Torch" || item.name == "TorchMist" || item.name == "EternalTorch_bal")
                 {
-                    ResistanceEditUtil.EnsureResistanceFloor((UnityEngine.Object)item.GetComponent<ItemDrop>() != (UnityEngine.Object)null ? item.GetComponent<ItemDrop>().m_itemData.m_shared : null, HitData.DamageType.Frost, 1);
+                    ResistanceEditUtil.EnsureResistanceFloor(item.GetComponent<ItemDrop>() != null ? item.GetComponent<ItemDrop>().m_itemData.m_shared : null, HitData.DamageType.Frost, 1);
                 }
             }
         }
@@ -890,16 +890,16 @@ namespace Brivovel.Crafting
         /// </summary>
         private void CheckStats(GameObject gameObject)
         {
-            if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null)
+            if (gameObject == null)
                 return;
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null || component.m_itemData == null || component.m_itemData.m_shared == null)
+            if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             // With hasUpgrade set, only items that already allow more than one quality level are
-            // capped at 5. Single-quality items stay at 1. The pickaxe cases below call editLvevel
+            // capped at 5. Single-quality items stay at 1. The pickaxe cases below call editLevel
             // again without the flag, and that call sets 4 unconditionally.
-            editLvevel(gameObject, 5, true);
-            switch (((UnityEngine.Object)gameObject).name)
+            editLevel(gameObject, 5, true);
+            switch (gameObject.name)
             {
                 case "RepairKitCrude_bal":
                     addConsumeStatusEffect(gameObject, "SE_RepairKit_T1_bal");
@@ -985,27 +985,27 @@ namespace Brivovel.Crafting
                 case "imp_fireball_attack":
                     editSurtlingDamageStat(gameObject, 15);
                     break;
-                // editLvevel(…, 4) overrides the earlier quality cap of 5 for pickaxes. editTool
+                // editLevel(…, 4) overrides the earlier quality cap of 5 for pickaxes. editTool
                 // sets the tool tier, from 1 for stone to 5 for black metal.
                 case "PickaxeBlackMetal":
                     editTool(gameObject, 5);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeIron":
                     editTool(gameObject, 4);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeBronze":
                     editTool(gameObject, 3);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeAntler":
                     editTool(gameObject, 2);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     break;
                 case "PickaxeStone":
                     editTool(gameObject, 1);
-                    editLvevel(gameObject, 4);
+                    editLevel(gameObject, 4);
                     editPickaxeStone(gameObject, 70, "Flint Pickaxe");
                     break;
                 case "Hammer":
@@ -1298,16 +1298,15 @@ namespace Brivovel.Crafting
                     clearArmorSetEffect(gameObject);
                     break;
                 case "CapeLox":
-                    ItemDrop component2 = gameObject.GetComponent<ItemDrop>();
-                    component2.m_itemData.m_shared.m_heatResistanceModifier = 0.2f;
+                    gameObject.GetComponent<ItemDrop>().m_itemData.m_shared.m_heatResistanceModifier = 0.2f;
                     break;
                 case "ArmorWolfChest":
                 case "ArmorWolfLegs":
-                    ItemDrop component3 = gameObject.GetComponent<ItemDrop>();
+                    ItemDrop wolfArmor = gameObject.GetComponent<ItemDrop>();
                     // Only the set effect is removed here, and the set name and size stay. The
                     // heat resistance modifier is written on each piece.
-                    component3.m_itemData.m_shared.m_setStatusEffect = null;
-                    component3.m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
+                    wolfArmor.m_itemData.m_shared.m_setStatusEffect = null;
+                    wolfArmor.m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
                     break;
                 case "ArmorBerserkerUndeadChest":
                 case "ArmorBerserkerUndeadLegs1":
@@ -1319,8 +1318,7 @@ namespace Brivovel.Crafting
                 case "ArmorMageLegs":
                 case "ArmorPaddedGreaves":
                 case "ArmorPaddedCuirass":
-                    ItemDrop component4 = gameObject.GetComponent<ItemDrop>();
-                    component4.m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
+                    gameObject.GetComponent<ItemDrop>().m_itemData.m_shared.m_heatResistanceModifier = 0.1f;
                     break;
                 case "VineberrySeeds":
                 case "FirCone":
@@ -1510,7 +1508,7 @@ namespace Brivovel.Crafting
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
             component.m_itemData.m_shared.m_damages.m_spirit = spiritDamage;
-            if (((UnityEngine.Object)gameObject).name == "skeleton_mace" || ((UnityEngine.Object)gameObject).name == "imp_fireball_attack")
+            if (gameObject.name == "skeleton_mace" || gameObject.name == "imp_fireball_attack")
             {
                 component.m_itemData.m_shared.m_damages.m_blunt += spiritDamage;
             }
@@ -1541,12 +1539,12 @@ namespace Brivovel.Crafting
         /// or lowered to lvl: 3 becomes 5, and 1 stays 1. Without the flag, lvl is written as
         /// given.
         /// </summary>
-        private void editLvevel(GameObject gameObject, int lvl, bool hasUpgrade = false)
+        private void editLevel(GameObject gameObject, int lvl, bool hasUpgrade = false)
         {
-            if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null)
+            if (gameObject == null)
                 return;
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null || component.m_itemData == null || component.m_itemData.m_shared == null)
+            if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             if (hasUpgrade)
             {
@@ -1573,17 +1571,17 @@ namespace Brivovel.Crafting
         /// </summary>
         private void addConsumeStatusEffect(GameObject gameObject, string statusName)
         {
-            ItemDrop item = (UnityEngine.Object)gameObject != (UnityEngine.Object)null ? gameObject.GetComponent<ItemDrop>() : null;
-            if ((UnityEngine.Object)item == (UnityEngine.Object)null || item.m_itemData == null || item.m_itemData.m_shared == null)
+            ItemDrop item = gameObject != null ? gameObject.GetComponent<ItemDrop>() : null;
+            if (item == null || item.m_itemData == null || item.m_itemData.m_shared == null)
             {
-                ModLog.WarningOnce("consume-status-item:" + ((UnityEngine.Object)gameObject != (UnityEngine.Object)null ? ((UnityEngine.Object)gameObject).name : "<null>"), "[RalneZo] Cannot assign consume status effect because ItemDrop/shared data is missing on " + ((UnityEngine.Object)gameObject != (UnityEngine.Object)null ? ((UnityEngine.Object)gameObject).name : "<null>"));
+                ModLog.WarningOnce("consume-status-item:" + (gameObject != null ? gameObject.name : "<null>"), "[RalneZo] Cannot assign consume status effect because ItemDrop/shared data is missing on " + (gameObject != null ? gameObject.name : "<null>"));
                 return;
             }
             StatusEffect status = null;
             ObjectDB db = ObjectDB.m_instance;
-            if ((UnityEngine.Object)db != (UnityEngine.Object)null && db.m_StatusEffects != null)
-                status = db.m_StatusEffects.Find((StatusEffect x) => (UnityEngine.Object)x != (UnityEngine.Object)null && ((UnityEngine.Object)x).name == statusName);
-            if ((UnityEngine.Object)status == (UnityEngine.Object)null)
+            if (db != null && db.m_StatusEffects != null)
+                status = db.m_StatusEffects.Find((StatusEffect x) => x != null && x.name == statusName);
+            if (status == null)
             {
                 ModLog.WarningOnce("consume-status-missing:" + statusName, "[RalneZo] Consume status effect was not found: " + statusName);
             }
@@ -1623,9 +1621,9 @@ namespace Brivovel.Crafting
         private void editStackAndWeight(GameObject gameObject, float weight = -1f, int stack = 1)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null)
+            if (component == null)
             {
-                ModLog.Warning("missing itemdrop on:" + ((UnityEngine.Object)gameObject).name);
+                ModLog.Warning("missing itemdrop on:" + gameObject.name);
                 return;
             }
             // Weight is compared exactly with -1f, so -1 is the only value that keeps the current
@@ -1642,7 +1640,7 @@ namespace Brivovel.Crafting
         private void clearArmorSetEffect(GameObject gameObject)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            if ((UnityEngine.Object)component == (UnityEngine.Object)null || component.m_itemData == null || component.m_itemData.m_shared == null)
+            if (component == null || component.m_itemData == null || component.m_itemData.m_shared == null)
                 return;
             component.m_itemData.m_shared.m_setName = string.Empty;
             component.m_itemData.m_shared.m_setSize = 0;
@@ -1658,19 +1656,19 @@ namespace Brivovel.Crafting
         }
 
         /// <summary>
-        /// A weightRatio of 0 keeps the current weight scaling, and an equipeSpeed of -1 keeps the
+        /// A weightRatio of 0 keeps the current weight scaling, and an equipSpeed of -1 keeps the
         /// equip time. The movement modifier and max quality are always written.
         /// </summary>
         private void editQualityValues(GameObject gameObject, float weightRatio = 0f, int quality = 4, float weight = -1f,
-            float sppedDebuff = 0f, float equipeSpeed = -1f)
+            float speedDebuff = 0f, float equipSpeed = -1f)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
             component.m_itemData.m_shared.m_weight = weight == -1f ? component.m_itemData.m_shared.m_weight : weight;
             // Weight scaling is compared exactly with 0f, so 0 cannot be written through this
             // parameter.
             component.m_itemData.m_shared.m_scaleWeightByQuality = weightRatio == 0f ? component.m_itemData.m_shared.m_scaleWeightByQuality : weightRatio;
-            component.m_itemData.m_shared.m_equipDuration = equipeSpeed == -1f ? component.m_itemData.m_shared.m_equipDuration : equipeSpeed;
-            component.m_itemData.m_shared.m_movementModifier = sppedDebuff;
+            component.m_itemData.m_shared.m_equipDuration = equipSpeed == -1f ? component.m_itemData.m_shared.m_equipDuration : equipSpeed;
+            component.m_itemData.m_shared.m_movementModifier = speedDebuff;
             component.m_itemData.m_shared.m_maxQuality = quality;
         }
 
@@ -1690,8 +1688,7 @@ namespace Brivovel.Crafting
         private void editValueAndTeleport(GameObject gameObject, int newValue = -1, bool teleportable = true)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
-            int value = component.m_itemData.m_shared.m_value;
-            component.m_itemData.m_shared.m_value = newValue != -1 ? newValue : value;
+            component.m_itemData.m_shared.m_value = newValue != -1 ? newValue : component.m_itemData.m_shared.m_value;
             // The teleport flag is always written, even when the value is kept.
             component.m_itemData.m_shared.m_teleportable = teleportable;
         }
@@ -1700,7 +1697,7 @@ namespace Brivovel.Crafting
         /// Sets a fixed trade value for each listed trophy by exact name. Trophies not listed keep
         /// their value.
         /// </summary>
-        private void eidtTrophyValue(GameObject gameObject)
+        private void editTrophyValue(GameObject gameObject)
         {
             ItemDrop component = gameObject.GetComponent<ItemDrop>();
 

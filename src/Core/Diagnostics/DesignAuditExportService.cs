@@ -221,11 +221,11 @@ namespace Brivovel.Core.Diagnostics
             if (loaded)
             {
                 // The first component found in this order decides the RuntimeComponent column.
-                component = prefab.GetComponent<Smelter>() as Component;
-                if (component == null) component = prefab.GetComponent<Fermenter>() as Component;
-                if (component == null) component = prefab.GetComponent<CookingStation>() as Component;
-                if (component == null) component = prefab.GetComponent<BrivovelConverter>() as Component;
-                if (component == null) component = prefab.GetComponent<StationExtension>() as Component;
+                component = prefab.GetComponent<Smelter>();
+                if (component == null) component = prefab.GetComponent<Fermenter>();
+                if (component == null) component = prefab.GetComponent<CookingStation>();
+                if (component == null) component = prefab.GetComponent<BrivovelConverter>();
+                if (component == null) component = prefab.GetComponent<StationExtension>();
             }
             AppendTsvRow(sb, stationId, Bool(loaded), "DESIGN_PENDING", string.Empty, string.Empty,
                 "0", "0", "0", "True", component != null ? component.GetType().FullName : string.Empty,
@@ -646,8 +646,7 @@ namespace Brivovel.Core.Diagnostics
             if (prefab.GetComponent<CookingStation>() != null) values.Add("CookingStation");
             // This lookup uses the type name as a string, so it matches a component registered
             // under that name.
-            Component brivovelConverter = prefab.GetComponent("BrivovelConverter");
-            if (brivovelConverter != null) values.Add("BrivovelConverter");
+            if (prefab.GetComponent("BrivovelConverter") != null) values.Add("BrivovelConverter");
             if (prefab.GetComponent<Beehive>() != null) values.Add("Beehive");
             return string.Join("|", values.ToArray());
         }
