@@ -20,7 +20,7 @@ namespace Brivovel.Equipment
 
         internal static void Initialize(ObjectDB db)
         {
-            if ((UnityEngine.Object)db == (UnityEngine.Object)null) return;
+            if (db == null) return;
             _db = db;
         }
 
@@ -392,7 +392,7 @@ namespace Brivovel.Equipment
         {
             if (monsterAI == null || string.IsNullOrEmpty(name)) return;
             GameObject go = ContentResolver.FindPrefab(name);
-            ItemDrop drop = (UnityEngine.Object)go != (UnityEngine.Object)null ? go.GetComponent<ItemDrop>() : null;
+            ItemDrop drop = go != null ? go.GetComponent<ItemDrop>() : null;
             if (drop == null)
             {
                 if (UnboundConfig.FullDiagnosticsEnabled) ModLog.Warning("[Minion] Consume item prefab missing: " + name);
@@ -521,7 +521,7 @@ namespace Brivovel.Equipment
     {
         internal static void Apply(GameObject player)
         {
-            Humanoid humanoid = (UnityEngine.Object)player != (UnityEngine.Object)null
+            Humanoid humanoid = player != null
                 ? player.GetComponent<Humanoid>()
                 : null;
             if (humanoid == null)
