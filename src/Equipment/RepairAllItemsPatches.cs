@@ -27,7 +27,7 @@ namespace Brivovel.Equipment
             if (PathOfValheimanCompatibility.IsPresent())
             {
                 var localPlayer = Player.m_localPlayer;
-                var belt = localPlayer != null ? ((Humanoid)localPlayer).m_utilityItem : null;
+                var belt = localPlayer != null ? localPlayer.m_utilityItem : null;
                 if (belt != null && BeltRuntimeService.IsBelt(belt, out _))
                 {
                     __state.Item = belt;
@@ -47,7 +47,7 @@ namespace Brivovel.Equipment
             var player = Player.m_localPlayer;
             // Only a rise in durability on the same belt, still equipped, counts as a repair. For
             // example, 40 to 100 triggers OnRepair, while 100 to 100 does not.
-            if (__state.Item != null && player != null && ((Humanoid)player).m_utilityItem == __state.Item
+            if (__state.Item != null && player != null && player.m_utilityItem == __state.Item
                 && __state.Item.m_durability > __state.Durability)
                 BeltRuntimeService.OnRepair(player);
         }
