@@ -67,11 +67,11 @@ namespace Brivovel.Equipment
 
                 foreach (HitData.DamageType type in CachedDamageTypes)
                 {
-                    // Here status holds the gear-only value and equip holds the value after status
-                    // effects.
-                    float status = ResistanceUtils.ModifierToFloat(GetModifier(bodyArmorMods, type));
-                    float equip = ResistanceUtils.ModifierToFloat(GetModifier(equipmentMods, type));
-                    float summedResistance = ResistanceUtils.CombineGearAndStatus(status, equip);
+                    // Here gearValue holds the gear-only value and statusValue holds the value after
+                    // status effects.
+                    float gearValue = ResistanceUtils.ModifierToFloat(GetModifier(bodyArmorMods, type));
+                    float statusValue = ResistanceUtils.ModifierToFloat(GetModifier(equipmentMods, type));
+                    float summedResistance = ResistanceUtils.CombineGearAndStatus(gearValue, statusValue);
                     HitData.DamageModifier mod = ResistanceUtils.FloatToModifier(summedResistance);
 
                     // A held weapon can only fill in a resistance where gear and status effects
