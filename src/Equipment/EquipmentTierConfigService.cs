@@ -93,11 +93,11 @@ namespace Brivovel.Equipment
             {
                 string[] p = raw.Split(':');
                 // A bad entry is warned about and skipped; the rest still apply.
-                if (p.Length != 4 || string.IsNullOrWhiteSpace(p[0]) || !F(p[1], out float d) || !F(p[2], out float m) || !F(p[3], out float h))
+                if (p.Length != 4 || string.IsNullOrWhiteSpace(p[0]) || !F(p[1], out float statsTier) || !F(p[2], out float itemPerkTier) || !F(p[3], out float armorPerkTier))
                 {
                     Warn("armor", raw); continue;
                 }
-                ArmorTierIndex.Register(p[0].Trim(), d, m, h);
+                ArmorTierIndex.Register(p[0].Trim(), statsTier, itemPerkTier, armorPerkTier);
             }
         }
 
@@ -109,12 +109,12 @@ namespace Brivovel.Equipment
                 string[] p = raw.Split(':');
                 // Six fields: id, three integers, then a skill and a weapon subtype, both named
                 // case-insensitively.
-                if (p.Length != 6 || string.IsNullOrWhiteSpace(p[0]) || !I(p[1], out int tier) || !I(p[2], out int quality) || !I(p[3], out int variant) ||
+                if (p.Length != 6 || string.IsNullOrWhiteSpace(p[0]) || !I(p[1], out int statsTier) || !I(p[2], out int skillTier) || !I(p[3], out int subtypeTier) ||
                     !Enum.TryParse(p[4].Trim(), true, out Skills.SkillType skill) || !Enum.TryParse(p[5].Trim(), true, out WeaponUtils.WeaponSubtype subtype))
                 {
                     Warn("weapon", raw); continue;
                 }
-                WeaponTierIndex.Register(p[0].Trim(), skill, subtype, tier, quality, variant);
+                WeaponTierIndex.Register(p[0].Trim(), skill, subtype, statsTier, skillTier, subtypeTier);
             }
         }
 
@@ -125,11 +125,11 @@ namespace Brivovel.Equipment
             {
                 string[] p = raw.Split(':');
                 // Three fields: id, a number and a shield archetype name.
-                if (p.Length != 3 || string.IsNullOrWhiteSpace(p[0]) || !F(p[1], out float a) || !Enum.TryParse(p[2].Trim(), true, out ShieldArchetype arc))
+                if (p.Length != 3 || string.IsNullOrWhiteSpace(p[0]) || !F(p[1], out float tier) || !Enum.TryParse(p[2].Trim(), true, out ShieldArchetype archetype))
                 {
                     Warn("shield", raw); continue;
                 }
-                ShieldTierIndex.Register(p[0].Trim(), a, arc);
+                ShieldTierIndex.Register(p[0].Trim(), tier, archetype);
             }
         }
 
