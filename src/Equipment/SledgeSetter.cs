@@ -18,36 +18,36 @@ namespace Brivovel.Equipment
             }
             else
             {
-                ItemDrop component = sledge.GetComponent<ItemDrop>();
-                if (component == null)
+                ItemDrop sledgeItem = sledge.GetComponent<ItemDrop>();
+                if (sledgeItem == null)
                 {
                     return;
                 }
                 if (UnboundConfig.FullDiagnosticsEnabled) ModLog.Debug("Weapons", "Working with sledge: " + sledge.name);
-                Attack attack = component.m_itemData.m_shared.m_attack.Clone();
-                if (attack == null || attack.m_attackType != Attack.AttackType.Area)
+                Attack sledgeAttack = sledgeItem.m_itemData.m_shared.m_attack.Clone();
+                if (sledgeAttack == null || sledgeAttack.m_attackType != Attack.AttackType.Area)
                 {
                     if (UnboundConfig.FullDiagnosticsEnabled) ModLog.Debug("Weapons", "Sledge Primary not standard; skipping: " + sledge.name);
                     return;
                 }
-                ItemDrop component2 = battleaxe.GetComponent<ItemDrop>();
-                if (component2 == null)
+                ItemDrop battleaxeItem = battleaxe.GetComponent<ItemDrop>();
+                if (battleaxeItem == null)
                 {
                     return;
                 }
-                Attack attack2 = component2.m_itemData.m_shared.m_attack.Clone();
-                if (attack2 == null)
+                Attack battleaxeAttack = battleaxeItem.m_itemData.m_shared.m_attack.Clone();
+                if (battleaxeAttack == null)
                 {
                     return;
                 }
-                CopyAttackEffects(attack2, component2.m_itemData.m_shared);
+                CopyAttackEffects(battleaxeAttack, battleaxeItem.m_itemData.m_shared);
                 // Must run before ClearAttackEffects, which empties the sledge shared effects read
                 // here.
-                CopyAttackEffects(attack, component.m_itemData.m_shared);
+                CopyAttackEffects(sledgeAttack, sledgeItem.m_itemData.m_shared);
                 // Hits then play only each attack's own effects.
-                ClearAttackEffects(component.m_itemData.m_shared);
-                component.m_itemData.m_shared.m_attack = attack2;
-                component.m_itemData.m_shared.m_secondaryAttack = attack;
+                ClearAttackEffects(sledgeItem.m_itemData.m_shared);
+                sledgeItem.m_itemData.m_shared.m_attack = battleaxeAttack;
+                sledgeItem.m_itemData.m_shared.m_secondaryAttack = sledgeAttack;
             }
         }
 
