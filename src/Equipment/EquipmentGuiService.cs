@@ -195,7 +195,7 @@ namespace Brivovel.Equipment
                     // 0.
                     string prefab = managedPrefabId;
                     float tier = 0f;
-                    string text2 = EquipmentGuiService.L("$tag_equipment_unknown_bal");
+                    string typeText = EquipmentGuiService.L("$tag_equipment_unknown_bal");
 
                     if (!string.IsNullOrEmpty(prefab))
                     {
@@ -204,13 +204,13 @@ namespace Brivovel.Equipment
                             if (ShieldTierIndex.TryGet(prefab, out var shieldData))
                             {
                                 tier = shieldData.Tier;
-                                text2 = EquipmentDisplayLocalization.ShieldArchetypeText(shieldData.Archetype);
+                                typeText = EquipmentDisplayLocalization.ShieldArchetypeText(shieldData.Archetype);
                             }
                         }
                         else
                         {
                             if (ResistanceUtils.ArmorTypeByPrefab.TryGetValue(prefab, out var armorType))
-                                text2 = EquipmentDisplayLocalization.ArmorType(armorType);
+                                typeText = EquipmentDisplayLocalization.ArmorType(armorType);
                             // Non-shield armour uses the averaged tier from ArmorTierIndex.
                             tier = ArmorTierIndex.GetAverageTier(prefab);
                         }
@@ -221,7 +221,7 @@ namespace Brivovel.Equipment
                         sb.AppendLine(EquipmentGuiService.L("$tag_equipment_armour_bal") + ": <color=orange>" + item.GetArmor().ToString() + "</color>");
                     }
 
-                    sb.AppendLine(EquipmentGuiService.L("$tag_equipment_armor_type_bal") + ": <color=orange>" + text2 + "</color>");
+                    sb.AppendLine(EquipmentGuiService.L("$tag_equipment_armor_type_bal") + ": <color=orange>" + typeText + "</color>");
                     sb.AppendLine(EquipmentGuiService.L("$tag_equipment_tier_bal") + ": <color=orange>" + tier.ToString() + "</color>");
                     sb.AppendLine();
 
