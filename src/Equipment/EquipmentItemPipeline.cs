@@ -227,11 +227,11 @@ namespace Brivovel.Equipment
                     }
                     else
                     {
-                        TwoHandedArchetype th; bool isTh = TwoHandedDefenseApplier.TryGetArchetype(prefabId, out th);
-                        applied = WeaponTierApplier.Apply(prefabId, go, tier, isTh, true, true, true, true);
+                        TwoHandedArchetype archetype; bool isTwoHanded = TwoHandedDefenseApplier.TryGetArchetype(prefabId, out archetype);
+                        applied = WeaponTierApplier.Apply(prefabId, go, tier, isTwoHanded, true, true, true, true);
                         // The two-handed defence applier runs only after the weapon applier
                         // succeeded, using the same stats tier.
-                        if (applied && isTh) TwoHandedDefenseApplier.Apply(go, tier.StatsTier);
+                        if (applied && isTwoHanded) TwoHandedDefenseApplier.Apply(go, tier.StatsTier);
                     }
                 }
             }
