@@ -152,18 +152,18 @@ namespace Brivovel.Equipment
             float bestTier = 0f;
             // There are fifteen steps, 0 through 7 in 0.5 increments. bestTier keeps the half
             // value, for example 3.5.
-            for (int tier = 0; tier <= 14; tier++)
+            for (int step = 0; step <= 14; step++)
             {
-                float expected = tier * 0.5f;
+                float tier = step * 0.5f;
                 // Example: a Round shield at tier 3 expects 8 + 18.5 * 3 = 63.5 block power, and
                 // at tier 3.5 it expects 72.75.
                 float expectedBlock = archetype == ShieldArchetype.Buckler
-                    ? 5f + (11.3f * expected)
-                    : archetype == ShieldArchetype.Tower ? 12f + (20f * expected) : 8f + (18.5f * expected);
+                    ? 5f + (11.3f * tier)
+                    : archetype == ShieldArchetype.Tower ? 12f + (20f * tier) : 8f + (18.5f * tier);
                 // The floor of 10 keeps low expectations from magnifying small differences; a tier
                 // 0 buckler expects only 5.
                 float s = Mathf.Abs(shared.m_blockPower - expectedBlock) / Mathf.Max(10f, expectedBlock);
-                if (s < bestScore) { secondScore = bestScore; bestScore = s; bestTier = expected; }
+                if (s < bestScore) { secondScore = bestScore; bestScore = s; bestTier = tier; }
                 else if (s < secondScore) secondScore = s;
             }
             // Example: a Round shield with 68 block power scores 4.75 / 72.75 ≈ 0.065 at 3.5 and
