@@ -23,10 +23,10 @@ namespace Brivovel.Equipment
             // therefore still miss in TryGet or GetAverageTier, and an entry registered under a
             // raw name is found here only if normalization turns the looked-up name into that
             // exact key.
-            string fileKey = ResistanceUtils.NormalizePrefabId(prefabName);
+            string normalizedKey = ResistanceUtils.NormalizePrefabId(prefabName);
             // The lookup is ordinal and case-sensitive against the normalized key, with no
             // fallback to the raw name.
-            if (_map.TryGetValue(fileKey, out var exact)) return exact;
+            if (_map.TryGetValue(normalizedKey, out var exact)) return exact;
             // A fresh all-zero triple with no skill and no subtype is built on every miss. Callers
             // cannot tell it apart from a stored entry with the same values, so use TryGet when a
             // miss matters.
