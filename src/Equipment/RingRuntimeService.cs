@@ -537,8 +537,8 @@ namespace Brivovel.Equipment
                 if (!HumanoidHandsExtensions.OwnsHandsSlot(humanoid) || !ReferenceEquals(HumanoidHandsExtensions.GetHandsItem(humanoid), item)) return;
                 HumanoidHandsExtensions.SetHandsItem(humanoid, null);
                 item.m_equipped = false;
-                Player vanilla = humanoid as Player;
-                if (vanilla != null) RemoveAllPassives(vanilla);
+                Player droppingPlayer = humanoid as Player;
+                if (droppingPlayer != null) RemoveAllPassives(droppingPlayer);
                 humanoid.SetupEquipment();
             }
         }
