@@ -76,8 +76,8 @@ internal static class ForgePotentialService
             var req = resources[i];
             if (req == null || !req.m_upgraderResource || req.m_resItem == null || req.m_resItem.gameObject == null ||
                 !EquipmentUpgradeRequirementService.IsUpgraderId(req.m_resItem.gameObject.name)) continue;
-            var recipeData = req.m_resItem.m_itemData;
-            var shared = recipeData != null ? recipeData.m_shared : null;
+            var resourceData = req.m_resItem.m_itemData;
+            var shared = resourceData != null ? resourceData.m_shared : null;
             // A single unusable upgrader resource cancels the whole guarantee instead of moving on
             // to the next resource.
             if (shared == null || UpgradeChanceField == null)
