@@ -18,8 +18,7 @@ namespace Brivovel.Equipment
             float a = 0.005f + 0.0025f * Mathf.FloorToInt(t);
             float b = 0.005f + 0.0025f * Mathf.Min(Mathf.FloorToInt(t) + 1, 7);
             float f = t - Mathf.FloorToInt(t);
-            float v = Mathf.Lerp(a, b, f);
-            return -v;
+            return -Mathf.Lerp(a, b, f);
         }
 
         // Tier tables, indexed by tier 0..7.

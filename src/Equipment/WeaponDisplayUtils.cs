@@ -24,8 +24,7 @@ public static class WeaponDisplayUtils
         float tier = WeaponTierIndex.GetAverageTier(prefabId);
         // Rounds to the nearest half, so 2.3 becomes 2.5 and 2.2 becomes 2.0. Mathf.Round sends
         // exact halves to the even number, so 2.25 becomes 2.0.
-        float rounded = Mathf.Round(tier * 2f) / 2f;
-        return rounded;
+        return Mathf.Round(tier * 2f) / 2f;
     }
 
     public static string GetSubtypeText(ItemDrop.ItemData data)
