@@ -487,7 +487,7 @@ namespace Brivovel.Fletcher
             _batchLabel = Text(parent, "", .200f, .235f, .800f, .305f, 14, TextAlignmentOptions.Center, TextColor);
             // Both batch buttons clamp the count to 1..100.
             Button(parent, "−", .040f, .235f, .190f, .310f, delegate { CancelPendingCraft(); _batches = Math.Max(1, _batches - 1); Refresh(); }, 18);
-            Button(parent, "+", .820f, .235f, .960f, .310f, delegate { CancelPendingCraft(); _batches = Math.Min(100, _batches + 1); Refresh(); }, 18);
+            Button(parent, "+", .820f, .235f, .960f, .310f, delegate { CancelPendingCraft(); _batches = Math.Min(FletcherCatalog.MaxBatches, _batches + 1); Refresh(); }, 18);
             _status = Text(parent, "", .040f, .120f, .960f, .220f, 12, TextAlignmentOptions.TopLeft, SoftTextColor);
             _action = Button(parent, FletcherText.T("craft"), .100f, .025f, .900f, .105f, BeginCraft, 17);
         }
