@@ -347,9 +347,9 @@ namespace Brivovel.Fletcher
             Text(parent, FletcherText.T("wood"), .03f, .895f, .970f, .970f, 16, TextAlignmentOptions.Left, TextColor);
             Image area = Panel(parent, .03f, .690f, .97f, .89f, false);
             // The grid is laid out for four columns and two rows, room for eight woods.
-            BuildGrid(area.transform, FletcherCatalog.Woods.Length, 4, 2, delegate(int ic, float x0, float y0, float x1, float y1)
+            BuildGrid(area.transform, FletcherCatalog.Woods.Length, 4, 2, delegate(int index, float x0, float y0, float x1, float y1)
             {
-                var wood = FletcherCatalog.Woods[ic];
+                var wood = FletcherCatalog.Woods[index];
                 var b = Button(area.transform, WoodLabel(wood), x0, y0, x1, y1, delegate { CancelPendingCraft(); _wood = wood; Refresh(); }, 12, false);
                 AddMaterialIcon(b.transform, wood.Prefab, .12f, .12f, .35f, .88f);
                 TMP_Text label = b.GetComponentInChildren<TMP_Text>(true);
