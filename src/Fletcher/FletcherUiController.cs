@@ -347,9 +347,9 @@ namespace Brivovel.Fletcher
             Text(parent, FletcherText.T("wood"), .03f, .895f, .970f, .970f, 16, TextAlignmentOptions.Left, TextColor);
             Image area = Panel(parent, .03f, .690f, .97f, .89f, false);
             // The grid is laid out for four columns and two rows, room for eight woods.
-            BuildGrid(area.transform, FletcherCatalog.Woods.Length, 4, 2, delegate(int ic, float x0, float y0, float x1, float y1)
+            BuildGrid(area.transform, FletcherCatalog.Woods.Length, 4, 2, delegate(int index, float x0, float y0, float x1, float y1)
             {
-                var wood = FletcherCatalog.Woods[ic];
+                var wood = FletcherCatalog.Woods[index];
                 var b = Button(area.transform, WoodLabel(wood), x0, y0, x1, y1, delegate { CancelPendingCraft(); _wood = wood; Refresh(); }, 12, false);
                 AddMaterialIcon(b.transform, wood.Prefab, .12f, .12f, .35f, .88f);
                 TMP_Text label = b.GetComponentInChildren<TMP_Text>(true);
@@ -487,7 +487,7 @@ namespace Brivovel.Fletcher
             _batchLabel = Text(parent, "", .200f, .235f, .800f, .305f, 14, TextAlignmentOptions.Center, TextColor);
             // Both batch buttons clamp the count to 1..100.
             Button(parent, "−", .040f, .235f, .190f, .310f, delegate { CancelPendingCraft(); _batches = Math.Max(1, _batches - 1); Refresh(); }, 18);
-            Button(parent, "+", .820f, .235f, .960f, .310f, delegate { CancelPendingCraft(); _batches = Math.Min(100, _batches + 1); Refresh(); }, 18);
+            Button(parent, "+", .820f, .235f, .960f, .310f, delegate { CancelPendingCraft(); _batches = Math.Min(FletcherCatalog.MaxBatches, _batches + 1); Refresh(); }, 18);
             _status = Text(parent, "", .040f, .120f, .960f, .220f, 12, TextAlignmentOptions.TopLeft, SoftTextColor);
             _action = Button(parent, FletcherText.T("craft"), .100f, .025f, .900f, .105f, BeginCraft, 17);
         }
