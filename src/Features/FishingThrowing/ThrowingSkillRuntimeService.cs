@@ -44,7 +44,7 @@ internal static class ThrowingSkillRuntimeService
         {
             // Registers the display name under the numeric skill key so the skill label is
             // localized.
-            Localization.instance.AddWord("skill_" + 651247, Localization.instance.Localize("$tag_skill_throwing_bal"));
+            Localization.instance.AddWord("skill_" + FishingThrowingContent.ThrowingSkillId, Localization.instance.Localize("$tag_skill_throwing_bal"));
         }
 
         result = skillDef;
@@ -124,7 +124,7 @@ internal static class ThrowingSkillRuntimeService
     {
         return string.Equals(name, "Throwing", System.StringComparison.OrdinalIgnoreCase)
             || string.Equals(name, FishingThrowingContent.ThrowingSkill.ToString(), System.StringComparison.OrdinalIgnoreCase)
-            || string.Equals(name, (651247).ToString(), System.StringComparison.OrdinalIgnoreCase);
+            || string.Equals(name, FishingThrowingContent.ThrowingSkillId.ToString(), System.StringComparison.OrdinalIgnoreCase);
     }
 
     private static string Localize(string token)
