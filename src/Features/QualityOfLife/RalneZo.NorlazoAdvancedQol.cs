@@ -181,7 +181,7 @@ namespace Brivovel.Features.QualityOfLife
         {
             // Only the local, living player in place mode with a valid placement status (0) and no
             // UI open may reset.
-            if(_faulted||NorlazoAdvancedQol.TerrainReset==null||!NorlazoAdvancedQol.TerrainReset.Value||p==null||p!=Player.m_localPlayer||p.IsDead()||p.IsTeleporting()||!p.InPlaceMode()||Game.IsPaused()||InventoryGui.IsVisible()||Menu.IsVisible()||Console.IsVisible()||TextInput.IsVisible()||p.m_placementGhost==null||p.m_placementStatus!=0)return false;
+            if(_faulted||NorlazoAdvancedQol.TerrainReset==null||!NorlazoAdvancedQol.TerrainReset.Value||p==null||p!=Player.m_localPlayer||p.IsDead()||p.IsTeleporting()||!p.InPlaceMode()||Game.IsPaused()||InventoryGui.IsVisible()||Menu.IsVisible()||Console.IsVisible()||TextInput.IsVisible()||p.m_placementGhost==null||p.m_placementStatus!=Player.PlacementStatus.Valid)return false;
             // Only the two listed hoes qualify, and the ghost must be within 10 m (sqrMagnitude
             // 100). NaN or infinite radii are rejected because Clamp would pass NaN through.
             var item=p.m_rightItem;if(item==null||item.m_dropPrefab==null)return false;string perm=Utils.GetPrefabName(item.m_dropPrefab);if(perm!="Hoe"&&perm!="BlackMetalHoe_bal")return false;var center=p.m_placementGhost.transform.position;if((center-p.transform.position).sqrMagnitude>100)return false;float rawRadius=NorlazoAdvancedQol.ResetRadius.Value;if(float.IsNaN(rawRadius)||float.IsInfinity(rawRadius))return false;
@@ -248,7 +248,7 @@ namespace Brivovel.Features.QualityOfLife
     {
         // High priority lets this decide before other prefixes. Returning false skips native
         // placement, and __result carries the reset outcome.
-        [HarmonyLib.HarmonyPriority(800)]
+        [HarmonyLib.HarmonyPriority(HarmonyLib.Priority.First)]
         private static bool Prefix(Player __instance,Piece __0,ref bool __result)
         {
             // Every other piece places normally.
