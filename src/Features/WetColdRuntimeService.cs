@@ -88,13 +88,13 @@ namespace Brivovel.Features {
             if (!FeatureGate.Enabled(RuntimeFeature.Survival)) return true;
             // Without a player or SEMan the bed check passes.
             if (human == null) { result = true; return false; }
-            var seMan = ((Character)human).GetSEMan();
+            var seMan = human.GetSEMan();
             if (seMan == null) { result = true; return false; }
             // Both vanilla Wet and NORLAZO's Soaked block sleeping.
             var wet = seMan.HaveStatusEffect(SEMan.s_statusEffectWet);
             var soaked = seMan.HaveStatusEffect(SoakedHash);
             if (!wet && !soaked) { result = true; return false; }
-            ((Character)human).Message(MessageHud.MessageType.Center, "$msg_bedwet");
+            human.Message(MessageHud.MessageType.Center, "$msg_bedwet");
             result = false;
             return false;
         }

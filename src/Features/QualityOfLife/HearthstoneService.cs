@@ -92,7 +92,7 @@ namespace Brivovel.Features.QualityOfLife {
         /// <summary>
         /// Identifies the item by its drop prefab's name, not by display name or shared data.
         /// </summary>
-        internal static bool IsHearthstone(ItemDrop.ItemData? item) => item != null && item.m_dropPrefab != null && (item.m_dropPrefab as UnityEngine.Object)!.name == Id;
+        internal static bool IsHearthstone(ItemDrop.ItemData? item) => item != null && item.m_dropPrefab != null && item.m_dropPrefab.name == Id;
 
         /// <summary>
         /// Keeps at most one Bog Witch offer and updates its price on each call. When the offer is

@@ -120,7 +120,7 @@ namespace Brivovel.Features.QualityOfLife {
                 _trash.pivot = new Vector2(0f, 0.5f);
                 _trash.anchoredPosition = new Vector2(8f, 0f);
                 _trash.sizeDelta = new Vector2(33f, 33f);
-                ((Graphic)go.GetComponent<Image>()).color = new Color(0.12f, 0.10f, 0.08f, 0.92f);
+                go.GetComponent<Image>().color = new Color(0.12f, 0.10f, 0.08f, 0.92f);
                 AddBar(_trash, "Bin", new Vector2(0f, -2f), new Vector2(13f, 15f));
                 AddBar(_trash, "Lid", new Vector2(0f, 8f), new Vector2(19f, 3f));
                 AddBar(_trash, "Handle", new Vector2(0f, 11f), new Vector2(7f, 3f));
@@ -145,8 +145,8 @@ namespace Brivovel.Features.QualityOfLife {
             rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
             rt.anchoredPosition = position; rt.sizeDelta = size;
             Image image = go.GetComponent<Image>();
-            ((Graphic)image).color = new Color(0.9f, 0.8f, 0.65f, 1f);
-            ((Graphic)image).raycastTarget = false;
+            image.color = new Color(0.9f, 0.8f, 0.65f, 1f);
+            image.raycastTarget = false;
         }
 
         internal static bool HandleTrash(InventoryGui gui, ItemDrop.ItemData? item, Inventory? inventory, int amount) {

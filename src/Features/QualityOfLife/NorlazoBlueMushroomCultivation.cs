@@ -71,7 +71,7 @@ internal static class NorlazoMushroomCaveGhostPatch
         if (__instance.m_placementStatus != Player.PlacementStatus.Valid) return;
         // Outside an interior, a valid placement becomes WrongBiome unless the interior building
         // override applies.
-        if (!((Character)__instance).InInterior() && (EnvMan.instance == null || !EnvMan.instance.CheckInteriorBuildingOverride()))
+        if (!__instance.InInterior() && (EnvMan.instance == null || !EnvMan.instance.CheckInteriorBuildingOverride()))
         { __instance.m_placementStatus = Player.PlacementStatus.WrongBiome; __instance.SetPlacementGhostValid(false); }
     }
 }

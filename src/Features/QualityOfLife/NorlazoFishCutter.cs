@@ -46,7 +46,7 @@ internal static class NorlazoFishCutter
                 if (carried != null && IsKnife(carried.m_shared)) { hasKnife = true; break; }
             if (!hasKnife)
             {
-                ((Character)player).Message(MessageHud.MessageType.TopLeft, "$msg_missingrequirement: $skill_knives", 0, null, false);
+                player.Message(MessageHud.MessageType.TopLeft, "$msg_missingrequirement: $skill_knives", 0, null, false);
                 // The use is claimed even without a knife, so only this message shows and the
                 // vanilla handler is skipped.
                 result = true;

@@ -52,7 +52,7 @@ internal static class NorlazoTeleportStatusRefreshPatch
     internal static void Evaluate(Player player)
     {
         // Dead players, teleporting players and players without a status manager are skipped.
-        if (player == null || player != Player.m_localPlayer || player.IsDead() || player.m_teleporting || ((Character)player).m_seman == null)
+        if (player == null || player != Player.m_localPlayer || player.IsDead() || player.m_teleporting || player.m_seman == null)
             return;
         PlayerStatusRuntimeService.ReevaluateNow(player);
     }

@@ -142,7 +142,7 @@ namespace Brivovel.Features.QualityOfLife
         internal static string TeleportAdministrator(){
             if(Player.m_localPlayer==null||!ForgeAdminModeService.CanUseTestCommand())return"[NORLAZO] Local devcommands/admin access required.";
             if(_branch==null||!_sessionCollisionLocked||YggdrasilQolConfig.EnableBranchBuilding==null||!YggdrasilQolConfig.EnableBranchBuilding.Value)return"[NORLAZO] Enable Yggdrasil Branch Building and load the world first.";
-            Collider floor=_createdCollider!=null?_createdCollider:(Collider)_branch.GetComponent<MeshCollider>();
+            Collider floor=_createdCollider!=null?_createdCollider:_branch.GetComponent<MeshCollider>();
             if(floor==null||!floor.enabled)return"[NORLAZO] Branch collider is unavailable; teleport cancelled.";
             // Cast straight down for 2000 units against this collider only, from a fixed point at
             // height 3300, so only surfaces between 3300 and 1300 count.
