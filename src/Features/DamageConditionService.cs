@@ -108,29 +108,29 @@ namespace Brivovel.Features
                 }
             };
 
-        internal static void Apply(Character __instance, HitData hit)
+        internal static void Apply(Character target, HitData hit)
         {
             if (PathOfValheimanCompatibility.IsPresent() || !FeatureGate.Enabled(RuntimeFeature.Survival) ||
-                __instance == null || hit == null)
+                target == null || hit == null)
                 return;
 
             // Only the instance that owns the character rolls and adds effects.
-            if (!__instance.IsOwner())
+            if (!target.IsOwner())
                 return;
 
-            if (__instance.GetHealth() <= 0f || __instance.IsDead() || __instance.IsTeleporting() ||
-                __instance.InCutscene())
+            if (target.GetHealth() <= 0f || target.IsDead() || target.IsTeleporting() ||
+                target.InCutscene())
                 return;
 
             // A hit the target dodges adds nothing.
-            if (hit.m_dodgeable && __instance.IsDodgeInvincible())
+            if (hit.m_dodgeable && target.IsDodgeInvincible())
                 return;
 
-            HitData simulatedHit = CreateSimulatedHit(__instance, hit);
+            HitData simulatedHit = CreateSimulatedHit(target, hit);
             if (simulatedHit == null)
                 return;
 
-            TryApplyMajorityDamageDebuff(__instance, simulatedHit);
+            TryApplyMajorityDamageDebuff(target, simulatedHit);
         }
 
         /// <summary>

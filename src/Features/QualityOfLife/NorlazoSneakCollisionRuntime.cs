@@ -13,27 +13,27 @@ internal static class NorlazoSneakCollisionRuntime
     private static float _appliedHeight;
     private static Vector3 _appliedCenter;
 
-    internal static void Tick(Player __instance)
+    internal static void Tick(Player player)
     {
-        if (__instance == null || __instance != Player.m_localPlayer) return;
+        if (player == null || player != Player.m_localPlayer) return;
 
-        CapsuleCollider collider = __instance.GetCollider();
+        CapsuleCollider collider = player.GetCollider();
         // Only upright capsules (direction 1, the Y axis) are shortened. Any other collider makes
         // the code restore the previous one and stop.
         if (collider == null || collider.direction != 1) { RestoreCollider(); return; }
         // A new local player or a swapped collider makes the saved standing size stale. The old
         // collider is restored before the new size is sampled.
-        if (_owner != __instance || (_adjusted && _appliedCollider != collider))
+        if (_owner != player || (_adjusted && _appliedCollider != collider))
         {
             RestoreCollider();
-            _owner = __instance;
+            _owner = player;
             _standingHeight = collider.height;
             _standingCenter = collider.center;
             _adjusted = false;
         }
 
         bool active = MicDropAndSneakConfig.CollisionChange != null && MicDropAndSneakConfig.CollisionChange.Value &&
-                      !__instance.IsDead() && !__instance.IsTeleporting() && __instance.IsCrouching() && __instance.IsOnGround();
+                      !player.IsDead() && !player.IsTeleporting() && player.IsCrouching() && player.IsOnGround();
         if (active && !_adjusted)
         {
             _standingHeight = collider.height;
