@@ -311,19 +311,19 @@ namespace Brivovel.Features.Movement
         /// </summary>
         internal static bool TryConsumeJump(Character character, bool force)
         {
-            Player swimJumpCandidate = character as Player;
-            if (swimJumpCandidate != null && swimJumpCandidate.IsSwimming()) _lastVanillaSwimJumpFrame = Time.frameCount;
-            if (force || !CanUseFeature(swimJumpCandidate)) return false;
-            CancelAutomaticStep(swimJumpCandidate);
+            Player player = character as Player;
+            if (player != null && player.IsSwimming()) _lastVanillaSwimJumpFrame = Time.frameCount;
+            if (force || !CanUseFeature(player)) return false;
+            CancelAutomaticStep(player);
             // During a climb, jumps are swallowed only for the climbing player.
-            if (_climbing) return _player == swimJumpCandidate;
-            if (IsAttached(swimJumpCandidate))
+            if (_climbing) return _player == player;
+            if (IsAttached(player))
             {
                 ClearPendingGrab();
                 return false;
             }
 
-            if (TryStartClimb(swimJumpCandidate))
+            if (TryStartClimb(player))
             {
                 ClearPendingGrab();
                 return true;
@@ -331,7 +331,7 @@ namespace Brivovel.Features.Movement
 
             // If no ledge is found, the grab stays armed for 0.48 s and is retried about every
             // 0.055 s by TryPendingGrab.
-            _pendingGrabPlayer = swimJumpCandidate;
+            _pendingGrabPlayer = player;
             _pendingGrabUntil = Time.unscaledTime + GrabRetryWindow;
             _nextGrabProbe = Time.unscaledTime + GrabRetryInterval;
             return false;
@@ -512,11 +512,11 @@ namespace Brivovel.Features.Movement
             // A facing that is almost vertical gives no usable horizontal direction.
             if (forward.sqrMagnitude < 0.01f) return false;
             forward.Normalize();
-            Vector3 chest = player.transform.position;
+            Vector3 origin = player.transform.position;
             // On land the wall ray starts at most 0.45 up, and lower for small minimums; for
             // example, min 0.55 gives 0.44. This lets low ledges still be hit.
             float lookOrigin = swimming ? 0.65f : Mathf.Min(0.45f, minHeight * 0.8f);
-            if (!RaycastNonSelf(player, chest + Vector3.up * lookOrigin, forward, reach, out RaycastHit wall)) return false;
+            if (!RaycastNonSelf(player, origin + Vector3.up * lookOrigin, forward, reach, out RaycastHit wall)) return false;
             // When swimming, a wall surface at any angle is accepted.
             if (!swimming && Mathf.Abs(Vector3.Dot(wall.normal, Vector3.up)) > 0.65f) return false;
             // The down-ray starts 0.65 above the height limit and runs max + 1.20, so it ends 0.55
@@ -524,11 +524,11 @@ namespace Brivovel.Features.Movement
             Vector3 above = wall.point + forward * (swimming ? 0.48f : 0.38f) + Vector3.up * (maxHeight + 0.65f);
             if (!RaycastNonSelf(player, above, Vector3.down, maxHeight + 1.20f, out RaycastHit top)) return false;
             // Height is measured from player.transform.position.
-            float height = top.point.y - chest.y;
+            float height = top.point.y - origin.y;
             if (height < minHeight || height > maxHeight) return false;
             if (Vector3.Angle(top.normal, Vector3.up) > 50f) return false;
             target = top.point + forward * (swimming ? 0.40f : 0.32f) + Vector3.up * 0.10f;
-            Vector3 intermediateMid = chest;
+            Vector3 intermediateMid = origin;
             // Mid sits above the start point at target height + 0.10, so the climb rises first and
             // then moves onto the ledge. On land it is nudged 0.08 forward.
             intermediateMid.y = target.y + 0.10f;
@@ -536,7 +536,7 @@ namespace Brivovel.Features.Movement
             mid = intermediateMid;
 
             // Validate every sampled point of the selected two-segment ascent.
-            if (!HasTrajectoryClearance(player, chest, mid, target)) return false;
+            if (!HasTrajectoryClearance(player, origin, mid, target)) return false;
             return true;
         }
 
@@ -602,10 +602,10 @@ namespace Brivovel.Features.Movement
             float segmentLength = Mathf.Max(pointRadius * 2f, height * 0.82f);
             Vector3 localCenter = capsule != null ? capsule.center : Vector3.up * (height * 0.5f);
             // The probe centre is raised 0.06 so it does not clip the ground it stands on.
-            Vector3 bottom = position + localCenter + Vector3.up * 0.06f;
+            Vector3 center = position + localCenter + Vector3.up * 0.06f;
             float halfSegment = Mathf.Max(0f, segmentLength * 0.5f - pointRadius);
-            Vector3 point0 = bottom + Vector3.up * halfSegment;
-            Vector3 point1 = bottom - Vector3.up * halfSegment;
+            Vector3 point0 = center + Vector3.up * halfSegment;
+            Vector3 point1 = center - Vector3.up * halfSegment;
             try
             {
                 int count = Physics.OverlapCapsuleNonAlloc(point0, point1, pointRadius, ClearanceHits, -5, QueryTriggerInteraction.Ignore);
