@@ -119,9 +119,9 @@ namespace Brivovel.Features.QualityOfLife
                 _largeText = Create(FindMapRoot("large"), "NORLAZO_LargeMapCoordinates", 48f, 48);
             }
 
-            Vector3 plain = player.transform.position;
+            Vector3 playerPosition = player.transform.position;
             // Rounded to whole units. The line is rebuilt only when the rounded position changes.
-            var newPlayerPos = new Vector3Int(Mathf.RoundToInt(plain.x), Mathf.RoundToInt(plain.y), Mathf.RoundToInt(plain.z));
+            var newPlayerPos = new Vector3Int(Mathf.RoundToInt(playerPosition.x), Mathf.RoundToInt(playerPosition.y), Mathf.RoundToInt(playerPosition.z));
             if (NextQolConfig.ShowPlayerCoords != null && NextQolConfig.ShowPlayerCoords.Value)
             {
                 if (!_hasPlayer || newPlayerPos != _playerPos)

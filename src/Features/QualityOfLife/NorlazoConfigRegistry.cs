@@ -27,11 +27,11 @@ internal static class NorlazoCorpseRunConfig
         // Handlers from an earlier Initialize are detached first, so repeated initialization never
         // stacks duplicates.
         ResetConfig();
-        var local = plugin.Config;
-        Enable = ConfigurationManagerIntegration.Bind(local, "27 - Quality of Life - Corpse Run", "Enable Smarter Corpse Run", true, "Master toggle for smarter tombstone retrieval and its carry weight adjustments.", 30, false, null, false, null, null, false);
-        EnableSmartCorpseRunBuff = ConfigurationManagerIntegration.Bind(local, "27 - Quality of Life - Corpse Run", "Dynamic Corpse Run Weight", true, "Adjust carry capacity when regaining equipped utility items.", 29, false, null, false, null, null, false);
-        EnableSmartTombStoneWeightCheck = ConfigurationManagerIntegration.Bind(local, "27 - Quality of Life - Corpse Run", "Tombstone Weight Check", true, "Allow taking grave contents when recoverable gear increases carrying capacity.", 28, false, null, false, null, null, false);
-        WhichItemsToCheck = ConfigurationManagerIntegration.Bind(local, "27 - Quality of Life - Corpse Run", "Carry Weight Item Types", ItemsToCheck.AllEquippableItems, "Which equipable types contribute to estimated carry capacity.", 26, false, null, false, null, null, false);
+        var config = plugin.Config;
+        Enable = ConfigurationManagerIntegration.Bind(config, "27 - Quality of Life - Corpse Run", "Enable Smarter Corpse Run", true, "Master toggle for smarter tombstone retrieval and its carry weight adjustments.", 30, false, null, false, null, null, false);
+        EnableSmartCorpseRunBuff = ConfigurationManagerIntegration.Bind(config, "27 - Quality of Life - Corpse Run", "Dynamic Corpse Run Weight", true, "Adjust carry capacity when regaining equipped utility items.", 29, false, null, false, null, null, false);
+        EnableSmartTombStoneWeightCheck = ConfigurationManagerIntegration.Bind(config, "27 - Quality of Life - Corpse Run", "Tombstone Weight Check", true, "Allow taking grave contents when recoverable gear increases carrying capacity.", 28, false, null, false, null, null, false);
+        WhichItemsToCheck = ConfigurationManagerIntegration.Bind(config, "27 - Quality of Life - Corpse Run", "Carry Weight Item Types", ItemsToCheck.AllEquippableItems, "Which equipable types contribute to estimated carry capacity.", 26, false, null, false, null, null, false);
         ServerSyncBridge.AddConfigEntry(Enable);
         ServerSyncBridge.AddConfigEntry(EnableSmartCorpseRunBuff);
         ServerSyncBridge.AddConfigEntry(EnableSmartTombStoneWeightCheck);

@@ -108,7 +108,7 @@ namespace Brivovel.Features.QualityOfLife
                             // ghost section is never closed early. If the private flag cannot be
                             // read as a static bool, placement is skipped.
                             if(mode==ZoneSystem.SpawnMode.Full)Object.Instantiate(prefab,hit.point+Vector3.up*.05f,Quaternion.identity);
-                            else{var field=HarmonyLib.AccessTools.Field(typeof(ZNetView),"m_ghostInit");if(field==null||!field.IsStatic||field.FieldType!=typeof(bool))return;bool start2=!(bool)field.GetValue(null);GameObject ghost=null;if(start2)ZNetView.StartGhostInit();try{ghost=Object.Instantiate(prefab,hit.point+Vector3.up*.05f,Quaternion.identity);}finally{if(start2)ZNetView.FinishGhostInit();if(ghost!=null)Object.Destroy(ghost);}}
+                            else{var field=HarmonyLib.AccessTools.Field(typeof(ZNetView),"m_ghostInit");if(field==null||!field.IsStatic||field.FieldType!=typeof(bool))return;bool ownsGhostInit=!(bool)field.GetValue(null);GameObject ghost=null;if(ownsGhostInit)ZNetView.StartGhostInit();try{ghost=Object.Instantiate(prefab,hit.point+Vector3.up*.05f,Quaternion.identity);}finally{if(ownsGhostInit)ZNetView.FinishGhostInit();if(ghost!=null)Object.Destroy(ghost);}}
                         }finally{UnityEngine.Random.state=prior;}
                         // Stops after the first placement, so a room never gets more than one
                         // mushroom.
@@ -184,7 +184,7 @@ namespace Brivovel.Features.QualityOfLife
             if(_faulted||NorlazoAdvancedQol.TerrainReset==null||!NorlazoAdvancedQol.TerrainReset.Value||p==null||p!=Player.m_localPlayer||p.IsDead()||p.IsTeleporting()||!p.InPlaceMode()||Game.IsPaused()||InventoryGui.IsVisible()||Menu.IsVisible()||Console.IsVisible()||TextInput.IsVisible()||p.m_placementGhost==null||p.m_placementStatus!=Player.PlacementStatus.Valid)return false;
             // Only the two listed hoes qualify, and the ghost must be within 10 m (sqrMagnitude
             // 100). NaN or infinite radii are rejected because Clamp would pass NaN through.
-            var item=p.m_rightItem;if(item==null||item.m_dropPrefab==null)return false;string perm=Utils.GetPrefabName(item.m_dropPrefab);if(perm!="Hoe"&&perm!="BlackMetalHoe_bal")return false;var center=p.m_placementGhost.transform.position;if((center-p.transform.position).sqrMagnitude>100)return false;float rawRadius=NorlazoAdvancedQol.ResetRadius.Value;if(float.IsNaN(rawRadius)||float.IsInfinity(rawRadius))return false;
+            var item=p.m_rightItem;if(item==null||item.m_dropPrefab==null)return false;string prefabName=Utils.GetPrefabName(item.m_dropPrefab);if(prefabName!="Hoe"&&prefabName!="BlackMetalHoe_bal")return false;var center=p.m_placementGhost.transform.position;if((center-p.transform.position).sqrMagnitude>100)return false;float rawRadius=NorlazoAdvancedQol.ResetRadius.Value;if(float.IsNaN(rawRadius)||float.IsInfinity(rawRadius))return false;
             try{bool result=Restore(center,Mathf.Clamp(rawRadius,.5f,8));if(!result)p.Message(MessageHud.MessageType.Center,"No editable terrain changes, or terrain access/ownership denied");return result;}
             catch(System.Exception e){_faulted=true;ModLog.WarningOnce("norlazo-terrain-reset-fault","Terrain reset stopped for this session: "+e.Message);return false;}
         }
