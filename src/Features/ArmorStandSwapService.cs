@@ -87,9 +87,9 @@ namespace Brivovel.Features
                 // assigned to two slots.
                 for (int j = 0; j < equipped.Count; j++)
                 {
-                    ItemDrop.ItemData same = equipped[j]; if (same == null || used.Contains(same) || !inventory.ContainsItem(same)) continue;
-                    if (!stand.CanAttach(stand.m_slots[i], same)) continue;
-                    fromPlayer = same; break;
+                    ItemDrop.ItemData candidate = equipped[j]; if (candidate == null || used.Contains(candidate) || !inventory.ContainsItem(candidate)) continue;
+                    if (!stand.CanAttach(stand.m_slots[i], candidate)) continue;
+                    fromPlayer = candidate; break;
                 }
                 if (onStand == null && fromPlayer == null) continue;
                 if (fromPlayer != null) used.Add(fromPlayer);

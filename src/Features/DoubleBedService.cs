@@ -270,8 +270,8 @@ namespace Brivovel.Features
             Player local = Player.m_localPlayer;
             long right = bed.m_nview.GetZDO().GetLong(OwnerKey, 0L);
             if (right == 0L) return;
-            bool rconRightStatus = _selectedBed == bed && _selectedRight;
-            if (rconRightStatus || (local != null && right == local.GetPlayerID() && value != local.GetPlayerID()))
+            bool rightHalfSelected = _selectedBed == bed && _selectedRight;
+            if (rightHalfSelected || (local != null && right == local.GetPlayerID() && value != local.GetPlayerID()))
                 value = right;
         }
 
@@ -281,8 +281,8 @@ namespace Brivovel.Features
             Player local = Player.m_localPlayer;
             ZDO zdo = bed.m_nview.GetZDO();
             long owner = zdo.GetLong(OwnerKey, 0L);
-            bool rconRightStatus = _selectedBed == bed && _selectedRight;
-            if (rconRightStatus || (local != null && owner == local.GetPlayerID() && bed.GetOwner() == owner))
+            bool rightHalfSelected = _selectedBed == bed && _selectedRight;
+            if (rightHalfSelected || (local != null && owner == local.GetPlayerID() && bed.GetOwner() == owner))
                 value = zdo.GetString(NameKey, "");
         }
 

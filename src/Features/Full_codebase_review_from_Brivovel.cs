@@ -112,11 +112,11 @@ namespace Brivovel.Features
 
                 // UseArmorThresholdInsteadOfSlots is false, so this is true when either the chest
                 // slot or the leg slot is empty.
-                bool chestMissing = UseArmorThresholdInsteadOfSlots ? player.GetBodyArmor() < ArmorThreshold : player.m_chestItem == null || player.m_legItem == null;
+                bool armorMissing = UseArmorThresholdInsteadOfSlots ? player.GetBodyArmor() < ArmorThreshold : player.m_chestItem == null || player.m_legItem == null;
                 bool heated = seman.HaveStatusEffect(PlayerStatusRuntimeService.Warm) || seman.HaveStatusEffect(PlayerStatusRuntimeService.Burning) || seman.HaveStatusEffect(PlayerStatusRuntimeService.CampFire);
                 // ColdDay is only a daytime state, and not while Freezing. At night or when
                 // heated, an existing ColdDay is removed below.
-                bool baseCold = day && chestMissing && !heated && !freezing;
+                bool baseCold = day && armorMissing && !heated && !freezing;
                 bool cold = seman.HaveStatusEffect(PlayerStatusRuntimeService.Cold);
                 bool coldDay = seman.HaveStatusEffect(PlayerStatusRuntimeService.ColdDay);
                 // Cold takes precedence: while it is present, ColdDay is never added and any

@@ -200,11 +200,11 @@ namespace Brivovel.Features.DeepNorth
 
                 // The probe point is 0.15 above the feet, tested against bounds grown by 0.2 on
                 // each side.
-                Vector3 torso = playerPosition + Vector3.up * 0.15f;
+                Vector3 probePoint = playerPosition + Vector3.up * 0.15f;
                 for (int c = 0; c < spring.LiquidColliders.Length; c++)
                 {
                     Collider liquid = spring.LiquidColliders[c];
-                    if (liquid != null && liquid.bounds.ExpandContains(torso, 0.2f))
+                    if (liquid != null && liquid.bounds.ExpandContains(probePoint, 0.2f))
                         return true;
                 }
 
