@@ -91,8 +91,8 @@ internal sealed class HudLayoutEditorController : MonoBehaviour
             if (!Dirty && !Adjusting) return; // native owner moves its own panel for free
             // Notification and inventory panels take absolute X/Y and a uniform scale, not an
             // offset from their original position.
-            var rect = Main!; var position2 = new Vector2(X, Y);
-            if (rect.anchoredPosition != position2) rect.anchoredPosition = position2;
+            var rect = Main!; var absolutePosition = new Vector2(X, Y);
+            if (rect.anchoredPosition != absolutePosition) rect.anchoredPosition = absolutePosition;
             var scale = Vector3.one * Scale;
             if (rect.localScale != scale) rect.localScale = scale;
         }
@@ -457,12 +457,12 @@ internal sealed class HudLayoutEditorController : MonoBehaviour
             // 22, giving 1.10.
             if (Mathf.Abs(wheel) > 0.01f) { _selected.Scale = Mathf.Clamp(Mathf.Round((_selected.Scale + Mathf.Sign(wheel) * 0.05f) * 20f) / 20f, 0.5f, 2.5f); _selected.Dirty = true; SavePending(); }
             // GetKeyDown gives one step per press: 2 units, or 10 with Shift.
-            var delta2 = Vector2.zero; var step = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? 10f : 2f;
-            if (Input.GetKeyDown(KeyCode.LeftArrow)) delta2.x -= step;
-            if (Input.GetKeyDown(KeyCode.RightArrow)) delta2.x += step;
-            if (Input.GetKeyDown(KeyCode.UpArrow)) delta2.y += step;
-            if (Input.GetKeyDown(KeyCode.DownArrow)) delta2.y -= step;
-            if (delta2 != Vector2.zero) { _selected.X += delta2.x; _selected.Y += delta2.y; _selected.Dirty = true; SavePending(); }
+            var nudge = Vector2.zero; var step = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? 10f : 2f;
+            if (Input.GetKeyDown(KeyCode.LeftArrow)) nudge.x -= step;
+            if (Input.GetKeyDown(KeyCode.RightArrow)) nudge.x += step;
+            if (Input.GetKeyDown(KeyCode.UpArrow)) nudge.y += step;
+            if (Input.GetKeyDown(KeyCode.DownArrow)) nudge.y -= step;
+            if (nudge != Vector2.zero) { _selected.X += nudge.x; _selected.Y += nudge.y; _selected.Dirty = true; SavePending(); }
             if (Input.GetKeyDown(KeyCode.R))
             {
                 // These defaults must match the fallbacks in ReadConfig.

@@ -392,23 +392,23 @@ namespace Brivovel.Features.Interface
 
             // The cloned label inherits the HUD font and material, and its size, alignment and
             // wrapping are then overridden.
-            var textGo = UnityEngine.Object.Instantiate(source, rootRect, false);
-            textGo.name = "Text";
-            var rect = textGo.rectTransform;
+            var label = UnityEngine.Object.Instantiate(source, rootRect, false);
+            label.name = "Text";
+            var rect = label.rectTransform;
             rect.anchorMin = new Vector2(0f, 0f);
             rect.anchorMax = new Vector2(1f, 1f);
             // A 33 px left offset clears the icon, which is 2 px in and 25 px wide, leaving a 6 px
             // gap.
             rect.offsetMin = new Vector2(33f, 0f);
             rect.offsetMax = Vector2.zero;
-            textGo.gameObject.SetActive(true);
-            textGo.raycastTarget = false;
-            textGo.fontSize = 13f;
-            textGo.alignment = TextAlignmentOptions.MidlineLeft;
-            textGo.textWrappingMode = TextWrappingModes.NoWrap;
-            textGo.text = string.Empty;
+            label.gameObject.SetActive(true);
+            label.raycastTarget = false;
+            label.fontSize = 13f;
+            label.alignment = TextAlignmentOptions.MidlineLeft;
+            label.textWrappingMode = TextWrappingModes.NoWrap;
+            label.text = string.Empty;
 
-            return new Row { Root = root, Icon = icon, Text = textGo };
+            return new Row { Root = root, Icon = icon, Text = label };
         }
 
         private static void Refresh(Entry entry)
