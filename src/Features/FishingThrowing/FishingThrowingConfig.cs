@@ -52,9 +52,9 @@ internal static class FishingThrowingConfig
             "Recovery chance for stackable recoverable thrown items such as Stone and Flint. Bombs are never recoverable.", order--, true, new AcceptableValueRange<float>(0f, 1f), true, null, ThrowingCategory, false));
         ArrowRecoveryChance = Sync(ConfigurationManagerIntegration.Bind<float>(plugin.Config, Section, "Arrow Recovery Chance", 0.1f,
             "Recovery chance for player-fired arrows and Fletcher arrows/bolts when the projectile impacts the environment (not a character). Native recovery is not duplicated.", order--, true, new AcceptableValueRange<float>(0f, 1f), true, null, ThrowingCategory, false));
-        FishingRodBonusPerQuality = Sync(ConfigurationManagerIntegration.Bind<float>(plugin.Config, Section, "Fishing Rod Skill Bonus Per Quality", 5f,
+        FishingRodBonusPerQuality = Sync(ConfigurationManagerIntegration.Bind<float>(plugin.Config, Section, "Fishing Rod Skill Bonus Per Quality", FishingThrowingContent.DefaultFishingBonusPerQuality,
             "Temporary Fishing skill bonus granted by FishingRod quality. Does not add permanent Fishing XP.", order--, true, new AcceptableValueRange<float>(0f, 100f), false, null, FishingCategory, false));
-        BasicBaitSpecialChance = Sync(ConfigurationManagerIntegration.Bind<float>(plugin.Config, Section, "Basic Bait Special Fish Chance", 0.075f,
+        BasicBaitSpecialChance = Sync(ConfigurationManagerIntegration.Bind<float>(plugin.Config, Section, "Basic Bait Special Fish Chance", FishingThrowingContent.DefaultBasicBaitSpecialChance,
             "Chance that ordinary FishingBait satisfies fish that normally require a special bait.", order--, true, new AcceptableValueRange<float>(0f, 1f), true, null, FishingCategory, false));
         // The 0.5 default matches the fallback in AwardSpearfishingXp. Change both together.
         SpearfishingXp = Sync(ConfigurationManagerIntegration.Bind<float>(plugin.Config, Section, "Spearfishing XP", 0.5f,
