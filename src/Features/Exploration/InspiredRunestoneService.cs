@@ -322,8 +322,7 @@ namespace Brivovel.Features.Exploration
                 return;
             }
             // Uses ZNet time when available, otherwise UTC now.
-            DateTime network = GetNetworkTime();
-            player.m_customData[key] = network.AddSeconds(cooldownSeconds).Ticks.ToString(CultureInfo.InvariantCulture);
+            player.m_customData[key] = GetNetworkTime().AddSeconds(cooldownSeconds).Ticks.ToString(CultureInfo.InvariantCulture);
         }
 
         private static double GetRemainingCooldownSeconds(long nextTicks)

@@ -181,8 +181,7 @@ internal static class NorlazoMicDropRuntime
             // Precedence is key held, then crouching, then standing. Whichever applies, Disabled
             // leaves the game's placement; the key-held default is Disabled.
             if (player.IsCrouching()) normal = MicDropAndSneakConfig.DropWhileCrouching.Value;
-            BepInEx.Configuration.KeyboardShortcut keybind = MicDropAndSneakConfig.HeldKeybind.Value;
-            if (Held(keybind)) normal = MicDropAndSneakConfig.DropWhileKeyHeld.Value;
+            if (Held(MicDropAndSneakConfig.HeldKeybind.Value)) normal = MicDropAndSneakConfig.DropWhileKeyHeld.Value;
             if (normal == MicDropAndSneakConfig.DropHeight.Disabled) return;
             Transform t = player.transform;
             Transform hand = player.m_visEquipment != null ? player.m_visEquipment.m_rightHand : null;
