@@ -16,13 +16,13 @@ namespace Brivovel.NPC
             // With that plugin loaded, the drop list is left untouched.
             if (Chainloader.PluginInfos.ContainsKey("brivovel.beldevio.BrivovelMonsterMayhem")) return;
             if (!FeatureGate.Enabled(RuntimeFeature.Loot) || characterDrop == null || drops == null) return;
-            var character = ((Component)characterDrop).GetComponent<Character>();
+            var character = characterDrop.GetComponent<Character>();
             // Bosses keep their full drop list.
             if (character == null || character.IsBoss()) return;
             // For example, a level 2 monster listed as both elite and big gets 2 + 2 + 1 + 2 = 7
             // drops.
             var limit = 2 + character.m_level;
-            var name = WorldGenRuntimeService.editZnetName(((Component)characterDrop).name);
+            var name = WorldGenRuntimeService.editZnetName(characterDrop.name);
             if (EliteMonsters.Contains(name)) limit += 1;
             if (BigMonsters.Contains(name)) limit += 2;
             drops = GetLimitedDrops(drops, limit);
