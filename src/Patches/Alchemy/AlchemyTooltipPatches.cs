@@ -48,7 +48,7 @@ namespace Brivovel.Patches.Alchemy
             // Holding the details key overrides the configured style.
             if (detailsKey != KeyCode.None && Input.GetKey(detailsKey)) return NorlazoTooltipStyle.Detailed;
             return QualityOfLifeConfig.NorlazoTooltipDisplayStyle != null
-                ? (NorlazoTooltipStyle)QualityOfLifeConfig.NorlazoTooltipDisplayStyle.Value
+                ? QualityOfLifeConfig.NorlazoTooltipDisplayStyle.Value
                 : NorlazoTooltipStyle.Standard;
         }
 

@@ -76,7 +76,7 @@ namespace Brivovel.Patches.Fletcher
         {
             // Returns quietly until the scene's prefabs and ObjectDB both exist; one of the other
             // triggers reconciles later.
-            if ((UnityEngine.Object)scene == (UnityEngine.Object)null || scene.m_prefabs == null || (UnityEngine.Object)ObjectDB.instance == (UnityEngine.Object)null) return;
+            if (scene == null || scene.m_prefabs == null || ObjectDB.instance == null) return;
             // A failure is logged once per trigger instead of thrown, so a failed reconciliation
             // does not abort scene or database startup.
             try { FletcherTurretTargetService.EnsureScene(scene); }
