@@ -75,7 +75,7 @@ public class SE_SitHeal : StatusEffect
 				// slower than the interval.
 				m_healthOverTimeTimer = 0f;
 				m_healthOverTimeTicks -= 1f;
-				if ((bool)m_character.GetSEMan().HaveStatusEffect(BrivovelHashCompat.StableHash("CampFire")))
+				if (m_character.GetSEMan().HaveStatusEffect(BrivovelHashCompat.StableHash("CampFire")))
 				{
 					// The campfire bonus is a flat amount added to every tick.
 					m_character.Heal(m_healthOverTimeTickHp + m_campFireHealBonus);

@@ -50,8 +50,8 @@ public class SE_RepairKit : StatusEffect
 	public override void Setup(Character character)
 	{
 		base.Setup(character);
-		Player player = ((object)character) as Player;
-		if ((UnityEngine.Object)player == (UnityEngine.Object)null) return;
+		Player player = character as Player;
+		if (player == null) return;
 		ApplyRepair(player);
 		// Sets elapsed time to the full duration, so the effect runs out right after its one-shot
 		// repair.
@@ -255,18 +255,18 @@ public class SE_RepairKit : StatusEffect
 			return true;
 		}
 		CraftingStation curStation = player.GetCurrentCraftingStation();
-		if ((UnityEngine.Object)curStation == (UnityEngine.Object)null)
+		if (curStation == null)
 		{
 			return false;
 		}
 		Recipe recipe = ObjectDB.instance.GetRecipe(item);
-		if ((UnityEngine.Object)recipe == (UnityEngine.Object)null)
+		if (recipe == null)
 		{
 			return false;
 		}
 		// The station matches by name, either the repair station or the crafting station. Items
 		// from a lower world level pass whatever the station.
-		bool sameStation = ((UnityEngine.Object)recipe.m_repairStation != (UnityEngine.Object)null && recipe.m_repairStation.m_name == curStation.m_name) || ((UnityEngine.Object)recipe.m_craftingStation != (UnityEngine.Object)null && recipe.m_craftingStation.m_name == curStation.m_name) || item.m_worldLevel < Game.m_worldLevel;
+		bool sameStation = (recipe.m_repairStation != null && recipe.m_repairStation.m_name == curStation.m_name) || (recipe.m_craftingStation != null && recipe.m_craftingStation.m_name == curStation.m_name) || item.m_worldLevel < Game.m_worldLevel;
 		if (!sameStation)
 		{
 			return false;

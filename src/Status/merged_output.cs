@@ -928,7 +928,7 @@ namespace Brivovel.Status {
         {
             // The shield holds while accumulated damage stays at or below its total. Once it is
             // exceeded, the break effects play and the skill is raised each time this check runs.
-            if ((double)this.m_damage <= (double)this.m_totalAbsorbDamage)
+            if (this.m_damage <= this.m_totalAbsorbDamage)
                 return base.IsDone();
 
             this.m_breakEffects.Create(this.m_character.GetCenterPoint(), this.m_character.transform.rotation, this.m_character.transform, this.m_character.GetRadius() * 2f);
@@ -936,10 +936,10 @@ namespace Brivovel.Status {
             if (this.m_levelUpSkillOnBreak != 0)
             {
                 Skills skills = this.m_character.GetSkills();
-                if (!((UnityEngine.Object)skills == (UnityEngine.Object)null) && (bool)(UnityEngine.Object)skills)
+                if (!(skills == null) && (bool)skills)
                 {
                     skills.RaiseSkill(this.m_levelUpSkillOnBreak, m_levelUpSkillFactor);
-                    Terminal.Log($"{this.m_name} is leveling up {(object)this.m_levelUpSkillOnBreak} at factor {(object)this.m_levelUpSkillFactor}");
+                    Terminal.Log($"{this.m_name} is leveling up {this.m_levelUpSkillOnBreak} at factor {this.m_levelUpSkillFactor}");
                 }
             }
             return true;
