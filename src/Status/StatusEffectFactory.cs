@@ -599,18 +599,15 @@ namespace Brivovel.Status
         {
             // The three tiers differ only in internal name and base repair fraction (0.2, 0.5,
             // 0.75). They share display name, tooltip and icon.
-            SE_RepairKit se = CreateRepairKitEffect(0.2f, SE_REPAIR_KIT, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
-            return se;
+            return CreateRepairKitEffect(0.2f, SE_REPAIR_KIT, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
         }
         public static StatusEffect CreateRepairKitT2()
         {
-            SE_RepairKit se = CreateRepairKitEffect(0.5f, SE_REPAIR_KIT2, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
-            return se;
+            return CreateRepairKitEffect(0.5f, SE_REPAIR_KIT2, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
         }
         public static StatusEffect CreateRepairKitT3()
         {
-            SE_RepairKit se = CreateRepairKitEffect(0.75f, SE_REPAIR_KIT3, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
-            return se;
+            return CreateRepairKitEffect(0.75f, SE_REPAIR_KIT3, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
         }
         private static SE_RepairKit CreateRepairKitEffect(float baseRepairFraction, string seName, string displayName, string displayTooltip)
         {
