@@ -2372,13 +2372,7 @@ namespace Brivovel.Vegetation
         {
             foreach (var data in drops)
             {
-                string itemName = data.item;
-                int min = data.min;
-                int max = data.max;
-                float weight = data.weight;
-                bool dontScale = data.dontScale;
-
-                AddDrop(dropList, itemName, min, max, weight, dontScale);
+                AddDrop(dropList, data.item, data.min, data.max, data.weight, data.dontScale);
             }
         }
 
