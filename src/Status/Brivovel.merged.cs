@@ -152,8 +152,8 @@ public class SE_RepairKit : StatusEffect
 			for (int j = activeIndices.Count - 1; j >= 0; j--)
 			{
 				int idx = activeIndices[j];
-				RepairCandidate context = group[idx];
-				float itemMissing = context.GetMissingRemaining();
+				RepairCandidate candidate = group[idx];
+				float itemMissing = candidate.GetMissingRemaining();
 				
 				if (itemMissing <= 0.0001f)
 				{
@@ -165,7 +165,7 @@ public class SE_RepairKit : StatusEffect
 				// again in the next round.
 				if (sharePerItem >= itemMissing)
 				{
-					float actuallySpent = ApplyRepairFraction(context, itemMissing, ref repairedCount, ref changed);
+					float actuallySpent = ApplyRepairFraction(candidate, itemMissing, ref repairedCount, ref changed);
 					remainingBudget -= actuallySpent;
 					activeIndices.RemoveAt(j);
 					superTargeted = true;
