@@ -299,9 +299,9 @@ namespace Brivovel.Status {
 
         public override string GetTooltipString()
         {
-            float frontLeft = Mathf.Max(0f, _capacity - _absorbed);
+            float remaining = Mathf.Max(0f, _capacity - _absorbed);
             return base.GetTooltipString()
-                   + "\n$se_shield_damage <color=orange>" + frontLeft.ToString("0") + "</color>";
+                   + "\n$se_shield_damage <color=orange>" + remaining.ToString("0") + "</color>";
         }
     }
 }
