@@ -24,9 +24,9 @@ namespace Brivovel.Vegetation
         public void createVegetationObjects(List<UnityEngine.GameObject> vegetationList)
         {
             if (vegetationList == null) return;
-            foreach (var definition in vegetationList)
+            foreach (var prefab in vegetationList)
             {
-                CustomVegetationDefinitions.Register(definition, _registry);
+                CustomVegetationDefinitions.Register(prefab, _registry);
             }
         }
 
