@@ -518,22 +518,22 @@ namespace Brivovel.Misc
         /// <summary>
         /// The float is stored as m_weight, not as a chance; see createDropData.
         /// </summary>
-        private void addToChest(GameObject chest, string item, int min = 1, int max = 1, float chance = 0.5f)
+        private void addToChest(GameObject chest, string item, int min = 1, int max = 1, float weight = 0.5f)
         {
             Container container = GetContainer(chest);
             if (container == null || container.m_defaultItems == null || container.m_defaultItems.m_drops == null) return;
             GameObject obj = GetItem(item);
             if (obj == null) return;
-            container.m_defaultItems.m_drops.Add(createDropData(obj, min, max, chance));
+            container.m_defaultItems.m_drops.Add(createDropData(obj, min, max, weight));
         }
 
-        private DropTable.DropData createDropData(GameObject item, int min, int max, float chance)
+        private DropTable.DropData createDropData(GameObject item, int min, int max, float weight)
         {
             return new DropTable.DropData
             {
                 m_stackMin = min,
                 m_stackMax = max,
-                m_weight = chance,
+                m_weight = weight,
                 m_item = item
             };
         }
