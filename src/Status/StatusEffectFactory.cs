@@ -519,7 +519,7 @@ namespace Brivovel.Status
             if (statusEffects == null || PlaceholderIcon == null)
                 return;
 
-            List<string> unnamedIcon = null;
+            List<string> placeholderNames = null;
             for (int i = 0; i < statusEffects.Count; i++)
             {
                 StatusEffect effect = statusEffects[i];
@@ -533,17 +533,17 @@ namespace Brivovel.Status
                     continue;
 
                 effect.m_icon = PlaceholderIcon;
-                if (unnamedIcon == null) unnamedIcon = new List<string>();
+                if (placeholderNames == null) placeholderNames = new List<string>();
                 // A null name is logged as "<unnamed>" so it still appears in the warning.
-                unnamedIcon.Add(effect.name ?? "<unnamed>");
+                placeholderNames.Add(effect.name ?? "<unnamed>");
             }
 
-            if (unnamedIcon != null && unnamedIcon.Count > 0)
+            if (placeholderNames != null && placeholderNames.Count > 0)
             {
                 ModLog.WarningOnce(
                     "generated-status-placeholder-icons",
                     "Generated player-facing status effect(s) had no icon and received the NORLAZO placeholder: " +
-                    string.Join(", ", unnamedIcon.ToArray()));
+                    string.Join(", ", placeholderNames.ToArray()));
             }
         }
         
