@@ -519,7 +519,7 @@ namespace Brivovel.Status
             if (statusEffects == null || PlaceholderIcon == null)
                 return;
 
-            List<string> unnamedIcon = null;
+            List<string> placeholderNames = null;
             for (int i = 0; i < statusEffects.Count; i++)
             {
                 StatusEffect effect = statusEffects[i];
@@ -533,17 +533,17 @@ namespace Brivovel.Status
                     continue;
 
                 effect.m_icon = PlaceholderIcon;
-                if (unnamedIcon == null) unnamedIcon = new List<string>();
+                if (placeholderNames == null) placeholderNames = new List<string>();
                 // A null name is logged as "<unnamed>" so it still appears in the warning.
-                unnamedIcon.Add(effect.name ?? "<unnamed>");
+                placeholderNames.Add(effect.name ?? "<unnamed>");
             }
 
-            if (unnamedIcon != null && unnamedIcon.Count > 0)
+            if (placeholderNames != null && placeholderNames.Count > 0)
             {
                 ModLog.WarningOnce(
                     "generated-status-placeholder-icons",
                     "Generated player-facing status effect(s) had no icon and received the NORLAZO placeholder: " +
-                    string.Join(", ", unnamedIcon.ToArray()));
+                    string.Join(", ", placeholderNames.ToArray()));
             }
         }
         
@@ -599,18 +599,15 @@ namespace Brivovel.Status
         {
             // The three tiers differ only in internal name and base repair fraction (0.2, 0.5,
             // 0.75). They share display name, tooltip and icon.
-            SE_RepairKit se = CreateRepairKitEffect(0.2f, SE_REPAIR_KIT, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
-            return se;
+            return CreateRepairKitEffect(0.2f, SE_REPAIR_KIT, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
         }
         public static StatusEffect CreateRepairKitT2()
         {
-            SE_RepairKit se = CreateRepairKitEffect(0.5f, SE_REPAIR_KIT2, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
-            return se;
+            return CreateRepairKitEffect(0.5f, SE_REPAIR_KIT2, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
         }
         public static StatusEffect CreateRepairKitT3()
         {
-            SE_RepairKit se = CreateRepairKitEffect(0.75f, SE_REPAIR_KIT3, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
-            return se;
+            return CreateRepairKitEffect(0.75f, SE_REPAIR_KIT3, "$tag_status_repairkit_bal", "$tag_status_repairkit_tooltip");
         }
         private static SE_RepairKit CreateRepairKitEffect(float baseRepairFraction, string seName, string displayName, string displayTooltip)
         {
