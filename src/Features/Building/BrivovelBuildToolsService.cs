@@ -130,7 +130,7 @@ internal static class AreaRepairService
         catch { return false; }
     }
 
-    private static bool CanRepairAtCurrentStation(Player player, Piece? piece)
+    internal static bool CanRepairAtCurrentStation(Player player, Piece? piece)
     {
         // Pieces with no crafting station, the no-cost cheat, and the no-workbench global key all
         // waive the station requirement.
@@ -231,21 +231,11 @@ internal static class FrontierRestorationService
             probe.Wear == null || !AreaRepairService.IsDamaged(probe.Wear))
             return;
         if (!PrivateArea.CheckAccess(probe.Wear.transform.position, 0f, false, false) ||
-            !CanRepairAtStation(player, probe.Wear) ||
+            !AreaRepairService.CanRepairAtCurrentStation(player, probe.Wear.GetComponentInParent<Piece>()) ||
             !AreaRepairService.CanPayRepairCost(player, tool) || !probe.Wear.Repair())
             return;
         _lastRepairFrame = Time.frameCount;
         AreaRepairService.PayRepairCost(player, tool);
-    }
-
-    private static bool CanRepairAtStation(Player player, WearNTear wear)
-    {
-        Piece? piece = wear.GetComponentInParent<Piece>();
-        if (piece == null || piece.m_craftingStation == null || player.NoCostCheat())
-            return true;
-        if (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoWorkbench))
-            return true;
-        return CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, player.transform.position);
     }
 
     internal static void TryRepairNonPiece(Player player, bool takeInput)
