@@ -128,8 +128,8 @@ namespace Brivovel.Building
                 else if (n.Contains("floor")) usage |= Piece.UsageTagFlags.Floor;
                 else if (n.Contains("wall")) usage |= Piece.UsageTagFlags.Wall;
                 else if (n.Contains("stair") || n.Contains("ladder")) usage |= Piece.UsageTagFlags.NoGrid;
-                else if (n.Contains("door") || n.Contains("gate")) usage |= Piece.UsageTagFlags.Gate;
-                else usage |= Piece.UsageTagFlags.Door;
+                else if (n.Contains("door")) usage |= Piece.UsageTagFlags.Door;
+                else if (n.Contains("gate")) usage |= Piece.UsageTagFlags.Gate;
             }
             // These checks are independent and add up. "torch_chest" gets both Fireplace and
             // Container.

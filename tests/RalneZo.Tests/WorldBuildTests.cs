@@ -46,6 +46,29 @@ namespace RalneZo.Tests
             }
         }
 
+        [Theory]
+        [InlineData("raw_wood_beam_bal", Piece.UsageTagFlags.Building)]
+        [InlineData("raw_wood_door_bal", Piece.UsageTagFlags.Building | Piece.UsageTagFlags.Door)]
+        public void WoodPieceLeavingTheCraftingTabIsTaggedByItsName(string name, Piece.UsageTagFlags usage)
+        {
+            Assert.NotNull(Host.Instance.Console);
+            GameObject prefab = new GameObject(name);
+            try
+            {
+                Piece piece = prefab.AddComponent<Piece>();
+                piece.m_category = Piece.PieceCategory.Crafting;
+
+                Launch.buildPieceBuilder.ApplySingle(new PrefabEditContext(prefab, RuntimeRegistry.Prefabs));
+
+                Assert.Equal(Piece.PieceCategory.BuildingWorkbench, piece.m_category);
+                Assert.Equal(usage, piece.m_usage);
+            }
+            finally
+            {
+                Object.DestroyImmediate(prefab);
+            }
+        }
+
         [Fact]
         public void ConverterPieceMovesToTheCraftingTab()
         {
